@@ -1,0 +1,6 @@
+/// <summary>
+/// The communicator uses the base orbit logic unchanged.
+/// </summary>
+public class CM_DFCommunicatorLogic : CosmicMessageLogic
+{
+}

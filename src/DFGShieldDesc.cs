@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty marker component with no fields and no logic.
+/// </summary>
+public class DFGShieldDesc : MonoBehaviour
+{
+}

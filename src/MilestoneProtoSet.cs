@@ -1,0 +1,6 @@
+/// <summary>
+/// Milestone table, with no lookups beyond the base ProtoSet.
+/// </summary>
+public class MilestoneProtoSet : ProtoSet<MilestoneProto>
+{
+}

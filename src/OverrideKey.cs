@@ -1,0 +1,5 @@
+public class OverrideKey
+{
+  public int id;
+  public CombineKey combineKey;
+}

@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public class ReqForSign : ReqBase
+{
+  public long signNumber;
+}

@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public class ReqGetHighlightClusterData : ReqBase
+{
+  public ulong userId;
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Concrete ProtoSet of TechProto; adds nothing beyond the base.
+/// </summary>
+public class TechProtoSet : ProtoSet<TechProto>
+{
+}
