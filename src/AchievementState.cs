@@ -15,7 +15,7 @@ public struct AchievementState
         this.unlockTick = _unlockTick;
     }
 
-    public void Unlock(long _unlockTick)
+    public void Unlock(long _unlockTick = 0L)
     {
         this.progressValue = this.targetValue;
         this.unlocked = true;

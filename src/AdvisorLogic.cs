@@ -95,7 +95,7 @@ public class AdvisorLogic
 
 	public void SetAdvisorTipFinished(int tipId)
 	{
-		this.gameData.history.RegFeatureKey((long)(2000000 + tipId));
+		this.gameData.history.RegFeatureKey(2000000 + tipId);
 	}
 
 	public bool AdvisorTipUsed(int tipId)
@@ -105,7 +105,7 @@ public class AdvisorLogic
 
 	public void SetAdvisorTipUsed(int tipId)
 	{
-		this.gameData.history.RegFeatureKey((long)(2001000 + tipId));
+		this.gameData.history.RegFeatureKey(2001000 + tipId);
 	}
 
 	public event Action onGameStart;

@@ -120,7 +120,7 @@ public class BuildModel
 		connGraph = connRenderer.cursorGizmoGraph;
 		connRenderer.ClearAll();
 		// Distances are kept here each tick, unlike ClearAllPreviewsModels which clears them.
-		connGraph.SetPointCount(0, clearDistances: false);
+		connGraph.SetPointCount(0, false);
 		previewModelCursor = 0;
 		startGizmoObjId = 0;
 		endGizmoObjId = 0;
@@ -259,7 +259,7 @@ public class BuildModel
 		if (connRenderer != null)
 		{
 			connRenderer.ClearAll();
-			connGraph.SetPointCount(0, clearDistances: true);
+			connGraph.SetPointCount(0, true);
 		}
 	}
 

@@ -851,7 +851,7 @@ public class BuildTool_Dismantle : BuildTool
 			BuildPreview buildPreview = buildPreviews[i];
 			if (buildPreview.needModel)
 			{
-				model.AddPreviewModel(buildPreview, isOptimizedModel: true);
+				model.AddPreviewModel(buildPreview, true);
 				Pose pose = model.SetPreviewModelPose(buildPreview);
 				if (buildPreview.desc.isInserter)
 				{

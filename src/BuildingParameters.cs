@@ -1432,13 +1432,13 @@ public struct BuildingParameters
 					{
 						// Items are returned to the player before the recipe changes, so the old
 						// recipe's contents are not lost.
-						factorySystem.TakeBackItems_Assembler(mainPlayer, num11, 0);
+						factorySystem.TakeBackItems_Assembler(mainPlayer, num11);
 						factorySystem.assemblerPool[num11].SetRecipe(0, entitySignPool);
 						flag = true;
 					}
 					else if (this.recipeId > 0 && this.recipeType == itemProto.prefabDesc.assemblerRecipeType && history.RecipeUnlocked(this.recipeId))
 					{
-						factorySystem.TakeBackItems_Assembler(mainPlayer, num11, 0);
+						factorySystem.TakeBackItems_Assembler(mainPlayer, num11);
 						factorySystem.assemblerPool[num11].SetRecipe(this.recipeId, entitySignPool);
 						flag = true;
 					}

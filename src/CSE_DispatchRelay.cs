@@ -70,9 +70,9 @@ public class CSE_DispatchRelay : CutsceneExecutor
 		planet = director.localPlanet;
 		hive = director.hive;
 		director.SetPlanetModelState(state: true);
-		director.SetFactoryModelState(state: true);
+		director.SetFactoryModelState(true);
 		director.SetSpaceModelState(state: true);
-		director.SetRenderShipTrash(state: true, false);
+		director.SetRenderShipTrash(true, false);
 		sector.model.disableCarriers = true;
 		relayPathLength = relayPath.length;
 		// Relays at stage -2 in the idle list are removed for good before the cutscene spawns its

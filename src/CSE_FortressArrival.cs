@@ -59,7 +59,7 @@ public class CSE_FortressArrival : CutsceneExecutor
 		factory = planet.factory;
 		hive = director.hive;
 		director.SetPlanetModelState(state: true);
-		director.SetFactoryModelState(state: true);
+		director.SetFactoryModelState(true);
 		director.SetSpaceModelState(state: true);
 		director.ForceRenderFactory();
 		// Zero means no fortress exists yet, so reopening without a close does not create a second

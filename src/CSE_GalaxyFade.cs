@@ -50,9 +50,9 @@ public class CSE_GalaxyFade : CutsceneExecutor
 		factory = planet.factory;
 		hive = director.hive;
 		director.SetPlanetModelState(state: false);
-		director.SetFactoryModelState(state: false);
+		director.SetFactoryModelState(false);
 		director.SetSpaceModelState(state: false);
-		director.SetRenderShipTrash(state: false, false);
+		director.SetRenderShipTrash(false, false);
 		director.OpenGalaxyMap();
 		// Starts at radius 0 so the first frame does not show a stale radius from an earlier use.
 		Shader.SetGlobalFloat("_Global_GalaxyFadeRadius", 0f);
@@ -64,7 +64,7 @@ public class CSE_GalaxyFade : CutsceneExecutor
 		// on.
 		director.CloseGalaxyMap();
 		director.SetPlanetModelState(state: true);
-		director.SetFactoryModelState(state: true);
+		director.SetFactoryModelState(true);
 		Shader.SetGlobalFloat("_Global_GalaxyFadeRadius", 0f);
 		base._OnClose();
 	}

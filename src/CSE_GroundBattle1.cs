@@ -79,7 +79,7 @@ public class CSE_GroundBattle1 : CutsceneExecutor
 		factory = planet.factory;
 		hive = director.hive;
 		director.SetPlanetModelState(state: true);
-		director.SetFactoryModelState(state: true);
+		director.SetFactoryModelState(true);
 		director.SetSpaceModelState(state: true);
 		director.ForceRenderFactory();
 		fortressPathLength = fortressPath.length;

@@ -47,7 +47,7 @@ public class CSE_GroundBattle2 : CutsceneExecutor
 		factory = planet.factory;
 		hive = director.hive;
 		director.SetPlanetModelState(state: true);
-		director.SetFactoryModelState(state: true);
+		director.SetFactoryModelState(true);
 		director.SetSpaceModelState(state: true);
 		UpdateCameraPose();
 		director.ForceRenderFactory();

@@ -76,7 +76,7 @@ public class CSE_GroundBattle3 : CutsceneExecutor
 		factory = planet.factory;
 		hive = director.hive;
 		director.SetPlanetModelState(state: true);
-		director.SetFactoryModelState(state: true);
+		director.SetFactoryModelState(true);
 		director.SetSpaceModelState(state: true);
 		director.ForceRenderFactory();
 		fleetPathLength = fleetPath.length;

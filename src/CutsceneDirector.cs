@@ -291,11 +291,11 @@ public class CutsceneDirector : ManualBehaviour
         }
     }
 
-    public void SetPlanetModelState(bool render)
+    public void SetPlanetModelState(bool state)
     {
         var simulator = GameMain.universeSimulator.FindPlanetSimulator(localPlanet);
-        simulator.atmoTrans0.gameObject.SetActive(render);
-        simulator.sphereCollider.gameObject.SetActive(render);
+        simulator.atmoTrans0.gameObject.SetActive(state);
+        simulator.sphereCollider.gameObject.SetActive(state);
     }
 
     public void SetFactoryModelState(bool render)
@@ -314,10 +314,10 @@ public class CutsceneDirector : ManualBehaviour
         model.drawPowerArc = render;
     }
 
-    public void SetSpaceModelState(bool render)
+    public void SetSpaceModelState(bool state)
     {
         var model = sector.model;
-        model.disableAll = !render;
+        model.disableAll = !state;
     }
 
     public void SetRenderShipTrash(bool renderShip, bool renderTrash)
@@ -397,16 +397,16 @@ public class CutsceneDirector : ManualBehaviour
         FPSController.SetFixUPS(30);
     }
 
-    public void SetTurretActive(bool active)
+    public void SetTurretActive(bool state)
     {
         var turrets = factory.defenseSystem.turrets;
         var cursor = turrets.cursor;
         ref var buffer = ref turrets.buffer;
-        // Turrets are walked from the top down, skipping slot 0 and dead slots; active restores
+        // Turrets are walked from the top down, skipping slot 0 and dead slots; state restores
         // each turret's own capability mask.
         for (var i = cursor - 1; i >= 1; i--)
             if (buffer[i].id == i)
-                buffer[i].vsSettings = active ? buffer[i].vsCaps : VSLayerMask.None;
+                buffer[i].vsSettings = state ? buffer[i].vsCaps : VSLayerMask.None;
     }
 
     public int CreateCraftWithModelOnly(int protoId, int astroId, int ownerId, int port, EPrototype prototype, VectorLF3 pos,

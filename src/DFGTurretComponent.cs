@@ -440,10 +440,10 @@ public struct DFGTurretComponent : IPoolElement
 				{
 					Vector3 vector = factory.skillSystem.playerSkillTargetL - muzzleWPos;
 					float num28 = vector.x * vector.x + vector.y * vector.y + vector.z * vector.z;
-					if (target.type != ETargetType.Player || target.id != 1)
+					if (this.target.type != ETargetType.Player || this.target.id != 1)
 					{
-						target.type = ETargetType.Player;
-						target.id = 1;
+						this.target.type = ETargetType.Player;
+						this.target.id = 1;
 						state = EDFTurretState.Aiming;
 						float num29 = localDir.sqrMagnitude;
 						float num30 = Mathf.Sqrt(num28 / num29);

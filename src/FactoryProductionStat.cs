@@ -517,7 +517,7 @@ public class FactoryProductionStat
 		for (int i = 1; i < productCursor; i++)
 		{
 			productPool[i] = new ProductStat();
-			productPool[i].Init(_import: true);
+			productPool[i].Init(true);
 			productPool[i].Import(s, r);
 		}
 		int num3 = r.ReadInt32();
@@ -527,7 +527,7 @@ public class FactoryProductionStat
 		for (int j = 0; j < 5; j++)
 		{
 			powerPool[j] = new PowerStat();
-			powerPool[j].Init(_import: true);
+			powerPool[j].Init(true);
 			if (j < num3)
 			{
 				powerPool[j].Import(s, r);

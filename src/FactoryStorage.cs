@@ -480,7 +480,7 @@ public class FactoryStorage
 			{
 				if (storageComponent.grids[i].count > 0 && storageComponent.grids[i].itemId > 0)
 				{
-					int addedCount = player.TryAddItemToPackage(storageComponent.grids[i].itemId, storageComponent.grids[i].count, storageComponent.grids[i].inc, made: true, storageComponent.entityId, false);
+					int addedCount = player.TryAddItemToPackage(storageComponent.grids[i].itemId, storageComponent.grids[i].count, storageComponent.grids[i].inc, true, storageComponent.entityId, false);
 					if (addedCount > 0)
 					{
 						UIItemup.Up(storageComponent.grids[i].itemId, addedCount);
@@ -503,7 +503,7 @@ public class FactoryStorage
 		{
 			if (tankComponent.fluidId > 0 && tankComponent.fluidCount > 0)
 			{
-				int addedCount = player.TryAddItemToPackage(tankComponent.fluidId, tankComponent.fluidCount, tankComponent.fluidInc, made: true, tankComponent.entityId, false);
+				int addedCount = player.TryAddItemToPackage(tankComponent.fluidId, tankComponent.fluidCount, tankComponent.fluidInc, true, tankComponent.entityId, false);
 				UIItemup.Up(tankComponent.fluidId, addedCount);
 			}
 			tankPool[tankId].fluidId = 0;
@@ -660,11 +660,11 @@ public class FactoryStorage
 		}
 	}
 
-	public void SetTankBelt(int tankId, int beltId, int slot, bool isOutput)
+	public void SetTankBelt(int tankId, int beltId, int slot, bool forOutput)
 	{
 		if (slot >= 0 && slot <= 3 && tankId != 0 && tankPool[tankId].id == tankId && beltId != 0)
 		{
-			tankPool[tankId].AlterBelt(slot, beltId, isOutput);
+			tankPool[tankId].AlterBelt(slot, beltId, forOutput);
 		}
 	}
 

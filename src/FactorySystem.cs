@@ -1992,7 +1992,7 @@ public class FactorySystem
 	/// <summary>
 	/// Fractionators have only belt slots 0 to 2. Other slots and belt id 0 are ignored.
 	/// </summary>
-	public void SetFractionatorBelt(int fracId, int beltId, int slot, bool isOutput)
+	public void SetFractionatorBelt(int fracId, int beltId, int slot, bool forOutput)
 	{
 		if (slot < 0 || slot > 2)
 		{
@@ -2000,7 +2000,7 @@ public class FactorySystem
 		}
 		if (fracId != 0 && this.fractionatorPool[fracId].id == fracId && beltId != 0)
 		{
-			this.fractionatorPool[fracId].AlterBelt(slot, beltId, isOutput);
+			this.fractionatorPool[fracId].AlterBelt(slot, beltId, forOutput);
 		}
 	}
 

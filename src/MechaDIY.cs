@@ -182,7 +182,7 @@ public class MechaDIY : MonoBehaviour
 				if (boneArmorModel.boneId == selection.boneId)
 				{
 					// The selected bone is always highlighted regardless of the picker state.
-					boneArmorModel.SetSelectState(1, value: true);
+					boneArmorModel.SetSelectState(1, true);
 				}
 				else
 				{
@@ -193,7 +193,7 @@ public class MechaDIY : MonoBehaviour
 			{
 				if (boneArmorModel.boneId == selection.boneId)
 				{
-					boneArmorModel.SetSelectState(1, value: true);
+					boneArmorModel.SetSelectState(1, true);
 				}
 				else
 				{
@@ -204,7 +204,7 @@ public class MechaDIY : MonoBehaviour
 			{
 				if (boneArmorModel.boneId == selection.boneId)
 				{
-					boneArmorModel.SetSelectState(1, value: true);
+					boneArmorModel.SetSelectState(1, true);
 				}
 				else if (boneArmorModel.boneId == selection.hoverBoneId)
 				{

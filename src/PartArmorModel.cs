@@ -102,7 +102,7 @@ public class PartArmorModel : ManualBehaviour
     {
         // Bit partId of the 64-bit hide mask marks a hidden part. This limits part ids to 0..63.
         // Hidden parts skip the per-frame emission refresh.
-        if ((mechaArmorModel.mechaAppearance.partHideMask & (1L << partId)) == 0L)
+        if ((mechaArmorModel.mechaAppearance.partHideMask & (1UL << partId)) == 0L)
         {
             RefreshMaterialParametersDynamic();
         }
@@ -181,7 +181,7 @@ public class PartArmorModel : ManualBehaviour
         Color32[,] partColors = obj.partColors;
         // Dynamic values are written only to this part's own instanced materials. Parts using the
         // shared set never reach this branch.
-        if ((obj.partCustomMask & (1L << partId)) != 0L)
+        if ((obj.partCustomMask & (1UL << partId)) != 0L)
         {
             Vector3 vector = (isMain ? player.position : Vector3.up);
             obj2.SetVector("_InitPositionSet", vector);
@@ -216,7 +216,7 @@ public class PartArmorModel : ManualBehaviour
     {
         // Visibility for the part, its affected renderers and its collider all follows the hide
         // bit.
-        bool flag = (mechaArmorModel.mechaAppearance.partHideMask & (1L << partId)) == 0;
+        bool flag = (mechaArmorModel.mechaAppearance.partHideMask & (1UL << partId)) == 0;
         part_renderer.enabled = flag;
         SkinnedMeshRenderer[] array = affects;
         foreach (SkinnedMeshRenderer skinnedMeshRenderer in array)
@@ -241,7 +241,7 @@ public class PartArmorModel : ManualBehaviour
         Mecha mecha = mechaArmorModel.mecha;
         MechaAppearance obj = mechaArmorModel.mechaAppearance;
         Color32[,] partColors = obj.partColors;
-        bool flag2 = (obj.partCustomMask & (1L << partId)) != 0;
+        bool flag2 = (obj.partCustomMask & (1UL << partId)) != 0;
         // Custom parts draw from their own instances. Others use the model-wide instanced set.
         Material[] array2 = (flag2 ? part_mats_inst : mechaArmorModel.part_mats_inst);
         part_renderer.sharedMaterial = array2[materialIndex];
@@ -368,7 +368,7 @@ public class PartArmorModel : ManualBehaviour
                 // The tint comes from the palette slot in paletteUse[0], read from the part colors
                 // if the part is custom and from the main colors otherwise. It is saturated, then
                 // moved 30% toward white.
-                Color inpColor3 = (((obj.partCustomMask & (1L << partId)) == 0L) ? obj.mainColors[paletteUse[0]] : obj.partColors[partId, paletteUse[0]]);
+                Color inpColor3 = (((obj.partCustomMask & (1UL << partId)) == 0L) ? obj.mainColors[paletteUse[0]] : obj.partColors[partId, paletteUse[0]]);
                 inpColor3 = MechaDIY.SaturatedColor(inpColor3);
                 inpColor3 = Color.Lerp(inpColor3, Color.white, 0.3f);
                 inpColor3.a = 0.055f;
@@ -388,7 +388,7 @@ public class PartArmorModel : ManualBehaviour
                     matarr2[1] = selmat;
                     affects[num].sharedMaterials = matarr2;
                 }
-                Color inpColor = (((obj.partCustomMask & (1L << partId)) == 0L) ? obj.mainColors[paletteUse[0]] : obj.partColors[partId, paletteUse[0]]);
+                Color inpColor = (((obj.partCustomMask & (1UL << partId)) == 0L) ? obj.mainColors[paletteUse[0]] : obj.partColors[partId, paletteUse[0]]);
                 inpColor = MechaDIY.SaturatedColor(inpColor);
                 inpColor = Color.Lerp(inpColor, Color.white, 0.3f);
                 inpColor.a = (colorPreserving ? 0.02f : 0.1f);
@@ -408,7 +408,7 @@ public class PartArmorModel : ManualBehaviour
                     matarr1[0] = ghost;
                     affects[i].sharedMaterials = matarr1;
                 }
-                Color inpColor2 = (((obj.partCustomMask & (1L << partId)) == 0L) ? obj.mainColors[paletteUse[0]] : obj.partColors[partId, paletteUse[0]]);
+                Color inpColor2 = (((obj.partCustomMask & (1UL << partId)) == 0L) ? obj.mainColors[paletteUse[0]] : obj.partColors[partId, paletteUse[0]]);
                 inpColor2 = MechaDIY.SaturatedColor(inpColor2);
                 inpColor2 = Color.Lerp(inpColor2, Color.white, 0.3f);
                 inpColor2.a = 0.02f;

@@ -686,7 +686,7 @@ public partial class PlanetFactory
 
 	private StorageComponent _tmp_package = new StorageComponent(4);
 
-	private ItemBundle _tmp_items = new ItemBundle(true);
+	private ItemBundle _tmp_items = new ItemBundle();
 
-	private ItemBundle _tmp_itemIds = new ItemBundle(false);
+	private ItemBundle _tmp_itemIds = new ItemBundle();
 }

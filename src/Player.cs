@@ -472,7 +472,7 @@ public class Player
 	/// then becomes trash or, with throwTrash false, replaces the hand, dropping what was there as
 	/// trash.
 	/// </summary>
-	public int TryAddItemToPackage(int itemId, int count, int inc, bool throwTrash, int objId = 0, bool trashLife = false)
+	public int TryAddItemToPackage(int itemId, int count, int inc, bool throwTrash = false, int objId = 0, bool trashLife = false)
 	{
 		// Checked before the id and count guard, so positive counts of this id always go to sand.
 		if (itemId == 1099 && count > 0)

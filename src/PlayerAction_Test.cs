@@ -388,7 +388,7 @@ public class PlayerAction_Test : PlayerAction
 
 	public bool active;
 
-	public static CameraPose camPose = null;
+	public static CameraPose camPose;
 
 	public static bool lockCam = false;
 }

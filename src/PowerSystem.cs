@@ -2397,7 +2397,7 @@ public class PowerSystem
 	#endregion
 
     // --------------------------------------
-    public void SetExchangerBelt(int excId, int beltId, int slot, bool isOutput)
+    public void SetExchangerBelt(int excId, int beltId, int slot, bool forOutput)
 	{
 		// Only slots 0 to 3 exist. A missing exchanger or belt id is ignored.
 		if (slot < 0 || slot > 3)
@@ -2416,7 +2416,7 @@ public class PowerSystem
 		{
 			return;
 		}
-		this.excPool[excId].AlterBelt(slot, beltId, isOutput);
+		this.excPool[excId].AlterBelt(slot, beltId, forOutput);
 	}
 
 	public void DisconnectToExchanger(int excId, int removingBeltId)

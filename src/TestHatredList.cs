@@ -7,7 +7,7 @@ public class TestHatredList : MonoBehaviour
     public bool hate = false;
     public bool add = false;
     public bool merge = false;
-    public HatredList beMergedList = null;
+    public HatredList beMergedList;
 
     // Use this for initialization
     void Start()

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using UITools;
 using EventSystem = UnityEngine.EventSystems.EventSystem;
 
 public class UIComboBox : MonoBehaviour

@@ -177,11 +177,11 @@ public class UIDEFrameInfo : ManualBehaviour
 		if (spMaxSum > 0f)
 		{
 			float ratio = spSum / spMaxSum;
-			graph.SetSPGraph(ratio, ratio, flag: true);
+			graph.SetSPGraph(ratio, ratio, true);
 		}
 		else
 		{
-			graph.SetSPGraph(0f, 0f, flag: false);
+			graph.SetSPGraph(0f, 0f, false);
 		}
 		graph.SetSPText(spMaxSum, 0f, spSum);
 		// Multiplied by 60 to turn per-tick energy into a per-second figure.

@@ -306,12 +306,12 @@ public class UIDELayerInfo : ManualBehaviour
 				// so a small order still shows a visible gap.
 				spTarget = Mathf.Max(spTarget, t + 0.05f);
 			}
-			pointGraphs.SetSPGraph(t, spTarget, compensation: true);
+			pointGraphs.SetSPGraph(t, spTarget, true);
 		}
 		else
 		{
 			// With no capacity the bars are zeroed, which also avoids dividing by zero.
-			pointGraphs.SetSPGraph(0f, 0f, compensation: false);
+			pointGraphs.SetSPGraph(0f, 0f, false);
 		}
 		if (totalCpMax > 0f)
 		{
@@ -321,11 +321,11 @@ public class UIDELayerInfo : ManualBehaviour
 			{
 				cpTarget = Mathf.Max(cpTarget, t2 + 0.05f);
 			}
-			pointGraphs.SetCPGraph(t2, cpTarget, compensation: true);
+			pointGraphs.SetCPGraph(t2, cpTarget, true);
 		}
 		else
 		{
-			pointGraphs.SetCPGraph(0f, 0f, compensation: false);
+			pointGraphs.SetCPGraph(0f, 0f, false);
 		}
 		pointGraphs.SetSPText(totalSpMax, spOrdered, totalSp);
 		pointGraphs.SetCPText(totalCpMax, cpOrdered, totalCp);

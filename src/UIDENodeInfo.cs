@@ -215,11 +215,11 @@ public class UIDENodeInfo : ManualBehaviour
 			{
 				spTarget = Mathf.Max(spTarget, t + 0.05f);
 			}
-			graph.SetSPGraph(t, spTarget, compensation: true);
+			graph.SetSPGraph(t, spTarget, true);
 		}
 		else
 		{
-			graph.SetSPGraph(0f, 0f, compensation: false);
+			graph.SetSPGraph(0f, 0f, false);
 		}
 		if (totalCpMax > 0f)
 		{
@@ -229,11 +229,11 @@ public class UIDENodeInfo : ManualBehaviour
 			{
 				cpTarget = Mathf.Max(cpTarget, t2 + 0.05f);
 			}
-			graph.SetCPGraph(t2, cpTarget, compensation: true);
+			graph.SetCPGraph(t2, cpTarget, true);
 		}
 		else
 		{
-			graph.SetCPGraph(0f, 0f, compensation: false);
+			graph.SetCPGraph(0f, 0f, false);
 		}
 		graph.SetSPText(totalSpMax, spOrdered, totalSp);
 		graph.SetCPText(totalCpMax, cpOrdered, totalCp);

@@ -506,7 +506,7 @@ public class UIDESwarmOrbitInfo : ManualBehaviour
         }
         sailCntText.text = sailCount.ToString();
         // Energy per tick is multiplied by 60 for a per-second figure.
-        StringBuilderUtility.WriteKMG(sbw, 9, numEnergyGen * 60L, roundup: true);
+        StringBuilderUtility.WriteKMG(sbw, 9, numEnergyGen * 60L, true);
         swarmGenText.text = sbw.ToString();
     }
 
@@ -554,7 +554,7 @@ public class UIDESwarmOrbitInfo : ManualBehaviour
         }
         foreach (int item in orbits)
         {
-            editor.SwitchRenderState(item, or: true, enable: true);
+            editor.SwitchRenderState(item, true, true);
         }
     }
     public void OnDisplayGButtonClick(int obj)
@@ -565,7 +565,7 @@ public class UIDESwarmOrbitInfo : ManualBehaviour
         }
         foreach (int item in orbits)
         {
-            editor.SwitchRenderState(item, or: true, enable: false);
+            editor.SwitchRenderState(item, true, false);
         }
     }
 

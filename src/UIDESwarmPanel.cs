@@ -350,7 +350,7 @@ public class UIDESwarmPanel : ManualBehaviour
 				bool orbitValid = i < orbitCursor && orbits != null && orbits[i + 1].id == i + 1;
 				orbitButtons[i].button.interactable = orbitValid;
 				orbitButtons[i].highlighted = editor.selection.IsSwarmOrbitSelected(i + 1);
-				orbitButtonsImg[i].sprite = (editor.IsRender(i + 1, isOrbit: true, isEditor: true) ? buttonDefaultSprite : buttonHollowSprite);
+				orbitButtonsImg[i].sprite = (editor.IsRender(i + 1, true, true) ? buttonDefaultSprite : buttonHollowSprite);
 				if (orbitValid)
 				{
 					orbitButtons[i].transitions[0].normalColor = (orbits[i + 1].enabled ? enableColor : disableColor);
@@ -403,7 +403,7 @@ public class UIDESwarmPanel : ManualBehaviour
 	{
 		if (editor.selection.viewDysonSphere.swarm.OrbitExist(obj))
 		{
-			editor.SwitchRenderState(obj, isOrbit: true, isEditor: true);
+			editor.SwitchRenderState(obj, true, true);
 		}
 		UpdateDisplayToggleSprite();
 	}
@@ -439,13 +439,13 @@ public class UIDESwarmPanel : ManualBehaviour
 						viewDysonSphere.swarm.RemoveOrbit(orbitId);
 						// A removed orbit id is set back to rendered in both the editor and game
 						// views, so an orbit later made at the same id does not start out hidden.
-						if (!editor.IsRender(orbitId, isOrbit: true, isEditor: true))
+						if (!editor.IsRender(orbitId, true, true))
 						{
-							editor.SwitchRenderState(orbitId, isOrbit: true, isEditor: true);
+							editor.SwitchRenderState(orbitId, true, true);
 						}
-						if (!editor.IsRender(orbitId, isOrbit: true, isEditor: false))
+						if (!editor.IsRender(orbitId, true, false))
 						{
-							editor.SwitchRenderState(orbitId, isOrbit: true, isEditor: false);
+							editor.SwitchRenderState(orbitId, true, false);
 						}
 					}
 					// Checked after the action because a toggled orbit still exists; the selection
@@ -548,11 +548,11 @@ public class UIDESwarmPanel : ManualBehaviour
 			{
 				if (swarm.OrbitExist(selectedSwarmOrbitId))
 				{
-					if (editor.IsRender(selectedSwarmOrbitId, isOrbit: true, isEditor: true))
+					if (editor.IsRender(selectedSwarmOrbitId, true, true))
 					{
 						displayStateE1 += 1f;
 					}
-					if (editor.IsRender(selectedSwarmOrbitId, isOrbit: true, isEditor: false))
+					if (editor.IsRender(selectedSwarmOrbitId, true, false))
 					{
 						displayStateG1 += 1f;
 					}
@@ -622,14 +622,14 @@ public class UIDESwarmPanel : ManualBehaviour
 		{
 			foreach (int selectedSwarmOrbitId in editor.selection.selectedSwarmOrbitIds)
 			{
-				editor.SetDisplayTrue(selectedSwarmOrbitId, isOrbit: true, isEditor: true);
+				editor.SetDisplayTrue(selectedSwarmOrbitId, true, true);
 			}
 		}
 		else
 		{
 			foreach (int orbitId in editor.selection.selectedSwarmOrbitIds)
 			{
-				editor.SwitchRenderState(orbitId, isOrbit: true, isEditor: true);
+				editor.SwitchRenderState(orbitId, true, true);
 			}
 		}
 		UpdateDisplayToggleSprite();
@@ -641,14 +641,14 @@ public class UIDESwarmPanel : ManualBehaviour
 		{
 			foreach (int selectedSwarmOrbitId in editor.selection.selectedSwarmOrbitIds)
 			{
-				editor.SetDisplayTrue(selectedSwarmOrbitId, isOrbit: true, isEditor: false);
+				editor.SetDisplayTrue(selectedSwarmOrbitId, true, false);
 			}
 		}
 		else
 		{
 			foreach (int orbitId in editor.selection.selectedSwarmOrbitIds)
 			{
-				editor.SwitchRenderState(orbitId, isOrbit: true, isEditor: false);
+				editor.SwitchRenderState(orbitId, true, false);
 			}
 		}
 		UpdateDisplayToggleSprite();

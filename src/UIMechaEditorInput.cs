@@ -3,7 +3,6 @@ using UnityEngine.Playables;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using UnityEngine.Audio;
-using DSPGame.ProFBXImporter;
 
 /// <summary>
 /// Per-frame input snapshot for the appearance editor; fields are written in _OnUpdate and consumed

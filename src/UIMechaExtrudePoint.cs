@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.CompilerServices;
-using DSPGame.ProFBXImporter;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Xml.Serialization;
-using DSPGame.ProFBXImporter;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.Events;

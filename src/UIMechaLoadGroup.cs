@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using DSPGame.ProFBXImporter;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.Events;

@@ -1,6 +1,4 @@
-using developer;
 using System.Linq;
-using UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;

@@ -329,8 +329,8 @@ public class UIPowerExchangerWindow : ManualBehaviour
 		{
 			speedArrows[j].color = ((j == num4 && num2 > 0.1f) ? marqueeOnColor : marqueeOffColor);
 		}
-		StringBuilderUtility.WriteKMG(sb1, 8, num3 * 60, isPower: true);
-		StringBuilderUtility.WriteKMG(sb2, 8, powerExchangerComponent.energyPerTick * 60, isPower: true);
+		StringBuilderUtility.WriteKMG(sb1, 8, num3 * 60, true);
+		StringBuilderUtility.WriteKMG(sb2, 8, powerExchangerComponent.energyPerTick * 60, true);
 		powerTextValue1.text = sb1.ToString();
 		powerTextValue2.text = sb2.ToString();
 		if (num2 > 0.1f)

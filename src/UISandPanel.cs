@@ -121,7 +121,7 @@ public class UISandPanel : ManualBehaviour, IPointerEnterHandler, IEventSystemHa
 	{
 		bool infiniteSand = GameMain.data.history.HasFeatureKey(1100001) && GameMain.sandboxToolsEnabled;
 		long sandCount = player.sandCount;
-		StringBuilderUtility.WriteKMG(sb1, 8, sandCount, withUnit: true);
+		StringBuilderUtility.WriteKMG(sb1, 8, sandCount, true);
 		sandCountText.text = (infiniteSand ? "∞" : sb1.ToString().TrimEnd(Array.Empty<char>()));
 		sandCountText.fontSize = (infiniteSand ? 36 : 25);
 		infiniteSandButton.highlighted = infiniteSand;
@@ -175,7 +175,7 @@ public class UISandPanel : ManualBehaviour, IPointerEnterHandler, IEventSystemHa
 		}
 		getCount += changedCount;
 		long absCount = ((getCount >= 0) ? getCount : (-getCount));
-		StringBuilderUtility.WriteKMG(sb2, 8, absCount, withUnit: true);
+		StringBuilderUtility.WriteKMG(sb2, 8, absCount, true);
 		if (getCount < 0)
 		{
 			countChangedText.text = "- " + sb2.ToString().Trim();

@@ -249,7 +249,7 @@ public class UISaveGameWindow : ManualBehaviour
 		for (int i = 0; i < productIds.Length; i++)
 		{
 			int itemId = productIds[i];
-			propertyItems[i].SetPropertyIcon(itemId);
+			propertyItems[i].SetPropertyIcon(itemId, 0);
 		}
 		RefreshList();
 		cancelButton.button.interactable = true;

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Unity;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

@@ -123,7 +123,7 @@ public class UITutorialWindow : ManualBehaviour
 				UIData itemNode = entryList.GetItemNode(i);
 				if (itemNode.int_data == tutorialProto.ID)
 				{
-					entryList.SelectNode(itemNode, alsoScroll: true);
+					entryList.SelectNode(itemNode, true);
 					break;
 				}
 			}

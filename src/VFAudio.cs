@@ -101,7 +101,7 @@ public class VFAudio : MonoBehaviour
 		return null;
 	}
 
-	public static VFAudio Create(string _name, Transform _transform, Vector3 _position, bool play = false, int cdTime = 0, int clipId = -1, long customId = -1L)
+	public static VFAudio Create(string _name, Transform _transform = null, Vector3 _position = default(Vector3), bool play = false, int cdTime = 0, int clipId = -1, long customId = -1L)
 	{
 		if (coldTimes == null)
 		{

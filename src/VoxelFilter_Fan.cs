@@ -295,15 +295,15 @@ public class VoxelFilter_Fan : VoxelFilter
 		else if (axis == EAxis.YX)
 		{
 			float x8 = vertex.x;
-			float y = vertex.y;
+			float y1 = vertex.y;
 			float x9 = normal.x;
 			float y2 = normal.y;
 			float x10 = tangent.x;
 			float y3 = tangent.y;
 			if (x8 <= 0f)
 			{
-				vertex.x = zero_map[0].x + tgz_map[0].x * y + tgx_map[0].x * x8;
-				vertex.y = zero_map[0].z + tgz_map[0].z * y + tgx_map[0].z * x8;
+				vertex.x = zero_map[0].x + tgz_map[0].x * y1 + tgx_map[0].x * x8;
+				vertex.y = zero_map[0].z + tgz_map[0].z * y1 + tgx_map[0].z * x8;
 				normal.x = x9 * tgx_map[0].x + y2 * tgz_map[0].x;
 				normal.y = x9 * tgx_map[0].z + y2 * tgz_map[0].z;
 				tangent.x = x10 * tgx_map[0].x + y3 * tgz_map[0].x;
@@ -311,8 +311,8 @@ public class VoxelFilter_Fan : VoxelFilter
 			}
 			else if (x8 >= (float)length)
 			{
-				vertex.x = zero_map[length].x + tgz_map[length].x * y + tgx_map[length].x * (x8 - (float)length);
-				vertex.y = zero_map[length].z + tgz_map[length].z * y + tgx_map[length].z * (x8 - (float)length);
+				vertex.x = zero_map[length].x + tgz_map[length].x * y1 + tgx_map[length].x * (x8 - (float)length);
+				vertex.y = zero_map[length].z + tgz_map[length].z * y1 + tgx_map[length].z * (x8 - (float)length);
 				normal.x = x9 * tgx_map[length].x + y2 * tgz_map[length].x;
 				normal.y = x9 * tgx_map[length].z + y2 * tgz_map[length].z;
 				tangent.x = x10 * tgx_map[length].x + y3 * tgz_map[length].x;
@@ -324,8 +324,8 @@ public class VoxelFilter_Fan : VoxelFilter
 				float num8 = x8 - (float)num7;
 				if (num8 < 0.001f)
 				{
-					vertex.x = zero_map[num7].x + tgz_map[num7].x * y;
-					vertex.y = zero_map[num7].z + tgz_map[num7].z * y;
+					vertex.x = zero_map[num7].x + tgz_map[num7].x * y1;
+					vertex.y = zero_map[num7].z + tgz_map[num7].z * y1;
 					normal.x = x9 * tgx_map[num7].x + y2 * tgz_map[num7].x;
 					normal.y = x9 * tgx_map[num7].z + y2 * tgz_map[num7].z;
 					tangent.x = x10 * tgx_map[num7].x + y3 * tgz_map[num7].x;
@@ -334,8 +334,8 @@ public class VoxelFilter_Fan : VoxelFilter
 				else
 				{
 					int num9 = num7 + 1;
-					vertex.x = Lerp(zero_map[num7].x + tgz_map[num7].x * y, zero_map[num9].x + tgz_map[num9].x * y, num8);
-					vertex.y = Lerp(zero_map[num7].z + tgz_map[num7].z * y, zero_map[num9].z + tgz_map[num9].z * y, num8);
+					vertex.x = Lerp(zero_map[num7].x + tgz_map[num7].x * y1, zero_map[num9].x + tgz_map[num9].x * y1, num8);
+					vertex.y = Lerp(zero_map[num7].z + tgz_map[num7].z * y1, zero_map[num9].z + tgz_map[num9].z * y1, num8);
 					normal.x = Lerp(x9 * tgx_map[num7].x + y2 * tgz_map[num7].x, x9 * tgx_map[num9].x + y2 * tgz_map[num9].x, num8);
 					normal.y = Lerp(x9 * tgx_map[num7].z + y2 * tgz_map[num7].z, x9 * tgx_map[num9].z + y2 * tgz_map[num9].z, num8);
 					tangent.x = Lerp(x10 * tgx_map[num7].x + y3 * tgz_map[num7].x, x10 * tgx_map[num9].x + y3 * tgz_map[num9].x, num8);

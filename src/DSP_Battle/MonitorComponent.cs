@@ -5,8 +5,6 @@ using UnityEngine;
 // ReSharper disable InconsistentNaming
 
 // ReSharper disable Unity.InefficientPropertyAccess
-namespace DSP_Battle;
-
 /// <summary>
 /// Inspector-side settings for a monitor. The colour fields use a three-digit 000-333 form.
 /// </summary>

@@ -1,8 +1,6 @@
 using System.IO;
 using UnityEngine;
 
-namespace DSP_Battle;
-
 public class PilerDesc : MonoBehaviour
 {
 }

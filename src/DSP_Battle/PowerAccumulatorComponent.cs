@@ -1,8 +1,6 @@
 using System.IO;
 // ReSharper disable InconsistentNaming
 
-namespace DSP_Battle;
-
 /// <summary>
 /// Stored energy with per-tick input and output limits.
 /// </summary>

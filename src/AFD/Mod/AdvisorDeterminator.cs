@@ -1,5 +1,3 @@
-namespace AFD.Mod
-{
     /// <summary>
     /// Unlocks one advisor tip, protoId, by marking it used and then asking the game UI to show it.
     /// </summary>
@@ -31,4 +29,3 @@ namespace AFD.Mod
             uiGame.RequestAdvisorTip(protoId);
         }
     }
-}

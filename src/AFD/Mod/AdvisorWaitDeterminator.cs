@@ -1,5 +1,3 @@
-namespace AFD.Mod
-{
     public class AdvisorWaitDeterminator : AdvisorDeterminator
     {
         protected int waitTick;
@@ -39,4 +37,3 @@ namespace AFD.Mod
             }
         }
     }
-}
