@@ -140,7 +140,7 @@ public class BuildTool_Inserter : BuildTool
     /// <returns>If false, building should be canceled.</returns>
     public override bool DetermineActive()
     {
-        return actionBuild.blueprintMode == BlueprintMode.None && controller.cmd.mode == 3;
+        return actionBuild.blueprintMode == EBlueprintMode.None && controller.cmd.mode == 3;
     }
 
     public bool UpdateHandItem()

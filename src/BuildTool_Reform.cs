@@ -550,7 +550,7 @@ public class BuildTool_Reform : BuildTool
 
     public override bool DetermineActive()
     {
-        return this.actionBuild.blueprintMode == BlueprintMode.None && this.controller.cmd.mode == 4;
+        return this.actionBuild.blueprintMode == EBlueprintMode.None && this.controller.cmd.mode == 4;
     }
 
     public bool UpdateHandItem()

@@ -47,7 +47,7 @@ public class BuildTool_Upgrade : BuildTool
 
 	public override bool DetermineActive()
 	{
-		return this.actionBuild.blueprintMode == BlueprintMode.None && this.controller.cmd.mode == -2;
+		return this.actionBuild.blueprintMode == EBlueprintMode.None && this.controller.cmd.mode == -2;
 	}
 
 	public void UpdateRaycast()

@@ -18,7 +18,7 @@ public class MilkyWayWebClient
     public HttpUrlGet fullDataRequest;
     public HttpUrlGet uploadRequest;
     private string[] commaSeperator = new string[1] { "," };
-    public static string galaxyServerAddress = "http://203.0.113.10/";
+    public static string galaxyServerAddress = Environment.GetEnvironmentVariable("MILKYWAY_SERVER") ?? "http://203.0.113.10/";
     public static string loginHeaderApi = "login/header";
     public static string uploadApi = "upload/record";
     public static string downloadFeedbackApi = "login/downloadfeedback";
@@ -40,7 +40,7 @@ public class MilkyWayWebClient
     {
       get
       {
-        return DSPGame.globalOption.dataUploadToMilkyWay != EUploadDataToMilkyWay.Ban && GameMain.data != null && (!GameMain.instance.isMenuDemo && GameMain.isRunning) && (!AccountData.me.isNull && AccountData.me.platform != SignUserPlatform.None && (GameMain.data.account == AccountData.me && !GameMain.data.gameDesc.isSandboxMode));
+        return DSPGame.globalOption.dataUploadToMilkyWay != EUploadDataToMilkyWay.Ban && GameMain.data != null && (!GameMain.instance.isMenuDemo && GameMain.isRunning) && (!AccountData.me.isNull && AccountData.me.platform != ESalePlatform.Standalone && (GameMain.data.account == AccountData.me && !GameMain.data.gameDesc.isSandboxMode));
       }
     }
 
@@ -66,7 +66,7 @@ public class MilkyWayWebClient
     {
       this.lastLoginTime = this.time;
       ulong userId = AccountData.me.userId;
-      if (userId <= 0UL || AccountData.me.platform <= SignUserPlatform.None)
+      if (userId <= 0UL || AccountData.me.platform <= ESalePlatform.Standalone)
         return false;
       HttpConnectParam httpConnectParam = new HttpConnectParam();
       httpConnectParam.url = string.Format("{0}{1}?user_id={2}", new object[3]
@@ -90,7 +90,7 @@ public class MilkyWayWebClient
         return false;
       this.lastUploadTime = time;
       ulong userId = AccountData.me.userId;
-      if (userId <= 0UL || AccountData.me.platform <= SignUserPlatform.None || !canUploadGame)
+      if (userId <= 0UL || AccountData.me.platform <= ESalePlatform.Standalone || !canUploadGame)
         return false;
       HttpConnectParam httpConnectParam = new HttpConnectParam();
       httpConnectParam.url = string.Format("{0}{1}?user_id={2}", new object[3]
@@ -139,7 +139,7 @@ public class MilkyWayWebClient
 
     public void SendUploadRecordRequest(GameData gameData)
     {
-      if (!canUploadGame || AccountData.me.isNull || (gameData.account.isNull || gameData.account != AccountData.me) || gameData.account.platform == SignUserPlatform.None)
+      if (!canUploadGame || AccountData.me.isNull || (gameData.account.isNull || gameData.account != AccountData.me) || gameData.account.platform == ESalePlatform.Standalone)
         return;
       ulong num1 = 0;
       int num2 = 0;

@@ -69,7 +69,7 @@ public class PlayerMove_Walk : PlayerAction
 			vector2 = Vector3.zero;
 			num = false;
 		}
-		if (controller.actionBuild.blueprintMode != BlueprintMode.None && !VFInput._godModeMechaMove)
+		if (controller.actionBuild.blueprintMode != EBlueprintMode.None && !VFInput._godModeMechaMove)
 		{
 			vector2 = Vector3.zero;
 			num = false;

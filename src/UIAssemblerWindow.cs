@@ -110,7 +110,7 @@ public class UIAssemblerWindow : ManualBehaviour
 		if (this.assemblerId != 0)
 		{
 			PlayerAction_Inspect actionInspect = this.player.controller.actionInspect;
-			if (actionInspect.inspectId > 0 && actionInspect.inspectType == ObjectType.Entity && this.factory.entityPool[actionInspect.inspectId].assemblerId == this.assemblerId)
+			if (actionInspect.inspectId > 0 && actionInspect.inspectType == EObjectType.Entity && this.factory.entityPool[actionInspect.inspectId].assemblerId == this.assemblerId)
 			{
 				actionInspect.InspectNothing();
 			}

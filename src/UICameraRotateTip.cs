@@ -28,7 +28,7 @@ public class UICameraRotateTip : MonoBehaviour
 		}
 		bool flag = GameMain.isRunning && !GameMain.isPaused && !VFInput.inFullscreenGUI;
 		bool active = UIRoot.instance.galaxySelect.active;
-		bool flag2 = flag && VFInput.readyToBuild && !UIRoot.instance.uiGame.gridSplit.active && GameMain.mainPlayer.inhandItemId == 0 && GameMain.mainPlayer.controller.actionBuild.blueprintMode == BlueprintMode.None && !VFInput.onGUI;
+		bool flag2 = flag && VFInput.readyToBuild && !UIRoot.instance.uiGame.gridSplit.active && GameMain.mainPlayer.inhandItemId == 0 && GameMain.mainPlayer.controller.actionBuild.blueprintMode == EBlueprintMode.None && !VFInput.onGUI;
 		bool flag3 = active;
 		if (!flag && !active)
 		{

@@ -71,7 +71,7 @@ public class UIDEFrameInfo : ManualBehaviour
 	protected override bool _OnInit()
 	{
 		frames = data as List<DysonFrame>;
-		graph._Init();
+		graph._Init(null);
 		graph.uiCamera = editor.uiCamera;
 		SetTitleText();
 		// A falsy result when data is not a frame list makes the panel refuse to init.

@@ -244,7 +244,7 @@ public class UIOptionWindow : ManualBehaviour
         {
             keyEntries[i].RefreshTranslate();
         }
-        isStandalone = AccountData.me.platform == EUserPlatform.Steam || AccountData.me.isNull;
+        isStandalone = AccountData.me.platform == ESalePlatform.Steam || AccountData.me.isNull;
         clearOwnDataFormMilkyWayComp.tipTextFormatString = AccountData.me.userName;
         clearAllAchievementDataComp.gameObject.SetActive(true);
         string desc = "";

@@ -1,0 +1,6 @@
+/// <summary>
+/// One building of a blueprint, in area-relative coordinates.
+/// </summary>
+public class BlueprintBuilding
+{
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// What an addon building snaps onto.
+/// </summary>
+public enum EAddonType
+{
+	None,
+	Belt,
+	Storage
+}

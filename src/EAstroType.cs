@@ -1,0 +1,8 @@
+// What an entry of SpaceSector.astros stands for.
+public enum EAstroType
+{
+	None,
+	Star,
+	Planet,
+	EnemyHive
+}

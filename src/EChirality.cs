@@ -1,0 +1,8 @@
+/// <summary>
+/// Handedness of a mirrored armor part.
+/// </summary>
+public enum EChirality
+{
+	LeftHanded,
+	RightHanded
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Kind of a cosmic message prototype.
+/// </summary>
+public enum ECosmicMessageType
+{
+	None
+}

@@ -1,0 +1,5 @@
+public enum EDFTurretType
+{
+	Laser = 1,
+	Plasma = 2
+}

@@ -1,0 +1,5 @@
+// How a planet's building grid divides the sphere.
+public enum EGridType
+{
+	LatitudeLongitude
+}

@@ -1,0 +1,7 @@
+public enum EHatredOperation
+{
+	Add = 0,
+	Set = 1,
+	LOVE = 2,
+	HATE = 3
+}

@@ -1,0 +1,10 @@
+/// <summary>
+/// What a miner draws from.
+/// </summary>
+public enum EMinerType
+{
+	None,
+	Water,
+	Vein,
+	Oil
+}

@@ -1,0 +1,4 @@
+public enum ERayTestSkillType
+{
+	spaceLaserSweep = 1
+}

@@ -1,0 +1,6 @@
+// Where a ruin model comes from.
+public enum ERuinType
+{
+	None,
+	BlackFog
+}

@@ -1,0 +1,46 @@
+/// <summary>
+/// The sections of a save file whose byte lengths PerformanceMonitor measures; 0 is the root of
+/// the tree.
+/// </summary>
+public enum ESaveDataEntry
+{
+	Null,
+	Total,
+	Header,
+	Preference,
+	History,
+	Player,
+	Planet,
+	Factory,
+	Entity,
+	Ruin,
+	BeltAndCargo,
+	Storage,
+	PowerSystem,
+	Construction,
+	Facility,
+	Miner,
+	Inserter,
+	Assembler,
+	Fractionator,
+	Ejector,
+	Silo,
+	Lab,
+	Transport,
+	Platform,
+	DysonSphere,
+	DysonSwarm,
+	DysonBullet,
+	DysonNode,
+	DysonFrame,
+	DysonShell,
+	DysonRocket,
+	Trash,
+	Digital,
+	Statistics,
+	Combat,
+	Defense,
+	Skill,
+	Craft,
+	DFRelay
+}

@@ -1,0 +1,30 @@
+// The skill that the skill test casts.
+public enum ETestSkillType
+{
+	LocalGeneralProjectile = 0,
+	LocalLaserContinuous = 1,
+	LocalLaserOneShot = 2,
+	LocalCannonade = 3,
+	GeneralProjectile = 4,
+	SpaceLaserOneShot = 5,
+	SpaceLaserSweep = 6,
+	SpaceLaserSweepMulti = 7,
+	RaiderLasers = 8,
+	RangerPlasmas = 9,
+	DfgTowerLasers = 10,
+	DfgTowerPlasmas = 11,
+	MechaShieldImpact0 = 12,
+	TurretMissile = 13,
+	HumpbackProjectile = 14,
+	LancerLaserSweep = 15,
+	DfsTowerPlasma = 16,
+	DfsTowerLasers = 17,
+	LancerLaserOneShot = 18,
+	WarshipLaser = 19,
+	WarshipFPlasma = 20,
+	WarshipAPlasma = 21,
+	TurretPlasma = 22,
+	LancerPlasma = 23,
+	MechaSpaceLaser = 24,
+	MechaSpaceCannonade = 25
+}

@@ -1,0 +1,5 @@
+public enum EUnitBehavior
+{
+	Attack = 1,
+	Engage = 2
+}

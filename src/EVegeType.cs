@@ -1,0 +1,7 @@
+// How a vegetable model is drawn.
+public enum EVegeType
+{
+	Normal,
+	Detail,
+	VFX
+}

@@ -1,0 +1,235 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+// Builds planets on request: a planet's surface (raw data from its algorithm) and then its factory
+// with physics, audio and model. Requests queue up and are worked off in the next Update, one
+// whole planet at a time, so a caller may subscribe to the planet's events right after asking.
+public class PlanetModelingManager : MonoBehaviour
+{
+	public static VegeProto[] vegeProtos;
+
+	public static Vector4[] vegeScaleRanges;
+
+	public static int[] vegeHps;
+
+	public static VeinProto[] veinProtos;
+
+	public static int[] veinModelIndexs;
+
+	public static int[] veinModelCounts;
+
+	public static int[] veinProducts;
+
+	public static Camera heightmapCamera;
+
+	// The factory load stops after this stage (for testing the loading stages); 0 means no limit.
+	public static int Debug_LoadingPlanetFactoryMain_MaxStage;
+
+	private static PlanetModelingManager instance;
+
+	private static Queue<PlanetData> planetQueue = new Queue<PlanetData>();
+
+	private static Queue<PlanetData> factoryQueue = new Queue<PlanetData>();
+
+	// Vegetable and vein tables indexed by proto id, read by the planet algorithms.
+	public static void PrepareWorks()
+	{
+		VegeProto[] veges = LDB.veges.dataArray;
+		int vegeLength = 1;
+		for (int i = 0; i < veges.Length; i++)
+		{
+			vegeLength = Mathf.Max(vegeLength, veges[i].ID + 1);
+		}
+		PlanetModelingManager.vegeProtos = new VegeProto[vegeLength];
+		PlanetModelingManager.vegeScaleRanges = new Vector4[vegeLength];
+		PlanetModelingManager.vegeHps = new int[vegeLength];
+		for (int i = 0; i < veges.Length; i++)
+		{
+			int id = veges[i].ID;
+			PlanetModelingManager.vegeProtos[id] = veges[i];
+			PlanetModelingManager.vegeScaleRanges[id] = veges[i].ScaleRange;
+			PlanetModelingManager.vegeHps[id] = veges[i].HpMax;
+		}
+		VeinProto[] veins = LDB.veins.dataArray;
+		// Vein generation indexes these by vein type up to 14, so they hold at least 15 slots.
+		int veinLength = 15;
+		for (int i = 0; i < veins.Length; i++)
+		{
+			veinLength = Mathf.Max(veinLength, veins[i].ID + 1);
+		}
+		PlanetModelingManager.veinProtos = new VeinProto[veinLength];
+		PlanetModelingManager.veinModelIndexs = new int[veinLength];
+		PlanetModelingManager.veinModelCounts = new int[veinLength];
+		PlanetModelingManager.veinProducts = new int[veinLength];
+		for (int i = 0; i < veins.Length; i++)
+		{
+			int id = veins[i].ID;
+			PlanetModelingManager.veinProtos[id] = veins[i];
+			PlanetModelingManager.veinModelIndexs[id] = veins[i].ModelIndex;
+			PlanetModelingManager.veinModelCounts[id] = veins[i].ModelCount;
+			PlanetModelingManager.veinProducts[id] = veins[i].MiningItem;
+		}
+	}
+
+	// The algorithm of the planet's theme, ready to work on that planet.
+	public static PlanetAlgorithm Algorithm(PlanetData planet)
+	{
+		if (PlanetModelingManager.veinProtos == null)
+		{
+			PlanetModelingManager.PrepareWorks();
+		}
+		PlanetAlgorithm algorithm;
+		switch (planet.algoId)
+		{
+		case 2:
+			algorithm = new PlanetAlgorithm2();
+			break;
+		case 3:
+			algorithm = new PlanetAlgorithm3();
+			break;
+		case 6:
+			algorithm = new PlanetAlgorithm6();
+			break;
+		case 9:
+			algorithm = new PlanetAlgorithm9();
+			break;
+		case 11:
+			algorithm = new PlanetAlgorithm11();
+			break;
+		case 14:
+			algorithm = new PlanetAlgorithm14();
+			break;
+		default:
+			algorithm = new PlanetAlgorithm();
+			break;
+		}
+		algorithm.Reset(planet);
+		return algorithm;
+	}
+
+	private static void EnsureInstance()
+	{
+		if (PlanetModelingManager.instance == null)
+		{
+			GameObject gameObject = new GameObject("Planet Modeling Manager");
+			PlanetModelingManager.instance = gameObject.AddComponent<PlanetModelingManager>();
+		}
+	}
+
+	public static void RequestLoadPlanet(PlanetData planet)
+	{
+		PlanetModelingManager.EnsureInstance();
+		PlanetModelingManager.planetQueue.Enqueue(planet);
+	}
+
+	public static void RequestLoadFactory(PlanetData planet)
+	{
+		PlanetModelingManager.EnsureInstance();
+		PlanetModelingManager.factoryQueue.Enqueue(planet);
+	}
+
+	private void Update()
+	{
+		while (PlanetModelingManager.planetQueue.Count > 0)
+		{
+			PlanetModelingManager.ModelingPlanet(PlanetModelingManager.planetQueue.Dequeue());
+		}
+		// A factory held back by a stage limit is queued again, for the next Update.
+		int count = PlanetModelingManager.factoryQueue.Count;
+		for (int i = 0; i < count; i++)
+		{
+			PlanetModelingManager.LoadingFactory(PlanetModelingManager.factoryQueue.Dequeue());
+		}
+	}
+
+	private void OnDestroy()
+	{
+		if (PlanetModelingManager.instance == this)
+		{
+			PlanetModelingManager.instance = null;
+		}
+	}
+
+	private static void ModelingPlanet(PlanetData planet)
+	{
+		if (!planet.wanted || planet.loaded)
+		{
+			planet.loading = false;
+			return;
+		}
+		if (planet.data == null)
+		{
+			planet.GenerateRawData(false);
+		}
+		if (planet.gameObject == null)
+		{
+			planet.gameObject = new GameObject(planet.displayName);
+			planet.bodyObject = new GameObject("Planet Body");
+			planet.bodyObject.transform.SetParent(planet.gameObject.transform, false);
+			if (GameMain.universeSimulator != null && planet.star == GameMain.localStar)
+			{
+				PlanetSimulator simulator = planet.gameObject.AddComponent<PlanetSimulator>();
+				GameMain.universeSimulator.SetPlanetSimulator(simulator, planet);
+			}
+		}
+		planet.NotifyLoaded();
+	}
+
+	private static void LoadingFactory(PlanetData planet)
+	{
+		if (!planet.factoryLoading)
+		{
+			return;
+		}
+		int maxStage = (PlanetModelingManager.Debug_LoadingPlanetFactoryMain_MaxStage > 0) ? PlanetModelingManager.Debug_LoadingPlanetFactoryMain_MaxStage : 5;
+		if (planet.factingCompletedStage < 1 && maxStage >= 1)
+		{
+			GameMain.data.GetOrCreateFactory(planet);
+			if (planet.aux == null)
+			{
+				planet.aux = new PlanetAuxData(planet);
+			}
+			planet.factingCompletedStage = 1;
+		}
+		if (planet.factingCompletedStage < 2 && maxStage >= 2)
+		{
+			planet.physics = new PlanetPhysics(planet);
+			planet.physics.Init();
+			planet.audio = new PlanetAudio(planet);
+			planet.audio.Init();
+			planet.factingCompletedStage = 2;
+		}
+		if (planet.factingCompletedStage < 3 && maxStage >= 3)
+		{
+			planet.factoryModel = planet.gameObject.AddComponent<FactoryModel>();
+			planet.factoryModel.planet = planet;
+			planet.factoryModel.Init();
+			planet.factoryAudio = planet.gameObject.AddComponent<FactoryAudio>();
+			planet.factoryAudio.planet = planet;
+			planet.factoryAudio.Init();
+			planet.factingCompletedStage = 3;
+		}
+		if (planet.factingCompletedStage < 4 && maxStage >= 4)
+		{
+			PlanetFactory factory = planet.factory;
+			for (int i = 1; i < factory.entityCursor; i++)
+			{
+				if (factory.entityPool[i].id == i)
+				{
+					factory.CreateEntityDisplayComponents(i);
+				}
+			}
+			planet.factingCompletedStage = 4;
+		}
+		if (planet.factingCompletedStage < 5 && maxStage >= 5)
+		{
+			planet.factingCompletedStage = 5;
+			planet.NotifyFactoryLoaded();
+		}
+		else
+		{
+			// A stage limit holds the load here; it goes on once the limit is lifted.
+			PlanetModelingManager.factoryQueue.Enqueue(planet);
+		}
+	}
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// A planet's logistic stations and dispensers and the drones between them.
+/// </summary>
+public class PlanetTransport
+{
+}

@@ -1,0 +1,750 @@
+using UnityEngine;
+
+/// <summary>
+/// What a model's prefab is made of: which components a building of it has and their settings,
+/// read once from the prefab's Desc parts when the model table loads. Models without a prefab
+/// share <see cref="none"/>.
+/// </summary>
+public class PrefabDesc
+{
+	public static PrefabDesc none = new PrefabDesc();
+
+	public Pose[] addonAreaColPoses;
+
+	public Pose[] addonAreaPoses;
+
+	public Vector3[] addonAreaSize;
+
+	public EAddonType addonType;
+
+	public bool allowBuildInWater;
+
+	public float AmmoMoveAcc;
+
+	public float AmmoTurnAcc;
+
+	public float anim_prepare_length;
+
+	public float anim_working_length;
+
+	public ERecipeType assemblerRecipeType;
+
+	public int assemblerSpeed;
+
+	public float audioDoppler;
+
+	public float audioFalloff;
+
+	public int audioLogic;
+
+	public float audioPitch;
+
+	public int audioProtoId0;
+
+	public int audioProtoId1;
+
+	public int audioProtoId2;
+
+	public float audioRadius0;
+
+	public float audioRadius1;
+
+	public float audioVolume;
+
+	public int batchCapacity;
+
+	public float battleBasePickRange;
+
+	public float beaconSignalRadius;
+
+	public int beltSpeed;
+
+	public ColliderData buildCollider;
+
+	public ColliderData[] buildColliders;
+
+	public int castShadow;
+
+	public GameObject colliderPrefab;
+
+	public ColliderData[] colliders;
+
+	public int combatModuleFleetProtoId;
+
+	public Transform[] combatModuleFleetTrans;
+
+	public int constructionDroneCount;
+
+	public Vector3 constructionDroneEjectPos;
+
+	public float constructionRange;
+
+	public float cullingHeight;
+
+	public int dfReplicatorProductId;
+
+	public Vector3 dfReplicatorProductInitialPos;
+
+	public Quaternion dfReplicatorProductInitialRot;
+
+	public int dfReplicatorProductInitialTick;
+
+	public Vector3 dfReplicatorProductInitialVel;
+
+	public int dfReplicatorProductSpEnergy;
+
+	public int dfReplicatorProductSpMatter;
+
+	public int dfReplicatorProductSpMax;
+
+	public int dfReplicatorTurboSpeed;
+
+	public int dfReplicatorUnitSupply;
+
+	public int dfsCoreBuildRelaySpEnergy;
+
+	public int dfsCoreBuildRelaySpMatter;
+
+	public int dfsCoreBuildRelaySpMax;
+
+	public int dfsCoreBuildTinderSpEnergy;
+
+	public int dfsCoreBuildTinderSpMatter;
+
+	public int dfsCoreBuildTinderSpMax;
+
+	public int dfsCoreBuildTinderTriggerKeyTick;
+
+	public int dfsCoreBuildTinderTriggerMinTick;
+
+	public float dfsCoreBuildTinderTriggerProbability;
+
+	public int dfTurretAttackDamage;
+
+	public int dfTurretAttackDamageInc;
+
+	public int dfTurretAttackEnergy;
+
+	public int dfTurretAttackHeat;
+
+	public int dfTurretAttackInterval;
+
+	public float dfTurretAttackRange;
+
+	public int dfTurretColdSpeed;
+
+	public int dfTurretColdSpeedInc;
+
+	public float dfTurretMuzzleY;
+
+	public float dfTurretRangeInc;
+
+	public float dfTurretSensorRange;
+
+	public EDFTurretType dfTurretType;
+
+	public bool disableStarmapCulling;
+
+	public bool dragBuild;
+
+	public Vector2 dragBuildDist;
+
+	public int ejectorBulletId;
+
+	public int ejectorChargeFrame;
+
+	public int ejectorColdFrame;
+
+	public float ejectorMuzzleY;
+
+	public float ejectorPivotY;
+
+	public int emptyId;
+
+	public int enemyGenEnergy;
+
+	public int enemyGenMatter;
+
+	public int enemyIdleEnergy;
+
+	public int enemyMaxEnergy;
+
+	public int enemyMaxMatter;
+
+	public int enemyMinEnergy;
+
+	public int enemyMinMatter;
+
+	public int enemyProtoId;
+
+	public int enemySpEnergy;
+
+	public int enemySpMatter;
+
+	public int enemySpMax;
+
+	public int enemyWorkEnergy;
+
+	public long exchangeEnergyPerTick;
+
+	public int fleetMaxActiveArea;
+
+	public int fleetMaxAssembleCount;
+
+	public float fleetMaxMovementAcceleration;
+
+	public float fleetMaxMovementSpeed;
+
+	public float fleetMaxRotateAcceleration;
+
+	public FleetPortDesc[] fleetPorts;
+
+	public float fleetSensorRange;
+
+	public int fluidStorageCount;
+
+	public int fracFluidInputMax;
+
+	public int fracFluidOutputMax;
+
+	public int fracProductOutputMax;
+
+	public int fuelMask;
+
+	public int fullId;
+
+	public bool gammaRayReceiver;
+
+	public long genEnergyPerTick;
+
+	public bool geothermal;
+
+	public bool hasAudio;
+
+	public bool hasBuildCollider;
+
+	public bool hasObject;
+
+	public long idleEnergyPerTick;
+
+	public int incCapacity;
+
+	public int[] incItemId;
+
+	public long inputEnergyPerTick;
+
+	public bool inserterCanStack;
+
+	public int inserterDelay;
+
+	public int inserterStackSize;
+
+	public int inserterSTT;
+
+	public bool isAccumulator;
+
+	public bool isAssembler;
+
+	public bool isBattleBase;
+
+	public bool isBeacon;
+
+	public bool isBelt;
+
+	public bool isCollectStation;
+
+	public bool isCombatModule;
+
+	public bool isConstructionModule;
+
+	public bool isCraftUnit;
+
+	public bool isDFGroundReplicator;
+
+	public bool isDFGroundTurret;
+
+	public bool isDFRelay;
+
+	public bool isDFSpaceConnector;
+
+	public bool isDFSpaceConnectorVertical;
+
+	public bool isDFSpaceCore;
+
+	public bool isDFSpaceGammaReceiver;
+
+	public bool isDFSpaceNode;
+
+	public bool isDFSpaceReplicator;
+
+	public bool isDFSpaceTurret;
+
+	public bool isDFTinder;
+
+	public bool isDispenser;
+
+	public bool isEjector;
+
+	public bool isEnemyBuilder;
+
+	public bool isEnemyUnit;
+
+	public bool isFieldGenerator;
+
+	public bool isFractionator;
+
+	public bool isInserter;
+
+	public bool isLab;
+
+	public bool isMonitor;
+
+	public bool isPiler;
+
+	public bool isPowerConsumer;
+
+	public bool isPowerExchanger;
+
+	public bool isPowerGen;
+
+	public bool isPowerNode;
+
+	public bool isRuin;
+
+	public bool isSilo;
+
+	public bool isSpeaker;
+
+	public bool isSplitter;
+
+	public bool isSpraycoster;
+
+	public bool isStation;
+
+	public bool isStellarStation;
+
+	public bool isStorage;
+
+	public bool isTank;
+
+	public bool isTurret;
+
+	public bool isVeinCollector;
+
+	public int labAssembleSpeed;
+
+	public float landOffset;
+
+	public Vector3[] landPoints;
+
+	public Vector3 lapJoint;
+
+	public int lodCount;
+
+	public float[] lodDistances;
+
+	public Material[][] lodMaterials;
+
+	public Mesh[] lodMeshes;
+
+	public VertaBuffer[] lodVertas;
+
+	public Material[] materials;
+
+	public long maxAcuEnergy;
+
+	public long maxExcEnergy;
+
+	public Mesh mesh;
+
+	public Mesh meshCollider;
+
+	public Mesh[] meshes;
+
+	public int minerPeriod;
+
+	public EMinerType minerType;
+
+	public int minimapType;
+
+	public int modelIndex;
+
+	public int monitorCargoFilter;
+
+	public int monitorFailColorId;
+
+	public int monitorMode;
+
+	public int monitorOffset;
+
+	public int monitorPassColorId;
+
+	public int monitorPassOperator;
+
+	public int monitorPeriodTickCount;
+
+	public int monitorSignalId;
+
+	public int monitorSpawnOperator;
+
+	public int monitorSystemWarningMode;
+
+	public int monitorTargetCargoBytes;
+
+	public bool multiLevel;
+
+	public bool multiLevelAllowPortsOrSlots;
+
+	public bool multiLevelAllowRotate;
+
+	public int[] multiLevelAlternativeIds;
+
+	public bool[] multiLevelAlternativeYawTransposes;
+
+	public bool needBuildInWaterTech;
+
+	public bool oilMiner;
+
+	public long outputEnergyPerTick;
+
+	public bool photovoltaic;
+
+	public Mesh physCollider;
+
+	public Pose[] portPoses;
+
+	public int powerCatalystId;
+
+	public float powerConnectDistance;
+
+	public float powerCoverRadius;
+
+	public Vector3 powerPoint;
+
+	public long powerProductHeat;
+
+	public int powerProductId;
+
+	public GameObject prefab;
+
+	public int recvShadow;
+
+	public float roughHeight;
+
+	public float roughWidth;
+
+	public int ruinOriginModelId;
+
+	public Vector3 selectSize;
+
+	public float signHeight;
+
+	public float signSize;
+
+	public int siloBulletId;
+
+	public int siloChargeFrame;
+
+	public int siloColdFrame;
+
+	public Pose[] slotPoses;
+
+	public float speakerLength;
+
+	public int speakerPitch;
+
+	public bool speakerRepeat;
+
+	public int speakerTone;
+
+	public int speakerVolume;
+
+	public Material starmapMaterial;
+
+	public Mesh starmapMesh;
+
+	public VertaBuffer starmapVerta;
+
+	public int startInstCapacity;
+
+	public double stationCollectSpeed;
+
+	public int storageCol;
+
+	public int storageRow;
+
+	public int subId;
+
+	public float turretAimSpeed;
+
+	public float turretAngleAcc;
+
+	public float turretDamageScale;
+
+	public Vector3 turretDefaultDir;
+
+	public float turretMaxAttackRange;
+
+	public float turretMinAttackRange;
+
+	public int turretMuzzleCount;
+
+	public int turretMuzzleInterval;
+
+	public float turretMuzzleY;
+
+	public float turretPitchDownMax;
+
+	public float turretPitchUpMax;
+
+	public int turretROF;
+
+	public int turretRoundInterval;
+
+	public float turretSpaceAttackRange;
+
+	public ETurretType turretType;
+
+	public float turretUniformAngleSpeed;
+
+	public VSLayerMask turretVSCaps;
+
+	public float unitAssaultArriveRange;
+
+	public int unitAttackDamage0;
+
+	public int unitAttackDamage1;
+
+	public int unitAttackDamage2;
+
+	public int unitAttackDamageInc0;
+
+	public int unitAttackDamageInc1;
+
+	public int unitAttackDamageInc2;
+
+	public int unitAttackHeat0;
+
+	public int unitAttackHeat1;
+
+	public int unitAttackHeat2;
+
+	public int unitAttackInterval0;
+
+	public int unitAttackInterval1;
+
+	public int unitAttackInterval2;
+
+	public float unitAttackRange0;
+
+	public float unitAttackRange1;
+
+	public float unitAttackRange2;
+
+	public int unitColdSpeed;
+
+	public int unitColdSpeedInc;
+
+	public float unitEngageArriveRange;
+
+	public float unitMarchMovementSpeed;
+
+	public float unitMaxMovementAcceleration;
+
+	public float unitMaxMovementSpeed;
+
+	public float unitSensorRange;
+
+	public long useFuelPerTick;
+
+	public bool veinMiner;
+
+	public Vector3[] waterPoints;
+
+	public int[] waterTypes;
+
+	public bool windForcedPower;
+
+	public long workEnergyPerTick;
+
+	public WreckageFragment[][] wreckageFragments;
+
+	public WreckageHandler wreckagePrefab;
+
+	public WreckageHandler[] wreckagePrefabs;
+
+	public PrefabDesc()
+	{
+	}
+
+	public PrefabDesc(int _modelIndex, GameObject _prefab)
+	{
+		this.modelIndex = _modelIndex;
+		this.prefab = _prefab;
+		this.ReadPrefab();
+	}
+
+	public PrefabDesc(int _modelIndex, GameObject _prefab, GameObject _colliderPrefab)
+	{
+		this.modelIndex = _modelIndex;
+		this.prefab = _prefab;
+		this.colliderPrefab = _colliderPrefab;
+		this.ReadPrefab();
+	}
+
+	/// <summary>
+	/// Each Desc part found on the prefab or its children turns on its family of fields.
+	/// </summary>
+	private void ReadPrefab()
+	{
+		this.hasObject = true;
+		AssemblerDesc assembler = this.prefab.GetComponentInChildren<AssemblerDesc>(true);
+		if (assembler != null)
+		{
+			this.isAssembler = true;
+			this.assemblerRecipeType = assembler.recipeType;
+			this.assemblerSpeed = Mathf.RoundToInt(assembler.speedf * 10000f);
+		}
+		MinerDesc miner = this.prefab.GetComponentInChildren<MinerDesc>(true);
+		if (miner != null)
+		{
+			this.minerType = miner.minerType;
+			this.minerPeriod = Mathf.RoundToInt(miner.periodf * 600000f);
+		}
+		PowerDesc power = this.prefab.GetComponentInChildren<PowerDesc>(true);
+		if (power != null)
+		{
+			this.isPowerNode = power.node;
+			this.powerConnectDistance = power.connectDistance;
+			this.powerCoverRadius = power.coverRadius;
+			this.isPowerGen = power.generator;
+			this.photovoltaic = power.photovoltaic;
+			this.windForcedPower = power.wind;
+			this.gammaRayReceiver = power.gamma;
+			this.geothermal = power.geothermal;
+			this.genEnergyPerTick = power.genEnergyPerTick;
+			this.useFuelPerTick = power.useFuelPerTick;
+			this.fuelMask = power.fuelMask;
+			this.powerCatalystId = power.catalystId;
+			this.powerProductId = power.productId;
+			this.powerProductHeat = power.productHeat;
+			this.isAccumulator = power.accumulator;
+			this.inputEnergyPerTick = power.inputEnergyPerTick;
+			this.outputEnergyPerTick = power.outputEnergyPerTick;
+			this.maxAcuEnergy = power.maxAcuEnergy;
+			this.isPowerExchanger = power.exchanger;
+			this.exchangeEnergyPerTick = power.exchangeEnergyPerTick;
+			this.emptyId = power.emptyId;
+			this.fullId = power.fullId;
+			this.isPowerConsumer = power.consumer;
+			this.workEnergyPerTick = power.workEnergyPerTick;
+			this.idleEnergyPerTick = power.idleEnergyPerTick;
+			this.powerPoint = power.powerPoint;
+		}
+		this.isSplitter = this.prefab.GetComponentInChildren<SplitterDesc>(true) != null;
+		TankDesc tank = this.prefab.GetComponentInChildren<TankDesc>(true);
+		if (tank != null)
+		{
+			this.isTank = true;
+			this.fluidStorageCount = tank.fluidStorageCount;
+		}
+		SiloDesc silo = this.prefab.GetComponentInChildren<SiloDesc>(true);
+		if (silo != null)
+		{
+			this.isSilo = true;
+			this.siloBulletId = silo.bulletProtoId;
+			this.siloChargeFrame = silo.chargeFrame;
+			this.siloColdFrame = silo.coldFrame;
+		}
+		SpraycoaterDesc spraycoater = this.prefab.GetComponentInChildren<SpraycoaterDesc>(true);
+		if (spraycoater != null)
+		{
+			this.isSpraycoster = true;
+			this.incItemId = spraycoater.incItemId;
+			this.incCapacity = spraycoater.incCapacity;
+		}
+		DispenserDesc dispenser = this.prefab.GetComponentInChildren<DispenserDesc>(true);
+		if (dispenser != null)
+		{
+			this.isDispenser = true;
+		}
+		FieldGeneratorDesc fieldGenerator = this.prefab.GetComponentInChildren<FieldGeneratorDesc>(true);
+		if (fieldGenerator != null)
+		{
+			this.isFieldGenerator = true;
+		}
+		BattleBaseDesc battleBase = this.prefab.GetComponentInChildren<BattleBaseDesc>(true);
+		if (battleBase != null)
+		{
+			this.isBattleBase = true;
+			this.battleBasePickRange = battleBase.pickRange;
+		}
+		ConstructionModuleDesc construction = this.prefab.GetComponentInChildren<ConstructionModuleDesc>(true);
+		if (construction != null)
+		{
+			this.isConstructionModule = true;
+			this.constructionDroneCount = construction.droneCount;
+			this.constructionRange = construction.buildRange;
+			this.constructionDroneEjectPos = construction.droneEjectPos;
+		}
+		CombatModuleDesc combat = this.prefab.GetComponentInChildren<CombatModuleDesc>(true);
+		if (combat != null)
+		{
+			this.isCombatModule = true;
+			this.combatModuleFleetProtoId = combat.fleetProtoId;
+			this.combatModuleFleetTrans = combat.fleetTrans;
+		}
+		TurretDesc turret = this.prefab.GetComponentInChildren<TurretDesc>(true);
+		if (turret != null)
+		{
+			this.isTurret = true;
+			this.turretType = turret.type;
+			this.turretVSCaps = turret.vsCaps;
+			this.turretROF = turret.ROF;
+			this.turretRoundInterval = turret.roundInterval;
+			this.turretMuzzleInterval = turret.muzzleInterval;
+			this.turretMuzzleCount = turret.muzzleCount;
+			this.turretMinAttackRange = turret.minAttackRange;
+			this.turretMaxAttackRange = turret.maxAttackRange;
+			this.turretSpaceAttackRange = turret.spaceAttackRange;
+			this.turretPitchUpMax = turret.pitchUpMax;
+			this.turretPitchDownMax = turret.pitchDownMax;
+			this.turretDamageScale = turret.damageScale;
+			this.turretMuzzleY = turret.muzzleY;
+			this.turretAimSpeed = turret.aimSpeed;
+			this.turretUniformAngleSpeed = turret.uniformAngleSpeed;
+			this.turretAngleAcc = turret.angleAcc;
+		}
+		AudioDesc audio = this.prefab.GetComponentInChildren<AudioDesc>(true);
+		if (audio != null)
+		{
+			this.audioLogic = audio.logic;
+			this.audioRadius0 = audio.radius0;
+			this.audioRadius1 = audio.radius1;
+			this.audioFalloff = audio.falloff;
+			this.audioVolume = audio.volume;
+			this.audioPitch = audio.pitch;
+			this.audioDoppler = audio.doppler;
+		}
+	}
+
+	/// <summary>
+	/// Drops the references to the prefab and its meshes and materials.
+	/// </summary>
+	public void Free()
+	{
+		this.prefab = null;
+		this.colliderPrefab = null;
+		this.mesh = null;
+		this.meshes = null;
+		this.materials = null;
+		this.lodMeshes = null;
+		this.lodMaterials = null;
+		this.lodVertas = null;
+		this.colliders = null;
+		this.buildColliders = null;
+		this.wreckagePrefab = null;
+		this.wreckagePrefabs = null;
+		this.wreckageFragments = null;
+	}
+}

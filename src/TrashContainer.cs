@@ -1,0 +1,6 @@
+/// <summary>
+/// Pool of the items the player has thrown away, drifting in space or lying on planets.
+/// </summary>
+public class TrashContainer
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// The thrown-away items of the game and the warnings about them.
+/// </summary>
+public class TrashSystem
+{
+}

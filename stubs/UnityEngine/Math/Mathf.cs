@@ -1,0 +1,272 @@
+// Stands in for Unity's Mathf: float math with Unity's conventions.
+using System;
+
+namespace UnityEngine
+{
+	public struct Mathf
+	{
+		public const float PI = 3.14159274f;
+		public const float Infinity = float.PositiveInfinity;
+		public const float Deg2Rad = 0.0174532924f;
+		public const float Rad2Deg = 57.29578f;
+
+		public static float Sin(float f)
+		{
+			return (float)Math.Sin(f);
+		}
+
+		public static float Cos(float f)
+		{
+			return (float)Math.Cos(f);
+		}
+
+		public static float Tan(float f)
+		{
+			return (float)Math.Tan(f);
+		}
+
+		public static float Asin(float f)
+		{
+			return (float)Math.Asin(f);
+		}
+
+		public static float Acos(float f)
+		{
+			return (float)Math.Acos(f);
+		}
+
+		public static float Atan(float f)
+		{
+			return (float)Math.Atan(f);
+		}
+
+		public static float Atan2(float y, float x)
+		{
+			return (float)Math.Atan2(y, x);
+		}
+
+		public static float Sqrt(float f)
+		{
+			return (float)Math.Sqrt(f);
+		}
+
+		public static float Abs(float f)
+		{
+			return Math.Abs(f);
+		}
+
+		public static int Abs(int value)
+		{
+			return Math.Abs(value);
+		}
+
+		public static float Min(float a, float b)
+		{
+			return a < b ? a : b;
+		}
+
+		public static int Min(int a, int b)
+		{
+			return a < b ? a : b;
+		}
+
+		public static float Max(float a, float b)
+		{
+			return a > b ? a : b;
+		}
+
+		public static int Max(int a, int b)
+		{
+			return a > b ? a : b;
+		}
+
+		public static float Pow(float f, float p)
+		{
+			return (float)Math.Pow(f, p);
+		}
+
+		public static float Exp(float power)
+		{
+			return (float)Math.Exp(power);
+		}
+
+		public static float Log(float f)
+		{
+			return (float)Math.Log(f);
+		}
+
+		public static float Ceil(float f)
+		{
+			return (float)Math.Ceiling(f);
+		}
+
+		public static float Floor(float f)
+		{
+			return (float)Math.Floor(f);
+		}
+
+		public static float Round(float f)
+		{
+			return (float)Math.Round(f);
+		}
+
+		public static int CeilToInt(float f)
+		{
+			return (int)Math.Ceiling(f);
+		}
+
+		public static int FloorToInt(float f)
+		{
+			return (int)Math.Floor(f);
+		}
+
+		public static int RoundToInt(float f)
+		{
+			return (int)Math.Round(f);
+		}
+
+		public static float Sign(float f)
+		{
+			return f >= 0f ? 1f : -1f;
+		}
+
+		public static float Clamp(float value, float min, float max)
+		{
+			if (value < min)
+				value = min;
+			else if (value > max)
+				value = max;
+			return value;
+		}
+
+		public static int Clamp(int value, int min, int max)
+		{
+			if (value < min)
+				value = min;
+			else if (value > max)
+				value = max;
+			return value;
+		}
+
+		public static float Clamp01(float value)
+		{
+			if (value < 0f)
+				return 0f;
+			if (value > 1f)
+				return 1f;
+			return value;
+		}
+
+		public static float Lerp(float a, float b, float t)
+		{
+			return a + (b - a) * Mathf.Clamp01(t);
+		}
+
+		public static float LerpAngle(float a, float b, float t)
+		{
+			float delta = Mathf.Repeat(b - a, 360f);
+			if (delta > 180f)
+				delta -= 360f;
+			return a + delta * Mathf.Clamp01(t);
+		}
+
+		public static float InverseLerp(float a, float b, float value)
+		{
+			if (a != b)
+				return Mathf.Clamp01((value - a) / (b - a));
+			return 0f;
+		}
+
+		public static float MoveTowards(float current, float target, float maxDelta)
+		{
+			if (Math.Abs(target - current) <= maxDelta)
+				return target;
+			return current + Mathf.Sign(target - current) * maxDelta;
+		}
+
+		public static float SmoothStep(float from, float to, float t)
+		{
+			t = Mathf.Clamp01(t);
+			t = -2f * t * t * t + 3f * t * t;
+			return to * t + from * (1f - t);
+		}
+
+		public static bool Approximately(float a, float b)
+		{
+			return Math.Abs(b - a) < Math.Max(1E-06f * Math.Max(Math.Abs(a), Math.Abs(b)), float.Epsilon * 8f);
+		}
+
+		public static float Repeat(float t, float length)
+		{
+			return Mathf.Clamp(t - (float)Math.Floor(t / length) * length, 0f, length);
+		}
+
+		public static float PingPong(float t, float length)
+		{
+			t = Mathf.Repeat(t, length * 2f);
+			return length - Math.Abs(t - length);
+		}
+
+		public static float DeltaAngle(float current, float target)
+		{
+			float delta = Mathf.Repeat(target - current, 360f);
+			if (delta > 180f)
+				delta -= 360f;
+			return delta;
+		}
+
+		// Ken Perlin's improved gradient noise on a 2D lattice, scaled into about 0..1 as Unity's is.
+		public static float PerlinNoise(float x, float y)
+		{
+			int xi = (int)Math.Floor(x) & 255;
+			int yi = (int)Math.Floor(y) & 255;
+			float xf = x - (float)Math.Floor(x);
+			float yf = y - (float)Math.Floor(y);
+			float u = Mathf.Fade(xf);
+			float v = Mathf.Fade(yf);
+			int aa = Mathf.perm[Mathf.perm[xi] + yi];
+			int ab = Mathf.perm[Mathf.perm[xi] + yi + 1];
+			int ba = Mathf.perm[Mathf.perm[xi + 1] + yi];
+			int bb = Mathf.perm[Mathf.perm[xi + 1] + yi + 1];
+			float x1 = Mathf.LerpUnclampedF(Mathf.Grad(aa, xf, yf), Mathf.Grad(ba, xf - 1f, yf), u);
+			float x2 = Mathf.LerpUnclampedF(Mathf.Grad(ab, xf, yf - 1f), Mathf.Grad(bb, xf - 1f, yf - 1f), u);
+			return Mathf.Clamp01((Mathf.LerpUnclampedF(x1, x2, v) + 1f) * 0.5f);
+		}
+
+		static float Fade(float t)
+		{
+			return t * t * t * (t * (t * 6f - 15f) + 10f);
+		}
+
+		static float LerpUnclampedF(float a, float b, float t)
+		{
+			return a + (b - a) * t;
+		}
+
+		static float Grad(int hash, float x, float y)
+		{
+			switch (hash & 3)
+			{
+				case 0:
+					return x + y;
+				case 1:
+					return -x + y;
+				case 2:
+					return x - y;
+				default:
+					return -x - y;
+			}
+		}
+
+		static readonly int[] perm = Mathf.MakePermutation();
+
+		static int[] MakePermutation()
+		{
+			int[] p = { 151, 160, 137, 91, 90, 15, 131, 13, 201, 95, 96, 53, 194, 233, 7, 225, 140, 36, 103, 30, 69, 142, 8, 99, 37, 240, 21, 10, 23, 190, 6, 148, 247, 120, 234, 75, 0, 26, 197, 62, 94, 252, 219, 203, 117, 35, 11, 32, 57, 177, 33, 88, 237, 149, 56, 87, 174, 20, 125, 136, 171, 168, 68, 175, 74, 165, 71, 134, 139, 48, 27, 166, 77, 146, 158, 231, 83, 111, 229, 122, 60, 211, 133, 230, 220, 105, 92, 41, 55, 46, 245, 40, 244, 102, 143, 54, 65, 25, 63, 161, 1, 216, 80, 73, 209, 76, 132, 187, 208, 89, 18, 169, 200, 196, 135, 130, 116, 188, 159, 86, 164, 100, 109, 198, 173, 186, 3, 64, 52, 217, 226, 250, 124, 123, 5, 202, 38, 147, 118, 126, 255, 82, 85, 212, 207, 206, 59, 227, 47, 16, 58, 17, 182, 189, 28, 42, 223, 183, 170, 213, 119, 248, 152, 2, 44, 154, 163, 70, 221, 153, 101, 155, 167, 43, 172, 9, 129, 22, 39, 253, 19, 98, 108, 110, 79, 113, 224, 232, 178, 185, 112, 104, 218, 246, 97, 228, 251, 34, 242, 193, 238, 210, 144, 12, 191, 179, 162, 241, 81, 51, 145, 235, 249, 14, 239, 107, 49, 192, 214, 31, 181, 199, 106, 157, 184, 84, 204, 176, 115, 121, 50, 45, 127, 4, 150, 254, 138, 236, 205, 93, 222, 114, 67, 29, 24, 72, 243, 141, 128, 195, 78, 66, 215, 61, 156, 180 };
+			int[] doubled = new int[512];
+			for (int i = 0; i < 512; i++)
+				doubled[i] = p[i & 255];
+			return doubled;
+		}
+	}
+}

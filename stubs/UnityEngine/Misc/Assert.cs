@@ -1,0 +1,7 @@
+// Stands in for Unity's assertions (UnityEngine.Assertions).
+namespace UnityEngine.Assertions
+{
+	public static class Assert
+	{
+	}
+}

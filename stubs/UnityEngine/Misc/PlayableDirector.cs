@@ -1,0 +1,7 @@
+// Stands in for Unity's timeline player (UnityEngine.Playables): nothing plays.
+namespace UnityEngine.Playables
+{
+	public class PlayableDirector : Behaviour
+	{
+	}
+}

@@ -1,0 +1,140 @@
+// Stands in for the references a Unity scene wires: blank objects for what no scene fills.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine
+{
+	internal static class Placeholders
+	{
+		// One asset per ScriptableObject type, as a scene wires the same config asset wherever it is used.
+		internal static readonly Dictionary<Type, ScriptableObject> scriptables = new Dictionary<Type, ScriptableObject>();
+
+		// Fills the stored fields of target as Unity's loader leaves them: each null Object reference gets a blank
+		// placeholder (each type once along the path, so that it ends), null strings become "", null arrays and
+		// lists empty, null [Serializable] class fields a fresh instance; then tells it that it is loaded.
+		internal static void Fill(object target, List<Type> path, bool asAsset)
+		{
+			Transform owner = target is Component ? ((Component)target).transform : null;
+			foreach (FieldInfo f in SerializedFields.Of(target.GetType(), true))
+			{
+				Type ft = f.FieldType;
+				object v = f.GetValue(target);
+				if (v != null)
+				{
+					if (v is IList)
+					{
+						Type et = ft.IsArray ? ft.GetElementType() : ft.GetGenericArguments()[0];
+						if (Placeholders.IsPlainData(et) && !et.IsValueType)
+							foreach (object item in (IList)v)
+								if (item != null)
+									Placeholders.FillNested(item, et, path, asAsset);
+					}
+					else if (Placeholders.IsPlainData(ft))
+					{
+						Placeholders.FillNested(v, ft, path, asAsset);
+						if (ft.IsValueType)
+							f.SetValue(target, v);
+					}
+					continue;
+				}
+				if (typeof(Object).IsAssignableFrom(ft))
+					v = Placeholders.Make(ft, f.Name, path, asAsset || f.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0, owner);
+				else if (ft == typeof(string))
+					v = "";
+				else if (ft.IsArray)
+					v = Array.CreateInstance(ft.GetElementType(), 0);
+				else if (ft.IsGenericType)
+					v = Activator.CreateInstance(ft);
+				else if (!ft.IsAbstract && !path.Contains(ft) && ft.GetConstructor(Type.EmptyTypes) != null)
+				{
+					v = Activator.CreateInstance(ft);
+					path.Add(ft);
+					Placeholders.Fill(v, path, asAsset);
+					path.RemoveAt(path.Count - 1);
+				}
+				if (v != null)
+					f.SetValue(target, v);
+			}
+			Placeholders.AfterDeserialize(target);
+		}
+
+		// A [Serializable] class or struct of the game's, whose own fields Unity loads.
+		static bool IsPlainData(Type t)
+		{
+			return !typeof(Object).IsAssignableFrom(t) && !t.IsPrimitive && !t.IsEnum && t != typeof(string) && !SerializedFields.IsStandIn(t);
+		}
+
+		static void FillNested(object value, Type t, List<Type> path, bool asAsset)
+		{
+			if (path.Contains(t))
+				return;
+			path.Add(t);
+			Placeholders.Fill(value, path, asAsset);
+			path.RemoveAt(path.Count - 1);
+		}
+
+		internal static void AfterDeserialize(object target)
+		{
+			ISerializationCallbackReceiver receiver = target as ISerializationCallbackReceiver;
+			if (receiver == null)
+				return;
+			try
+			{
+				receiver.OnAfterDeserialize();
+			}
+			catch (Exception e)
+			{
+				Debug.LogException(e);
+			}
+		}
+
+		// A blank object of type t: a component on a new GameObject (under owner in the scene, or an asset) with a
+		// RectTransform, since a wired object is as often UI as not and a RectTransform serves as a Transform too;
+		// a ScriptableObject from its data file in Resources (Resources/<TypeName>.json) or blank; art blank.
+		internal static Object Make(Type t, string name, List<Type> path, bool asAsset, Transform owner)
+		{
+			if (t.IsAbstract || path.Contains(t) || t == typeof(Object) || t == typeof(Component) || t == typeof(Behaviour) || t == typeof(MonoBehaviour) || t == typeof(ScriptableObject))
+				return null;
+			if (t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t))
+			{
+				GameObject go = new GameObject(name);
+				go.AddComponent(typeof(RectTransform));
+				go.isAsset = asAsset;
+				if (!asAsset && owner != null)
+					go.transform.SetParent(owner, false);
+				if (t == typeof(GameObject))
+					return go;
+				Component c = typeof(Transform).IsAssignableFrom(t) ? go.transform : go.AddComponent(t);
+				path.Add(t);
+				Placeholders.Fill(c, path, asAsset);
+				path.RemoveAt(path.Count - 1);
+				return c;
+			}
+			if (typeof(ScriptableObject).IsAssignableFrom(t))
+			{
+				ScriptableObject so;
+				if (!Placeholders.scriptables.TryGetValue(t, out so))
+				{
+					so = (ScriptableObject)Resources.Load(t.Name, t);
+					if (so == null)
+					{
+						so = (ScriptableObject)Activator.CreateInstance(t, true);
+						so.name = t.Name;
+						path.Add(t);
+						Placeholders.Fill(so, path, true);
+						path.RemoveAt(path.Count - 1);
+					}
+					Placeholders.scriptables[t] = so;
+				}
+				return so;
+			}
+			if (t.GetConstructor(Type.EmptyTypes) == null)
+				return null;
+			Object art = (Object)Activator.CreateInstance(t);
+			art.name = name;
+			return art;
+		}
+	}
+}

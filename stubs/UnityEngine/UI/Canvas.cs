@@ -1,0 +1,80 @@
+// Stands in for Unity's canvas parts: settings are kept, nothing is drawn; RectTransformUtility does the point
+// conversions as plain math on the rectangles.
+using UnityEngine.UI;
+
+namespace UnityEngine
+{
+	public class Canvas : Behaviour
+	{
+		float? scale;
+
+		public Camera worldCamera;
+
+		public Rect pixelRect
+		{
+			get { return new Rect(0f, 0f, Screen.width, Screen.height); }
+		}
+
+		// As set, else what a canvas scaler on the same object makes of the screen size.
+		public float scaleFactor
+		{
+			get
+			{
+				if (this.scale.HasValue)
+					return this.scale.Value;
+				CanvasScaler scaler = this.GetComponent<CanvasScaler>();
+				return scaler != null ? scaler.ScaleFactor : 1f;
+			}
+			set { this.scale = value; }
+		}
+	}
+
+	public class CanvasGroup : Behaviour
+	{
+		public float alpha = 1f;
+		public bool interactable = true;
+		public bool blocksRaycasts = true;
+	}
+
+	public static class RectTransformUtility
+	{
+		// A world point to the screen: through the camera, or as is when there is none (an overlay canvas).
+		public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint)
+		{
+			if (cam == null)
+				return new Vector2(worldPoint.x, worldPoint.y);
+			Vector3 p = cam.WorldToScreenPoint(worldPoint);
+			return new Vector2(p.x, p.y);
+		}
+
+		// The screen point on the rectangle's plane, in its local space; false when the ray misses the plane.
+		public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
+		{
+			localPoint = Vector2.zero;
+			Vector3 world;
+			if (cam == null)
+				world = new Vector3(screenPoint.x, screenPoint.y, rect.position.z);
+			else
+			{
+				Ray ray = cam.ScreenPointToRay(screenPoint);
+				Vector3 normal = rect.rotation * Vector3.back;
+				float denom = Vector3.Dot(normal, ray.direction);
+				if (System.Math.Abs(denom) < 1e-6f)
+					return false;
+				float distance = Vector3.Dot(normal, rect.position - ray.origin) / denom;
+				if (distance < 0f)
+					return false;
+				world = ray.origin + ray.direction * distance;
+			}
+			Vector3 local = rect.InverseTransformPoint(world);
+			localPoint = new Vector2(local.x, local.y);
+			return true;
+		}
+
+		public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
+		{
+			Vector2 local;
+			return RectTransformUtility.ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out local) && rect.rect.Contains(local);
+		}
+	}
+}
