@@ -1,3 +1,7 @@
+// A sail due to expire at a tick.
 public struct ExpiryOrder
 {
+	public long time;
+
+	public int index;
 }

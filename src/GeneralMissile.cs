@@ -155,7 +155,7 @@ public struct GeneralMissile : IPoolElement
 				this.life = 0;
 				return;
 			}
-			forward = Vector3.RotateTowards(forward, toTarget / dist, this.turnAcc * Mathf.Deg2Rad * 3f, 0f);
+			forward = (forward + toTarget / dist * (this.turnAcc * 0.05f)).normalized;
 		}
 		else
 		{

@@ -364,6 +364,49 @@ public class PlanetData
 		return new VectorLF3((w1.x - w0.x) / dt, (w1.y - w0.y) / dt, (w1.z - w0.z) / dt);
 	}
 
+	// The local situation of a surface point at a time: season (1 summer or 0 equinox, -1 winter
+	// hemisphere), whether it is tropical or polar, its latitude and longitude in degrees,
+	// whether the sun is up (1) or down (-1), and the seconds until that changes (1000000 when it
+	// does not change within a day).
+	public void GetLocalGeography(Vector3 localPos, double time, out int season, out bool tropical, out bool polar, out float latitude, out float longitude, out int dayState, out float secondsToChange)
+	{
+		Vector3 n = localPos.normalized;
+		Vector3 sun = this.LocalSunDirectionAt(time);
+		float declination = Mathf.Asin(Mathf.Clamp(sun.y, -1f, 1f));
+		float lat = Mathf.Asin(Mathf.Clamp(n.y, -1f, 1f));
+		latitude = lat * Mathf.Rad2Deg;
+		longitude = Mathf.Atan2(n.x, -n.z) * Mathf.Rad2Deg;
+		season = (lat * declination > 0f) ? 1 : ((lat * declination < 0f) ? -1 : 0);
+		tropical = Mathf.Abs(lat) <= Mathf.Abs(declination);
+		polar = Mathf.Abs(lat) >= Mathf.PI * 0.5f - Mathf.Abs(declination);
+		dayState = (Vector3.Dot(n, sun) >= 0f) ? 1 : -1;
+		secondsToChange = 1000000f;
+		double period = Math.Abs(this.rotationPeriod);
+		double step = period / 720.0;
+		for (int i = 1; i <= 720; i++)
+		{
+			double t = time + step * i;
+			int state = (Vector3.Dot(n, this.LocalSunDirectionAt(t)) >= 0f) ? 1 : -1;
+			if (state != dayState)
+			{
+				secondsToChange = (float)(step * i);
+				break;
+			}
+		}
+	}
+
+	private Vector3 LocalSunDirectionAt(double time)
+	{
+		float phase;
+		float rotationPhase;
+		Quaternion orbitRotation;
+		Quaternion systemRotation;
+		Vector3 position;
+		Quaternion rotation;
+		this.PoseAt(time, out phase, out rotationPhase, out orbitRotation, out systemRotation, out position, out rotation);
+		return (Quaternion.Inverse(rotation) * -position).normalized;
+	}
+
 	// Where a new player lands, and the two starting vein spots beside it, from the planet's seed.
 	public void GenBirthPoints()
 	{

@@ -301,6 +301,8 @@ public class PrefabDesc
 
 	public bool isPiler;
 
+	public bool isPowerCharger;
+
 	public bool isPowerConsumer;
 
 	public bool isPowerExchanger;
@@ -435,6 +437,8 @@ public class PrefabDesc
 
 	public int ruinOriginModelId;
 
+	public float selectDistance;
+
 	public Vector3 selectSize;
 
 	public float signHeight;
@@ -468,6 +472,12 @@ public class PrefabDesc
 	public int startInstCapacity;
 
 	public double stationCollectSpeed;
+
+	public int stationMaxDroneCount;
+
+	public int stationMaxItemCount;
+
+	public int stationMaxShipCount;
 
 	public int storageCol;
 
@@ -637,11 +647,39 @@ public class PrefabDesc
 			this.emptyId = power.emptyId;
 			this.fullId = power.fullId;
 			this.isPowerConsumer = power.consumer;
+			this.isPowerCharger = power.charger;
 			this.workEnergyPerTick = power.workEnergyPerTick;
 			this.idleEnergyPerTick = power.idleEnergyPerTick;
 			this.powerPoint = power.powerPoint;
 		}
 		this.isSplitter = this.prefab.GetComponentInChildren<SplitterDesc>(true) != null;
+		this.isPiler = this.prefab.GetComponentInChildren<PilerDesc>(true) != null;
+		EjectorDesc ejector = this.prefab.GetComponentInChildren<EjectorDesc>(true);
+		if (ejector != null)
+		{
+			this.isEjector = true;
+			this.ejectorBulletId = ejector.bulletProtoId;
+			this.ejectorPivotY = ejector.pivotY;
+			this.ejectorMuzzleY = ejector.muzzleY;
+			this.ejectorChargeFrame = ejector.chargeFrame;
+			this.ejectorColdFrame = ejector.coldFrame;
+		}
+		MonitorDesc monitor = this.prefab.GetComponentInChildren<MonitorDesc>(true);
+		if (monitor != null)
+		{
+			this.isMonitor = true;
+			this.monitorOffset = monitor.offset;
+			this.monitorTargetCargoBytes = monitor.targetCargoBytes;
+			this.monitorSystemWarningMode = monitor.systemWarningMode;
+			this.monitorSignalId = monitor.signalId;
+			this.monitorMode = monitor.monitorMode;
+			this.monitorSpawnOperator = monitor.spawnOperator;
+			this.monitorCargoFilter = monitor.cargoFilter;
+			this.monitorPeriodTickCount = monitor.periodTickCount;
+			this.monitorPassOperator = monitor.passOperator;
+			this.monitorPassColorId = monitor.passColorId;
+			this.monitorFailColorId = monitor.failColorId;
+		}
 		TankDesc tank = this.prefab.GetComponentInChildren<TankDesc>(true);
 		if (tank != null)
 		{
@@ -693,6 +731,11 @@ public class PrefabDesc
 			this.isCombatModule = true;
 			this.combatModuleFleetProtoId = combat.fleetProtoId;
 			this.combatModuleFleetTrans = combat.fleetTrans;
+		}
+		FleetPortDesc[] ports = this.prefab.GetComponentsInChildren<FleetPortDesc>(true);
+		if (ports != null && ports.Length > 0)
+		{
+			this.fleetPorts = ports;
 		}
 		TurretDesc turret = this.prefab.GetComponentInChildren<TurretDesc>(true);
 		if (turret != null)

@@ -145,7 +145,7 @@ public class UIItemTip : MonoBehaviour
             {
                 text2 += Localization.Translate("顿号燃料");
             }
-            if (itemProto.AmmoType > AmmoType.None)
+            if (itemProto.AmmoType > EAmmoType.None)
             {
                 text2 += Localization.Translate("顿号弹药");
             }
@@ -573,7 +573,7 @@ public class UIItemTip : MonoBehaviour
                         actualIncLv += 17 * Mathf.CeilToInt(incExtraDescText[extraDescNum].preferredHeight / 25);
                         extraDescNum++;
                     }
-                    if (itemProto.AmmoType > AmmoType.None)
+                    if (itemProto.AmmoType > EAmmoType.None)
                     {
                         incExtraDescText[extraDescNum].gameObject.SetActive(true);
                         incExtraDescText[extraDescNum].rectTransform.anchoredPosition = new Vector2(incExtraDescText[extraDescNum].rectTransform.anchoredPosition.x, incSepLineBaseY - 12 - sectionCnt * 17);

@@ -125,7 +125,7 @@ public class UIPrologueScanner : ManualBehaviour
 			_Close();
 			return;
 		}
-		if (mission == null || mission.stage > EMissionStage.Terrain)
+		if (mission == null || mission.stage > GuideMissionStandardMode.Stage.DFCloseup)
 		{
 			_Close();
 			return;

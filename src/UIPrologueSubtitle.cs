@@ -50,7 +50,7 @@ public class UIPrologueSubtitle : ManualBehaviour
 	}
 	protected override void _OnLateUpdate()
 	{
-		if (mission == null || mission.stage > EMissionStage.Shader)
+		if (mission == null || mission.stage > GuideMissionStandardMode.Stage.Drive)
 		{
 			_Close();
 			return;

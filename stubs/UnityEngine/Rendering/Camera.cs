@@ -12,11 +12,13 @@ namespace UnityEngine
 		public Color backgroundColor;
 		public int cullingMask = -1;
 		public DepthTextureMode depthTextureMode;
-		public RenderTexture targetTexture;
 		public Matrix4x4 projectionMatrix = Matrix4x4.identity;
 
 		Rect? pixelRectSet;
 		float? aspectSet;
+
+		// A property, so that a blank camera draws to the screen rather than to a blank texture.
+		public RenderTexture targetTexture { get; set; }
 
 		// The first enabled camera tagged MainCamera.
 		public static Camera main
@@ -106,7 +108,7 @@ namespace UnityEngine
 		{
 		}
 
-		public bool RenderToCubemap(RenderTexture cubemap, int faceMask)
+		public bool RenderToCubemap(Cubemap cubemap, int faceMask)
 		{
 			return false;
 		}

@@ -1,5 +1,6 @@
-// Stands in for Unity's UI shadow and outline effects: settings kept, nothing drawn.
+// Stands in for Unity's UI shadow and outline effects: they can be switched on and off; nothing is drawn.
 using UnityEngine.EventSystems;
+
 namespace UnityEngine.UI
 {
 	public class Shadow : UIBehaviour

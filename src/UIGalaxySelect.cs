@@ -1,0 +1,212 @@
+using UnityEngine;
+
+/// <summary>
+/// The new-game screen: it makes a fresh game description with a random seed, previews the
+/// galaxy that seed makes, lets the player reroll the seed, change the star count and the combat
+/// settings, and starts the game. The preview camera turns slowly while it is left alone.
+/// </summary>
+public class UIGalaxySelect : ManualBehaviour
+{
+	/// <summary>Whether a new game begins with the opening cutscene; set from the options.</summary>
+	public static bool isPlayCutScene;
+
+	public UIVirtualStarmap starmap;
+
+	public UICombatSettingsDF combatSettings;
+
+	public RectTransform leftGroupRect;
+
+	public RectTransform rightGroupRect;
+
+	public RectTransform settingGroupRect;
+
+	public RectTransform randBtnRect;
+
+	public RectTransform backBtnRect;
+
+	public ThirdPersonPoser cameraPoser;
+
+	public SampleAnimation dfDemo1Anim;
+
+	/// <summary>While set, the preview camera keeps turning; dragging the view clears it.</summary>
+	public bool autoCameraYaw;
+
+	public float lastCameraYaw;
+
+	/// <summary>Degrees per second the preview turns by itself.</summary>
+	private const float kAutoYawSpeed = 3f;
+
+	public GameDesc gameDesc;
+
+	private System.Random random;
+
+	protected override void _OnCreate()
+	{
+		this.random = new System.Random();
+		if (this.starmap != null)
+		{
+			this.starmap._Create();
+		}
+		if (this.combatSettings != null)
+		{
+			this.combatSettings._Create();
+		}
+	}
+
+	protected override void _OnDestroy()
+	{
+		if (this.starmap != null)
+		{
+			this.starmap._Destroy();
+		}
+		if (this.combatSettings != null)
+		{
+			this.combatSettings._Destroy();
+		}
+	}
+
+	protected override bool _OnInit()
+	{
+		if (this.starmap != null)
+		{
+			this.starmap._Init(null);
+		}
+		if (this.combatSettings != null)
+		{
+			this.combatSettings._Init(null);
+		}
+		return true;
+	}
+
+	protected override void _OnFree()
+	{
+		if (this.starmap != null)
+		{
+			this.starmap._Free();
+		}
+		if (this.combatSettings != null)
+		{
+			this.combatSettings._Free();
+		}
+		this.gameDesc = null;
+	}
+
+	protected override void _OnOpen()
+	{
+		this.gameDesc = new GameDesc();
+		this.gameDesc.galaxySeed = this.random.Next(100000000);
+		this.autoCameraYaw = true;
+		if (this.cameraPoser != null)
+		{
+			this.lastCameraYaw = this.cameraPoser.yawWanted;
+		}
+		if (this.starmap != null)
+		{
+			this.starmap._Open();
+		}
+		this.SetStarmapGalaxy();
+	}
+
+	protected override void _OnClose()
+	{
+		if (this.combatSettings != null)
+		{
+			this.combatSettings._Close();
+		}
+		if (this.starmap != null)
+		{
+			this.starmap.galaxyData = null;
+			this.starmap._Close();
+		}
+	}
+
+	protected override void _OnUpdate()
+	{
+		if (this.cameraPoser != null)
+		{
+			// A yaw changed by anything but the auto turn means the player took the camera.
+			if (Mathf.Abs(this.cameraPoser.yawWanted - this.lastCameraYaw) > 0.001f)
+			{
+				this.autoCameraYaw = false;
+			}
+			if (this.autoCameraYaw)
+			{
+				this.cameraPoser.yawWanted = Mathf.Repeat(this.cameraPoser.yawWanted + UIGalaxySelect.kAutoYawSpeed * Time.deltaTime, 360f);
+			}
+			this.lastCameraYaw = this.cameraPoser.yawWanted;
+		}
+		if (this.starmap != null)
+		{
+			this.starmap._Update();
+		}
+		if (this.combatSettings != null)
+		{
+			this.combatSettings._Update();
+		}
+	}
+
+	protected override void _OnLateUpdate()
+	{
+		if (this.starmap != null)
+		{
+			this.starmap._LateUpdate();
+		}
+		if (this.combatSettings != null)
+		{
+			this.combatSettings._LateUpdate();
+		}
+	}
+
+	/// <summary>
+	/// Builds the galaxy of the current game description and shows it in the preview.
+	/// </summary>
+	public void SetStarmapGalaxy()
+	{
+		if (this.starmap == null || this.gameDesc == null)
+		{
+			return;
+		}
+		this.starmap.galaxyData = UniverseGen.CreateGalaxy(this.gameDesc);
+	}
+
+	public void OnRandomSeedClick()
+	{
+		this.gameDesc.galaxySeed = this.random.Next(100000000);
+		this.SetStarmapGalaxy();
+	}
+
+	public void OnStarCountChange(float value)
+	{
+		this.gameDesc.starCount = Mathf.RoundToInt(value);
+		this.SetStarmapGalaxy();
+	}
+
+	public void OnCombatSettingsClick()
+	{
+		if (this.combatSettings != null)
+		{
+			this.combatSettings.gameDesc = this.gameDesc;
+			this.combatSettings._Open();
+		}
+	}
+
+	public void OnStartClick()
+	{
+		GameDesc desc = this.gameDesc;
+		this._Close();
+		if (UIGalaxySelect.isPlayCutScene)
+		{
+			DSPGame.StartGame(desc);
+		}
+		else
+		{
+			DSPGame.StartGameSkipPrologue(desc);
+		}
+	}
+
+	public void OnBackClick()
+	{
+		this._Close();
+		UIRoot.instance.OpenMainMenuUI();
+	}
+}
