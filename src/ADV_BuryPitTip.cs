@@ -42,7 +42,7 @@ public class ADV_BuryPitTip : AdvisorCombatWaitDeterminator
                 // Only bases whose builder shield is near zero (0.001 or less) are considered.
                 if (dfgbaseComponent != null && dfgbaseComponent.id == i && builders.buffer[dfgbaseComponent.builderId].sp <= 0.001f)
                 {
-                    PlayerControlGround groundSystem = bases[i].groundSystem;
+                    EnemyDFGroundSystem groundSystem = bases[i].groundSystem;
                     ref Vector3 playerPos = ref groundSystem.local_player_pos;
                     VectorLF3 pos = enemyPool[dfgbaseComponent.enemyId].pos;
                     float dx = (playerPos.x - (float)pos.x);

@@ -39,7 +39,7 @@ public class ADV_MechaNeedEnergyForCombat : AdvisorCombatWaitDeterminator
 
 
             ObjectPool<DFGBaseComponent> bases = planetFactory.enemySystem.bases;
-            ObjectPool<DFGBaseBuilder> builders = planetFactory.enemySystem.builders;
+            DataPool<EnemyBuilderComponent> builders = planetFactory.enemySystem.builders;
 
             Player player = this.gameData.mainPlayer;
             // Core energy must be at or below 20% of the cap with an empty reactor. A dead player

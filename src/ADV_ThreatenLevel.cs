@@ -34,8 +34,8 @@ public class ADV_ThreatenLevel : AdvisorCombatDeterminator
             }
 
             ObjectPool<DFGBaseComponent> bases = planetFactory.enemySystem.bases;
-            ObjectPool<DFGBaseBuilder> builders = planetFactory.enemySystem.builders;
-            DataPool<EnemyUnitComponent> enemyPool = planetFactory.enemyPool;
+            DataPool<EnemyBuilderComponent> builders = planetFactory.enemySystem.builders;
+            EnemyData[] enemyPool = planetFactory.enemyPool;
 
             for (int i = 1; i < bases.cursor; i++)
             {

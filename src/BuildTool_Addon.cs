@@ -134,7 +134,7 @@ public class BuildTool_Addon : BuildTool
 				Layer layer = (Layer)raycastHit.collider.gameObject.layer;
 				this.castTerrain = (layer == Layer.Terrain || layer == Layer.Water);
 				this.castPlatform = (layer == Layer.Platform);
-				BuildController controller = base.controller;
+				PlayerController controller = base.controller;
 				Vector3 target;
 				this.castGroundPos = (target = raycastHit.point);
 				controller.cmd.test = (controller.cmd.target = target);
@@ -227,7 +227,7 @@ public class BuildTool_Addon : BuildTool
 		}
 		int controlState = this.cursorValid ? 1 : 0;
 		base.controller.cmd.state = controlState;
-		BuildController controller2 = base.controller;
+		PlayerController controller2 = base.controller;
 		Vector3 cursorPos = this.cursorValid ? this.cursorTarget : Vector3.zero;
 		controller2.cmd.target = cursorPos;
 	}

@@ -1336,7 +1336,7 @@ public class BuildTool_Inserter : BuildTool
         {
             return false;
         }
-        List<BuildHistory> history = actionBuild.history;
+        GameHistoryData history = actionBuild.history;
         for (int i = 0; i < buildPreviews.Count; i++)
         {
             BuildPreview buildPreview = buildPreviews[i];

@@ -1322,6 +1322,22 @@ public class CargoTraffic
 		}
 	}
 
+	public void DebugPathCurve(int pathId)
+	{
+		this.GetCargoPath(pathId)?.DrawDebugLine();
+	}
+
+	public void DebugPathCurves()
+	{
+		for (int i = 1; i < this.pathCursor; i++)
+		{
+			if (this.pathPool[i] != null && this.pathPool[i].id == i)
+			{
+				this.pathPool[i].DrawDebugLine();
+			}
+		}
+	}
+
 	public void DebugGUI()
 	{
 		DGUI.Pool("Belt Pool", this.beltPool, this.beltCapacity, this.beltCursor, this.beltRecycle, 0, this.beltRecycleCursor);

@@ -110,6 +110,26 @@ public struct CombatSettings
 		}
 	}
 
+	public static bool operator ==(CombatSettings lhs, CombatSettings rhs)
+	{
+		return lhs.aggressiveness == rhs.aggressiveness && lhs.initialLevel == rhs.initialLevel && lhs.initialGrowth == rhs.initialGrowth && lhs.initialColonize == rhs.initialColonize && lhs.maxDensity == rhs.maxDensity && lhs.growthSpeedFactor == rhs.growthSpeedFactor && lhs.powerThreatFactor == rhs.powerThreatFactor && lhs.battleThreatFactor == rhs.battleThreatFactor && lhs.battleExpFactor == rhs.battleExpFactor;
+	}
+
+	public static bool operator !=(CombatSettings lhs, CombatSettings rhs)
+	{
+		return !(lhs == rhs);
+	}
+
+	public override bool Equals(object obj)
+	{
+		return obj is CombatSettings && this == (CombatSettings)obj;
+	}
+
+	public override int GetHashCode()
+	{
+		return this.aggressiveness.GetHashCode() ^ this.difficulty.GetHashCode();
+	}
+
 	public void Export(BinaryWriter w)
 	{
 		w.Write((byte)0);

@@ -145,7 +145,7 @@ public class ConstructionModuleComponent : IPoolElement
         for (int i = 0; i < this.droneCount; i++)
         {
             int craftId = factory.CreateCraftFinally(454, this.id, pos, rot, vel);
-            ref DroneContainer ptr = ref factory.constructionSystem.drones;
+            ref DataPool<DroneComponent> ptr = ref factory.constructionSystem.drones;
             int droneId = factory.craftPool[craftId].droneId;
             ref DroneComponent ptr2 = ref ptr.buffer[droneId];
             // The first round(droneCount*ratio) drones get construct priority 1; the rest get
@@ -165,7 +165,7 @@ public class ConstructionModuleComponent : IPoolElement
     public ref DroneComponent CreateDrone(PlanetFactory factory, Vector3 pos, Quaternion rot, Vector3 vel)
     {
         int craftId = factory.CreateCraftFinally(454, this.id, pos, rot, vel);
-        ref DroneContainer ptr = ref factory.constructionSystem.drones;
+        ref DataPool<DroneComponent> ptr = ref factory.constructionSystem.drones;
         int droneId = factory.craftPool[craftId].droneId;
         return ref ptr.buffer[droneId];
     }

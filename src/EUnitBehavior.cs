@@ -1,5 +1,6 @@
 public enum EUnitBehavior
 {
+	None = 0,
 	Attack = 1,
 	Engage = 2
 }

@@ -1,3 +1,6 @@
 public class EnemyDFGroundSystem
 {
+	public EnemyDFGroundSystem(PlanetData planet)
+	{
+	}
 }

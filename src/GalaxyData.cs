@@ -14,8 +14,6 @@ public class GalaxyData
 
 	public int birthPlanetId;
 
-	public int habitableCount;
-
 	public AstroData[] astrosData;
 
 	public PlanetFactory[] astrosFactory;

@@ -51,6 +51,13 @@ public class GameMain : MonoBehaviour
 
 	public bool isMenuDemo;
 
+	/// <summary>
+	/// Cutscenes hide the logistic ships and the trash from the draw.
+	/// </summary>
+	public bool disableLogisticShip;
+
+	public bool disableTrash;
+
 	public bool running { get; private set; }
 
 	private bool paused;
@@ -221,6 +228,7 @@ public class GameMain : MonoBehaviour
 		GameMain.bpgpuiManager.Init();
 		GameMain.iconSet = new IconSet();
 		GameMain.iconSet.Create();
+		GameMain.iconSet.SetShaderVars();
 		GameData gameData = new GameData();
 		GameMain.data = gameData;
 		bool ok;
@@ -507,6 +515,8 @@ public class GameMain : MonoBehaviour
 		{
 			GameMain.gameScenario.LateUpdate();
 		}
+		GameMain.data.OnDraw(Time.frameCount, this.disableLogisticShip, this.disableTrash);
+		GameMain.data.OnPostDraw();
 	}
 
 	private void OnDestroy()

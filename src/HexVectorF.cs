@@ -62,6 +62,29 @@ public struct HexVectorF
 		}
 	}
 
+	/// <summary>
+	/// A cube coordinate lies on the plane x + y + z = 0.
+	/// </summary>
+	public bool valid
+	{
+		get
+		{
+			return Math.Abs(this.x + this.y + this.z) < 0.001f;
+		}
+	}
+
+	/// <summary>
+	/// The cell centre on the XZ plane for neighbouring cells one unit apart: right is +X and
+	/// the up directions lean to +Z.
+	/// </summary>
+	public Vector3 cartesian
+	{
+		get
+		{
+			return new Vector3(this.x + this.z * 0.5f, 0f, -this.z * 0.8660254f);
+		}
+	}
+
 	public static HexVectorF operator +(HexVectorF lhs, HexVectorF rhs)
 	{
 		return new HexVectorF(lhs.x + rhs.x, lhs.y + rhs.y, lhs.z + rhs.z);
@@ -75,6 +98,11 @@ public struct HexVectorF
 	public static explicit operator HexVectorF(Vector3 v)
 	{
 		return new HexVectorF(v.x, v.y, v.z);
+	}
+
+	public override string ToString()
+	{
+		return string.Format("({0}, {1}, {2})", this.x, this.y, this.z);
 	}
 
 	public float x;

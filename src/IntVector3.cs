@@ -30,6 +30,14 @@ public struct IntVector3
 		}
 	}
 
+	public int sqrMagnitude
+	{
+		get
+		{
+			return this.x * this.x + this.y * this.y + this.z * this.z;
+		}
+	}
+
 	public static IntVector3 operator +(IntVector3 lhs, IntVector3 rhs)
 	{
 		return new IntVector3(lhs.x + rhs.x, lhs.y + rhs.y, lhs.z + rhs.z);

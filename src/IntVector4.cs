@@ -20,6 +20,11 @@ public struct IntVector4
 		return new IntVector4((int)v.x, (int)v.y, (int)v.z, (int)v.w);
 	}
 
+	public static explicit operator Vector4(IntVector4 v)
+	{
+		return new Vector4((float)v.x, (float)v.y, (float)v.z, (float)v.w);
+	}
+
 	public int x;
 
 	public int y;

@@ -1,22 +1,158 @@
 using UnityEngine;
 
 /// <summary>
-/// The prototype tables. Each table is loaded from Resources/Prototypes/&lt;TableType&gt; the first
-/// time it is asked for and kept; the loading splash then runs the prototypes' Preload steps.
+/// The prototype tables, loaded from Resources/Prototypes/&lt;TableType&gt; the first time any is
+/// asked for, and answering by id.
 /// </summary>
 public static class LDB
 {
-	private static T Load<T>(ref T table) where T : ProtoTable
+	private static T Load<T>() where T : ProtoTable
 	{
+		T table = Resources.Load<T>("Prototypes/" + typeof(T).Name);
 		if (table == null)
 		{
-			table = Resources.Load<T>("Prototypes/" + typeof(T).Name);
-			if (table == null)
-			{
-				Debug.LogError("Prototype table not found: " + typeof(T).Name);
-			}
+			Debug.LogError("Prototype table not found: " + typeof(T).Name);
 		}
 		return table;
+	}
+
+	/// <summary>
+	/// Loads every table, then runs the prototypes' Preload and Init steps in the order they
+	/// depend on each other (the same order the loading splash runs them in).
+	/// </summary>
+	static LDB()
+	{
+		LDB._items = LDB.Load<ItemProtoSet>();
+		LDB._recipes = LDB.Load<RecipeProtoSet>();
+		LDB._techs = LDB.Load<TechProtoSet>();
+		LDB._models = LDB.Load<ModelProtoSet>();
+		LDB._players = LDB.Load<PlayerProtoSet>();
+		LDB._themes = LDB.Load<ThemeProtoSet>();
+		LDB._veins = LDB.Load<VeinProtoSet>();
+		LDB._veges = LDB.Load<VegeProtoSet>();
+		LDB._enemies = LDB.Load<EnemyProtoSet>();
+		LDB._fleets = LDB.Load<FleetProtoSet>();
+		LDB._audios = LDB.Load<AudioProtoSet>();
+		LDB._midis = LDB.Load<MIDIProtoSet>();
+		LDB._effectEmitters = LDB.Load<EffectEmitterProtoSet>();
+		LDB._signals = LDB.Load<SignalProtoSet>();
+		LDB._achievements = LDB.Load<AchievementProtoSet>();
+		LDB._milestones = LDB.Load<MilestoneProtoSet>();
+		LDB._journalPatterns = LDB.Load<JournalPatternProtoSet>();
+		LDB._advisorTips = LDB.Load<AdvisorTipProtoSet>();
+		LDB._tutorial = LDB.Load<TutorialProtoSet>();
+		LDB._prompts = LDB.Load<PromptProtoSet>();
+		LDB._cosmicMessages = LDB.Load<CosmicMessageProtoSet>();
+		LDB._doodads = LDB.Load<DoodadProtoSet>();
+		LDB._abnormalities = LDB.Load<AbnormalityProtoSet>();
+		ThemeProto[] themes = LDB._themes.dataArray;
+		ThemeProto.themeIds = new int[themes.Length];
+		for (int i = 0; i < themes.Length; i++)
+		{
+			ThemeProto.themeIds[i] = themes[i].ID;
+		}
+		foreach (ThemeProto theme in themes)
+		{
+			theme.Preload();
+		}
+		foreach (ModelProto model in LDB._models.dataArray)
+		{
+			model.Preload();
+		}
+		foreach (VegeProto vege in LDB._veges.dataArray)
+		{
+			vege.Preload();
+		}
+		foreach (VeinProto vein in LDB._veins.dataArray)
+		{
+			vein.Preload();
+		}
+		ItemProto.itemProtoById = new ItemProto[12000];
+		ItemProto[] items = LDB._items.dataArray;
+		for (int j = 0; j < items.Length; j++)
+		{
+			items[j].Preload(j);
+		}
+		foreach (EnemyProto enemy in LDB._enemies.dataArray)
+		{
+			enemy.Preload();
+		}
+		foreach (FleetProto fleet in LDB._fleets.dataArray)
+		{
+			fleet.Preload();
+		}
+		RecipeProto[] recipes = LDB._recipes.dataArray;
+		for (int k = 0; k < recipes.Length; k++)
+		{
+			recipes[k].Preload(k);
+		}
+		foreach (TechProto tech in LDB._techs.dataArray)
+		{
+			tech.Preload();
+		}
+		ItemProto.InitFuelNeeds();
+		ItemProto.InitTurretNeeds();
+		ItemProto.InitFluids();
+		ItemProto.InitTurrets();
+		ItemProto.InitEnemyDropTables();
+		ItemProto.InitItemIds();
+		ItemProto.InitItemIndices();
+		ItemProto.InitMechaMaterials();
+		ItemProto.InitFighterIndices();
+		ModelProto.InitMaxModelIndex();
+		ModelProto.InitModelIndices();
+		ModelProto.InitModelOrders();
+		RecipeProto.InitFractionatorNeeds();
+		foreach (TechProto tech2 in LDB._techs.dataArray)
+		{
+			tech2.Preload2();
+		}
+		foreach (SignalProto signal in LDB._signals.dataArray)
+		{
+			signal.Preload();
+		}
+		foreach (AudioProto audio in LDB._audios.dataArray)
+		{
+			audio.Preload();
+		}
+		foreach (MIDIProto midi in LDB._midis.dataArray)
+		{
+			midi.Preload();
+		}
+		foreach (AdvisorTipProto tip in LDB._advisorTips.dataArray)
+		{
+			tip.Preload();
+		}
+		foreach (EffectEmitterProto emitter in LDB._effectEmitters.dataArray)
+		{
+			emitter.Preload();
+		}
+		foreach (PromptProto prompt in LDB._prompts.dataArray)
+		{
+			prompt.text = prompt.Text.Translate();
+		}
+		foreach (TutorialProto tutorial in LDB._tutorial.dataArray)
+		{
+			tutorial.Preload();
+		}
+		foreach (AchievementProto achievement in LDB._achievements.dataArray)
+		{
+			achievement.Preload();
+		}
+		foreach (MilestoneProto milestone in LDB._milestones.dataArray)
+		{
+			milestone.Preload();
+		}
+		foreach (JournalPatternProto pattern in LDB._journalPatterns.dataArray)
+		{
+			pattern.Preload();
+		}
+		foreach (DoodadProto doodad in LDB._doodads.dataArray)
+		{
+			doodad.Preload();
+		}
+		DoodadProto.InitMaxProtoId();
+		CosmicMessageProto.InitMaxProtoId();
 	}
 
 	private static ItemProtoSet _items;
@@ -69,7 +205,7 @@ public static class LDB
 	{
 		get
 		{
-			return LDB.Load<ItemProtoSet>(ref LDB._items);
+			return LDB._items;
 		}
 	}
 
@@ -77,7 +213,7 @@ public static class LDB
 	{
 		get
 		{
-			return LDB.Load<RecipeProtoSet>(ref LDB._recipes);
+			return LDB._recipes;
 		}
 	}
 
@@ -85,7 +221,7 @@ public static class LDB
 	{
 		get
 		{
-			return LDB.Load<TechProtoSet>(ref LDB._techs);
+			return LDB._techs;
 		}
 	}
 
@@ -93,7 +229,7 @@ public static class LDB
 	{
 		get
 		{
-			return LDB.Load<ModelProtoSet>(ref LDB._models);
+			return LDB._models;
 		}
 	}
 
@@ -101,7 +237,7 @@ public static class LDB
 	{
 		get
 		{
-			return LDB.Load<PlayerProtoSet>(ref LDB._players);
+			return LDB._players;
 		}
 	}
 
@@ -109,7 +245,7 @@ public static class LDB
 	{
 		get
 		{
-			return LDB.Load<ThemeProtoSet>(ref LDB._themes);
+			return LDB._themes;
 		}
 	}
 
@@ -117,7 +253,7 @@ public static class LDB
 	{
 		get
 		{
-			return LDB.Load<VeinProtoSet>(ref LDB._veins);
+			return LDB._veins;
 		}
 	}
 
@@ -125,7 +261,7 @@ public static class LDB
 	{
 		get
 		{
-			return LDB.Load<VegeProtoSet>(ref LDB._veges);
+			return LDB._veges;
 		}
 	}
 
@@ -133,7 +269,7 @@ public static class LDB
 	{
 		get
 		{
-			return LDB.Load<EnemyProtoSet>(ref LDB._enemies);
+			return LDB._enemies;
 		}
 	}
 
@@ -141,7 +277,7 @@ public static class LDB
 	{
 		get
 		{
-			return LDB.Load<FleetProtoSet>(ref LDB._fleets);
+			return LDB._fleets;
 		}
 	}
 
@@ -149,7 +285,7 @@ public static class LDB
 	{
 		get
 		{
-			return LDB.Load<AudioProtoSet>(ref LDB._audios);
+			return LDB._audios;
 		}
 	}
 
@@ -157,7 +293,7 @@ public static class LDB
 	{
 		get
 		{
-			return LDB.Load<MIDIProtoSet>(ref LDB._midis);
+			return LDB._midis;
 		}
 	}
 
@@ -165,7 +301,7 @@ public static class LDB
 	{
 		get
 		{
-			return LDB.Load<EffectEmitterProtoSet>(ref LDB._effectEmitters);
+			return LDB._effectEmitters;
 		}
 	}
 
@@ -173,7 +309,7 @@ public static class LDB
 	{
 		get
 		{
-			return LDB.Load<SignalProtoSet>(ref LDB._signals);
+			return LDB._signals;
 		}
 	}
 
@@ -181,7 +317,7 @@ public static class LDB
 	{
 		get
 		{
-			return LDB.Load<AchievementProtoSet>(ref LDB._achievements);
+			return LDB._achievements;
 		}
 	}
 
@@ -189,7 +325,7 @@ public static class LDB
 	{
 		get
 		{
-			return LDB.Load<MilestoneProtoSet>(ref LDB._milestones);
+			return LDB._milestones;
 		}
 	}
 
@@ -197,7 +333,7 @@ public static class LDB
 	{
 		get
 		{
-			return LDB.Load<JournalPatternProtoSet>(ref LDB._journalPatterns);
+			return LDB._journalPatterns;
 		}
 	}
 
@@ -205,7 +341,7 @@ public static class LDB
 	{
 		get
 		{
-			return LDB.Load<AdvisorTipProtoSet>(ref LDB._advisorTips);
+			return LDB._advisorTips;
 		}
 	}
 
@@ -213,7 +349,7 @@ public static class LDB
 	{
 		get
 		{
-			return LDB.Load<TutorialProtoSet>(ref LDB._tutorial);
+			return LDB._tutorial;
 		}
 	}
 
@@ -221,7 +357,7 @@ public static class LDB
 	{
 		get
 		{
-			return LDB.Load<PromptProtoSet>(ref LDB._prompts);
+			return LDB._prompts;
 		}
 	}
 
@@ -229,7 +365,7 @@ public static class LDB
 	{
 		get
 		{
-			return LDB.Load<CosmicMessageProtoSet>(ref LDB._cosmicMessages);
+			return LDB._cosmicMessages;
 		}
 	}
 
@@ -237,7 +373,7 @@ public static class LDB
 	{
 		get
 		{
-			return LDB.Load<DoodadProtoSet>(ref LDB._doodads);
+			return LDB._doodads;
 		}
 	}
 
@@ -245,7 +381,7 @@ public static class LDB
 	{
 		get
 		{
-			return LDB.Load<AbnormalityProtoSet>(ref LDB._abnormalities);
+			return LDB._abnormalities;
 		}
 	}
 

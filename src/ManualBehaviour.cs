@@ -21,6 +21,14 @@ public class ManualBehaviour : MonoBehaviour
 	/// <summary>True between _Open and _Close; the game object is shown exactly then.</summary>
 	public bool active { get; private set; }
 
+	/// <summary>
+	/// Set for behaviours whose game object must keep its active state, such as armor models on
+	/// the bones of a skeleton, where hiding the object would hide every child bone: _Open and
+	/// _Close then leave the game object alone.
+	/// </summary>
+	[NonSerialized]
+	public bool unsafeGameObjectState;
+
 	public void _Create()
 	{
 		if (this.created)
@@ -141,7 +149,10 @@ public class ManualBehaviour : MonoBehaviour
 			return;
 		}
 		this.active = true;
-		base.gameObject.SetActive(true);
+		if (!this.unsafeGameObjectState)
+		{
+			base.gameObject.SetActive(true);
+		}
 		try
 		{
 			this._OnOpen();
@@ -167,7 +178,10 @@ public class ManualBehaviour : MonoBehaviour
 		{
 			Debug.LogError(ex);
 		}
-		base.gameObject.SetActive(false);
+		if (!this.unsafeGameObjectState)
+		{
+			base.gameObject.SetActive(false);
+		}
 	}
 
 	/// <summary>Runs _OnUpdate only while open; owners call it every frame regardless.</summary>

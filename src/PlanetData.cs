@@ -17,12 +17,8 @@ public class PlanetData
 
 	public int seed;
 
-	public int infoSeed;
-
 	// 0 when the planet orbits its star, else the orbit index (number) of the planet it circles.
 	public int orbitAround;
-
-	public int orbitIndex;
 
 	public int number;
 
@@ -111,8 +107,6 @@ public class PlanetData
 	public float runtimeOrbitPhase;
 
 	public Quaternion runtimeSystemRotation;
-
-	public float runtimeRotationPhase;
 
 	public Quaternion runtimeRotation;
 
@@ -295,7 +289,8 @@ public class PlanetData
 	// An orbited planet must be updated first.
 	public void UpdateRuntimePose(double time)
 	{
-		this.PoseAt(time, out this.runtimeOrbitPhase, out this.runtimeRotationPhase, out this.runtimeOrbitRotation, out this.runtimeSystemRotation, out this.runtimePosition, out this.runtimeRotation);
+		float rotationPhase;
+		this.PoseAt(time, out this.runtimeOrbitPhase, out rotationPhase, out this.runtimeOrbitRotation, out this.runtimeSystemRotation, out this.runtimePosition, out this.runtimeRotation);
 		float phaseNext;
 		float rotationPhaseNext;
 		Quaternion orbitRotationNext;

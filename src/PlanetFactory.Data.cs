@@ -448,6 +448,7 @@ public partial class PlanetFactory
 			}
 		}
 		this.FinishVeinGroups(0, this.veinGroups.Length);
+		this.onVeinGroupsRecalculated?.Invoke();
 	}
 
 	public void RecalculateVeinGroup(int groupIndex)
@@ -465,6 +466,7 @@ public partial class PlanetFactory
 			}
 		}
 		this.FinishVeinGroups(groupIndex, groupIndex + 1);
+		this.onVeinGroupsRecalculated?.Invoke();
 	}
 
 	private void AddVeinToGroup(ref VeinData vein)
@@ -737,6 +739,1402 @@ public partial class PlanetFactory
 
 	#endregion
 
+	#region events
+
+	public event Action<int> onBuild;
+
+	public event Action<int> beforeDismantle;
+
+	public event Action<int> beforeKill;
+
+	public event Action onVeinGroupsRecalculated;
+
+	#endregion
+
+	#region prebuild display
+
+	public int AddPrebuildDataWithComponents(PrebuildData prebuild)
+	{
+		prebuild.hash.InitHashBits(prebuild.pos.x, prebuild.pos.y, prebuild.pos.z);
+		int id = this.AddPrebuildData(prebuild);
+		if (this.planet.factoryLoaded || this.planet.factingCompletedStage >= 4)
+		{
+			this.CreatePrebuildDisplayComponents(id);
+		}
+		return id;
+	}
+
+	private void CreatePrebuildDisplayComponents(int id)
+	{
+		ref PrebuildData prebuild = ref this.prebuildPool[id];
+		ModelProto model = LDB.models.Select(prebuild.modelIndex);
+		PrefabDesc desc = (model != null) ? model.prefabDesc : null;
+		if (desc == null)
+		{
+			return;
+		}
+		if (prebuild.modelId == 0)
+		{
+			prebuild.modelId = GameMain.gpuiManager.AddPrebuildModel(prebuild.modelIndex, id, prebuild.pos, prebuild.rot, true);
+		}
+		if (prebuild.colliderId == 0 && desc.colliders != null)
+		{
+			for (int i = 0; i < desc.colliders.Length; i++)
+			{
+				prebuild.colliderId = this.planet.physics.AddColliderData(desc.colliders[i].BindToObject(id, prebuild.colliderId, EObjectType.Prebuild, prebuild.pos, prebuild.rot));
+			}
+		}
+	}
+
+	private void RemovePrebuildDisplayComponents(int id)
+	{
+		ref PrebuildData prebuild = ref this.prebuildPool[id];
+		if (prebuild.modelId != 0)
+		{
+			GameMain.gpuiManager.RemovePrebuildModel(prebuild.modelIndex, prebuild.modelId, true);
+			prebuild.modelId = 0;
+		}
+		if (prebuild.colliderId != 0)
+		{
+			this.planet.physics.RemoveLinkedColliderData(prebuild.colliderId);
+			prebuild.colliderId = 0;
+		}
+	}
+
+	/// <summary>
+	/// Lays the prebuild's model again after its place or parameters changed.
+	/// </summary>
+	public void PostRefreshPrebuildDisplay(int prebuildId)
+	{
+		if (prebuildId <= 0 || this.prebuildPool[prebuildId].id != prebuildId)
+		{
+			return;
+		}
+		ref PrebuildData prebuild = ref this.prebuildPool[prebuildId];
+		if (prebuild.modelId != 0)
+		{
+			GameMain.gpuiManager.AlterPrebuildModel(prebuild.modelIndex, prebuild.modelId, prebuildId, prebuild.pos, prebuild.rot, true, false);
+		}
+	}
+
+	/// <summary>
+	/// Marks the prebuild's model as the one the player points at, or not.
+	/// </summary>
+	public void AlterPrebuildModelState(int prebuildId, bool inspectee)
+	{
+		if (prebuildId <= 0 || this.prebuildPool[prebuildId].id != prebuildId)
+		{
+			return;
+		}
+		ref PrebuildData prebuild = ref this.prebuildPool[prebuildId];
+		if (prebuild.modelId != 0)
+		{
+			GameMain.gpuiManager.AlterPrebuildModel(prebuild.modelIndex, prebuild.modelId, prebuildId, prebuild.pos, prebuild.rot, true, inspectee);
+		}
+	}
+
+	public void RemovePrebuildWithComponents(int prebuildId)
+	{
+		if (prebuildId <= 0 || this.prebuildPool[prebuildId].id != prebuildId)
+		{
+			return;
+		}
+		if (this.prebuildPool[prebuildId].warningId > 0)
+		{
+			this.gameData.warningSystem.RemoveWarningData(this.prebuildPool[prebuildId].warningId);
+			this.prebuildPool[prebuildId].warningId = 0;
+		}
+		if (this.prebuildPool[prebuildId].extraInfoId > 0)
+		{
+			this.ExtraInfos.Remove(this.prebuildPool[prebuildId].extraInfoId);
+		}
+		this.RemovePrebuildDisplayComponents(prebuildId);
+		this.RemovePrebuildData(prebuildId);
+	}
+
+	/// <summary>
+	/// A prebuild over which a destroyed building waits to be rebuilt.
+	/// </summary>
+	public bool HasDestroyedPrebuildUnder(int prebuildId)
+	{
+		return prebuildId > 0 && prebuildId < this.prebuildCursor && this.prebuildPool[prebuildId].id == prebuildId && this.prebuildPool[prebuildId].isDestroyed;
+	}
+
+	#endregion
+
+	#region build, dismantle, upgrade
+
+	/// <summary>
+	/// Turns a prebuild into its building: flattens the ground under it (batched when
+	/// autoRefresh is off), adds the entity with all its components, which takes over the
+	/// prebuild's links, then removes the prebuild and tells the listeners.
+	/// </summary>
+	public void BuildFinally(Player player, int prebuildId, bool autoRefresh, bool flattenTerrain)
+	{
+		if (prebuildId <= 0 || prebuildId >= this.prebuildCursor || this.prebuildPool[prebuildId].id != prebuildId)
+		{
+			return;
+		}
+		PrebuildData prebuild = this.prebuildPool[prebuildId];
+		ItemProto item = LDB.items.Select(prebuild.protoId);
+		if (item == null)
+		{
+			return;
+		}
+		ModelProto model = LDB.models.Select(prebuild.modelIndex);
+		PrefabDesc desc = (model != null) ? model.prefabDesc : item.prefabDesc;
+		if (flattenTerrain && desc != null && !desc.isBelt && !desc.isInserter && desc.buildCollider.ext.sqrMagnitude > 0f)
+		{
+			Bounds bound = new Bounds(desc.buildCollider.pos, desc.buildCollider.ext * 2f);
+			if (this.planet.factoryLoaded)
+			{
+				this.FlattenTerrain(prebuild.pos, prebuild.rot, bound, 6f, 1f, false, false, autoRefresh, autoRefresh, default(Bounds));
+			}
+			else
+			{
+				this.FlattenTerrainOffline(prebuild.pos, prebuild.rot, bound, 6f, 1f, false, false);
+			}
+		}
+		EntityData entity = default(EntityData);
+		entity.protoId = prebuild.protoId;
+		entity.modelIndex = prebuild.modelIndex;
+		entity.pos = prebuild.pos;
+		entity.rot = prebuild.rot;
+		entity.alt = prebuild.pos.magnitude;
+		int entityId = this.AddEntityDataWithComponents(entity, prebuildId);
+		this.RemovePrebuildWithComponents(prebuildId);
+		if (entityId == 0)
+		{
+			return;
+		}
+		GameMain.gameScenario?.NotifyOnBuild(this.planet.id, item.ID, entityId);
+		this.onBuild?.Invoke(entityId);
+	}
+
+	/// <summary>
+	/// Takes a building or prebuild away; the building's contents go back to the player first.
+	/// protoId comes back as the item the object was.
+	/// </summary>
+	public void DismantleFinally(Player player, int objId, ref int protoId)
+	{
+		if (objId > 0)
+		{
+			if (objId >= this.entityCursor || this.entityPool[objId].id != objId)
+			{
+				return;
+			}
+			protoId = this.entityPool[objId].protoId;
+			this.beforeDismantle?.Invoke(objId);
+			GameMain.gameScenario?.NotifyOnDismantleEntity(this.planet.id, protoId, objId);
+			if (player != null)
+			{
+				this.TakeBackItemsInEntity(player, objId, null);
+			}
+			this.RemoveEntityWithComponents(objId);
+		}
+		else if (objId < 0)
+		{
+			int prebuildId = -objId;
+			if (prebuildId >= this.prebuildCursor || this.prebuildPool[prebuildId].id != prebuildId)
+			{
+				return;
+			}
+			protoId = this.prebuildPool[prebuildId].protoId;
+			this.RemovePrebuildWithComponents(prebuildId);
+		}
+	}
+
+	/// <summary>
+	/// Changes a building or prebuild into another grade of the same kind (same shape, new item):
+	/// the building keeps its place, links and contents and takes the new item's speeds.
+	/// </summary>
+	public void UpgradeFinally(Player player, int objId, ItemProto replaceProto)
+	{
+		if (replaceProto == null)
+		{
+			return;
+		}
+		if (objId < 0)
+		{
+			int prebuildId = -objId;
+			if (prebuildId >= this.prebuildCursor || this.prebuildPool[prebuildId].id != prebuildId)
+			{
+				return;
+			}
+			this.RemovePrebuildDisplayComponents(prebuildId);
+			this.prebuildPool[prebuildId].protoId = (short)replaceProto.ID;
+			this.prebuildPool[prebuildId].modelIndex = (short)replaceProto.ModelIndex;
+			if (this.planet.factoryLoaded)
+			{
+				this.CreatePrebuildDisplayComponents(prebuildId);
+			}
+			return;
+		}
+		if (objId == 0 || objId >= this.entityCursor || this.entityPool[objId].id != objId)
+		{
+			return;
+		}
+		ref EntityData entity = ref this.entityPool[objId];
+		PrefabDesc desc = replaceProto.prefabDesc;
+		if (entity.modelId != 0)
+		{
+			GameMain.gpuiManager.RemoveModel(entity.modelIndex, entity.modelId, true);
+			entity.modelId = 0;
+		}
+		entity.protoId = (short)replaceProto.ID;
+		entity.modelIndex = (short)replaceProto.ModelIndex;
+		if (entity.beltId > 0)
+		{
+			ref BeltComponent belt = ref this.cargoTraffic.beltPool[entity.beltId];
+			belt.speed = desc.beltSpeed;
+			this.cargoTraffic.AlterBeltConnections(entity.beltId, belt.outputId, belt.backInputId, belt.leftInputId, belt.rightInputId);
+		}
+		if (entity.assemblerId > 0)
+		{
+			ref AssemblerComponent assembler = ref this.factorySystem.assemblerPool[entity.assemblerId];
+			assembler.speed = desc.assemblerSpeed;
+			assembler.speedOverride = desc.assemblerSpeed;
+		}
+		if (entity.labId > 0)
+		{
+			ref LabComponent lab = ref this.factorySystem.labPool[entity.labId];
+			lab.speed = desc.labAssembleSpeed;
+			lab.speedOverride = desc.labAssembleSpeed;
+		}
+		if (entity.inserterId > 0)
+		{
+			ref InserterComponent inserter = ref this.factorySystem.inserterPool[entity.inserterId];
+			inserter.stt = desc.inserterSTT;
+			inserter.canStack = desc.inserterCanStack;
+			inserter.stackSize = desc.inserterCanStack ? GameMain.history.inserterStackCount : desc.inserterStackSize;
+		}
+		if (entity.powerConId > 0)
+		{
+			ref PowerConsumerComponent consumer = ref this.powerSystem.consumerPool[entity.powerConId];
+			consumer.workEnergyPerTick = desc.workEnergyPerTick;
+			consumer.idleEnergyPerTick = desc.idleEnergyPerTick;
+		}
+		if (entity.storageId > 0)
+		{
+			this.factoryStorage.storagePool[entity.storageId].SetSize(desc.storageCol * desc.storageRow);
+		}
+		if (this.planet.factoryLoaded)
+		{
+			entity.modelId = GameMain.gpuiManager.AddModel(entity.modelIndex, objId, entity.pos, entity.rot, true);
+		}
+	}
+
+	/// <summary>
+	/// Gives the player back everything a building holds.
+	/// </summary>
+	public void TakeBackItemsInEntity(Player player, int entityId, ItemBundle takenItems)
+	{
+		if (entityId <= 0 || entityId >= this.entityCursor || this.entityPool[entityId].id != entityId)
+		{
+			return;
+		}
+		ref EntityData entity = ref this.entityPool[entityId];
+		if (entity.storageId > 0)
+		{
+			this.factoryStorage.TakeBackItems_Storage(player, entity.storageId);
+		}
+		if (entity.tankId > 0)
+		{
+			this.factoryStorage.TakeBackItems_Tank(player, entity.tankId);
+		}
+		if (entity.inserterId > 0)
+		{
+			this.factorySystem.TakeBackItems_Inserter(player, entity.inserterId);
+		}
+		if (entity.minerId > 0)
+		{
+			this.factorySystem.TakeBackItems_Miner(player, entity.minerId);
+		}
+		if (entity.assemblerId > 0)
+		{
+			this.factorySystem.TakeBackItems_Assembler(player, entity.assemblerId);
+		}
+		if (entity.fractionatorId > 0)
+		{
+			this.factorySystem.TakeBackItems_Fractionator(player, entity.fractionatorId);
+		}
+		if (entity.ejectorId > 0)
+		{
+			this.factorySystem.TakeBackItems_Ejector(player, entity.ejectorId);
+		}
+		if (entity.siloId > 0)
+		{
+			this.factorySystem.TakeBackItems_Silo(player, entity.siloId);
+		}
+		if (entity.labId > 0)
+		{
+			this.factorySystem.TakeBackItems_Lab(player, entity.labId);
+		}
+		if (entity.powerGenId > 0)
+		{
+			ref PowerGeneratorComponent gen = ref this.powerSystem.genPool[entity.powerGenId];
+			this.GiveBack(player, gen.fuelId, gen.fuelCount, gen.fuelInc, entityId, takenItems);
+			gen.ClearFuel();
+			if (gen.productId > 0 && (int)gen.productCount > 0)
+			{
+				this.GiveBack(player, gen.productId, (int)gen.productCount, 0, entityId, takenItems);
+				gen.productCount -= (int)gen.productCount;
+			}
+			if (gen.catalystId > 0 && gen.catalystPoint >= 3600)
+			{
+				this.GiveBack(player, gen.catalystId, gen.catalystPoint / 3600, gen.catalystIncPoint / 3600, entityId, takenItems);
+				gen.catalystPoint %= 3600;
+				gen.catalystIncPoint = 0;
+			}
+		}
+		if (entity.stationId > 0)
+		{
+			StationComponent station = this.transport.stationPool[entity.stationId];
+			if (station != null && station.storage != null)
+			{
+				for (int i = 0; i < station.storage.Length; i++)
+				{
+					this.GiveBack(player, station.storage[i].itemId, station.storage[i].count, station.storage[i].inc, entityId, takenItems);
+					station.storage[i].count = 0;
+					station.storage[i].inc = 0;
+				}
+			}
+		}
+	}
+
+	private void GiveBack(Player player, int itemId, int count, int inc, int entityId, ItemBundle takenItems)
+	{
+		if (itemId <= 0 || count <= 0)
+		{
+			return;
+		}
+		int added = player.TryAddItemToPackage(itemId, count, inc, true, entityId, false);
+		if (added > 0)
+		{
+			UIItemup.Up(itemId, added);
+		}
+		takenItems?.Alter(itemId, count);
+	}
+
+	/// <summary>
+	/// Moves what the building made (and a storage's contents) into the player's package, noting
+	/// each item in itemBundle; full is set when some of it did not fit.
+	/// </summary>
+	public void EntityFastTakeOut(int entityId, bool toPackage, out ItemBundle itemBundle, out bool full)
+	{
+		if (this._tmp_items == null)
+		{
+			this._tmp_items = new ItemBundle();
+		}
+		this._tmp_items.Clear();
+		itemBundle = this._tmp_items;
+		full = false;
+		if (entityId <= 0 || entityId >= this.entityCursor || this.entityPool[entityId].id != entityId)
+		{
+			return;
+		}
+		Player player = this.gameData.mainPlayer;
+		ref EntityData entity = ref this.entityPool[entityId];
+		if (entity.storageId > 0)
+		{
+			StorageComponent storage = this.factoryStorage.storagePool[entity.storageId];
+			for (int i = storage.size - 1; i >= 0; i--)
+			{
+				ref StorageComponent.GRID grid = ref storage.grids[i];
+				if (grid.count <= 0)
+				{
+					continue;
+				}
+				int itemId = grid.itemId;
+				int count = grid.count;
+				int added = toPackage ? player.TryAddItemToPackage(itemId, count, grid.inc, false, 0, false) : 0;
+				if (added > 0)
+				{
+					int incTaken = grid.inc * added / count;
+					grid.count -= added;
+					grid.inc -= incTaken;
+					if (grid.count == 0)
+					{
+						grid.itemId = grid.filter;
+						grid.inc = 0;
+					}
+					this._tmp_items.Alter(itemId, added);
+				}
+				if (added < count)
+				{
+					full = true;
+				}
+			}
+			storage.NotifyStorageChange();
+		}
+		if (entity.assemblerId > 0)
+		{
+			ref AssemblerComponent assembler = ref this.factorySystem.assemblerPool[entity.assemblerId];
+			for (int i = 0; assembler.produced != null && i < assembler.produced.Length; i++)
+			{
+				this.TakeOutCount(player, toPackage, assembler.products[i], ref assembler.produced[i], ref full);
+			}
+		}
+		if (entity.labId > 0)
+		{
+			ref LabComponent lab = ref this.factorySystem.labPool[entity.labId];
+			for (int i = 0; lab.produced != null && i < lab.produced.Length; i++)
+			{
+				this.TakeOutCount(player, toPackage, lab.products[i], ref lab.produced[i], ref full);
+			}
+		}
+		if (entity.fractionatorId > 0)
+		{
+			ref FractionatorComponent frac = ref this.factorySystem.fractionatorPool[entity.fractionatorId];
+			this.TakeOutCount(player, toPackage, frac.productId, ref frac.productOutputCount, ref full);
+		}
+		if (entity.powerGenId > 0)
+		{
+			ref PowerGeneratorComponent gen = ref this.powerSystem.genPool[entity.powerGenId];
+			int count = (int)gen.productCount;
+			if (gen.productId > 0 && count > 0)
+			{
+				int left = count;
+				this.TakeOutCount(player, toPackage, gen.productId, ref left, ref full);
+				gen.productCount -= count - left;
+			}
+		}
+	}
+
+	private void TakeOutCount(Player player, bool toPackage, int itemId, ref int count, ref bool full)
+	{
+		if (itemId <= 0 || count <= 0 || !toPackage)
+		{
+			return;
+		}
+		int added = player.TryAddItemToPackage(itemId, count, 0, false, 0, false);
+		count -= added;
+		if (added > 0)
+		{
+			this._tmp_items.Alter(itemId, added);
+		}
+		if (count > 0)
+		{
+			full = true;
+		}
+	}
+
+	/// <summary>
+	/// Spray points of count items from the player's hand, without taking them.
+	/// </summary>
+	private int _test_take_player_inhand_inc(int count)
+	{
+		Player player = this.gameData.mainPlayer;
+		if (player.inhandItemCount <= 0)
+		{
+			return 0;
+		}
+		return player.inhandItemInc * count / player.inhandItemCount;
+	}
+
+	private void _do_remove_player_inhand_item(int count)
+	{
+		this.gameData.mainPlayer.UseHandItems(count, out int _);
+	}
+
+	#endregion
+
+	#region removing and killing
+
+	/// <summary>
+	/// Takes an entity off the planet: its display, every logic component, its links and data.
+	/// </summary>
+	public void RemoveEntityWithComponents(int entityId)
+	{
+		if (entityId <= 0 || entityId >= this.entityCursor || this.entityPool[entityId].id != entityId)
+		{
+			return;
+		}
+		ref EntityData entity = ref this.entityPool[entityId];
+		if (entity.modelId != 0)
+		{
+			GameMain.gpuiManager.RemoveModel(entity.modelIndex, entity.modelId, true);
+			entity.modelId = 0;
+		}
+		if (entity.mmblockId != 0)
+		{
+			this.blockContainer.RemoveMiniBlock(entity.mmblockId);
+			entity.mmblockId = 0;
+		}
+		if (entity.colliderId != 0)
+		{
+			this.planet.physics.RemoveLinkedColliderData(entity.colliderId);
+			entity.colliderId = 0;
+		}
+		if (entity.audioId != 0)
+		{
+			this.planet.audio.RemoveAudioData(entity.audioId);
+			entity.audioId = 0;
+		}
+		this.DisableEntityWarning(entityId);
+		int extraInfoId = this.FindExtraInfo(EObjectType.Entity, entityId);
+		if (extraInfoId > 0)
+		{
+			this.ExtraInfos.Remove(extraInfoId);
+		}
+		for (int slot = 0; slot < 16; slot++)
+		{
+			this.ReadObjectConn(entityId, slot, out bool _, out int otherId, out int otherSlot);
+			if (otherId != 0)
+			{
+				this.ClearObjectConn(entityId, slot);
+				if (otherId > 0)
+				{
+					this.ApplyEntityDisconnection(otherId, entityId, otherSlot, slot);
+				}
+			}
+		}
+		if (entity.beltId > 0)
+		{
+			this.cargoTraffic.RemoveBeltComponent(entity.beltId);
+		}
+		if (entity.splitterId > 0)
+		{
+			this.cargoTraffic.RemoveSplitterComponent(entity.splitterId);
+		}
+		if (entity.monitorId > 0)
+		{
+			this.cargoTraffic.RemoveMonitorComponent(entity.monitorId);
+		}
+		if (entity.spraycoaterId > 0)
+		{
+			this.cargoTraffic.RemoveSpraycoaterComponent(entity.spraycoaterId);
+		}
+		if (entity.pilerId > 0)
+		{
+			this.cargoTraffic.RemovePilerComponent(entity.pilerId);
+		}
+		if (entity.speakerId > 0)
+		{
+			this.digitalSystem.RemoveSpeakerComponent(entity.speakerId);
+		}
+		if (entity.storageId > 0)
+		{
+			this.factoryStorage.RemoveStorageComponent(entity.storageId);
+		}
+		if (entity.tankId > 0)
+		{
+			this.factoryStorage.RemoveTankComponent(entity.tankId);
+		}
+		if (entity.minerId > 0)
+		{
+			this.factorySystem.RemoveMinerComponent(entity.minerId);
+		}
+		if (entity.inserterId > 0)
+		{
+			this.factorySystem.RemoveInserterComponent(entity.inserterId);
+		}
+		if (entity.assemblerId > 0)
+		{
+			this.factorySystem.RemoveAssemblerComponent(entity.assemblerId);
+		}
+		if (entity.fractionatorId > 0)
+		{
+			this.factorySystem.RemoveFractionatorComponent(entity.fractionatorId);
+		}
+		if (entity.ejectorId > 0)
+		{
+			this.factorySystem.RemoveEjectorComponent(entity.ejectorId);
+		}
+		if (entity.siloId > 0)
+		{
+			this.factorySystem.RemoveSiloComponent(entity.siloId);
+		}
+		if (entity.labId > 0)
+		{
+			this.factorySystem.RemoveLabComponent(entity.labId);
+		}
+		if (entity.stationId > 0)
+		{
+			this.transport.RemoveStationComponent(entity.stationId);
+		}
+		if (entity.dispenserId > 0)
+		{
+			this.transport.RemoveDispenserComponent(entity.dispenserId);
+		}
+		if (entity.powerNodeId > 0)
+		{
+			this.powerSystem.RemoveNodeComponent(entity.powerNodeId);
+		}
+		if (entity.powerGenId > 0)
+		{
+			this.powerSystem.RemoveGeneratorComponent(entity.powerGenId);
+		}
+		if (entity.powerConId > 0)
+		{
+			this.powerSystem.RemoveConsumerComponent(entity.powerConId);
+		}
+		if (entity.powerAccId > 0)
+		{
+			this.powerSystem.RemoveAccumulatorComponent(entity.powerAccId);
+		}
+		if (entity.powerExcId > 0)
+		{
+			this.powerSystem.RemoveExchangerComponent(entity.powerExcId);
+		}
+		if (entity.constructionModuleId > 0)
+		{
+			this.constructionSystem.RemoveConstructionModuleComponent(entity.constructionModuleId);
+		}
+		if (entity.combatStatId > 0)
+		{
+			this.skillSystem.combatStats.Remove(entity.combatStatId);
+		}
+		this.hashSystemStatic.RemoveObjectFromBucket(entity.hashAddress);
+		this.entityPool[entityId] = default(EntityData);
+		this.entityAnimPool[entityId] = default(AnimData);
+		this.entitySignPool[entityId].SetEmpty();
+		this.entityMutexs[entityId] = null;
+		this.entityNeeds[entityId] = null;
+		Array.Clear(this.entityConnPool, entityId * 16, 16);
+		this.entityRecycle[this.entityRecycleCursor++] = entityId;
+	}
+
+	/// <summary>
+	/// A building destroyed in combat: its contents may drop as trash, it leaves a ruin where its
+	/// model has one, and it goes away.
+	/// </summary>
+	public void KillEntityFinally(Player player, int entityId, ref CombatStat combatStat)
+	{
+		if (entityId <= 0 || entityId >= this.entityCursor || this.entityPool[entityId].id != entityId)
+		{
+			return;
+		}
+		this.beforeKill?.Invoke(entityId);
+		ref EntityData entity = ref this.entityPool[entityId];
+		if (entity.storageId > 0)
+		{
+			this.factoryStorage.ThrowItems_Storage(entity.storageId, 0.5f);
+		}
+		if (entity.tankId > 0)
+		{
+			this.factoryStorage.ThrowItems_Tank(entity.tankId, 0.5f);
+		}
+		if (entity.assemblerId > 0)
+		{
+			this.factorySystem.ThrowItems_Assembler(entity.assemblerId, 0.5f);
+		}
+		if (entity.labId > 0)
+		{
+			this.factorySystem.ThrowItems_Lab(entity.labId, 0.5f);
+		}
+		ModelProto model = LDB.models.Select(entity.modelIndex);
+		if (model != null && model.RuinId > 0)
+		{
+			RuinData ruin = default(RuinData);
+			ruin.modelIndex = (short)model.RuinId;
+			ruin.pos = entity.pos;
+			ruin.rot = entity.rot;
+			ruin.lifeTime = -1;
+			int ruinId = this.AddRuinData(ruin);
+			if (this.planet.factoryLoaded)
+			{
+				this.ruinPool[ruinId].modelId = GameMain.gpuiManager.AddModel(model.RuinId, ruinId, entity.pos, entity.rot, true);
+			}
+		}
+		this.RemoveEntityWithComponents(entityId);
+	}
+
+	public void KillVegeFinally(int vegeId, int killerId)
+	{
+		if (vegeId > 0 && vegeId < this.vegeCursor && this.vegePool[vegeId].id == vegeId)
+		{
+			GameMain.gameScenario?.NotifyOnVegetableRemoved(this.vegePool[vegeId].protoId);
+			this.RemoveVegeWithComponents(vegeId);
+		}
+	}
+
+	public void KillVeinFinally(int veinId, int killerId)
+	{
+		if (veinId > 0 && veinId < this.veinCursor && this.veinPool[veinId].id == veinId)
+		{
+			int groupIndex = this.veinPool[veinId].groupIndex;
+			this.RemoveVeinWithComponents(veinId);
+			this.RecalculateVeinGroup(groupIndex);
+		}
+	}
+
+	#endregion
+
+	#region crafts and enemies
+
+	/// <summary>
+	/// A construction drone of the given module.
+	/// </summary>
+	public int CreateCraftFinally(int protoId, int ownerId, Vector3 pos, Quaternion rot, Vector3 vel)
+	{
+		int id = this.NewCraft(protoId, ownerId, 0, EPrototype.Item, pos, rot, vel);
+		if (id == 0)
+		{
+			return 0;
+		}
+		ref DroneComponent drone = ref this.constructionSystem.drones.Add();
+		drone.craftId = id;
+		drone.owner = ownerId;
+		this.craftPool[id].droneId = drone.id;
+		if (this.planet.factoryLoaded)
+		{
+			this.CreateCraftDisplayComponents(id);
+		}
+		return id;
+	}
+
+	/// <summary>
+	/// A fleet (prototype Fleet) or a unit of one; owner is the craft or module it belongs to.
+	/// </summary>
+	public int CreateCraftFinally(int protoId, int ownerId, int port, EPrototype prototype, Vector3 pos, Quaternion rot, Vector3 vel)
+	{
+		int id = this.NewCraft(protoId, ownerId, port, prototype, pos, rot, vel);
+		if (id == 0)
+		{
+			return 0;
+		}
+		PrefabDesc pdesc = PlanetFactory.PrefabDescByModelIndex[this.craftPool[id].modelIndex];
+		if (prototype == EPrototype.Fleet)
+		{
+			ref FleetComponent fleet = ref this.combatGroundSystem.fleets.Add();
+			fleet.craftId = id;
+			this.craftPool[id].fleetId = fleet.id;
+		}
+		else if (pdesc != null && pdesc.isCraftUnit)
+		{
+			ref UnitComponent unit = ref this.combatGroundSystem.units.Add();
+			unit.craftId = id;
+			this.craftPool[id].unitId = unit.id;
+		}
+		if (this.planet.factoryLoaded)
+		{
+			this.CreateCraftDisplayComponents(id);
+		}
+		return id;
+	}
+
+	private int NewCraft(int protoId, int ownerId, int port, EPrototype prototype, Vector3 pos, Quaternion rot, Vector3 vel)
+	{
+		ItemProto item = LDB.items.Select(protoId);
+		if (item == null)
+		{
+			return 0;
+		}
+		CraftData craft = default(CraftData);
+		craft.protoId = (short)protoId;
+		craft.modelIndex = (short)item.ModelIndex;
+		craft.astroId = this.planet.astroId;
+		craft.owner = (short)ownerId;
+		craft.port = (short)port;
+		craft.prototype = prototype;
+		craft.dynamic = true;
+		craft.pos = pos;
+		craft.rot = rot;
+		craft.vel = vel;
+		return this.AddCraftData(ref craft);
+	}
+
+	public void CreateCraftDisplayComponents(int craftId)
+	{
+		ref CraftData craft = ref this.craftPool[craftId];
+		PrefabDesc pdesc = PlanetFactory.PrefabDescByModelIndex[craft.modelIndex];
+		if (pdesc == null)
+		{
+			return;
+		}
+		if (craft.modelId == 0)
+		{
+			craft.modelId = GameMain.gpuiManager.AddModel(craft.modelIndex, craftId, (Vector3)craft.pos, craft.rot, true);
+		}
+		if (pdesc.colliders != null && craft.colliderId == 0)
+		{
+			for (int i = 0; i < pdesc.colliders.Length; i++)
+			{
+				craft.colliderId = this.planet.physics.AddColliderData(pdesc.colliders[i].BindToObject(craftId, craft.colliderId, EObjectType.Craft, (Vector3)craft.pos, craft.rot));
+			}
+		}
+		if (craft.audioId == 0 && pdesc.hasAudio)
+		{
+			craft.audioId = this.planet.audio.AddAudioData(craftId, EObjectType.Craft, (Vector3)craft.pos, pdesc);
+		}
+	}
+
+	public void RemoveCraftWithComponents(int craftId)
+	{
+		if (craftId <= 0 || craftId >= this.craftCursor || this.craftPool[craftId].id != craftId)
+		{
+			return;
+		}
+		ref CraftData craft = ref this.craftPool[craftId];
+		if (craft.modelId != 0)
+		{
+			GameMain.gpuiManager.RemoveModel(craft.modelIndex, craft.modelId, true);
+		}
+		if (craft.colliderId != 0)
+		{
+			this.planet.physics.RemoveLinkedColliderData(craft.colliderId);
+		}
+		if (craft.audioId != 0)
+		{
+			this.planet.audio.RemoveAudioData(craft.audioId);
+		}
+		if (craft.droneId != 0)
+		{
+			this.constructionSystem.drones.Remove(craft.droneId);
+		}
+		if (craft.fleetId != 0)
+		{
+			this.combatGroundSystem.fleets.Remove(craft.fleetId);
+		}
+		if (craft.unitId != 0)
+		{
+			this.combatGroundSystem.units.Remove(craft.unitId);
+		}
+		if (craft.combatStatId != 0)
+		{
+			this.skillSystem.combatStats.Remove(craft.combatStatId);
+		}
+		this.RemoveCraftData(craftId);
+	}
+
+	/// <summary>
+	/// Crafts leave at the end of the tick (ExecuteDeferredCraftChange), so the systems working
+	/// through them this tick still find them.
+	/// </summary>
+	public void RemoveCraftDeferred(int craftId)
+	{
+		lock (this._rmv_id_list)
+		{
+			this._rmv_id_list.Add(craftId);
+		}
+	}
+
+	public void ExecuteDeferredCraftChange()
+	{
+		if (this._rmv_id_list.Count == 0)
+		{
+			return;
+		}
+		foreach (int craftId in this._rmv_id_list)
+		{
+			this.RemoveCraftWithComponents(craftId);
+		}
+		this._rmv_id_list.Clear();
+	}
+
+	public void KillCraftFinally(int craftId, ref CombatStat combatStat)
+	{
+		this.RemoveCraftWithComponents(craftId);
+	}
+
+	#endregion
+
+	#region links between buildings
+
+	/// <summary>
+	/// The entity's slot now sends to other's otherSlot: an inserter gets its drop target, an
+	/// inserter fed by the entity gets its pick target, and a station slot its direction.
+	/// </summary>
+	public void ApplyEntityOutput(int entityId, int otherId, int slot, int otherSlot, int offset)
+	{
+		if (entityId <= 0 || otherId <= 0)
+		{
+			return;
+		}
+		ref EntityData entity = ref this.entityPool[entityId];
+		ref EntityData other = ref this.entityPool[otherId];
+		if (entity.inserterId > 0)
+		{
+			this.factorySystem.SetInserterInsertTarget(entity.inserterId, otherId, offset);
+		}
+		else if (other.inserterId > 0)
+		{
+			this.factorySystem.SetInserterPickTarget(other.inserterId, entityId, this.factorySystem.inserterPool[other.inserterId].pickOffset);
+		}
+		if (entity.minerId > 0)
+		{
+			this.factorySystem.SetMinerInsertTarget(entity.minerId, otherId);
+		}
+		if (entity.stationId > 0 && other.beltId > 0)
+		{
+			this.SetStationSlotDir(entity.stationId, slot, IODir.Output);
+		}
+		if (other.stationId > 0 && entity.beltId > 0)
+		{
+			this.SetStationSlotDir(other.stationId, otherSlot, IODir.Input);
+		}
+	}
+
+	/// <summary>
+	/// The entity's slot now takes from other's otherSlot; the mirror of ApplyEntityOutput.
+	/// </summary>
+	public void ApplyEntityInput(int entityId, int otherId, int slot, int otherSlot, int offset)
+	{
+		if (entityId <= 0 || otherId <= 0)
+		{
+			return;
+		}
+		ref EntityData entity = ref this.entityPool[entityId];
+		ref EntityData other = ref this.entityPool[otherId];
+		if (entity.inserterId > 0)
+		{
+			this.factorySystem.SetInserterPickTarget(entity.inserterId, otherId, offset);
+		}
+		else if (other.inserterId > 0)
+		{
+			this.factorySystem.SetInserterInsertTarget(other.inserterId, entityId, this.factorySystem.inserterPool[other.inserterId].insertOffset);
+		}
+		if (other.minerId > 0)
+		{
+			this.factorySystem.SetMinerInsertTarget(other.minerId, entityId);
+		}
+		if (entity.stationId > 0 && other.beltId > 0)
+		{
+			this.SetStationSlotDir(entity.stationId, slot, IODir.Input);
+		}
+		if (other.stationId > 0 && entity.beltId > 0)
+		{
+			this.SetStationSlotDir(other.stationId, otherSlot, IODir.Output);
+		}
+	}
+
+	private void SetStationSlotDir(int stationId, int slot, IODir dir)
+	{
+		StationComponent station = this.transport.stationPool[stationId];
+		if (station != null && station.slots != null && slot >= 0 && slot < station.slots.Length)
+		{
+			station.slots[slot].dir = dir;
+		}
+	}
+
+	/// <summary>
+	/// otherId lost its link with entityId at otherSlot; whatever it did through that link stops.
+	/// </summary>
+	public void ApplyEntityDisconnection(int otherId, int entityId, int otherSlot, int slot)
+	{
+		if (otherId <= 0 || otherId >= this.entityCursor || this.entityPool[otherId].id != otherId)
+		{
+			return;
+		}
+		ref EntityData other = ref this.entityPool[otherId];
+		if (other.inserterId > 0)
+		{
+			ref InserterComponent inserter = ref this.factorySystem.inserterPool[other.inserterId];
+			if (inserter.pickTarget == entityId)
+			{
+				this.factorySystem.SetInserterPickTarget(other.inserterId, 0, 0);
+			}
+			if (inserter.insertTarget == entityId)
+			{
+				this.factorySystem.SetInserterInsertTarget(other.inserterId, 0, 0);
+			}
+		}
+		if (other.minerId > 0 && this.factorySystem.minerPool[other.minerId].insertTarget == entityId)
+		{
+			this.factorySystem.SetMinerInsertTarget(other.minerId, 0);
+		}
+		int beltId = (entityId > 0) ? this.entityPool[entityId].beltId : 0;
+		if (other.splitterId > 0)
+		{
+			this.cargoTraffic.ConnectToSplitter(other.splitterId, 0, otherSlot, false);
+		}
+		if (other.pilerId > 0)
+		{
+			this.cargoTraffic.RematchPilerConnection(other.pilerId);
+		}
+		if (other.tankId > 0 && beltId > 0)
+		{
+			this.factoryStorage.SetTankBelt(other.tankId, 0, otherSlot, false);
+		}
+		if (other.fractionatorId > 0 && beltId > 0)
+		{
+			this.factorySystem.DisconnectToFractionator(other.fractionatorId, beltId);
+		}
+		if (other.powerExcId > 0 && beltId > 0)
+		{
+			this.powerSystem.SetExchangerBelt(other.powerExcId, 0, otherSlot, false);
+		}
+		if (other.stationId > 0)
+		{
+			this.SetStationSlotDir(other.stationId, otherSlot, IODir.None);
+		}
+		if (other.monitorId > 0 && beltId > 0 && this.cargoTraffic.monitorPool[other.monitorId].targetBeltId == beltId)
+		{
+			this.cargoTraffic.ConnectToMonitor(other.monitorId, 0, 0);
+		}
+	}
+
+	#endregion
+
+	#region warnings, extra info, settings
+
+	public void EnableEntityWarning(int entityId)
+	{
+		if (entityId > 0 && this.entityPool[entityId].id == entityId && this.entityPool[entityId].warningId == 0)
+		{
+			this.gameData.warningSystem.NewWarningData(this.index, entityId, 0);
+		}
+	}
+
+	public void DisableEntityWarning(int entityId)
+	{
+		if (entityId > 0 && this.entityPool[entityId].warningId > 0)
+		{
+			this.gameData.warningSystem.RemoveWarningData(this.entityPool[entityId].warningId);
+			this.entityPool[entityId].warningId = 0;
+		}
+	}
+
+	private ObjectPool<ExtraInfoComponent> extraInfos;
+
+	/// <summary>
+	/// Names and notes players give buildings and prebuilds.
+	/// </summary>
+	private ObjectPool<ExtraInfoComponent> ExtraInfos
+	{
+		get
+		{
+			if (this.extraInfos == null)
+			{
+				this.extraInfos = new ObjectPool<ExtraInfoComponent>();
+				this.extraInfos.Reset();
+			}
+			return this.extraInfos;
+		}
+	}
+
+	private int FindExtraInfo(EObjectType type, int objectId)
+	{
+		ObjectPool<ExtraInfoComponent> pool = this.ExtraInfos;
+		for (int i = 1; i < pool.cursor; i++)
+		{
+			ExtraInfoComponent info = pool.buffer[i];
+			if (info != null && info.id == i && info.objectType == type && info.objectId == objectId)
+			{
+				return i;
+			}
+		}
+		return 0;
+	}
+
+	public string ReadExtraInfoOnEntity(int entityId)
+	{
+		int id = this.FindExtraInfo(EObjectType.Entity, entityId);
+		return (id > 0) ? this.ExtraInfos.buffer[id].info : null;
+	}
+
+	public void WriteExtraInfoOnEntity(int entityId, string info)
+	{
+		int id = this.FindExtraInfo(EObjectType.Entity, entityId);
+		if (string.IsNullOrEmpty(info))
+		{
+			if (id > 0)
+			{
+				this.ExtraInfos.Remove(id);
+			}
+			return;
+		}
+		ExtraInfoComponent component = (id > 0) ? this.ExtraInfos.buffer[id] : this.ExtraInfos.Add();
+		component.objectType = EObjectType.Entity;
+		component.objectId = entityId;
+		component.info = info;
+	}
+
+	private string ReadExtraInfoOnPrebuild(int prebuildId)
+	{
+		int id = this.prebuildPool[prebuildId].extraInfoId;
+		if (id <= 0 || id >= this.ExtraInfos.cursor || this.ExtraInfos.buffer[id] == null || this.ExtraInfos.buffer[id].id != id)
+		{
+			return null;
+		}
+		return this.ExtraInfos.buffer[id].info;
+	}
+
+	/// <summary>
+	/// Copies the object's settings to the clipboard for PasteBuildingSetting.
+	/// </summary>
+	public void CopyBuildingSetting(int objectId)
+	{
+		BuildingParameters.clipboard.CopyFromFactoryObject(objectId, this, false, false);
+	}
+
+	public void PasteBuildingSetting(int objectId)
+	{
+		BuildingParameters.clipboard.PasteToFactoryObject(objectId, this);
+	}
+
+	/// <summary>
+	/// A destroyed building's prebuild is put up for rebuilding.
+	/// </summary>
+	public void ReconstructTargetFinally(int prebuildId)
+	{
+		if (prebuildId <= 0 || prebuildId >= this.prebuildCursor || this.prebuildPool[prebuildId].id != prebuildId || !this.prebuildPool[prebuildId].isDestroyed)
+		{
+			return;
+		}
+		this.prebuildPool[prebuildId].isDestroyed = false;
+		if (this.prebuildPool[prebuildId].itemRequired <= 0)
+		{
+			this.prebuildPool[prebuildId].itemRequired = 1;
+		}
+		this.PostRefreshPrebuildDisplay(prebuildId);
+	}
+
+	/// <summary>
+	/// Whether an enemy structure stands within 50 m of the prebuild.
+	/// </summary>
+	public bool HasEnemyBuildingNear(int prebuildId)
+	{
+		if (prebuildId <= 0 || prebuildId >= this.prebuildCursor)
+		{
+			return false;
+		}
+		Vector3 pos = this.prebuildPool[prebuildId].pos;
+		for (int i = 1; i < this.enemyCursor; i++)
+		{
+			if (this.enemyPool[i].id == i && !this.enemyPool[i].dynamic && ((Vector3)this.enemyPool[i].pos - pos).sqrMagnitude < 2500f)
+			{
+				return true;
+			}
+		}
+		return false;
+	}
+
+	/// <summary>
+	/// Tops up a station's drones (isDrone) or ships from the player's package when it replenishes
+	/// them itself, with a tip of what was added or missing.
+	/// </summary>
+	public void StationAutoReplenishIfNeeded(int entityId, Vector2 tipUiPos, bool isDrone, bool tipOnMouse = false)
+	{
+		if (this.gameData.guideRunning || entityId <= 0 || this.entityPool[entityId].stationId <= 0)
+		{
+			return;
+		}
+		StationComponent station = this.transport.stationPool[this.entityPool[entityId].stationId];
+		if (station == null || station.isCollector || station.isVeinCollector)
+		{
+			return;
+		}
+		Player player = this.gameData.mainPlayer;
+		bool auto = isDrone ? station.droneAutoReplenish : (station.isStellar && station.shipAutoReplenish);
+		if (!auto)
+		{
+			return;
+		}
+		int lack = isDrone ? (station.workDroneDatas.Length - station.idleDroneCount - station.workDroneCount) : (station.workShipDatas.Length - station.idleShipCount - station.workShipCount);
+		if (lack <= 0)
+		{
+			return;
+		}
+		int vehicleItemId = isDrone ? 5001 : 5002;
+		string tip = "";
+		bool replenished = false;
+		int itemId = vehicleItemId;
+		int count = lack;
+		player.package.TakeTailItems(ref itemId, ref count, out int _, false);
+		if (count > 0)
+		{
+			if (isDrone)
+			{
+				station.idleDroneCount += count;
+			}
+			else
+			{
+				station.idleShipCount += count;
+			}
+			tip = string.Format(Localization.Translate("已自动补充提示"), count, LDB.items.Select(vehicleItemId).name);
+			if (count < lack)
+			{
+				tip += Localization.Translate("自动补充物品不足0");
+			}
+			replenished = true;
+		}
+		else
+		{
+			tip = string.Format(Localization.Translate("自动补充物品不足1"), LDB.items.Select(vehicleItemId).name);
+		}
+		if (tipOnMouse)
+		{
+			UIRealtimeTip.Popup(tip, false, 0);
+		}
+		else
+		{
+			UIRealtimeTip.Popup(tip, tipUiPos, false);
+		}
+		if (replenished)
+		{
+			VFAudio.Create("equip-1", player.transform, Vector3.zero, true, 4, -1, -1L);
+		}
+	}
+
+	#endregion
+
+	#region enemies
+
+	private int AddEnemyData(EnemyData enemy)
+	{
+		if (this.enemyRecycleCursor > 0)
+		{
+			enemy.id = this.enemyRecycle[--this.enemyRecycleCursor];
+		}
+		else
+		{
+			enemy.id = this.enemyCursor++;
+		}
+		if (enemy.id == this.enemyCapacity)
+		{
+			this.SetEnemyCapacity(this.enemyCapacity * 2);
+		}
+		this.enemyPool[enemy.id] = enemy;
+		this.enemyAnimPool[enemy.id] = default(AnimData);
+		this.enemyPool[enemy.id].hashAddress = this.hashSystemDynamic.AddObjectToBucket(enemy.id, (Vector3)enemy.pos, EObjectType.Enemy);
+		return enemy.id;
+	}
+
+	/// <summary>
+	/// A ground enemy of the given kind, of base baseId at its port; tick is its formation clock.
+	/// </summary>
+	public int CreateEnemyFinal(int protoId, int baseId, int portId, int tick = 0)
+	{
+		EnemyProto proto = LDB.enemies.Select(protoId);
+		if (proto == null)
+		{
+			return 0;
+		}
+		EnemyData enemy = default(EnemyData);
+		enemy.protoId = (short)protoId;
+		enemy.modelIndex = (short)proto.ModelIndex;
+		enemy.astroId = this.planet.astroId;
+		enemy.originAstroId = this.planet.astroId;
+		enemy.owner = (short)baseId;
+		enemy.port = (short)portId;
+		enemy.dynamic = !proto.IsBuilding;
+		enemy.rot = Quaternion.identity;
+		int id = this.AddEnemyData(enemy);
+		if (enemy.dynamic)
+		{
+			ref EnemyUnitComponent unit = ref this.enemySystem.units.Add();
+			unit.enemyId = id;
+			unit.protoId = protoId;
+			this.enemyPool[id].unitId = unit.id;
+		}
+		this.enemyAnimPool[id].time = tick / 60f;
+		if (this.planet.factoryLoaded)
+		{
+			this.CreateEnemyDisplayComponents(id);
+		}
+		return id;
+	}
+
+	/// <summary>
+	/// The structure that builder builderIndex of base baseId grows.
+	/// </summary>
+	public int CreateEnemyFinal(int baseId, int builderIndex)
+	{
+		DFGBaseComponent dfBase = this.enemySystem.bases[baseId];
+		if (dfBase == null || dfBase.pbuilders == null || builderIndex >= dfBase.pbuilders.Length)
+		{
+			return 0;
+		}
+		ref GrowthPattern_DFGround.Builder builder = ref dfBase.pbuilders[builderIndex];
+		int id = this.CreateEnemyFinal(builder.protoId, baseId, builderIndex, 0);
+		if (id == 0)
+		{
+			return 0;
+		}
+		this.enemyPool[id].pos = builder.pos;
+		this.enemyPool[id].rot = builder.rot;
+		builder.instId = id;
+		return id;
+	}
+
+	/// <summary>
+	/// A relay lands and founds a base: the base's core is its builder 1.
+	/// </summary>
+	public DFGBaseComponent CreateEnemyPlanetBase(DFRelayComponent relay, GrowthPattern_DFGround.Builder[] builders)
+	{
+		DFGBaseComponent dfBase = this.enemySystem.bases.Add();
+		dfBase.relayId = relay.id;
+		dfBase.relayEnemyId = relay.enemyId;
+		dfBase.hiveAstroId = relay.hiveAstroId;
+		dfBase.groundSystem = this.enemySystem;
+		dfBase.pbuilders = builders;
+		relay.baseId = dfBase.id;
+		int coreId = this.CreateEnemyFinal(dfBase.id, 1);
+		dfBase.enemyId = coreId;
+		if (coreId > 0)
+		{
+			this.enemyPool[coreId].dfGBaseId = dfBase.id;
+		}
+		return dfBase;
+	}
+
+	private void CreateEnemyDisplayComponents(int id)
+	{
+		ref EnemyData enemy = ref this.enemyPool[id];
+		PrefabDesc pdesc = PlanetFactory.PrefabDescByModelIndex[enemy.modelIndex];
+		if (pdesc == null)
+		{
+			return;
+		}
+		if (enemy.modelId == 0)
+		{
+			enemy.modelId = GameMain.gpuiManager.AddModel(enemy.modelIndex, id, (Vector3)enemy.pos, enemy.rot, true);
+		}
+		if (pdesc.colliders != null && enemy.colliderId == 0)
+		{
+			for (int i = 0; i < pdesc.colliders.Length; i++)
+			{
+				enemy.colliderId = this.planet.physics.AddColliderData(pdesc.colliders[i].BindToObject(id, enemy.colliderId, EObjectType.Enemy, (Vector3)enemy.pos, enemy.rot));
+			}
+		}
+		if (enemy.audioId == 0 && pdesc.hasAudio)
+		{
+			enemy.audioId = this.planet.audio.AddAudioData(id, EObjectType.Enemy, (Vector3)enemy.pos, pdesc);
+		}
+	}
+
+	public void RemoveEnemyFinal(int id)
+	{
+		if (id <= 0 || id >= this.enemyCursor || this.enemyPool[id].id != id)
+		{
+			return;
+		}
+		ref EnemyData enemy = ref this.enemyPool[id];
+		if (enemy.modelId != 0)
+		{
+			GameMain.gpuiManager.RemoveModel(enemy.modelIndex, enemy.modelId, true);
+		}
+		if (enemy.colliderId != 0)
+		{
+			this.planet.physics.RemoveLinkedColliderData(enemy.colliderId);
+		}
+		if (enemy.audioId != 0)
+		{
+			this.planet.audio.RemoveAudioData(enemy.audioId);
+		}
+		if (enemy.unitId != 0)
+		{
+			this.enemySystem.units.Remove(enemy.unitId);
+		}
+		if (enemy.combatStatId != 0)
+		{
+			this.skillSystem.combatStats.Remove(enemy.combatStatId);
+		}
+		this.hashSystemDynamic.RemoveObjectFromBucket(enemy.hashAddress);
+		this.enemyPool[id].SetEmpty();
+		this.enemyAnimPool[id] = default(AnimData);
+		this.enemyRecycle[this.enemyRecycleCursor++] = id;
+	}
+
+	public void KillEnemyFinally(Player player, int enemyId, ref CombatStat combatStat)
+	{
+		this.RemoveEnemyFinal(enemyId);
+	}
+
+	#endregion
+
 	#region save
 
 	/// <summary>
@@ -866,6 +2264,7 @@ public partial class PlanetFactory
 		this.transport.Export(w);
 		this.platformSystem.Export(w);
 		this.digitalSystem.Export(w);
+		this.ExtraInfos.Export(w);
 	}
 
 	/// <summary>
@@ -1036,6 +2435,8 @@ public partial class PlanetFactory
 		this.platformSystem.Import(r);
 		this.digitalSystem = new DigitalSystem(this.planet);
 		this.digitalSystem.Import(r);
+		this.extraInfos = null;
+		this.ExtraInfos.Import(r);
 	}
 
 	#endregion

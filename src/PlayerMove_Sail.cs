@@ -662,7 +662,7 @@ public class PlayerMove_Sail : PlayerAction
 					if (raycastData.objType == EObjectType.Enemy)
 					{
 						int astroId = spaceSector.enemyPool[raycastData.objId].astroId;
-						EHive hiveByAstroId = spaceSector.GetHiveByAstroId(astroId);
+						EnemyDFHiveSystem hiveByAstroId = spaceSector.GetHiveByAstroId(astroId);
 						if (hiveByAstroId != null)
 						{
 							VectorLF3 b;

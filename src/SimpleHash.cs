@@ -20,6 +20,11 @@ public struct SimpleHash
 		this.bits = SimpleHash.CellBit((int)Math.Floor(x / CELL), (int)Math.Floor(y / CELL), (int)Math.Floor(z / CELL));
 	}
 
+	public void SetEmpty()
+	{
+		this.bits = 0u;
+	}
+
 	/// <summary>
 	/// True when this position's cell may lie inside the cells that the mask covers.
 	/// </summary>

@@ -1,5 +1,3 @@
-using System;
-
 // Seeded 3D simplex noise in about [-1, 1], and its fractal sum over octaves.
 public class SimplexNoise
 {

@@ -299,6 +299,34 @@ public partial class SkillAudioLogic
 	}
 
 	/// <summary>
+	/// A sound at a place on the astro astroId, heard only while the player is on it; the caller
+	/// may change the returned holder's radii and falloff.
+	/// </summary>
+	public ref SkillSFXHolder AddPlanetAudio(int protoId, float life, int astroId, VectorLF3 pos)
+	{
+		ref SkillSFXHolder holder = ref holders.Add();
+		holder.protoId = protoId;
+		holder.life = life;
+		holder.bind.astroId = astroId;
+		holder.pos = pos;
+		holder.priority = 1f;
+		holder.radius0 = 20f;
+		holder.radius1 = 100f;
+		holder.falloff = 1f;
+		return ref holder;
+	}
+
+	/// <summary>
+	/// A sound that goes with the player and is always heard at full volume.
+	/// </summary>
+	public ref SkillSFXHolder AddPlayerAudio(int protoId, float life, Vector3 pos)
+	{
+		ref SkillSFXHolder holder = ref AddPlanetAudio(protoId, life, 0, pos);
+		holder.bind.type = ETargetType.Player;
+		return ref holder;
+	}
+
+	/// <summary>
 	/// Returns the player for a live holder. If the sound is already part-way through its life, it
 	/// resumes at holder.time with a fade-in. If little life is left, no player is created.
 	/// </summary>

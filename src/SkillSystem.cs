@@ -53,6 +53,9 @@ public class SkillSystem
 
 	public HashSet<SkillTarget> removedSkillTargets = new HashSet<SkillTarget>();
 
+	// Index of the ray test that DeterminePlanetATFieldRaytestInStar queued last.
+	public int lastRayTestId;
+
 	public DataPool<CombatStat> combatStats;
 
 	public DataPoolRenderer<ParticleData>[] hitEffects;
@@ -356,6 +359,10 @@ public class SkillSystem
 			if (factory != null && factory.planetId > 0 && factory.planetId < astroCount)
 			{
 				this.astroFactories[factory.planetId] = factory;
+				if (factory.planetATField != null)
+				{
+					factory.planetATField.BeginRayTests(64);
+				}
 			}
 		}
 	}
@@ -604,6 +611,8 @@ public class SkillSystem
 		}
 	}
 
+	// Lasers are tested against the planetary shields first: every laser queues its ray, the
+	// shields answer all rays at once, and only rays a shield stopped keep their ray id.
 	private void TickSpaceLasers(DataPool<SpaceLaserOneShot> pool)
 	{
 		for (int i = 1; i < pool.cursor; i++)
@@ -612,6 +621,28 @@ public class SkillSystem
 			{
 				pool.buffer[i].HandleSkillTargetRemove(this);
 				pool.buffer[i].BeforeTickSkillLogic(this, ERayTestSkillType.spaceLaserSweep);
+				if (pool.buffer[i].atfAstroId > 0)
+				{
+					pool.buffer[i].atfRayId = this.lastRayTestId;
+				}
+			}
+		}
+		for (int i = 1; i < pool.cursor; i++)
+		{
+			if (pool.buffer[i].id == i && pool.buffer[i].atfRayId > 0)
+			{
+				PlanetATField field = this.astroFactories[pool.buffer[i].atfAstroId].planetATField;
+				field.EndRayTests();
+				if (field.rayTests[pool.buffer[i].atfRayId].testState < 1.5f)
+				{
+					pool.buffer[i].atfRayId = 0;
+				}
+			}
+		}
+		for (int i = 1; i < pool.cursor; i++)
+		{
+			if (pool.buffer[i].id == i)
+			{
 				pool.buffer[i].TickSkillLogic(this, ref this.gameData.relativePos, ref this.gameData.relativeRot);
 				if (pool.buffer[i].life == 0)
 				{
@@ -1166,10 +1197,12 @@ public class SkillSystem
 		return false;
 	}
 
-	// Marks a ray test against the planetary shields of a star's planets; returns the astro id of
-	// the first planet whose shield the segment crosses, or 0.
+	// Queues a ray test against the planetary shields of a star's planets and returns the astro id
+	// of the first planet whose shield the segment may cross, or 0. The queued test's index is
+	// left in lastRayTestId.
 	public int DeterminePlanetATFieldRaytestInStar(int starAstroId, ERayTestSkillType skillType, int skillId, ref VectorLF3 beginPos, ref VectorLF3 endPos, int exceptAstroId)
 	{
+		this.lastRayTestId = 0;
 		StarData star = this.gameData.galaxy.StarById(starAstroId / 100);
 		if (star == null)
 		{
@@ -1185,27 +1218,21 @@ public class SkillSystem
 		for (int i = 0; i < star.planetCount; i++)
 		{
 			PlanetData planet = star.planets[i];
-			if (planet.astroId == exceptAstroId || planet.factory == null)
+			if (planet.astroId == exceptAstroId || planet.factory == null || planet.factory.planetATField == null)
 			{
 				continue;
 			}
 			PlanetATField field = planet.factory.planetATField;
-			if (field == null || field.isEmpty)
+			if (field.physicsArgs[0] <= 0.0)
 			{
 				continue;
 			}
 			VectorLF3 center = this.sector.galaxyAstros[planet.astroId].uPos;
-			double radius = (double)field.fieldRadius;
+			double radius = (double)planet.realRadius + 50.0;
 			VectorLF3 oc = beginPos - center;
 			double b = oc.x * dir.x + oc.y * dir.y + oc.z * dir.z;
 			double c = oc.sqrMagnitude - radius * radius;
-			double disc = b * b - c;
-			if (disc < 0.0)
-			{
-				continue;
-			}
-			double t = -b - Math.Sqrt(disc);
-			if (t < 0.0 || t > length)
+			if (b * b - c < 0.0)
 			{
 				continue;
 			}
@@ -1215,7 +1242,7 @@ public class SkillSystem
 			this.sector.InverseTransformToAstro(planet.astroId, endPos, out lend);
 			Vector3 b3 = (Vector3)lbegin;
 			Vector3 e3 = (Vector3)lend;
-			field.AddRaycastTest(skillType, skillId, ref b3, ref e3, (float)length);
+			this.lastRayTestId = field.AddRaycastTest(skillType, skillId, ref b3, ref e3, (float)length);
 			return planet.astroId;
 		}
 		return 0;

@@ -203,7 +203,7 @@ public class SpaceSector
 			StarData star = this.galaxy.stars[i];
 			for (int k = 0; k < star.initialHiveCount; k++)
 			{
-				this.TryCreateNewHive(star);
+				this.CreateHive(star, true);
 			}
 		}
 	}
@@ -249,6 +249,13 @@ public class SpaceSector
 	// Places a new hive on the first free hive orbit of the star; null when all 8 are taken.
 	public EnemyDFHiveSystem TryCreateNewHive(StarData star)
 	{
+		return this.CreateHive(star, false);
+	}
+
+	// A hive of a new game starts grown as far as its star's danger allows; one made later (by a
+	// tinder) starts empty.
+	private EnemyDFHiveSystem CreateHive(StarData star, bool newGame)
+	{
 		if (star == null || this.QueryHiveCountInStar(star.index) >= 8)
 		{
 			return null;
@@ -262,8 +269,6 @@ public class SpaceSector
 			}
 			EnemyDFHiveSystem hive = new EnemyDFHiveSystem();
 			hive.Init(this.gameData, star.id, orbit);
-			hive.SetForNewCreate();
-			this.dfHivesByAstro[slot] = hive;
 			EnemyDFHiveSystem last = this.dfHives[star.index];
 			if (last == null)
 			{
@@ -277,6 +282,15 @@ public class SpaceSector
 				}
 				last.nextSibling = hive;
 				hive.prevSibling = last;
+			}
+			// Both register the hive under its astro slot in dfHivesByAstro.
+			if (newGame)
+			{
+				hive.SetForNewGame();
+			}
+			else
+			{
+				hive.SetForNewCreate();
 			}
 			return hive;
 		}

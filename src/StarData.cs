@@ -1,5 +1,4 @@
 using System;
-using UnityEngine;
 
 // A star of the generated galaxy and its planets. Its id counts from 1; its astro id is id * 100.
 public class StarData
@@ -23,12 +22,6 @@ public class StarData
 
 	public float mass;
 
-	public float age;
-
-	public float lifetime;
-
-	public float temperature;
-
 	public EStarType type;
 
 	public ESpectrType spectr;
@@ -36,15 +29,9 @@ public class StarData
 	// 0 to 1 along the star colour gradient, from cool red to hot blue.
 	public float color;
 
-	public float classFactor;
-
 	public float luminosity;
 
 	public float radius;
-
-	public float habitableRadius;
-
-	public float lightBalanceRadius;
 
 	public float dysonRadius;
 
@@ -104,7 +91,7 @@ public class StarData
 	{
 		get
 		{
-			return Math.Round(Math.Pow(this.luminosity, 0.33000001311302185) * 1000.0) / 1000.0;
+			return Math.Round(Math.Pow(this.luminosity, 0.33) * 1000.0) / 1000.0;
 		}
 	}
 

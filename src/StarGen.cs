@@ -60,7 +60,7 @@ public static class StarGen
 			break;
 		}
 		star.mass = classMass * (float)(0.8 + r1 * 0.4);
-		star.age = (float)(r2 * 0.8 + 0.1);
+		float age = (float)(r2 * 0.8 + 0.1);
 		if (birth)
 		{
 			if (StarGen.specifyBirthStarMass > 0f)
@@ -69,50 +69,42 @@ public static class StarGen
 			}
 			if (StarGen.specifyBirthStarAge > 0f)
 			{
-				star.age = StarGen.specifyBirthStarAge;
+				age = StarGen.specifyBirthStarAge;
 			}
 		}
-		star.lifetime = 10000f * Mathf.Pow(star.mass, -2.5f);
 		switch (needType)
 		{
 		case EStarType.GiantStar:
 			star.mass *= 1.5f;
 			star.radius = (float)(20.0 + r3 * 30.0);
-			star.temperature = (float)(3500.0 + r4 * 1000.0);
-			star.luminosity = star.radius * star.radius * Mathf.Pow(star.temperature / 5800f, 4f);
+			float temperature = (float)(3500.0 + r4 * 1000.0);
+			star.luminosity = star.radius * star.radius * Mathf.Pow(temperature / 5800f, 4f);
 			star.color = 0.05f;
 			break;
 		case EStarType.WhiteDwarf:
 			star.mass = (float)(0.6 + r1 * 0.6);
 			star.radius = 0.3f;
-			star.temperature = (float)(8000.0 + r4 * 12000.0);
 			star.luminosity = (float)(0.02 + r3 * 0.03);
 			star.color = 0.8f;
 			break;
 		case EStarType.NeutronStar:
 			star.mass = (float)(1.4 + r1 * 0.8);
 			star.radius = 0.15f;
-			star.temperature = 600000f;
 			star.luminosity = (float)(0.1 + r3 * 0.1);
 			star.color = 1f;
 			break;
 		case EStarType.BlackHole:
 			star.mass = (float)(5.0 + r1 * 20.0);
 			star.radius = 0.1f;
-			star.temperature = 0f;
 			star.luminosity = 0.001f;
 			star.color = 1f;
 			break;
 		default:
-			star.radius = Mathf.Pow(star.mass, 0.8f) * (0.9f + star.age * 0.2f);
-			star.luminosity = Mathf.Pow(star.mass, 3.5f) * (0.8f + star.age * 0.4f);
-			star.temperature = 5800f * Mathf.Pow(star.luminosity / (star.radius * star.radius), 0.25f);
-			star.color = Mathf.Clamp01(((float)needSpectr + 4f) / 7f);
+			star.radius = Mathf.Pow(star.mass, 0.8f) * (0.9f + age * 0.2f);
+			star.luminosity = Mathf.Pow(star.mass, 3.5f) * (0.8f + age * 0.4f);
+			star.color = Mathf.Clamp01((float)needSpectr / 6f);
 			break;
 		}
-		star.classFactor = (float)needSpectr;
-		star.habitableRadius = Mathf.Sqrt(star.luminosity);
-		star.lightBalanceRadius = star.habitableRadius * 1.7f;
 		star.orbitScaler = Mathf.Clamp(Mathf.Pow(star.mass, 0.35f), 0.6f, 3f);
 		star.dysonRadius = star.orbitScaler * 0.28f;
 		if (star.dysonRadius * 40000f < star.radius * 800f * 2f)
@@ -168,6 +160,7 @@ public static class StarGen
 		random.Next();
 		DotNet35Random planetRandom = new DotNet35Random(random.Next());
 		bool birth = (star.id == 1);
+		float habitableRadius = Mathf.Sqrt(star.luminosity);
 		int count;
 		if (birth)
 		{
@@ -194,7 +187,7 @@ public static class StarGen
 		for (int i = 0; i < count; i++)
 		{
 			float orbitRadius = StarGen.orbitRadii[Math.Min(orbit, StarGen.orbitRadii.Length - 1)] * star.orbitScaler;
-			bool gas = !birth && orbitRadius > star.habitableRadius * 2.5f && random.NextDouble() < 0.55;
+			bool gas = !birth && orbitRadius > habitableRadius * 2.5f && random.NextDouble() < 0.55;
 			if (birth)
 			{
 				// The birth system: a rocky inner planet, the habitable birth planet, and a gas
@@ -232,8 +225,6 @@ public static class StarGen
 		planet.index = index;
 		planet.id = star.id * 100 + index + 1;
 		planet.seed = random.Next();
-		planet.infoSeed = random.Next();
-		planet.orbitIndex = orbitIndex;
 		planet.number = orbitIndex;
 		planet.orbitAround = orbitAround;
 		planet.orbitAroundPlanet = orbitAroundPlanet;
@@ -262,10 +253,12 @@ public static class StarGen
 		planet.radius = gas ? 80f : 200f;
 		planet.precision = gas ? 64 : 200;
 		planet.segment = gas ? 80 : 200;
-		float light = star.habitableRadius / Mathf.Max(planet.sunDistance, 0.1f);
+		// The habitable zone lies where the star's light is as strong as the sun's at 1 AU.
+		float habitableRadius = Mathf.Sqrt(star.luminosity);
+		float light = habitableRadius / Mathf.Max(planet.sunDistance, 0.1f);
 		planet.luminosity = Mathf.Clamp(light * light, 0.05f, 3f);
 		// Warmth: positive inside the habitable zone's inner edge, negative beyond its outer edge.
-		float warmth = (planet.sunDistance < star.habitableRadius * 0.7f) ? 1f : ((planet.sunDistance > star.habitableRadius * 1.6f) ? -1f : 0f);
+		float warmth = (planet.sunDistance < habitableRadius * 0.7f) ? 1f : ((planet.sunDistance > habitableRadius * 1.6f) ? -1f : 0f);
 		ThemeProto theme = StarGen.PickTheme(themes, gas, warmth, birthPlanet, random);
 		planet.theme = (theme != null) ? theme.ID : 0;
 		planet.style = random.Next(16);

@@ -77,6 +77,21 @@ public class StorageComponent
 
 	public bool changed;
 
+	public bool isEmpty
+	{
+		get
+		{
+			for (int i = 0; i < this.size; i++)
+			{
+				if (this.grids[i].count > 0)
+				{
+					return false;
+				}
+			}
+			return true;
+		}
+	}
+
 	public event Action onStorageChange;
 
 	public event Action onStorageSizeChange;

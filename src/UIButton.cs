@@ -109,7 +109,8 @@ public class UIButton : MonoBehaviour, IPointerEnterHandler, IEventSystemHandler
 
 	public Action<int> onDoubleClick;
 
-	public Action<int> onMouseDown;
+	/// <summary>Raised on a press of any mouse button, with the button pressed.</summary>
+	public Action<int, PointerEventData.InputButton> onMouseDown;
 
 	[NonSerialized]
 	public bool _isPointerEnter;
@@ -179,9 +180,9 @@ public class UIButton : MonoBehaviour, IPointerEnterHandler, IEventSystemHandler
 		{
 			VFAudio.Create(this.audios.downName, null, Vector3.zero, true, 0, -1, -1L);
 		}
-		if (eventData.button == PointerEventData.InputButton.Left && this.onMouseDown != null)
+		if (this.onMouseDown != null)
 		{
-			this.onMouseDown(this.data);
+			this.onMouseDown(this.data, eventData.button);
 		}
 	}
 

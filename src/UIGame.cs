@@ -128,6 +128,8 @@ public class UIGame : ManualBehaviour
 
 	public UISignalPicker signalPicker;
 
+	public UIColor256Picker color256Picker;
+
 	public UILootFilter lootFilter;
 
 	public UISlotPicker slotPicker;
@@ -284,7 +286,7 @@ public class UIGame : ManualBehaviour
 		{
 			this.advisorTip, this.tutorialTip, this.pointerMask, this.abnormalityTip, this.researchResultTip,
 			this.prologueScanner, this.prologueSubtitle, this.deathPanel, this.escMenu, this.itemPicker, this.recipePicker,
-			this.signalPicker, this.lootFilter, this.slotPicker, this.gridSplit, this.itemupTips, this.resourceTip, this.handTip
+			this.signalPicker, this.color256Picker, this.lootFilter, this.slotPicker, this.gridSplit, this.itemupTips, this.resourceTip, this.handTip
 		});
 		this.children.RemoveAll((ManualBehaviour child) => child == null);
 		this.entityWindows.RemoveAll((ManualBehaviour child) => child == null);
@@ -461,6 +463,14 @@ public class UIGame : ManualBehaviour
 		{
 			child._Update();
 		}
+		// Escape is taken from the frame before, after the game tick and the panels above had
+		// their turn at it: whatever used it (a build tool, the globe view, a sub-panel) has
+		// cleared it by now.
+		if (VFInput.delayedEscape)
+		{
+			VFInput.UseEscape();
+			this.OnEscape();
+		}
 		this.DeterminePanelMask();
 	}
 
@@ -615,17 +625,10 @@ public class UIGame : ManualBehaviour
 	}
 
 	/// <summary>
-	/// Panel hotkeys. None act while typing; Escape closes the innermost thing first and opens the
-	/// pause menu only when nothing else was open.
+	/// Panel hotkeys; none act while typing.
 	/// </summary>
 	private void HandleKeys()
 	{
-		if (VFInput.escape)
-		{
-			VFInput.UseEscape();
-			this.OnEscape();
-			return;
-		}
 		if (VFInput.inputing)
 		{
 			return;
@@ -645,7 +648,17 @@ public class UIGame : ManualBehaviour
 				this.fpsStat._Open();
 			}
 		}
-		if (VFInput._openInventoryPanel)
+		bool entityWindowOpen = this.entityWindows.Exists((ManualBehaviour window) => window.active);
+		if (VFInput._closePanelE && entityWindowOpen)
+		{
+			// An entity window shows the inventory inside it, so E closes the window instead of
+			// toggling the inventory.
+			foreach (ManualBehaviour window in this.entityWindows)
+			{
+				window._Close();
+			}
+		}
+		else if (VFInput._openInventoryPanel)
 		{
 			this.On_E_Switch();
 		}
@@ -702,6 +715,10 @@ public class UIGame : ManualBehaviour
 		}
 	}
 
+	/// <summary>
+	/// Escape closes the innermost thing first and opens the pause menu only when nothing else
+	/// was open.
+	/// </summary>
 	private void OnEscape()
 	{
 		if (UIMessageBox.CloseTopMessage())
@@ -1062,6 +1079,10 @@ public class UIGame : ManualBehaviour
 		if (this.signalPicker != null && this.signalPicker.active)
 		{
 			UISignalPicker.Close();
+		}
+		if (this.color256Picker != null && this.color256Picker.active)
+		{
+			UIColor256Picker.Close();
 		}
 		if (this.lootFilter != null && this.lootFilter.active)
 		{

@@ -75,6 +75,16 @@ public class UIMilkyWayCursorView : ManualBehaviour
 	/// </summary>
 	public int level;
 
+	/// <summary>
+	/// The values of level.
+	/// </summary>
+	public static class Level
+	{
+		public const int low = 0;
+		public const int mid = 1;
+		public const int high = 2;
+	}
+
 	private const int PIXEL_INTERVAL = 12;
 	private int usernamePreferredWidth;
 	private int powerGenPreferredWidth;

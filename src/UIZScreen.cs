@@ -21,6 +21,12 @@ public class UIZScreen : ManualBehaviour
 
 	public UIZS_RadarMap radarMap;
 
+	/// <summary>Whether the cursor is on the space command grid; set by the grid each frame.</summary>
+	public bool onCommandGrid;
+
+	/// <summary>Distance from the player to the point under the cursor on the command grid.</summary>
+	public float commandDist;
+
 	private ManualBehaviour[] panels;
 
 	protected override void _OnCreate()
@@ -88,6 +94,7 @@ public class UIZScreen : ManualBehaviour
 
 	protected override void _OnClose()
 	{
+		this.onCommandGrid = false;
 		foreach (ManualBehaviour panel in this.panels)
 		{
 			if (panel != null)

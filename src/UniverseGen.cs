@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using UnityEngine;
 
 // Generates a galaxy from a game description: the same seed and star count always give the same
 // stars, planets and names.
@@ -87,17 +86,6 @@ public static class UniverseGen
 		galaxy.birthStarId = 1;
 		StarData birthStar = galaxy.stars[0];
 		galaxy.birthPlanetId = birthStar.planets[Math.Min(1, birthStar.planetCount - 1)].id;
-		for (int i = 0; i < starCount; i++)
-		{
-			StarData star = galaxy.stars[i];
-			for (int j = 0; j < star.planetCount; j++)
-			{
-				if (star.planets[j].type != EPlanetType.Gas && star.planets[j].waterItemId != 0)
-				{
-					galaxy.habitableCount++;
-				}
-			}
-		}
 		galaxy.RegeneratePlanetNames();
 		UniverseGen.CreateGraphNodes(galaxy);
 		galaxy.UpdatePoses(0.0);

@@ -14,7 +14,7 @@ public class VoxelFilter_Extrude : VoxelFilter
     public override string displayName {
         get
         {
-            if (this.axis != VoxelFilter.EAxis.XZ)
+            if (this.axis != EAxis.XZ)
             {
                 return "横向挤压";
             }
@@ -25,16 +25,16 @@ public class VoxelFilter_Extrude : VoxelFilter
     /// <summary>
     /// Only the XZ and ZX axes set size and length. Any other axis leaves both as they were.
     /// </summary>
-    public override void Init(VoxelFilter.EAxis _axis, IntVector3 _size)
+    public override void Init(EAxis _axis, IntVector3 _size)
     {
         this.axis = _axis;
-        if (this.axis == VoxelFilter.EAxis.XZ)
+        if (this.axis == EAxis.XZ)
         {
             this.size = _size.x;
             this.length = _size.z;
             this.half_length = 0.5f * this.length;
         }
-        else if (this.axis == VoxelFilter.EAxis.ZX)
+        else if (this.axis == EAxis.ZX)
         {
             this.size = _size.z;
             this.length = _size.x;
@@ -58,7 +58,7 @@ public class VoxelFilter_Extrude : VoxelFilter
 
     public override void Free()
     {
-        this.axis = VoxelFilter.EAxis.None;
+        this.axis = EAxis.None;
         this.stateSet = null;
         this.pointSet = null;
         this.keySet = null;
@@ -363,7 +363,7 @@ public class VoxelFilter_Extrude : VoxelFilter
     /// </summary>
     public override void Filter(int x, int y, int z, ref Vector3 vertex, ref Vector3 normal, ref Vector4 tangent)
     {
-        if (this.axis == VoxelFilter.EAxis.XZ)
+        if (this.axis == EAxis.XZ)
         {
             float xPos = vertex.x;
             float zOffset = vertex.z - this.half_length;
@@ -512,7 +512,7 @@ public class VoxelFilter_Extrude : VoxelFilter
     {
         this.ResetData();
         r.ReadByte();
-        this.axis = (VoxelFilter.EAxis)r.ReadByte();
+        this.axis = (EAxis)r.ReadByte();
         this.size = (int)r.ReadByte();
         this.length = (int)r.ReadByte();
         this.half_length = 0.5f * (float)this.length;

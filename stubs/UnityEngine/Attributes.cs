@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-	[AttributeUsage(AttributeTargets.Field)]
+	// Unity lets it stand on any member, though it only stores fields.
 	public sealed class SerializeField : Attribute
 	{
 	}

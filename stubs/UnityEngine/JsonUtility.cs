@@ -85,10 +85,7 @@ namespace UnityEngine
 			Type type = target.GetType();
 			foreach (JsonProperty p in obj.EnumerateObject())
 			{
-				FieldInfo field = null;
-				foreach (FieldInfo f in SerializedFields.Of(type, true))
-					if (f.Name == p.Name)
-						field = f;
+				FieldInfo field = SerializedFields.Named(type, p.Name);
 				if (field != null)
 				{
 					field.SetValue(target, JsonUtility.ReadValue(p.Value, field.FieldType));

@@ -8,6 +8,7 @@ namespace UnityEngine
 	internal static class SerializedFields
 	{
 		static readonly Dictionary<Type, FieldInfo[]> cache = new Dictionary<Type, FieldInfo[]>();
+		static readonly Dictionary<Type, Dictionary<string, FieldInfo>> byName = new Dictionary<Type, Dictionary<string, FieldInfo>>();
 
 		// The engine's own base classes, whose state is not a script's data.
 		internal static bool IsEngineBase(Type t)
@@ -32,6 +33,22 @@ namespace UnityEngine
 				SerializedFields.cache[type] = fields;
 			}
 			return fields;
+		}
+
+		// A stored field of the type by name, or null.
+		internal static FieldInfo Named(Type type, string name)
+		{
+			Dictionary<string, FieldInfo> fields;
+			if (!SerializedFields.byName.TryGetValue(type, out fields))
+			{
+				fields = new Dictionary<string, FieldInfo>();
+				foreach (FieldInfo f in SerializedFields.Of(type, true))
+					if (!fields.ContainsKey(f.Name))
+						fields[f.Name] = f;
+				SerializedFields.byName[type] = fields;
+			}
+			FieldInfo found;
+			return fields.TryGetValue(name, out found) ? found : null;
 		}
 
 		static FieldInfo[] Collect(Type type, bool serializedOnly)

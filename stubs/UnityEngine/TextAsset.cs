@@ -14,5 +14,15 @@ namespace UnityEngine
 		{
 			get { return this.content; }
 		}
+
+		// The content read as UTF-8 (a byte order mark is dropped).
+		public string text
+		{
+			get
+			{
+				using (System.IO.StreamReader r = new System.IO.StreamReader(new System.IO.MemoryStream(this.content), System.Text.Encoding.UTF8, true))
+					return r.ReadToEnd();
+			}
+		}
 	}
 }

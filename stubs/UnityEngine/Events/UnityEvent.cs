@@ -32,6 +32,12 @@ namespace UnityEngine.Events
 			foreach (UnityAction call in this.listeners.ToArray())
 				call();
 		}
+
+		// Listeners set in the editor; the stand-in has none, only those added with AddListener.
+		public int GetPersistentEventCount()
+		{
+			return 0;
+		}
 	}
 
 	public class UnityEvent<T0>

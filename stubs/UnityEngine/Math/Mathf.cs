@@ -80,6 +80,15 @@ namespace UnityEngine
 			return a > b ? a : b;
 		}
 
+		public static float Max(params float[] values)
+		{
+			float m = values.Length > 0 ? values[0] : 0f;
+			for (int i = 1; i < values.Length; i++)
+				if (values[i] > m)
+					m = values[i];
+			return m;
+		}
+
 		public static float Pow(float f, float p)
 		{
 			return (float)Math.Pow(f, p);
