@@ -106,7 +106,7 @@ public class ADV_EnemyUnitEncounter : AdvisorCombatDeterminator
                                         EnemyUnitComponent enemyUnitComponent = units.buffer[(int)enemy.unitId];
                                         // Behaviours from Attack upward count; units on an assault
                                         // are excluded.
-                                        if (enemyUnitComponent.id != 0 && enemyUnitComponent.id == (int)enemy.unitId && enemyUnitComponent.behavior >= EnemyUnitComponent.EUnitBehavior.Attack && !enemy.isAssaultingUnit)
+                                        if (enemyUnitComponent.id != 0 && enemyUnitComponent.id == (int)enemy.unitId && enemyUnitComponent.behavior >= EEnemyBehavior.SeekTarget && !enemy.isAssaultingUnit)
                                         {
                                             this.UnlockTip();
                                             base.Free();

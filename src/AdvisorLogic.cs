@@ -100,7 +100,7 @@ public class AdvisorLogic
 
 	public bool AdvisorTipUsed(int tipId)
 	{
-		return this.gameData.history.HasFeatureKey((long)(2001000 + tipId));
+		return this.gameData.history.HasFeatureKey(2001000 + tipId);
 	}
 
 	public void SetAdvisorTipUsed(int tipId)

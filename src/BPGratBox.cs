@@ -284,7 +284,7 @@ public struct BPGratBox
 		return new BPGratBox(v.x, v.y, v.z, v.w);
 	}
 
-	public static explicit operator Vector4(BPGratBox b)
+	public static implicit operator Vector4(BPGratBox b)
 	{
 		return new Vector4(b.x, b.y, b.z, b.w);
 	}

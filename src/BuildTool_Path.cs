@@ -2420,7 +2420,7 @@ public class BuildTool_Path : BuildTool
             if (buildPreview.previewIndex >= 0)
             {
                 model.SetPreviewModelPose(buildPreview);
-                model.SetPreviewModelMaterial(buildPreview.previewIndex, (buildPreview.condition == EBuildCondition.Ok) ? this.Configs.builtin.previewOkMat : this.Configs.builtin.previewErrorMat);
+                model.SetPreviewModelMaterial(buildPreview.previewIndex, (buildPreview.condition == EBuildCondition.Ok) ? Configs.builtin.previewOkMat : Configs.builtin.previewErrorMat);
             }
         }
     }

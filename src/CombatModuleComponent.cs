@@ -345,7 +345,7 @@ public class CombatModuleComponent : IPoolElement
 		{
 			if (!this.isSpace)
 			{
-				ref Mecha ptr4 = ref player.mecha;
+				Mecha ptr4 = player.mecha;
 				// When the mecha cannot launch or the module is off, control falls through to
 				// recall every fleet below.
 				if (ptr4.CheckLaunchFleetCondition(false) && this.moduleEnabled)
@@ -406,7 +406,7 @@ public class CombatModuleComponent : IPoolElement
 			}
 			else
 			{
-				ref Mecha ptr7 = ref player.mecha;
+				Mecha ptr7 = player.mecha;
 				if (!ptr7.CheckLaunchFleetCondition(true) || !this.moduleEnabled)
 				{
 					this.RecycleAllFleets();

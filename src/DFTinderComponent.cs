@@ -691,7 +691,7 @@ public struct DFTinderComponent : IPoolElement
 		this.sortedStarIndices = new int[num];
 		this.starValues = new int[num];
 		this.starBlankOrbitCount = new int[num];
-		int maxDensity = sector.gameData.history.combatSettings.maxDensity;
+		float maxDensity = sector.gameData.history.combatSettings.maxDensity;
 		VectorLF3 uPos = sector.astros[this.originHiveAstroId - 1000000].uPos;
 		for (int i = 0; i < num; i++)
 		{

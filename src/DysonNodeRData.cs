@@ -16,6 +16,11 @@ public struct DysonNodeRData
 
 	public Vector4 color;
 
+	public void SetEmpty()
+	{
+		this = default(DysonNodeRData);
+	}
+
 	public void Export(BinaryWriter w)
 	{
 		w.Write((byte)0);

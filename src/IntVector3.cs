@@ -43,11 +43,6 @@ public struct IntVector3
 		return new IntVector3(lhs.x + rhs.x, lhs.y + rhs.y, lhs.z + rhs.z);
 	}
 
-	public static IntVector3 operator -(IntVector3 lhs, IntVector3 rhs)
-	{
-		return new IntVector3(lhs.x - rhs.x, lhs.y - rhs.y, lhs.z - rhs.z);
-	}
-
 	public static bool operator ==(IntVector3 lhs, IntVector3 rhs)
 	{
 		return lhs.x == rhs.x && lhs.y == rhs.y && lhs.z == rhs.z;

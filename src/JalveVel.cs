@@ -612,7 +612,7 @@ public class JalveVel : MonoBehaviour
 		dbDone = true;
 		progressGroup.SetActive(value: false);
 		stateText.text = "";
-		float duration = hs.duration;
+		double duration = hs.duration;
 		if (PARTNER.XGPWORKS)
 		{
 			XGPX.ShowGamePreviewMessageBox();

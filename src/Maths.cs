@@ -62,11 +62,6 @@ public static class Maths
 		result = Maths.QInvRotateLF(q, v);
 	}
 
-	public static void QInvRotateLF_ref(ref Quaternion q, ref Vector3 v, ref Vector3 result)
-	{
-		result = Maths.QInvRotate(q, v);
-	}
-
 	public static void QInvRotateLF_refout(ref Quaternion q, ref VectorLF3 v, out VectorLF3 result)
 	{
 		result = Maths.QInvRotateLF(q, v);

@@ -261,7 +261,7 @@ public class NearColliderLogic
 				{
 					// Pure physics colliders that have no object type are left out. Anything else,
 					// including build-only colliders, can become active near the cursor.
-					if (colliderPool[j].idType != 0 && (colliderPool[j].usage != ColliderData.EUsage.Physics || colliderPool[j].objType != EObjectType.None))
+					if (colliderPool[j].idType != 0 && (colliderPool[j].usage != EColliderUsage.Physics || colliderPool[j].objType != EObjectType.None))
 					{
 						bool flag = false;
 						vector3 = colliderPool[j].pos - vector;

@@ -276,7 +276,10 @@ public static class PerformanceMonitor
 	public static void ResetDataStats()
 	{
 		Array.Clear(PerformanceMonitor.dataLengths, 0, DATA_SLOTS);
-		Array.Clear(PerformanceMonitor.dataBegins, 0, DATA_SLOTS);
+		for (int i = 0; i < DATA_SLOTS; i++)
+		{
+			PerformanceMonitor.dataBegins[i] = -1L;
+		}
 		PerformanceMonitor.dataStream = null;
 	}
 
@@ -298,11 +301,17 @@ public static class PerformanceMonitor
 		}
 	}
 
+	/// <summary>
+	/// Adds the bytes written or read since BeginData of the same entry; an end without a begin
+	/// counts nothing.
+	/// </summary>
 	public static void EndData(ESaveDataEntry entry)
 	{
-		if (PerformanceMonitor.dataStream != null)
+		long begin = PerformanceMonitor.dataBegins[(int)entry];
+		if (PerformanceMonitor.dataStream != null && begin >= 0L)
 		{
-			PerformanceMonitor.dataLengths[(int)entry] += PerformanceMonitor.dataStream.Position - PerformanceMonitor.dataBegins[(int)entry];
+			PerformanceMonitor.dataLengths[(int)entry] += PerformanceMonitor.dataStream.Position - begin;
+			PerformanceMonitor.dataBegins[(int)entry] = -1L;
 		}
 	}
 }

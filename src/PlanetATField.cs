@@ -46,7 +46,7 @@ public class PlanetATField
 	public int colliderHotTicks;
 
 	// physicsArgs[0]: the covered share of the shell's vertices, times 1000 per vertex.
-	public double[] physicsArgs = new double[4];
+	public uint[] physicsArgs = new uint[4];
 
 	public Vector3[] physicsMeshVertsOriginal;
 
@@ -222,8 +222,7 @@ public class PlanetATField
 			}
 		}
 		this.coverageGeneratorCount = generatorCount;
-		this.physicsArgs[0] = (double)count * 1000.0;
-		watch.End();
+		this.physicsArgs[0] = (uint)count * 1000u;
 		PlanetATField.recalculateCounter++;
 		PlanetATField.recalculateTimeCost = watch.duration;
 		PlanetATField.recalculateAverageTimeCost = PlanetATField.recalculateAverageTimeCost * 0.9 + watch.duration * 0.1;
@@ -232,7 +231,7 @@ public class PlanetATField
 	// Whether the shell covers the point above the given planet-local position.
 	private bool CoversDirection(Vector3 localPos)
 	{
-		if (this.physicsArgs[0] <= 0.0)
+		if (this.physicsArgs[0] == 0u)
 		{
 			return false;
 		}

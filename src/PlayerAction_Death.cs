@@ -69,7 +69,7 @@ public class PlayerAction_Death : PlayerAction
 		{
 			this.mechaArmorModel.ClearWreckages();
 			this.player.isAlive = true;
-			this.player.timeSinceKilled = 0L;
+			this.player.timeSinceKilled = 0;
 			this.player.invincibleTicks = PlayerAction_Death.INVINCIBLE_TICKS_AFTER_RESPAWN;
 			this.mecha.Respawn();
 			this.mechaArmorModel.Respawn();
@@ -135,7 +135,7 @@ public class PlayerAction_Death : PlayerAction
 				{
 					if (this.player.planetData == null)
 					{
-						for (int i = 0; i < MechaArmorModel.all_wreckages.Length; i++)
+						for (int i = 0; i < MechaArmorModel.all_wreckages.Count; i++)
 						{
 							ArmorWreckage armorWreckage = MechaArmorModel.all_wreckages[i];
 							if (armorWreckage != null)

@@ -283,6 +283,10 @@ public class PrefabDesc
 
 	public bool isDispenser;
 
+	public int dispenserMaxCourierCount;
+
+	public long dispenserMaxEnergyAcc;
+
 	public bool isEjector;
 
 	public bool isEnemyBuilder;
@@ -608,6 +612,17 @@ public class PrefabDesc
 	private void ReadPrefab()
 	{
 		this.hasObject = true;
+		MeshFilter meshFilter = this.prefab.GetComponentInChildren<MeshFilter>(true);
+		MeshRenderer meshRenderer = this.prefab.GetComponentInChildren<MeshRenderer>(true);
+		if (meshFilter != null && meshFilter.sharedMesh != null)
+		{
+			this.mesh = meshFilter.sharedMesh;
+			this.materials = (meshRenderer != null) ? meshRenderer.sharedMaterials : new Material[0];
+			this.meshes = new Mesh[] { this.mesh };
+			this.lodCount = 1;
+			this.lodMeshes = new Mesh[] { this.mesh };
+			this.lodMaterials = new Material[][] { this.materials };
+		}
 		AssemblerDesc assembler = this.prefab.GetComponentInChildren<AssemblerDesc>(true);
 		if (assembler != null)
 		{
@@ -705,6 +720,8 @@ public class PrefabDesc
 		if (dispenser != null)
 		{
 			this.isDispenser = true;
+			this.dispenserMaxCourierCount = dispenser.maxCourierCount;
+			this.dispenserMaxEnergyAcc = dispenser.maxEnergyAcc;
 		}
 		FieldGeneratorDesc fieldGenerator = this.prefab.GetComponentInChildren<FieldGeneratorDesc>(true);
 		if (fieldGenerator != null)

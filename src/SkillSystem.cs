@@ -45,9 +45,9 @@ public class SkillSystem
 	public Quaternion playerRotU;
 
 	// Per-tick copies of the combat settings that the enemies' hatred code reads.
-	public float maxHatredSpaceTmp;
+	public int maxHatredSpaceTmp;
 
-	public float maxHatredSpaceHiveTmp;
+	public int maxHatredSpaceHiveTmp;
 
 	public float enemyAggressiveHatredCoefTmp;
 
@@ -325,6 +325,54 @@ public class SkillSystem
 
 	public KillStatistics killStatistics => this.gameData.statistics.kill;
 
+	// A new game starts with no skills in flight and no hp records.
+	public void SetForNewGame()
+	{
+		this.combatStats.Reset();
+		for (int i = 0; i < this.hitEffects.Length; i++)
+		{
+			this.hitEffects[i].ResetPool();
+		}
+		this.localGeneralProjectiles.ResetPool();
+		this.mechaLocalGaussProjectiles.ResetPool();
+		this.turretGaussProjectiles.ResetPool();
+		this.fighterPlasmas.ResetPool();
+		this.fighterShieldPlasmas.ResetPool();
+		this.rangerPlasmas.ResetPool();
+		this.guardianPlasmas.ResetPool();
+		this.dfgTowerPlasmas.ResetPool();
+		this.localLaserOneShots.ResetPool();
+		this.mechaLocalLaserOneShots.ResetPool();
+		this.raiderLasers.ResetPool();
+		this.dfgTowerLasers.ResetPool();
+		this.fighterLasers.ResetPool();
+		this.localLaserContinuous.ResetPool();
+		this.turretLaserContinuous.ResetPool();
+		this.localCannonades.ResetPool();
+		this.mechaLocalCannonades.ResetPool();
+		this.turretCannonades.ResetPool();
+		this.generalProjectiles.ResetPool();
+		this.mechaPlasmas.ResetPool();
+		this.mechaSpaceGaussProjectiles.ResetPool();
+		this.turretPlasmas.ResetPool();
+		this.lancerSpacePlasma.ResetPool();
+		this.dfsTowerPlasmas.ResetPool();
+		this.warshipTypeFPlasmas.ResetPool();
+		this.warshipTypeAPlasmas.ResetPool();
+		this.mechaMissiles.ResetPool();
+		this.turretMissiles.ResetPool();
+		this.mechaSpaceCannonades.ResetPool();
+		this.humpbackProjectiles.ResetPool();
+		this.spaceLaserOneShots.Reset();
+		this.mechaSpaceLaserOneShots.Reset();
+		this.lancerLaserOneShots.Reset();
+		this.dfsTowerLasers.Reset();
+		this.warshipTypeFLasers.Reset();
+		this.spaceLaserSweeps.Reset();
+		this.lancerLaserSweeps.Reset();
+		this.removedSkillTargets.Clear();
+	}
+
 	public void Free()
 	{
 		if (this.audio != null && this.audio.gameData != null)
@@ -373,8 +421,8 @@ public class SkillSystem
 		this.localPlanetAstroId = (localPlanet != null) ? localPlanet.astroId : 0;
 		this.localAstroId = (localPlanet != null && localPlanet.factoryLoaded) ? localPlanet.astroId : 0;
 		CombatSettings combatSettings = this.gameData.history.combatSettings;
-		this.maxHatredSpaceTmp = 2000f * (1f + combatSettings.aggressiveness);
-		this.maxHatredSpaceHiveTmp = 20000f * (1f + combatSettings.aggressiveness);
+		this.maxHatredSpaceTmp = (int)(2000f * (1f + combatSettings.aggressiveness));
+		this.maxHatredSpaceHiveTmp = (int)(20000f * (1f + combatSettings.aggressiveness));
 		this.enemyAggressiveHatredCoefTmp = (combatSettings.aggressiveness < 0f) ? 0f : (0.5f + combatSettings.aggressiveness * 0.5f);
 	}
 
@@ -997,13 +1045,13 @@ public class SkillSystem
 	public void AddSpaceEnemyHatred(EnemyDFHiveSystem hive, ref EnemyData enemy, ETargetType type, int astroId, int id)
 	{
 		int value = 100;
-		hive.hatred.HateTarget(type, id, value, (int)this.maxHatredSpaceHiveTmp, EHatredOperation.Add);
+		hive.hatred.HateTarget(type, id, value, this.maxHatredSpaceHiveTmp, EHatredOperation.Add);
 		if (enemy.unitId > 0)
 		{
 			ref EnemyUnitComponent unit = ref hive.units.buffer[enemy.unitId];
 			if (unit.id == enemy.unitId)
 			{
-				unit.hatred.HateTarget(type, id, value, (int)this.maxHatredSpaceTmp, EHatredOperation.Add);
+				unit.hatred.HateTarget(type, id, value, this.maxHatredSpaceTmp, EHatredOperation.Add);
 			}
 		}
 	}
@@ -1223,7 +1271,7 @@ public class SkillSystem
 				continue;
 			}
 			PlanetATField field = planet.factory.planetATField;
-			if (field.physicsArgs[0] <= 0.0)
+			if (field.physicsArgs[0] == 0u)
 			{
 				continue;
 			}

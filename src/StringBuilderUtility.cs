@@ -12,7 +12,7 @@ public static class StringBuilderUtility
 	/// Positions beyond the digits get blank, except that at least zerodigits digits are always
 	/// written, so zerodigits=3 turns 7 into "007". Digits that do not fit are dropped silently.
 	/// </summary>
-	public static void WriteUInt(StringBuilder str, int index, int length, uint value, int zerodigits = 1, char blank = ' ')
+	public static void WriteUInt(this StringBuilder str, int index, int length, uint value, int zerodigits = 1, char blank = ' ')
 	{
 		int d = 0;
 		for (int i = index + length - 1; i >= index; --i)
@@ -81,7 +81,7 @@ public static class StringBuilderUtility
 	/// 1234567 in 9 slots becomes "1,234,567". The comma consumes a slot, so the field needs room
 	/// for digits plus commas.
 	/// </summary>
-	public static void WriteCommaULong(StringBuilder str, int index, int length, ulong value, int zerodigits = 1, char blank = ' ')
+	public static void WriteCommaULong(this StringBuilder str, int index, int length, ulong value, int zerodigits = 1, char blank = ' ')
 	{
 		int d = 0;
 		int c = 0;
@@ -118,7 +118,7 @@ public static class StringBuilderUtility
 	/// scaled to an integer first: 3.14159 with deccnt=2 gives 314, which is written as "3.14". The
 	/// scaled value must fit in an int, or RoundToInt and the uint cast produce a wrong number.
 	/// </summary>
-	public static void WritePositiveFloat(StringBuilder str, int index, int length, float valuef, int deccnt = 2, char blank = ' ')
+	public static void WritePositiveFloat(this StringBuilder str, int index, int length, float valuef, int deccnt = 2, char blank = ' ')
 	{
 		if (valuef < 0)
 		{
@@ -314,9 +314,9 @@ public static class StringBuilderUtility
 	/// <summary>
 	/// Numbers up to 9999 print in full; 10000 and above are shortened.
 	/// </summary>
-	public static void WriteKMG(StringBuilder str, int lastIndex, long valuel, bool blank = false)
+	public static void WriteKMG(this StringBuilder str, int lastIndex, long valuel, bool unitSpace = false)
 	{
-		WriteKMGCore(str, lastIndex, valuel, 10000, blank);
+		WriteKMGCore(str, lastIndex, valuel, 10000, unitSpace);
 	}
 
 

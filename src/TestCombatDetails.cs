@@ -570,7 +570,7 @@ public class TestCombatDetails : MonoBehaviour
                                                 if (buffer2[num6].id == num6)
                                                 {
                                                     buffer2[num6].matter += 50000;
-                                                    buffer2[num6].energy += 500000000L;
+                                                    buffer2[num6].energy += 500000000;
                                                 }
                                             }
                                         }
@@ -578,7 +578,7 @@ public class TestCombatDetails : MonoBehaviour
                                     else
                                     {
                                         buffer2[builderId].matter += 50000;
-                                        buffer2[builderId].energy += 500000000L;
+                                        buffer2[builderId].energy += 500000000;
                                     }
                                 }
                                 if (Input.GetKeyDown(KeyCode.Minus))
@@ -587,14 +587,14 @@ public class TestCombatDetails : MonoBehaviour
                                     // Ctrl+Minus subtracts the same amounts and clamps each at
                                     // zero, so it never goes negative.
                                     buffer2[builderId].matter -= 50000;
-                                    buffer2[builderId].energy -= 500000000L;
+                                    buffer2[builderId].energy -= 500000000;
                                     if (buffer2[builderId].matter < 0)
                                     {
                                         buffer2[builderId].matter = 0;
                                     }
                                     if (buffer2[builderId].energy < 0L)
                                     {
-                                        buffer2[builderId].energy = 0L;
+                                        buffer2[builderId].energy = 0;
                                     }
                                 }
                                 // Ctrl+] raises rankBase by 10 and Ctrl+[ lowers it by 10,
@@ -1185,7 +1185,7 @@ public class TestCombatDetails : MonoBehaviour
                     // Sets fixed values of 100000 matter and 1000000000 energy on every live
                     // ground builder each frame, rather than adding to them.
                     buffer[i].matter = 100000;
-                    buffer[i].energy = 1000000000L;
+                    buffer[i].energy = 1000000000;
                 }
             }
         }

@@ -65,22 +65,17 @@ public struct VectorLF2
 		return new VectorLF2(-v.x, -v.y);
 	}
 
-	public static VectorLF2 operator *(VectorLF2 v, double s)
-	{
-		return new VectorLF2(v.x * s, v.y * s);
-	}
-
-	public static VectorLF2 operator *(double s, VectorLF2 v)
-	{
-		return new VectorLF2(v.x * s, v.y * s);
-	}
-
 	public static VectorLF2 operator /(VectorLF2 v, double s)
 	{
 		return new VectorLF2(v.x / s, v.y / s);
 	}
 
-	public static implicit operator Vector2(VectorLF2 v)
+	public static VectorLF2 operator *(VectorLF2 v, double s)
+	{
+		return new VectorLF2(v.x * s, v.y * s);
+	}
+
+	public static explicit operator Vector2(VectorLF2 v)
 	{
 		return new Vector2((float)v.x, (float)v.y);
 	}

@@ -22,33 +22,11 @@ public struct VectorLF3
 		this.z = (double)z_;
 	}
 
-	public VectorLF3(int x_, int y_, int z_)
-	{
-		this.x = (double)x_;
-		this.y = (double)y_;
-		this.z = (double)z_;
-	}
-
-	public VectorLF3(Vector3 vec)
-	{
-		this.x = (double)vec.x;
-		this.y = (double)vec.y;
-		this.z = (double)vec.z;
-	}
-
 	public static VectorLF3 zero
 	{
 		get
 		{
 			return new VectorLF3(0.0, 0.0, 0.0);
-		}
-	}
-
-	public static VectorLF3 one
-	{
-		get
-		{
-			return new VectorLF3(1.0, 1.0, 1.0);
 		}
 	}
 
@@ -103,29 +81,6 @@ public struct VectorLF3
 			}
 			return new VectorLF3(this.x / mag, this.y / mag, this.z / mag);
 		}
-	}
-
-	public void Normalize()
-	{
-		double mag = Math.Sqrt(this.x * this.x + this.y * this.y + this.z * this.z);
-		if (mag < 1E-34)
-		{
-			this.x = 0.0;
-			this.y = 0.0;
-			this.z = 0.0;
-			return;
-		}
-		this.x /= mag;
-		this.y /= mag;
-		this.z /= mag;
-	}
-
-	public double Distance(VectorLF3 other)
-	{
-		double dx = other.x - this.x;
-		double dy = other.y - this.y;
-		double dz = other.z - this.z;
-		return Math.Sqrt(dx * dx + dy * dy + dz * dz);
 	}
 
 	public static double Dot(VectorLF3 a, VectorLF3 b)

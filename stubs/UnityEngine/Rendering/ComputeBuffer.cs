@@ -74,6 +74,11 @@ namespace UnityEngine
 			ComputeBuffer.Copy(data, managedBufferStartIndex, this.bytes, computeBufferStartIndex, count, true);
 		}
 
+		public void SetData<T>(List<T> data) where T : struct
+		{
+			this.SetData(data, 0, 0, data.Count);
+		}
+
 		public void SetData<T>(List<T> data, int managedBufferStartIndex, int computeBufferStartIndex, int count) where T : struct
 		{
 			ReadOnlySpan<byte> from = MemoryMarshal.AsBytes(CollectionsMarshal.AsSpan(data).Slice(managedBufferStartIndex, count));

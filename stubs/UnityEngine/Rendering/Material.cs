@@ -152,6 +152,11 @@ namespace UnityEngine
 			this.buffers[Shader.PropertyToID(name)] = value;
 		}
 
+		public void SetBuffer(int nameID, ComputeBuffer value)
+		{
+			this.buffers[nameID] = value;
+		}
+
 		public void SetFloatArray(string name, float[] values)
 		{
 			this.floatArrays[Shader.PropertyToID(name)] = (float[])values.Clone();
