@@ -13,11 +13,11 @@ public static class Assert
 		}
 	}
 
-	public static void False(bool condition)
+	public static void False(bool condition, string message = null)
 	{
 		if (condition)
 		{
-			Assert.Fail("Assert.False failed");
+			Assert.Fail(message ?? "Assert.False failed");
 		}
 	}
 
@@ -29,11 +29,11 @@ public static class Assert
 		}
 	}
 
-	public static void Null(object obj)
+	public static void Null(object obj, string message = null)
 	{
 		if (obj != null)
 		{
-			Assert.Fail("Assert.Null failed");
+			Assert.Fail(message ?? "Assert.Null failed");
 		}
 	}
 

@@ -1002,7 +1002,7 @@ public class BuildTool_BlueprintCopy : BuildTool
 			}
 			// Colour is packed as RGBA into a single uint, with red in the top byte.
 			animPool[_bp.bpgpuiModelId].state = ((uint)color.r << 24) + ((uint)color.g << 16) + ((uint)color.b << 8) + color.a;
-			planet.factoryModel.bpgpuiManager.AddBuildPreviewModel(_bp.desc.modelIndex, out _bp.bpgpuiModelInstIndex, _bp.bpgpuiModelId, _bp.lpos, _bp.lrot, _bp.lpos2, _bp.lrot2, t ? 1u : 0u, t2 ? 1u : 0u, castShadow: false);
+			planet.factoryModel.bpgpuiManager.AddBuildPreviewModel(_bp.desc.modelIndex, out _bp.bpgpuiModelInstIndex, _bp.bpgpuiModelId, _bp.lpos, _bp.lrot, _bp.lpos2, _bp.lrot2, t ? 1 : 0, t2 ? 1 : 0, setBuffer: false);
 			return;
 		}
 		if (modelProto.RendererType == 3)
@@ -1026,7 +1026,7 @@ public class BuildTool_BlueprintCopy : BuildTool
 				animPool[_bp.bpgpuiModelId] = factory.entityAnimPool[_bp.objId];
 			}
 			animPool[_bp.bpgpuiModelId].state = ((uint)color2.r << 24) + ((uint)color2.g << 16) + ((uint)color2.b << 8) + color2.a;
-			planet.factoryModel.bpgpuiManager.AddBuildPreviewModel(_bp.desc.modelIndex, out _bp.bpgpuiModelInstIndex, _bp.bpgpuiModelId, _bp.lpos, _bp.lrot, (uint)((objId != 0) ? 1 : 0), castShadow: false);
+			planet.factoryModel.bpgpuiManager.AddBuildPreviewModel(_bp.desc.modelIndex, out _bp.bpgpuiModelInstIndex, _bp.bpgpuiModelId, _bp.lpos, _bp.lrot, (uint)((objId != 0) ? 1 : 0), setBuffer: false);
 			return;
 		}
 		Color32 color3 = Configs.builtin.copySelectedColor;
@@ -1051,7 +1051,7 @@ public class BuildTool_BlueprintCopy : BuildTool
 		{
 			animPool[_bp.bpgpuiModelId].power = factory.factorySystem.ejectorPool[factory.entityPool[_bp.objId].ejectorId].localDir.z;
 		}
-		planet.factoryModel.bpgpuiManager.AddBuildPreviewModel(_bp.desc.modelIndex, out _bp.bpgpuiModelInstIndex, _bp.bpgpuiModelId, _bp.lpos, _bp.lrot, castShadow: false);
+		planet.factoryModel.bpgpuiManager.AddBuildPreviewModel(_bp.desc.modelIndex, out _bp.bpgpuiModelInstIndex, _bp.bpgpuiModelId, _bp.lpos, _bp.lrot, setBuffer: false);
 	}
 
 	public void RefreshBlueprintData()

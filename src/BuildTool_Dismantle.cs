@@ -398,7 +398,7 @@ public class BuildTool_Dismantle : BuildTool
 				bool flag = false;
 				// The overlap query uses a half-extent of 1.5 per size step, so size 3 searches
 				// 4.5 units. The grid box test below then trims the result.
-				GetOverlappedObjectsNonAlloc(castGroundPos, 1.5f * (float)cursorSize, 1.5f * (float)cursorSize, fullyContains: true);
+				GetOverlappedObjectsNonAlloc(castGroundPos, 1.5f * (float)cursorSize, 1.5f * (float)cursorSize, ignoreAltitude: true);
 				for (int i = 0; i < _overlappedCount; i++)
 				{
 					ItemProto itemProto2 = GetItemProto(_overlappedIds[i]);

@@ -258,7 +258,7 @@ public class BuildTool_Inserter : BuildTool
             {
                 // When the ray hits no object, this falls back to the first object overlapping a
                 // small volume around the cursor's ground point.
-                GetOverlappedObjectsNonAlloc(cursorTarget, 0.3f, 3f, conveyorOnly: false);
+                GetOverlappedObjectsNonAlloc(cursorTarget, 0.3f, 3f, ignoreAltitude: false);
                 if (_overlappedCount > 0)
                 {
                     castObject = true;
@@ -338,7 +338,7 @@ public class BuildTool_Inserter : BuildTool
                         // A click moves the tool to stage 1. From then on the start object stays
                         // fixed until the build is confirmed or cancelled.
                         controller.cmd.stage = 1;
-                        VFAudio.Create("build-start", null, castObjectPos, loop: true);
+                        VFAudio.Create("build-start", null, castObjectPos, play: true);
                     }
                     if(!beltr)
                     {
@@ -1711,7 +1711,7 @@ public class BuildTool_Inserter : BuildTool
         }
         
         buildPreviews.Clear();
-        VFAudio.Create("build-end", null, castObjectPos, loop: true);
+        VFAudio.Create("build-end", null, castObjectPos, play: true);
         GC.Collect();
     }
 

@@ -141,6 +141,14 @@ public static class CommonUtils
         trans.localRotation = Quaternion.identity;
         trans.localScale = Vector3.one;
     }
+    /// <summary>
+    /// The first T on go or one of its parents; null for no object.
+    /// </summary>
+    public static T FindInParents<T>(this GameObject go) where T : Component
+    {
+        return go == null ? null : go.GetComponentInParent<T>();
+    }
+
     public static void SetTransformIdentity(this GameObject go)
     {
         Transform trans = go.transform;

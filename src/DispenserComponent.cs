@@ -65,6 +65,13 @@ public class DispenserComponent
 
 	public bool courierAutoReplenish;
 
+	/// <summary>
+	/// Whether the dispenser serves the player: supplying slots, taking back surplus, or both.
+	/// </summary>
+	public EPlayerDeliveryMode playerMode = EPlayerDeliveryMode.Both;
+
+	public EStorageDeliveryMode storageMode;
+
 	public EPlayerDeliveryCondition playerDeliveryCondition;
 
 	private const double kTripEnergy = 300000.0;
@@ -277,6 +284,14 @@ public class DispenserComponent
 			int carry = 0;
 			int inc = 0;
 			bool provide = pair.supplyId == this.id;
+			if (provide && this.playerMode != EPlayerDeliveryMode.Supply && this.playerMode != EPlayerDeliveryMode.Both)
+			{
+				continue;
+			}
+			if (!provide && this.playerMode != EPlayerDeliveryMode.Recycle && this.playerMode != EPlayerDeliveryMode.Both)
+			{
+				continue;
+			}
 			if (provide)
 			{
 				int want = grid.clampedRequireCount - grid.count - grid.ordered;
@@ -361,6 +376,8 @@ public class DispenserComponent
 		w.Write(this.idleCourierCount + this.workCourierCount);
 		w.Write(this.workCourierDatas.Length);
 		w.Write(this.courierAutoReplenish);
+		w.Write((int)this.playerMode);
+		w.Write((int)this.storageMode);
 		w.Write(this.holdupItemCount);
 		for (int i = 0; i < this.holdupItemCount; i++)
 		{
@@ -386,6 +403,8 @@ public class DispenserComponent
 		this.workCourierDatas = new CourierData[couriers];
 		this.orders = new DeliveryLogisticOrder[couriers];
 		this.courierAutoReplenish = r.ReadBoolean();
+		this.playerMode = (EPlayerDeliveryMode)r.ReadInt32();
+		this.storageMode = (EStorageDeliveryMode)r.ReadInt32();
 		this.holdupItemCount = r.ReadInt32();
 		this.holdupPackage = new DispenserStore[Math.Max(8, this.holdupItemCount)];
 		for (int i = 0; i < this.holdupItemCount; i++)

@@ -365,9 +365,9 @@ public class FactoryModel : MonoBehaviour
 		{
 			dfFormRenderers[i] = new EnemyFormationRenderer();
 		}
-		dfFormRenderers[0].Init(Configs.combat.groundRaiderFormationDescs, Configs.combat.groundRaiderFormationCulling, useXInst: true, RaiderFormDetermineInsts);
-		dfFormRenderers[1].Init(Configs.combat.groundRangerFormationDescs, Configs.combat.groundRangerFormationCulling, useXInst: true, RangerFormDetermineInsts);
-		dfFormRenderers[2].Init(Configs.combat.groundGuardianFormationDescs, Configs.combat.groundGuardianFormationCulling, useXInst: true, GuardianFormDetermineInsts);
+		dfFormRenderers[0].Init(Configs.combat.groundRaiderFormationDescs, Configs.combat.groundRaiderFormationCulling, onPlanet: true, RaiderFormDetermineInsts);
+		dfFormRenderers[1].Init(Configs.combat.groundRangerFormationDescs, Configs.combat.groundRangerFormationCulling, onPlanet: true, RangerFormDetermineInsts);
+		dfFormRenderers[2].Init(Configs.combat.groundGuardianFormationDescs, Configs.combat.groundGuardianFormationCulling, onPlanet: true, GuardianFormDetermineInsts);
 		enemyFormationBases = null;
 		enemyFormationBaseCount = 0;
 		wreckageContainer = new WreckageContainer();

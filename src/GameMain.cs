@@ -52,6 +52,11 @@ public class GameMain : MonoBehaviour
 	public bool isMenuDemo;
 
 	/// <summary>
+	/// The universe simulator the prefab wires; each game gets its own copy under Game Main.
+	/// </summary>
+	public UniverseSimulator universeSimulatorPrefab;
+
+	/// <summary>
 	/// Cutscenes hide the logistic ships and the trash from the draw.
 	/// </summary>
 	public bool disableLogisticShip;
@@ -231,7 +236,7 @@ public class GameMain : MonoBehaviour
 		GameMain.iconSet.SetShaderVars();
 		GameData gameData = new GameData();
 		GameMain.data = gameData;
-		bool ok;
+		bool ok = false;
 		bool isNewGame = false;
 		if (!string.IsNullOrEmpty(DSPGame.LoadFile))
 		{
@@ -245,11 +250,16 @@ public class GameMain : MonoBehaviour
 		{
 			GameMain.gameTick = 0L;
 			isNewGame = true;
-			ok = gameData.NewGame(DSPGame.GameDesc);
-		}
-		else
-		{
-			ok = false;
+			// A new game that throws while it is built fails like a save that cannot be read.
+			try
+			{
+				ok = gameData.NewGame(DSPGame.GameDesc);
+			}
+			catch (Exception e)
+			{
+				Debug.LogException(e);
+				ok = false;
+			}
 		}
 		if (!ok)
 		{
@@ -261,9 +271,9 @@ public class GameMain : MonoBehaviour
 		GameMain.sandboxToolsEnabled = isNewGame ? DSPGame.WillEnableSandboxTools : gameData.gameDesc.isSandboxMode;
 		GameMain.gameScenario = new GameScenarioLogic(gameData);
 		GameMain.gameScenario.Init();
-		GameMain.universeSimulator = base.GetComponentInChildren<UniverseSimulator>(true);
-		if (GameMain.universeSimulator != null)
+		if (this.universeSimulatorPrefab != null)
 		{
+			GameMain.universeSimulator = UnityEngine.Object.Instantiate<UniverseSimulator>(this.universeSimulatorPrefab, base.transform);
 			GameMain.universeSimulator.galaxyData = gameData.galaxy;
 			GameMain.universeSimulator.OnGameLoaded();
 		}

@@ -339,7 +339,7 @@ public class GamePrefsData
 		foreach (int item in tutorialShowing)
 		{
 			// The text argument is passed by ref, so one variable is shared across all the popups.
-			uiGame.tutorialTip.PopupTutorialTip(item, item, 0, ref text);
+			uiGame.tutorialTip.PopupTutorialTip(item, item, 0, ref text, false);
 		}
 		foreach (KeyValuePair<int, string> item2 in astroNameOverride)
 		{

@@ -364,12 +364,12 @@ public static class Maths
 		float mag = pos.magnitude;
 		float lat = (mag < 1E-06f) ? 0f : Mathf.Asin(Mathf.Clamp(pos.y / mag, -1f, 1f)) * 57.29578f;
 		float lon = Mathf.Atan2(pos.x, -pos.z) * 57.29578f;
-		float alat = Mathf.Abs(lat);
-		float alon = Mathf.Abs(lon);
-		latd = (int)alat;
-		latf = (int)((alat - (float)latd) * 60f);
-		logd = (int)alon;
-		logf = (int)((alon - (float)logd) * 60f);
+		int latMinutes = (int)(Mathf.Abs(lat) * 60f + 0.5f);
+		int lonMinutes = (int)(Mathf.Abs(lon) * 60f + 0.5f);
+		latd = latMinutes / 60;
+		latf = latMinutes % 60;
+		logd = lonMinutes / 60;
+		logf = lonMinutes % 60;
 		north = lat > 0f;
 		south = lat < 0f;
 		east = lon > 0f;
@@ -401,11 +401,12 @@ public static class Maths
 		{
 			lon += 360.0;
 		}
-		double alat = Math.Abs(lat);
-		latd = (int)alat;
-		latf = (int)((alat - (double)latd) * 60.0);
-		logd = (int)lon;
-		logf = (int)((lon - (double)logd) * 60.0);
+		int latMinutes = (int)(Math.Abs(lat) * 60.0 + 0.5);
+		int lonMinutes = (int)(lon * 60.0 + 0.5) % 21600;
+		latd = latMinutes / 60;
+		latf = latMinutes % 60;
+		logd = lonMinutes / 60;
+		logf = lonMinutes % 60;
 		above = lat > 0.0;
 		below = lat < 0.0;
 	}

@@ -69,7 +69,19 @@ public class Mecha
 
 	public double[] energyChanges = new double[32];
 
-	public double totalEnergyChange;
+	// The net energy change of the tick so far, over every use.
+	public double totalEnergyChange
+	{
+		get
+		{
+			double total = 0.0;
+			for (int i = 0; i < this.energyChanges.Length; i++)
+			{
+				total += this.energyChanges[i];
+			}
+			return total;
+		}
+	}
 
 	public int[] chargerDevice = new int[16];
 
@@ -238,7 +250,7 @@ public class Mecha
 	public ItemBundle diyItems;
 
 	// The hp ceiling after armor, research upgrades and the global hp enhancement.
-	public int hpMaxApplied => (int)((double)(this.hpMax + this.hpMaxUpgrade) * (1.0 + (double)GameMain.history.globalHpEnhancement) + 0.5);
+	public int hpMaxApplied => (int)((double)(this.hpMax + this.hpMaxUpgrade) * (1.0 + (double)this.gameData.history.globalHpEnhancement) + 0.5);
 
 	// Armor consumption factor applied to every energy use.
 	public double reactorPowerConsRatio => this.energyConsumptionCoef;
@@ -268,9 +280,9 @@ public class Mecha
 	// A switch is pending while the loaded ammo differs from the selected slot's ammo.
 	public bool ammoChangeRequired => this.ammoSelectSlot > 0 && this.selectedAmmoItemId > 0 && this.selectedAmmoItemId != this.ammoItemId;
 
-	public int laserLocalActualDamage => (int)((float)this.laserLocalDamage * GameMain.history.energyDamageScale + 0.5f);
+	public int laserLocalActualDamage => (int)((float)this.laserLocalDamage * this.gameData.history.energyDamageScale + 0.5f);
 
-	public int laserSpaceActualDamage => (int)((float)this.laserSpaceDamage * GameMain.history.energyDamageScale + 0.5f);
+	public int laserSpaceActualDamage => (int)((float)this.laserSpaceDamage * this.gameData.history.energyDamageScale + 0.5f);
 
 	public void Init(GameData _gameData, Player _player)
 	{
@@ -372,7 +384,6 @@ public class Mecha
 		this.replicateSpeed = cfg.mechaReplicateSpeed;
 		this.buildArea = cfg.mechaBuildArea;
 		Array.Clear(this.energyChanges, 0, this.energyChanges.Length);
-		this.totalEnergyChange = 0.0;
 		this.chargerCount = 0;
 		this.hpMax = 4000;
 		this.hpMaxUpgrade = 0;
@@ -496,10 +507,12 @@ public class Mecha
 		this.chargerDevice[this.chargerCount++] = entityId;
 	}
 
-	// Burns reactor fuel into the core for dt seconds; new fuel is taken from the reactor storage
-	// when the burning item runs out.
+	// Starts the tick's energy accounting, then burns reactor fuel into the core for dt seconds;
+	// new fuel is taken from the reactor storage when the burning item runs out.
 	public void GenerateEnergy(double dt)
 	{
+		Array.Clear(this.energyChanges, 0, this.energyChanges.Length);
+		this.chargerCount = 0;
 		if (!this.player.isAlive)
 		{
 			return;
@@ -842,11 +855,6 @@ public class Mecha
 
 	public void GameTick(long time, float dt)
 	{
-		this.totalEnergyChange = 0.0;
-		for (int i = 0; i < this.energyChanges.Length; i++)
-		{
-			this.totalEnergyChange += this.energyChanges[i];
-		}
 		if (!this.player.isAlive)
 		{
 			return;
@@ -918,6 +926,21 @@ public class Mecha
 		{
 			this.hp = this.hpMaxApplied;
 		}
+		if (time % 60L == 0L)
+		{
+			if (this.autoReplenishFuel)
+			{
+				this.ReplenishFromPackage(this.reactorStorage);
+			}
+			if (this.autoReplenishAmmo)
+			{
+				this.ReplenishFromPackage(this.ammoStorage);
+			}
+			if (this.autoReplenishHangar)
+			{
+				this.ReplenishFromPackage(this.fighterStorage);
+			}
+		}
 		PlanetFactory factory = this.player.factory;
 		if (factory != null)
 		{
@@ -933,8 +956,37 @@ public class Mecha
 			}
 			this.spaceCombatModule.GameTick(time, factory, this.player, ref combatUpgradeData);
 		}
-		Array.Clear(this.energyChanges, 0, this.energyChanges.Length);
-		this.chargerCount = 0;
+	}
+
+	// Tops up every slot that holds something with more of the same item from the package.
+	private void ReplenishFromPackage(StorageComponent storage)
+	{
+		StorageComponent package = this.player.package;
+		if (package == null)
+		{
+			return;
+		}
+		for (int i = 0; i < storage.size; i++)
+		{
+			int itemId = storage.grids[i].itemId;
+			int want = storage.grids[i].stackSize - storage.grids[i].count;
+			if (itemId <= 0 || want <= 0)
+			{
+				continue;
+			}
+			int count = want;
+			int inc;
+			package.TakeTailItems(ref itemId, ref count, out inc, false);
+			if (count > 0)
+			{
+				int remainInc;
+				int added = storage.AddItem(itemId, count, i, 1, inc, out remainInc);
+				if (added < count)
+				{
+					package.AddItemStacked(itemId, count - added, remainInc, out remainInc);
+				}
+			}
+		}
 	}
 
 	// The turrets sit on the mecha's shoulders; the cast points follow the player's position.
@@ -952,6 +1004,7 @@ public class Mecha
 		this.skillTargetUCenter = uPosition + (VectorLF3)(uRotation * new Vector3(0f, 1.5f, 0f));
 	}
 
+	// The mecha itself is drawn by its armor model; the mecha has nothing of its own to draw.
 	public void OnDraw()
 	{
 	}

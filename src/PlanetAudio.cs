@@ -523,7 +523,7 @@ public class PlanetAudio
 						if (speakerComponent.oneShotAudioId != au.speakerId1)
 						{
 							ChangeAudioSpeakerInfo(nearAudioLogic.FindAudioId(ausrc), au.speakerId0, speakerComponent.oneShotAudioId, au.speakerRepeatTimes);
-							VFAudio vFAudio = VFAudio.Create(byMIDIId.Name, AudioPool.instance.transform, au.pos, follow: false, 0, _id, ((long)speakerComponent.oneShotAudioId << 32) + speakerComponent.entityId);
+							VFAudio vFAudio = VFAudio.Create(byMIDIId.Name, AudioPool.instance.transform, au.pos, play: false, 0, _id, ((long)speakerComponent.oneShotAudioId << 32) + speakerComponent.entityId);
 							vFAudio.pitchOverride = speakerComponent.speed;
 							vFAudio.volumeMultiplier = speakerComponent.volume * 0.01f * speakerComponent.powerRatio;
 							vFAudio.fadeInDuration = speakerComponent.fadeInDuration;

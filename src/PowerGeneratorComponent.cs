@@ -83,7 +83,7 @@ public struct PowerGeneratorComponent
 
 	public float gthStrength;
 
-	public int gthAffectStrength;
+	public float gthAffectStrength;
 
 	public long capacityCurrentTick;
 
@@ -406,7 +406,7 @@ public struct PowerGeneratorComponent
 		this.y = r.ReadSingle();
 		this.z = r.ReadSingle();
 		this.gthStrength = r.ReadSingle();
-		this.gthAffectStrength = r.ReadInt32();
+		this.gthAffectStrength = r.ReadSingle();
 		this.capacityCurrentTick = r.ReadInt64();
 		this.currentStrength = r.ReadSingle();
 		this.boost = r.ReadBoolean();

@@ -466,20 +466,8 @@ public class SkillSystem
 		this.TickLocal(this.localCannonades, factories);
 		this.TickLocal(this.mechaLocalCannonades, factories);
 		this.TickLocal(this.turretCannonades, factories);
-		for (int i = 1; i < this.localLaserContinuous.cursor; i++)
-		{
-			if (this.localLaserContinuous.buffer[i].id == i)
-			{
-				this.localLaserContinuous.buffer[i].TickSkillLogic(this, factories);
-			}
-		}
-		for (int i = 1; i < this.turretLaserContinuous.cursor; i++)
-		{
-			if (this.turretLaserContinuous.buffer[i].id == i)
-			{
-				this.turretLaserContinuous.buffer[i].TickSkillLogic(this, factories);
-			}
-		}
+		this.TickLocal(this.localLaserContinuous, factories);
+		this.TickLocal(this.turretLaserContinuous, factories);
 		this.TickSpace(this.generalProjectiles);
 		this.TickSpace(this.mechaPlasmas);
 		this.TickSpace(this.mechaSpaceGaussProjectiles);
@@ -517,7 +505,8 @@ public class SkillSystem
 				{
 					buffer[i].time++;
 					buffer[i].pos += buffer[i].vel * (buffer[i].inertia / 60f);
-					if (buffer[i].time >= buffer[i].duration)
+					// A negative duration lasts until its owner sets one.
+					if (buffer[i].duration >= 0 && buffer[i].time >= buffer[i].duration)
 					{
 						pool.Remove(i);
 					}
@@ -560,6 +549,22 @@ public class SkillSystem
 				pool.buffer[i].HandleSkillTargetRemove(this);
 				pool.buffer[i].TickSkillLogic(this, factories);
 				if (pool.buffer[i].life == 0)
+				{
+					pool.Remove(i);
+				}
+			}
+		}
+	}
+
+	// A beam that has faded out after being stopped is done.
+	private void TickLocal(DataPoolRenderer<LocalLaserContinuous> pool, PlanetFactory[] factories)
+	{
+		for (int i = 1; i < pool.cursor; i++)
+		{
+			if (pool.buffer[i].id == i)
+			{
+				pool.buffer[i].TickSkillLogic(this, factories);
+				if (pool.buffer[i].fade == 0f)
 				{
 					pool.Remove(i);
 				}

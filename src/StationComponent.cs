@@ -319,6 +319,7 @@ public class StationComponent
 				drone.itemId = store.itemId;
 				drone.itemCount = load;
 				drone.inc = inc;
+				target.storage[target.StoreIndexOf(store.itemId)].totalOrdered += load;
 				this.idleDroneCount--;
 				this.energy -= kDroneTripEnergy;
 				break;
@@ -335,7 +336,12 @@ public class StationComponent
 			if (drone.direction > 0f)
 			{
 				StationComponent target = (drone.endId < stationPool.Length) ? stationPool[drone.endId] : null;
-				if (target != null && target.id == drone.endId && target.AddItem(drone.itemId, drone.itemCount, drone.inc) > 0)
+				int targetIndex = (target != null && target.id == drone.endId) ? target.StoreIndexOf(drone.itemId) : -1;
+				if (targetIndex >= 0)
+				{
+					target.storage[targetIndex].totalOrdered -= drone.itemCount;
+				}
+				if (targetIndex >= 0 && target.AddItem(drone.itemId, drone.itemCount, drone.inc) > 0)
 				{
 					GameMain.gameScenario?.NotifyOnDroneDelivery(factory, this, target, drone.itemId, drone.itemCount);
 					drone.itemCount = 0;
@@ -445,6 +451,11 @@ public class StationComponent
 				ship.itemId = store.itemId;
 				ship.itemCount = load;
 				ship.inc = inc;
+				int orderIndex = target.StoreIndexOf(store.itemId);
+				if (orderIndex >= 0)
+				{
+					target.storage[orderIndex].totalOrdered += load;
+				}
 				this.idleShipCount--;
 				this.energy -= kShipTripEnergy;
 				break;
@@ -465,7 +476,12 @@ public class StationComponent
 			if (ship.direction > 0f)
 			{
 				StationComponent target = (ship.otherGId < gStationPool.Length) ? gStationPool[ship.otherGId] : null;
-				if (target != null && target.gid == ship.otherGId && target.AddItem(ship.itemId, ship.itemCount, ship.inc) > 0)
+				int targetIndex = (target != null && target.gid == ship.otherGId) ? target.StoreIndexOf(ship.itemId) : -1;
+				if (targetIndex >= 0)
+				{
+					target.storage[targetIndex].totalOrdered -= ship.itemCount;
+				}
+				if (targetIndex >= 0 && target.AddItem(ship.itemId, ship.itemCount, ship.inc) > 0)
 				{
 					GameMain.gameScenario?.NotifyOnShipDelivery(this.planetId, this, target.planetId, target, ship.itemId, ship.itemCount);
 					ship.itemCount = 0;

@@ -12,6 +12,11 @@ public struct StationStore
 
 	public int max;
 
+	/// <summary>
+	/// Items drones and vessels are bringing in right now.
+	/// </summary>
+	public int totalOrdered;
+
 	public int keepMode;
 
 	public ELogisticStorage localLogic;

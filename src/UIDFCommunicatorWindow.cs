@@ -270,7 +270,7 @@ public class UIDFCommunicatorWindow : ManualBehaviour
 			// and history see the same call sequence.
 			int num3 = (isSandBox ? 0 : num2);
 			DSPGame.propertySystem.AddItemConsumption(clusterSeedKey, num, num3);
-			GameMain.data.history.AddPropertyItemConsumption(num, num3, needSync: false);
+			GameMain.data.history.AddPropertyItemConsumption(num, num3, banAchievement: false);
 			history.AddTruceTime(timerChange);
 		}
 	}

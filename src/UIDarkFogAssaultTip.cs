@@ -59,7 +59,7 @@ public class UIDarkFogAssaultTip : ManualBehaviour
         {
             // The looping alarm is created once per open and marked occupied so it is not reused
             // elsewhere while playing.
-            warning_sfx = VFAudio.Create("df-alarm", null, Vector3.zero, isLoop: true);
+            warning_sfx = VFAudio.Create("df-alarm", null, Vector3.zero, play: true);
             warning_sfx.occupied = true;
         }
     }

@@ -341,7 +341,7 @@ public class UIRemoveBasePitButton : ManualBehaviour
 	{
 		if (factory == null || basePitRuinId == 0)
 		{
-			UIRealtimeTip.Popup(Localization.Translate("移除深洞失败"), _isWarning: true);
+			UIRealtimeTip.Popup(Localization.Translate("移除深洞失败"), sound: true);
 			return;
 		}
 		// The click checks only the base 100000 soil; foundation and flattening cost are left to
@@ -355,7 +355,7 @@ public class UIRemoveBasePitButton : ManualBehaviour
 		{
 			if (!player.controller.actionBuild.reformTool.RemoveBasePit(basePitRuinId))
 			{
-				UIRealtimeTip.Popup(Localization.Translate("移除深洞失败"), _isWarning: true);
+				UIRealtimeTip.Popup(Localization.Translate("移除深洞失败"), sound: true);
 				return;
 			}
 			// Cleared so the next update searches afresh.
@@ -363,7 +363,7 @@ public class UIRemoveBasePitButton : ManualBehaviour
 		}
 		else
 		{
-			UIRealtimeTip.Popup(Localization.Translate("沙土不足"), _isWarning: true);
+			UIRealtimeTip.Popup(Localization.Translate("沙土不足"), sound: true);
 		}
 	}
 }

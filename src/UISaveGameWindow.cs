@@ -508,7 +508,7 @@ public class UISaveGameWindow : ManualBehaviour
 		inputEventLock = false;
 		OnInputChange(selected._saveName);
 		detailContent.gameObject.SetActive(value: true);
-		GameSave.ReadHeaderAndDescAndProperty(selected.saveName, readScreenShot: true, out var savHeader, out var gameDesc, out var saveClusterProperty);
+		GameSave.ReadHeaderAndDescAndProperty(selected.saveName, readImage: true, out var savHeader, out var gameDesc, out var saveClusterProperty);
 		if (savHeader != null)
 		{
 			ReadScreenShotTexture(savHeader.themeImage);

@@ -153,7 +153,7 @@ public class UITrashPanel : ManualBehaviour
         player.controller.actionBuild.Close();
         player.SetHandItems(0, 0, 0);
         player.combatState = true;
-        VFAudio.Create("zscreen-enter", null, Vector3.zero, _3d: true, 0);
+        VFAudio.Create("zscreen-enter", null, Vector3.zero, play: true, 0);
         _Close();
     }
 
