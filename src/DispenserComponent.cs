@@ -33,9 +33,9 @@ public class DispenserComponent
 
 	public StorageComponent storage;
 
-	public double energy;
+	public long energy;
 
-	public double energyMax;
+	public long energyMax;
 
 	public int idleCourierCount;
 
@@ -74,7 +74,7 @@ public class DispenserComponent
 
 	public EPlayerDeliveryCondition playerDeliveryCondition;
 
-	private const double kTripEnergy = 300000.0;
+	private const long kTripEnergy = 300000L;
 
 	public void Init(int _id, int _entityId, int _pcId, PrefabDesc desc)
 	{
@@ -395,8 +395,8 @@ public class DispenserComponent
 		this.entityId = r.ReadInt32();
 		this.pcId = r.ReadInt32();
 		this.filter = r.ReadInt32();
-		this.energy = r.ReadDouble();
-		this.energyMax = r.ReadDouble();
+		this.energy = r.ReadInt64();
+		this.energyMax = r.ReadInt64();
 		this.idleCourierCount = r.ReadInt32();
 		this.workCourierCount = 0;
 		int couriers = r.ReadInt32();

@@ -21,9 +21,36 @@ public class GalacticTransport
 
 	public int remotePairCount;
 
-	public LogisticShipRenderer shipRenderer;
+	private LogisticShipRenderer _shipRenderer;
 
-	public LogisticShipUIRenderer shipUIRenderer;
+	private LogisticShipUIRenderer _shipUIRenderer;
+
+	/// <summary>
+	/// Made on first use, as it needs the vessel's model.
+	/// </summary>
+	public LogisticShipRenderer shipRenderer
+	{
+		get
+		{
+			if (this._shipRenderer == null)
+			{
+				this._shipRenderer = new LogisticShipRenderer(this);
+			}
+			return this._shipRenderer;
+		}
+	}
+
+	public LogisticShipUIRenderer shipUIRenderer
+	{
+		get
+		{
+			if (this._shipUIRenderer == null)
+			{
+				this._shipUIRenderer = new LogisticShipUIRenderer(this);
+			}
+			return this._shipUIRenderer;
+		}
+	}
 
 	public void Init(GameData _gameData)
 	{
@@ -35,8 +62,6 @@ public class GalacticTransport
 		this.stationCursor = 1;
 		this.stationRecycleCursor = 0;
 		this.remotePairCount = 0;
-		this.shipRenderer = new LogisticShipRenderer(this);
-		this.shipUIRenderer = new LogisticShipUIRenderer(this);
 	}
 
 	public void SetForNewGame()
@@ -49,10 +74,10 @@ public class GalacticTransport
 
 	public void Free()
 	{
-		this.shipRenderer?.Destroy();
-		this.shipRenderer = null;
-		this.shipUIRenderer?.Destroy();
-		this.shipUIRenderer = null;
+		this._shipRenderer?.Destroy();
+		this._shipRenderer = null;
+		this._shipUIRenderer?.Destroy();
+		this._shipUIRenderer = null;
 		this.stationPool = null;
 		this.stationRecycle = null;
 		this.gameData = null;

@@ -617,7 +617,8 @@ public class Mecha
 		{
 			return false;
 		}
-		return isSpace ? (this.player.planetData == null || this.player.movementState >= EMovementState.Fly) : (this.player.planetData != null && this.player.factory != null);
+		// Ground fleets need a planet with a factory under the mecha.
+		return isSpace || (this.player.planetData != null && this.player.factory != null);
 	}
 
 	// Spends one space warper, from the warper slot first and then from the package.

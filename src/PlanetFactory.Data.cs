@@ -1381,6 +1381,22 @@ public partial class PlanetFactory
 		{
 			this.constructionSystem.RemoveConstructionModuleComponent(entity.constructionModuleId);
 		}
+		if (entity.turretId > 0)
+		{
+			this.defenseSystem.turrets.Remove(entity.turretId);
+		}
+		if (entity.fieldGenId > 0)
+		{
+			this.defenseSystem.fieldGenerators.Remove(entity.fieldGenId);
+		}
+		if (entity.battleBaseId > 0)
+		{
+			this.defenseSystem.battleBases.Remove(entity.battleBaseId);
+		}
+		if (entity.combatModuleId > 0)
+		{
+			this.combatGroundSystem.combatModules.Remove(entity.combatModuleId);
+		}
 		if (entity.combatStatId > 0)
 		{
 			this.skillSystem.combatStats.Remove(entity.combatStatId);
@@ -2135,6 +2151,12 @@ public partial class PlanetFactory
 
 	#endregion
 
+	public void DebugEntityGUI()
+	{
+		DGUI.Pool("Entity Pool", this.entityPool, this.entityCapacity, this.entityCursor, this.entityRecycle, 0, this.entityRecycleCursor);
+		DGUI.Pool("Prebuild Pool", this.prebuildPool, this.prebuildCapacity, this.prebuildCursor, this.prebuildRecycle, 0, this.prebuildRecycleCursor);
+	}
+
 	#region save
 
 	/// <summary>
@@ -2370,6 +2392,13 @@ public partial class PlanetFactory
 		{
 			this.enemyRecycle[i] = r.ReadInt32();
 		}
+		for (int i = 1; i < this.enemyCursor; i++)
+		{
+			if (this.enemyPool[i].id == i)
+			{
+				this.enemyPool[i].hashAddress = this.hashSystemDynamic.AddObjectToBucket(i, (Vector3)this.enemyPool[i].pos, EObjectType.Enemy);
+			}
+		}
 		this.SetVeinCapacity(r.ReadInt32());
 		this.veinCursor = r.ReadInt32();
 		this.veinRecycleCursor = r.ReadInt32();
@@ -2406,6 +2435,13 @@ public partial class PlanetFactory
 		for (int i = 0; i < this.ruinRecycleCursor; i++)
 		{
 			this.ruinRecycle[i] = r.ReadInt32();
+		}
+		for (int i = 1; i < this.ruinCursor; i++)
+		{
+			if (this.ruinPool[i].id == i)
+			{
+				this.ruinPool[i].hashAddress = this.hashSystemStatic.AddObjectToBucket(i, this.ruinPool[i].pos, EObjectType.Ruin);
+			}
 		}
 		this.cargoContainer = new CargoContainer();
 		this.cargoContainer.Import(r);

@@ -34,9 +34,36 @@ public class PlanetTransport
 
 	private int dispenserRecycleCursor;
 
-	public LogisticDroneRenderer droneRenderer;
+	private LogisticDroneRenderer _droneRenderer;
 
-	public LogisticCourierRenderer courierRenderer;
+	private LogisticCourierRenderer _courierRenderer;
+
+	/// <summary>
+	/// Made on first use, as it needs the drone's model.
+	/// </summary>
+	public LogisticDroneRenderer droneRenderer
+	{
+		get
+		{
+			if (this._droneRenderer == null)
+			{
+				this._droneRenderer = new LogisticDroneRenderer(this);
+			}
+			return this._droneRenderer;
+		}
+	}
+
+	public LogisticCourierRenderer courierRenderer
+	{
+		get
+		{
+			if (this._courierRenderer == null)
+			{
+				this._courierRenderer = new LogisticCourierRenderer(this);
+			}
+			return this._courierRenderer;
+		}
+	}
 
 	/// <summary>
 	/// Whether couriers serve the player's delivery package on this planet.
@@ -77,8 +104,6 @@ public class PlanetTransport
 	{
 		this.SetStationCapacity(16);
 		this.SetDispenserCapacity(16);
-		this.droneRenderer = new LogisticDroneRenderer(this);
-		this.courierRenderer = new LogisticCourierRenderer(this);
 	}
 
 	public void Free()
@@ -91,10 +116,10 @@ public class PlanetTransport
 				this.stationPool[i].Free();
 			}
 		}
-		this.droneRenderer?.Destroy();
-		this.droneRenderer = null;
-		this.courierRenderer?.Destroy();
-		this.courierRenderer = null;
+		this._droneRenderer?.Destroy();
+		this._droneRenderer = null;
+		this._courierRenderer?.Destroy();
+		this._courierRenderer = null;
 		this.stationPool = null;
 		this.dispenserPool = null;
 		this.stationRecycle = null;
@@ -391,7 +416,7 @@ public class PlanetTransport
 				continue;
 			}
 			float power = networkServes[consumerPool[dispenser.pcId].networkId];
-			dispenser.energy = Math.Min(dispenser.energyMax, dispenser.energy + consumerPool[dispenser.pcId].requiredEnergy * power);
+			dispenser.energy = Math.Min(dispenser.energyMax, dispenser.energy + (long)(consumerPool[dispenser.pcId].requiredEnergy * power));
 			dispenser.InternalTick(this.factory, this.dispenserPool, this.playerDeliveryEnabled ? this.gameData.mainPlayer : null, playerPos, dt, history.logisticCourierSpeedModified, history.logisticCourierCarries);
 			weight += dispenser.workCourierCount + 1;
 		}

@@ -667,6 +667,35 @@ public class PrefabDesc
 			this.idleEnergyPerTick = power.idleEnergyPerTick;
 			this.powerPoint = power.powerPoint;
 		}
+		this.ReadColliders();
+		BeltDesc belt = this.prefab.GetComponentInChildren<BeltDesc>(true);
+		if (belt != null)
+		{
+			this.isBelt = true;
+			this.beltSpeed = belt.speed;
+		}
+		InserterDesc inserter = this.prefab.GetComponentInChildren<InserterDesc>(true);
+		if (inserter != null)
+		{
+			this.isInserter = true;
+			this.inserterSTT = Mathf.RoundToInt(inserter.sttf * 600000f);
+			this.inserterDelay = Mathf.RoundToInt(inserter.delayf * 600000f);
+			this.inserterCanStack = inserter.canStack;
+			this.inserterStackSize = inserter.stackSize;
+		}
+		LabDesc lab = this.prefab.GetComponentInChildren<LabDesc>(true);
+		if (lab != null)
+		{
+			this.isLab = true;
+			this.labAssembleSpeed = Mathf.RoundToInt(lab.speedf * 10000f);
+		}
+		StorageDesc storage = this.prefab.GetComponentInChildren<StorageDesc>(true);
+		if (storage != null)
+		{
+			this.isStorage = true;
+			this.storageCol = storage.colCount;
+			this.storageRow = storage.rowCount;
+		}
 		this.isSplitter = this.prefab.GetComponentInChildren<SplitterDesc>(true) != null;
 		this.isPiler = this.prefab.GetComponentInChildren<PilerDesc>(true) != null;
 		EjectorDesc ejector = this.prefab.GetComponentInChildren<EjectorDesc>(true);
@@ -785,6 +814,38 @@ public class PrefabDesc
 			this.audioVolume = audio.volume;
 			this.audioPitch = audio.pitch;
 			this.audioDoppler = audio.doppler;
+		}
+	}
+
+	/// <summary>
+	/// Solid colliders (of the collider prefab when there is one) block and are hit; trigger
+	/// colliders mark the footprint checked when placing the building.
+	/// </summary>
+	private void ReadColliders()
+	{
+		GameObject source = (this.colliderPrefab != null) ? this.colliderPrefab : this.prefab;
+		Collider[] found = source.GetComponentsInChildren<Collider>(true);
+		System.Collections.Generic.List<ColliderData> solid = new System.Collections.Generic.List<ColliderData>();
+		System.Collections.Generic.List<ColliderData> build = new System.Collections.Generic.List<ColliderData>();
+		for (int i = 0; i < found.Length; i++)
+		{
+			ColliderData data = default(ColliderData);
+			data.InitFromCollider(found[i], false);
+			if (data.isForBuild)
+			{
+				build.Add(data);
+			}
+			else
+			{
+				solid.Add(data);
+			}
+		}
+		this.colliders = solid.ToArray();
+		this.buildColliders = (build.Count > 0) ? build.ToArray() : this.colliders;
+		this.hasBuildCollider = this.buildColliders.Length > 0;
+		if (this.hasBuildCollider)
+		{
+			this.buildCollider = this.buildColliders[0];
 		}
 	}
 

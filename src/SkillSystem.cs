@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
@@ -280,13 +279,13 @@ public class SkillSystem
 		this.warshipTypeFLasers = SkillSystem.NewDataPool<SpaceLaserOneShot>();
 		this.spaceLaserSweeps = SkillSystem.NewDataPool<SpaceLaserSweep>();
 		this.lancerLaserSweeps = SkillSystem.NewDataPool<SpaceLaserSweep>();
-		this.spaceLaserOneShotRenderer = SkillSystem.NewRenderer(combat?.spaceLaserOneShotDesc);
-		this.mechaSpaceLaserOneShotRenderer = SkillSystem.NewRenderer(combat?.mechaSpaceLaserDesc);
-		this.lancerLaserOneShotRenderer = SkillSystem.NewRenderer(combat?.lancerLaserOneShotDesc);
-		this.dfsTowerLaserRenderer = SkillSystem.NewRenderer(combat?.dfsTowerLaserOneShotDesc);
-		this.warshipTypeFLaserRenderer = SkillSystem.NewRenderer(combat?.warshipTypeFLaserDesc);
-		this.spaceLaserSweepRenderer = SkillSystem.NewRenderer(combat?.spaceLaserSweepDesc);
-		this.lancerLaserSweepRenderer = SkillSystem.NewRenderer(combat?.lancerLaserSweepDesc);
+		this.spaceLaserOneShotRenderer = this.NewRenderer(combat?.spaceLaserOneShotDesc, this.spaceLaserOneShots);
+		this.mechaSpaceLaserOneShotRenderer = this.NewRenderer(combat?.mechaSpaceLaserDesc, this.mechaSpaceLaserOneShots);
+		this.lancerLaserOneShotRenderer = this.NewRenderer(combat?.lancerLaserOneShotDesc, this.lancerLaserOneShots);
+		this.dfsTowerLaserRenderer = this.NewRenderer(combat?.dfsTowerLaserOneShotDesc, this.dfsTowerLasers);
+		this.warshipTypeFLaserRenderer = this.NewRenderer(combat?.warshipTypeFLaserDesc, this.warshipTypeFLasers);
+		this.spaceLaserSweepRenderer = this.NewRenderer(combat?.spaceLaserSweepDesc, this.spaceLaserSweeps);
+		this.lancerLaserSweepRenderer = this.NewRenderer(combat?.lancerLaserSweepDesc, this.lancerLaserSweeps);
 		this.turretMissileTrails = new VFTrailRenderer();
 		if (combat != null && combat.turretMissileTrailDesc != null)
 		{
@@ -313,14 +312,86 @@ public class SkillSystem
 		return pool;
 	}
 
-	private static GenericRenderer<SpaceLaserOneShotRenderingData> NewRenderer(RenderableObjectDesc desc)
+	private GenericRenderer<SpaceLaserOneShotRenderingData> NewRenderer(RenderableObjectDesc desc, DataPool<SpaceLaserOneShot> pool)
 	{
 		GenericRenderer<SpaceLaserOneShotRenderingData> renderer = new GenericRenderer<SpaceLaserOneShotRenderingData>();
+		System.Action determine = () => this.DetermineLaserInstances(renderer, pool);
 		if (desc != null)
 		{
-			renderer.Init(desc, null);
+			renderer.Init(desc, determine);
+		}
+		else
+		{
+			renderer.DetermineInstanceArray = determine;
 		}
 		return renderer;
+	}
+
+	private GenericRenderer<SpaceLaserOneShotRenderingData> NewRenderer(RenderableObjectDesc desc, DataPool<SpaceLaserSweep> pool)
+	{
+		GenericRenderer<SpaceLaserOneShotRenderingData> renderer = new GenericRenderer<SpaceLaserOneShotRenderingData>();
+		System.Action determine = () => this.DetermineSweepInstances(renderer, pool);
+		if (desc != null)
+		{
+			renderer.Init(desc, determine);
+		}
+		else
+		{
+			renderer.DetermineInstanceArray = determine;
+		}
+		return renderer;
+	}
+
+	// The beams of a laser pool, from their muzzles to where they hit, relative to the view.
+	private void DetermineLaserInstances(GenericRenderer<SpaceLaserOneShotRenderingData> renderer, DataPool<SpaceLaserOneShot> pool)
+	{
+		VectorLF3 relativePos = this.gameData.relativePos;
+		Quaternion relativeRot = this.gameData.relativeRot;
+		SpaceLaserOneShot[] buffer = pool.buffer;
+		for (int i = 1; i < pool.cursor; i++)
+		{
+			if (buffer[i].id != i)
+			{
+				continue;
+			}
+			if (renderer.instCursor >= renderer.capacity)
+			{
+				renderer.ExpandInstanceArray();
+			}
+			ref SpaceLaserOneShotRenderingData data = ref renderer.instArr[renderer.instCursor++];
+			data.id = i;
+			data.beginPos = (Vector3)Maths.QInvRotateLF(relativeRot, buffer[i].beginPosU - relativePos);
+			data.finalPos = (Vector3)Maths.QInvRotateLF(relativeRot, buffer[i].endPosU - relativePos) + buffer[i].deltaPos;
+			data.life = buffer[i].life;
+		}
+	}
+
+	// The beams of a sweep pool, from above the planet to the swept point, relative to the view.
+	private void DetermineSweepInstances(GenericRenderer<SpaceLaserOneShotRenderingData> renderer, DataPool<SpaceLaserSweep> pool)
+	{
+		VectorLF3 relativePos = this.gameData.relativePos;
+		Quaternion relativeRot = this.gameData.relativeRot;
+		SpaceLaserSweep[] buffer = pool.buffer;
+		for (int i = 1; i < pool.cursor; i++)
+		{
+			if (buffer[i].id != i)
+			{
+				continue;
+			}
+			VectorLF3 beginU;
+			VectorLF3 endU;
+			this.sector.TransformFromAstro(buffer[i].astroId, out beginU, (VectorLF3)buffer[i].beginPos);
+			this.sector.TransformFromAstro(buffer[i].astroId, out endU, (VectorLF3)buffer[i].endPos);
+			if (renderer.instCursor >= renderer.capacity)
+			{
+				renderer.ExpandInstanceArray();
+			}
+			ref SpaceLaserOneShotRenderingData data = ref renderer.instArr[renderer.instCursor++];
+			data.id = i;
+			data.beginPos = (Vector3)Maths.QInvRotateLF(relativeRot, beginU - relativePos);
+			data.finalPos = (Vector3)Maths.QInvRotateLF(relativeRot, endU - relativePos);
+			data.life = buffer[i].life;
+		}
 	}
 
 	public KillStatistics killStatistics => this.gameData.statistics.kill;
@@ -381,6 +452,55 @@ public class SkillSystem
 		}
 		this.audio = null;
 		this.combatStats.Free();
+		for (int i = 0; i < this.hitEffects.Length; i++)
+		{
+			this.hitEffects[i].FreeRenderer();
+		}
+		this.localGeneralProjectiles.FreeRenderer();
+		this.mechaLocalGaussProjectiles.FreeRenderer();
+		this.turretGaussProjectiles.FreeRenderer();
+		this.fighterPlasmas.FreeRenderer();
+		this.fighterShieldPlasmas.FreeRenderer();
+		this.rangerPlasmas.FreeRenderer();
+		this.guardianPlasmas.FreeRenderer();
+		this.dfgTowerPlasmas.FreeRenderer();
+		this.localLaserOneShots.FreeRenderer();
+		this.mechaLocalLaserOneShots.FreeRenderer();
+		this.raiderLasers.FreeRenderer();
+		this.dfgTowerLasers.FreeRenderer();
+		this.fighterLasers.FreeRenderer();
+		this.localLaserContinuous.FreeRenderer();
+		this.turretLaserContinuous.FreeRenderer();
+		this.localCannonades.FreeRenderer();
+		this.mechaLocalCannonades.FreeRenderer();
+		this.turretCannonades.FreeRenderer();
+		this.generalProjectiles.FreeRenderer();
+		this.mechaPlasmas.FreeRenderer();
+		this.mechaSpaceGaussProjectiles.FreeRenderer();
+		this.turretPlasmas.FreeRenderer();
+		this.lancerSpacePlasma.FreeRenderer();
+		this.dfsTowerPlasmas.FreeRenderer();
+		this.warshipTypeFPlasmas.FreeRenderer();
+		this.warshipTypeAPlasmas.FreeRenderer();
+		this.mechaMissiles.FreeRenderer();
+		this.turretMissiles.FreeRenderer();
+		this.mechaSpaceCannonades.FreeRenderer();
+		this.humpbackProjectiles.FreeRenderer();
+		this.spaceLaserOneShots.Free();
+		this.mechaSpaceLaserOneShots.Free();
+		this.lancerLaserOneShots.Free();
+		this.dfsTowerLasers.Free();
+		this.warshipTypeFLasers.Free();
+		this.spaceLaserSweeps.Free();
+		this.lancerLaserSweeps.Free();
+		this.spaceLaserOneShotRenderer.Free();
+		this.mechaSpaceLaserOneShotRenderer.Free();
+		this.lancerLaserOneShotRenderer.Free();
+		this.dfsTowerLaserRenderer.Free();
+		this.warshipTypeFLaserRenderer.Free();
+		this.spaceLaserSweepRenderer.Free();
+		this.lancerLaserSweepRenderer.Free();
+		this.turretMissileTrails.FreeRenderer();
 		this.removedSkillTargets.Clear();
 		this.onEnemyKilled = null;
 		this.onEntityKilled = null;

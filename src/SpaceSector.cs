@@ -1112,6 +1112,7 @@ public class SpaceSector
 			}
 		}
 		this.combatSpaceSystem.GameTick(time);
+		this.skillSystem.GameTick(time);
 		this.audio.GameTick();
 	}
 

@@ -28,7 +28,7 @@ public class StorageComponent
 	/// <summary>
 	/// Stack size of each item id, filled from the item table when the first storage is made.
 	/// </summary>
-	public static int[] itemStackCount;
+	public static int[] itemStackCount = new int[12000];
 
 	public int id;
 
@@ -96,9 +96,17 @@ public class StorageComponent
 
 	public event Action onStorageSizeChange;
 
-	static StorageComponent()
+	private static bool stackCountsLoaded;
+
+	/// <summary>
+	/// Fills itemStackCount once the item table is loaded.
+	/// </summary>
+	private static void LoadStackCounts()
 	{
-		itemStackCount = new int[12000];
+		if (stackCountsLoaded || LDB.items == null || LDB.items.dataArray == null)
+		{
+			return;
+		}
 		ItemProto[] items = LDB.items.dataArray;
 		for (int i = 0; i < items.Length; i++)
 		{
@@ -107,10 +115,12 @@ public class StorageComponent
 				itemStackCount[items[i].ID] = items[i].StackSize;
 			}
 		}
+		stackCountsLoaded = true;
 	}
 
 	public StorageComponent(int _size)
 	{
+		LoadStackCounts();
 		this.size = _size;
 		this.grids = new GRID[_size];
 		this.searchStart = -1;
