@@ -44,11 +44,21 @@ public struct AstroData
 		upos = this.uPos + Maths.QRotateLF(this.uRot, lpos);
 	}
 
+	public void PositionU(ref Vector3 lpos, out VectorLF3 upos)
+	{
+		upos = this.uPos + Maths.QRotateLF(this.uRot, lpos);
+	}
+
 	// Universe velocity of a point fixed in this astro's local frame: its move from this tick's
 	// pose to the next, per second (60 ticks).
 	public void VelocityU(ref Vector3 lpos, out Vector3 uvel)
 	{
 		VectorLF3 l = (VectorLF3)lpos;
+		this.VelocityU(ref l, out uvel);
+	}
+
+	public void VelocityU(ref VectorLF3 l, out Vector3 uvel)
+	{
 		VectorLF3 now = this.uPos + Maths.QRotateLF(this.uRot, l);
 		VectorLF3 next = this.uPosNext + Maths.QRotateLF(this.uRotNext, l);
 		uvel = (Vector3)((next - now) * 60.0);
@@ -56,6 +66,12 @@ public struct AstroData
 
 	// Universe velocity of a point at lpos moving with lvel in this astro's local frame.
 	public void VelocityL2U(ref Vector3 lpos, ref Vector3 lvel, out Vector3 uvel)
+	{
+		this.VelocityU(ref lpos, out uvel);
+		uvel += this.uRot * lvel;
+	}
+
+	public void VelocityL2U(ref VectorLF3 lpos, ref Vector3 lvel, out Vector3 uvel)
 	{
 		this.VelocityU(ref lpos, out uvel);
 		uvel += this.uRot * lvel;

@@ -18,4 +18,17 @@ public abstract class BinaryData
 			this.Import(r);
 		}
 	}
+
+	// Makes other a copy of this object through Export and Import.
+	public void CopyTo(BinaryData other)
+	{
+		using (MemoryStream stream = new MemoryStream())
+		{
+			using (BinaryWriter w = new BinaryWriter(stream))
+			{
+				this.Export(w);
+			}
+			other.FromByte(stream.ToArray());
+		}
+	}
 }

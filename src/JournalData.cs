@@ -45,6 +45,14 @@ public class JournalData
 		}
 	}
 
+	/// <summary>
+	/// Stores a fractional value as fixed point with four decimal places, as DoubleValue reads it.
+	/// </summary>
+	public void Set(int index, double value)
+	{
+		this.Set(index, (long)(value * 10000.0));
+	}
+
 	public JournalData Clone()
 	{
 		JournalData journalData = new JournalData();

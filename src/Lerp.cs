@@ -46,6 +46,11 @@ public static class Lerp
 		return a + (b - a) * Lerp.Factor(speed);
 	}
 
+	public static Color Tween(Color a, Color b, float speed)
+	{
+		return Color.Lerp(a, b, Lerp.Factor(speed));
+	}
+
 	public static Quaternion Tween(Quaternion a, Quaternion b, float speed)
 	{
 		return Quaternion.Slerp(a, b, Lerp.Factor(speed));

@@ -15,7 +15,7 @@ public static class Maths
 		return new Vector3(v.x + q.w * tx + (q.y * tz - q.z * ty), v.y + q.w * ty + (q.z * tx - q.x * tz), v.z + q.w * tz + (q.x * ty - q.y * tx));
 	}
 
-	public static Vector3 QInvRotate(Quaternion q, Vector3 v)
+	public static Vector3 QInvRotate(this Quaternion q, Vector3 v)
 	{
 		return Maths.QRotate(new Quaternion(-q.x, -q.y, -q.z, q.w), v);
 	}

@@ -179,13 +179,13 @@ public class PlanetData
 
 	public Material reformMaterial1;
 
-	public Cubemap heightmap;
+	public RenderTexture heightmap;
 
 	public AmbientDesc ambientDesc;
 
 	public Color groundScreenColor;
 
-	public int ambientSfx;
+	public AudioClip ambientSfx;
 
 	public float ambientSfxVolume;
 

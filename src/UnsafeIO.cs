@@ -25,6 +25,24 @@ public static class UnsafeIO
 		s.ReadExactly(MemoryMarshal.AsBytes(new Span<T>(data, 0, count)));
 	}
 
+	public static unsafe void WriteMassive<T>(Stream s, T* data, int count) where T : unmanaged
+	{
+		if (count <= 0)
+		{
+			return;
+		}
+		s.Write(new ReadOnlySpan<byte>(data, count * sizeof(T)));
+	}
+
+	public static unsafe void ReadMassive<T>(Stream s, T* data, int count) where T : unmanaged
+	{
+		if (count <= 0)
+		{
+			return;
+		}
+		s.ReadExactly(new Span<byte>(data, count * sizeof(T)));
+	}
+
 	/// <summary>
 	/// Writes the first size bytes of the value.
 	/// </summary>

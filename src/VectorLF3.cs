@@ -203,6 +203,11 @@ public struct VectorLF3
 		return string.Format("[{0},{1},{2}]", this.x, this.y, this.z);
 	}
 
+	public Vector3 ToVector3()
+	{
+		return new Vector3((float)this.x, (float)this.y, (float)this.z);
+	}
+
 	public static implicit operator VectorLF3(Vector3 v)
 	{
 		return new VectorLF3((double)v.x, (double)v.y, (double)v.z);

@@ -108,7 +108,7 @@ namespace UnityEngine
 		{
 		}
 
-		public bool RenderToCubemap(Cubemap cubemap, int faceMask)
+		public bool RenderToCubemap(RenderTexture cubemap, int faceMask)
 		{
 			return false;
 		}
