@@ -11,7 +11,7 @@ public static class Program
 	{
 		"Configs", "SteamManager", "RailManager", "STEAMX", "RAILX", "XGPX", "DSPGame", "FPSController",
 		"GameCamera", "AudioPool", "AudioPoolLF", "ColliderPool", "ColliderPoolLF", "VFEffectEmitter",
-		"BGMController", "HttpManager", "UIRoot"
+		"BGMController", "HttpManager", "UIRunner"
 	};
 
 	public static int Main(string[] args)
@@ -33,6 +33,8 @@ public static class Program
 	public static void LoadScene()
 	{
 		Assembly game = Assembly.Load("Assembly-CSharp");
+		// The scene's event system, which Unity's UI reads its selection from.
+		Engine.LoadSceneObject(typeof(UnityEngine.EventSystems.EventSystem));
 		foreach (string name in sceneRoots)
 		{
 			Type type = game.GetType(name);
@@ -41,7 +43,11 @@ public static class Program
 				Console.Error.WriteLine("host: " + name + " is not in the build");
 				continue;
 			}
-			Engine.LoadSceneObject(type);
+			// The game camera sits on the main camera: one object, tagged MainCamera, with the camera and its scripts.
+			if (name == "GameCamera")
+				Engine.LoadSceneObject("Main Camera", "MainCamera", typeof(Camera), game.GetType("MainCamera"), type);
+			else
+				Engine.LoadSceneObject(type);
 		}
 	}
 }

@@ -45,6 +45,11 @@ public class ManualBehaviour : MonoBehaviour
 		{
 			Debug.LogError(ex);
 		}
+		// Not open yet, so not shown.
+		if (!this.active && !this.unsafeGameObjectState)
+		{
+			base.gameObject.SetActive(false);
+		}
 	}
 
 	/// <summary>

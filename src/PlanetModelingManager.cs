@@ -161,6 +161,19 @@ public class PlanetModelingManager : MonoBehaviour
 		{
 			planet.GenerateRawData(false);
 		}
+		// The planet's look comes from its theme, the style picking one of its variations; each
+		// planet gets its own copies, since the simulators set per-planet values on them.
+		if (planet.terrainMaterial == null)
+		{
+			ThemeProto theme = LDB.themes.Select(planet.theme);
+			planet.terrainMaterial = Object.Instantiate(theme.terrainMat[planet.style % theme.terrainMat.Length]);
+			planet.oceanMaterial = Object.Instantiate(theme.oceanMat[planet.style % theme.oceanMat.Length]);
+			planet.atmosMaterial = Object.Instantiate(theme.atmosMat[planet.style % theme.atmosMat.Length]);
+			planet.atmosMaterialLate = Object.Instantiate(planet.atmosMaterial);
+			planet.nephogramMaterial = Object.Instantiate(theme.nephogramMat[planet.style % theme.nephogramMat.Length]);
+			planet.cloudMaterial = Object.Instantiate(theme.cloudMat[planet.style % theme.cloudMat.Length]);
+			planet.minimapMaterial = Object.Instantiate(theme.minimapMat[planet.style % theme.minimapMat.Length]);
+		}
 		if (planet.gameObject == null)
 		{
 			planet.gameObject = new GameObject(planet.displayName);

@@ -50,26 +50,49 @@ namespace UnityEngine
 		// its Object fields that the scene would wire get blank placeholders before Awake.
 		public static Component LoadSceneObject(Type type)
 		{
+			return Engine.LoadSceneObject(type.Name, "Untagged", type).GetComponent(type);
+		}
+
+		// A scene root object that holds several components (the main camera with its scripts), tagged as in the scene.
+		public static GameObject LoadSceneObject(string name, string tag, params Type[] types)
+		{
 			if (!Engine.initialized)
 			{
-				Engine.initialized = true;
-				Engine.RunInitializers(type.Assembly);
+				Type game = Array.Find(types, t => t.Assembly != typeof(Engine).Assembly);
+				if (game != null)
+				{
+					Engine.initialized = true;
+					Engine.RunInitializers(game.Assembly);
+				}
+			}
+			// A scene object whose saved form ships (Resources/Scene/<name>.prefab.json) comes from it, with its
+			// children and the references between them.
+			GameObject saved = Resources.Load("Scene/" + name, typeof(GameObject)) as GameObject;
+			if (saved != null)
+			{
+				saved.tag = tag;
+				GameObject copy = (GameObject)Cloner.Clone(saved, null);
+				copy.name = name;
+				return copy;
 			}
 			GameObject go;
-			Component c;
 			Engine.loading++;
 			try
 			{
-				go = new GameObject(type.Name);
-				c = go.AddComponent(type);
-				Placeholders.Fill(c, new List<Type> { type }, false);
+				go = new GameObject(name);
+				go.tag = tag;
+				foreach (Type type in types)
+				{
+					Component c = go.AddComponent(type);
+					Placeholders.Fill(c, new List<Type> { type }, false);
+				}
 			}
 			finally
 			{
 				Engine.loading--;
 			}
 			Engine.RefreshTree(go);
-			return c;
+			return go;
 		}
 
 		// Runs the static methods marked [RuntimeInitializeOnLoadMethod] in the scene's assembly, as Unity does before its first scene.
@@ -179,9 +202,12 @@ namespace UnityEngine
 			Input.ResetInputAxes();
 		}
 
+		// The roots go in the reverse of the order they came, so an object outlives the ones that came after it.
 		static void DestroyAll()
 		{
-			foreach (GameObject go in Engine.gameObjects.ToArray())
+			GameObject[] all = Engine.gameObjects.ToArray();
+			Array.Reverse(all);
+			foreach (GameObject go in all)
 				if (!go.isDestroyed && !go.isAsset && go.transform.parentTransform == null)
 					Engine.DestroyNow(go);
 			Engine.pendingDestroys.Clear();

@@ -54,9 +54,16 @@ namespace UnityEngine
 			}
 		}
 
+		// An asset, or a template that a scene object holds as its prefab: out of the scene, its copies in it.
 		internal bool inAsset
 		{
-			get { return this.transformComponent.root.owner.isAsset; }
+			get
+			{
+				for (Transform t = this.transformComponent; t != null; t = t.parent)
+					if (t.owner.isAsset)
+						return true;
+				return false;
+			}
 		}
 
 		bool ActiveInTree()

@@ -102,7 +102,22 @@ namespace UnityEngine
 			if (e.ValueKind == JsonValueKind.Null)
 				return t.IsValueType ? Activator.CreateInstance(t) : null;
 			if (typeof(Object).IsAssignableFrom(t))
-				return Placeholders.Make(t, e.ValueKind == JsonValueKind.String ? e.GetString() : t.Name, new List<Type>(), true, null);
+			{
+				// A string names the asset by its path in Resources, or within the prefab being read when it starts with "/";
+				// an asset that ships no file is a blank placeholder.
+				if (e.ValueKind == JsonValueKind.String && e.GetString().StartsWith("/") && Resources.building != null)
+				{
+					string path = e.GetString().Substring(1);
+					Transform found = path.Length == 0 ? Resources.building : Resources.building.Find(path);
+					if (found == null)
+						throw new InvalidDataException("No object " + e.GetString() + " in " + Resources.building.name);
+					if (t == typeof(GameObject))
+						return found.gameObject;
+					return typeof(Transform).IsAssignableFrom(t) ? found : found.gameObject.GetComponent(t);
+				}
+				Object asset = e.ValueKind == JsonValueKind.String ? Resources.Load(e.GetString(), t) : null;
+				return asset != null ? asset : Placeholders.Make(t, e.ValueKind == JsonValueKind.String ? e.GetString() : t.Name, new List<Type>(), true, null);
+			}
 			if (t == typeof(string))
 				return e.ValueKind == JsonValueKind.String ? e.GetString() : e.GetRawText();
 			if (t.IsEnum)

@@ -39,7 +39,16 @@ namespace UnityEngine
 					}
 					continue;
 				}
-				if (typeof(Object).IsAssignableFrom(ft))
+				if (ft == typeof(Camera) && owner != null)
+				{
+					// A script that wires a camera sits on that camera in the scene, and reads it from its own object.
+					v = owner.GetComponent<Camera>();
+					if (v == null)
+						v = owner.gameObject.AddComponent<Camera>();
+				}
+				else if (typeof(Component).IsAssignableFrom(ft) && path.Contains(ft) && owner != null)
+					v = Placeholders.Above(target, owner, ft);
+				else if (typeof(Object).IsAssignableFrom(ft))
 					v = Placeholders.Make(ft, f.Name, path, asAsset || f.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0, owner);
 				else if (ft == typeof(string))
 					v = "";
@@ -58,6 +67,18 @@ namespace UnityEngine
 					f.SetValue(target, v);
 			}
 			Placeholders.AfterDeserialize(target);
+		}
+
+		// A reference back to a type that wired this object: in a scene it is the object above that holds it.
+		static Component Above(object target, Transform owner, Type t)
+		{
+			for (Transform tr = owner; tr != null; tr = tr.parent)
+			{
+				Component c = tr.gameObject.GetComponent(t);
+				if (c != null && c != target)
+					return c;
+			}
+			return null;
 		}
 
 		// A [Serializable] class or struct of the game's, whose own fields Unity loads.
@@ -99,14 +120,28 @@ namespace UnityEngine
 				return null;
 			if (t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t))
 			{
+				// A scene object of a type whose saved form ships (Resources/Scene/<TypeName>.prefab.json) is a copy of it.
+				GameObject saved = t == typeof(GameObject) ? null : Resources.Load("Scene/" + t.Name, typeof(GameObject)) as GameObject;
+				if (saved != null)
+				{
+					if (asAsset)
+						return saved.GetComponent(t);
+					GameObject copy = (GameObject)Cloner.Clone(saved, owner);
+					copy.name = name;
+					return copy.GetComponent(t);
+				}
 				GameObject go = new GameObject(name);
 				go.AddComponent(typeof(RectTransform));
 				go.isAsset = asAsset;
-				if (!asAsset && owner != null)
+				// A prefab that a scene object wires is its template beside it: a copy made under the prefab's parent lands there.
+				if (owner != null && !owner.gameObject.inAsset)
 					go.transform.SetParent(owner, false);
 				if (t == typeof(GameObject))
 					return go;
 				Component c = typeof(Transform).IsAssignableFrom(t) ? go.transform : go.AddComponent(t);
+				// A renderer in a scene draws with a material.
+				if (c is Renderer)
+					((Renderer)c).sharedMaterial = (Material)Placeholders.Make(typeof(Material), name, path, true, null);
 				path.Add(t);
 				Placeholders.Fill(c, path, asAsset);
 				path.RemoveAt(path.Count - 1);

@@ -1,5 +1,5 @@
 // Stands in for Unity's Resources: assets loaded by path from the Resources folder beside the program.
-// <path>.prefab.json is a GameObject ({"name", "components": [{"type", "fields"}], "children"}), <path>.json a
+// <path>.prefab.json is a GameObject ({"name", "active", "components": [{"type", "fields"}], "children"}), <path>.json a
 // ScriptableObject's stored fields, <path>.txt / .bytes / .json a TextAsset; art (sprites, textures, materials,
 // meshes, sounds...) has no file and loads as a blank object.
 using System;
@@ -82,16 +82,32 @@ namespace UnityEngine
 			return Placeholders.Make(type, Path.GetFileName(path), new List<Type>(), true, null);
 		}
 
+		// While a prefab's fields are read: its root, for the fields that name an object of the prefab by its path ("/" the root, "/a/b" below it).
+		internal static Transform building;
+
 		static GameObject LoadPrefab(string file)
 		{
 			List<Component> made = new List<Component>();
+			List<KeyValuePair<Component, JsonElement>> fields = new List<KeyValuePair<Component, JsonElement>>();
 			GameObject root;
 			Engine.loading++;
 			try
 			{
 				using (JsonDocument doc = JsonDocument.Parse(File.ReadAllBytes(file)))
-					root = Resources.Build(doc.RootElement, null, made);
-				root.isAsset = true;
+				{
+					root = Resources.Build(doc.RootElement, null, made, fields);
+					root.isAsset = true;
+					Resources.building = root.transform;
+					try
+					{
+						foreach (KeyValuePair<Component, JsonElement> pair in fields)
+							JsonUtility.Populate(pair.Key, pair.Value);
+					}
+					finally
+					{
+						Resources.building = null;
+					}
+				}
 				foreach (Component c in made)
 					Placeholders.Fill(c, new List<Type> { c.GetType() }, true);
 			}
@@ -102,28 +118,30 @@ namespace UnityEngine
 			return root;
 		}
 
-		static GameObject Build(JsonElement e, Transform parent, List<Component> made)
+		static GameObject Build(JsonElement e, Transform parent, List<Component> made, List<KeyValuePair<Component, JsonElement>> fields)
 		{
 			JsonElement part;
 			GameObject go = new GameObject(e.TryGetProperty("name", out part) ? part.GetString() : "GameObject");
 			if (parent != null)
 				go.transform.SetParent(parent, false);
+			if (e.TryGetProperty("active", out part))
+				go.activeSelfFlag = part.GetBoolean();
 			if (e.TryGetProperty("components", out part))
 			{
 				foreach (JsonElement ce in part.EnumerateArray())
 				{
 					Type t = Resources.ComponentType(ce.GetProperty("type").GetString());
 					Component c = t == typeof(Transform) ? go.transform : (go.GetComponent(t) ?? go.AddComponent(t));
-					JsonElement fields;
-					if (ce.TryGetProperty("fields", out fields))
-						JsonUtility.Populate(c, fields);
+					JsonElement values;
+					if (ce.TryGetProperty("fields", out values))
+						fields.Add(new KeyValuePair<Component, JsonElement>(c, values.Clone()));
 					if (!(c is Transform))
 						made.Add(c);
 				}
 			}
 			if (e.TryGetProperty("children", out part))
 				foreach (JsonElement child in part.EnumerateArray())
-					Resources.Build(child, go.transform, made);
+					Resources.Build(child, go.transform, made, fields);
 			return go;
 		}
 

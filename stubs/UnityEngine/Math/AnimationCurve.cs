@@ -9,6 +9,12 @@ namespace UnityEngine
 	{
 		Keyframe[] m_Keys;
 
+		// The empty curve a serialized field loads as when it has no keys.
+		public AnimationCurve()
+		{
+			this.m_Keys = new Keyframe[0];
+		}
+
 		public AnimationCurve(params Keyframe[] keys)
 		{
 			this.m_Keys = keys ?? new Keyframe[0];
