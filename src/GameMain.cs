@@ -271,6 +271,9 @@ public class GameMain : MonoBehaviour
 		GameMain.sandboxToolsEnabled = isNewGame ? DSPGame.WillEnableSandboxTools : gameData.gameDesc.isSandboxMode;
 		GameMain.gameScenario = new GameScenarioLogic(gameData);
 		GameMain.gameScenario.Init();
+		// The space sector is drawn by a model on Game Main, as each loaded factory is by one on
+		// its planet.
+		base.gameObject.AddComponent<SectorModel>().Init(gameData);
 		if (this.universeSimulatorPrefab != null)
 		{
 			GameMain.universeSimulator = UnityEngine.Object.Instantiate<UniverseSimulator>(this.universeSimulatorPrefab, base.transform);

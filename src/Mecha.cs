@@ -942,6 +942,7 @@ public class Mecha
 				this.ReplenishFromPackage(this.fighterStorage);
 			}
 		}
+		this.lab.GameTick(time, dt);
 		PlanetFactory factory = this.player.factory;
 		if (factory != null)
 		{

@@ -173,15 +173,34 @@ public class PlanetModelingManager : MonoBehaviour
 			planet.nephogramMaterial = Object.Instantiate(theme.nephogramMat[planet.style % theme.nephogramMat.Length]);
 			planet.cloudMaterial = Object.Instantiate(theme.cloudMat[planet.style % theme.cloudMat.Length]);
 			planet.minimapMaterial = Object.Instantiate(theme.minimapMat[planet.style % theme.minimapMat.Length]);
+			planet.ambientDesc = Resources.Load<AmbientDesc>(theme.MaterialPath + "ambient");
 		}
 		if (planet.gameObject == null)
 		{
 			planet.gameObject = new GameObject(planet.displayName);
 			planet.bodyObject = new GameObject("Planet Body");
 			planet.bodyObject.transform.SetParent(planet.gameObject.transform, false);
+			// The body: its surface in the terrain material, the reform overlay above it, and the
+			// sphere collider that stands for the planet while it is not the local one.
+			GameObject surface = new GameObject("Surface");
+			surface.transform.SetParent(planet.bodyObject.transform, false);
+			surface.AddComponent<MeshFilter>().sharedMesh = new Mesh();
+			MeshRenderer surfaceRenderer = surface.AddComponent<MeshRenderer>();
+			surfaceRenderer.sharedMaterial = planet.terrainMaterial;
+			MeshCollider surfaceCollider = surface.AddComponent<MeshCollider>();
+			GameObject reform = new GameObject("Reform");
+			reform.transform.SetParent(planet.bodyObject.transform, false);
+			reform.AddComponent<MeshFilter>().sharedMesh = new Mesh();
+			MeshRenderer reformRenderer = reform.AddComponent<MeshRenderer>();
+			SphereCollider sphereCollider = planet.bodyObject.AddComponent<SphereCollider>();
+			sphereCollider.radius = planet.realRadius;
 			if (GameMain.universeSimulator != null && planet.star == GameMain.localStar)
 			{
 				PlanetSimulator simulator = planet.gameObject.AddComponent<PlanetSimulator>();
+				simulator.surfaceRenderer = new Renderer[] { surfaceRenderer };
+				simulator.surfaceCollider = new Collider[] { surfaceCollider };
+				simulator.reformRenderer = reformRenderer;
+				simulator.sphereCollider = sphereCollider;
 				GameMain.universeSimulator.SetPlanetSimulator(simulator, planet);
 			}
 		}
@@ -232,6 +251,11 @@ public class PlanetModelingManager : MonoBehaviour
 					factory.CreateEntityDisplayComponents(i);
 				}
 			}
+			// The power and defense renderers take the factory as it stands; later changes
+			// refresh them as they happen.
+			planet.factoryModel.RefreshPowerNodes();
+			planet.factoryModel.RefreshPowerConsumers();
+			planet.factoryModel.RefreshTurrets();
 			planet.factingCompletedStage = 4;
 		}
 		if (planet.factingCompletedStage < 5 && maxStage >= 5)

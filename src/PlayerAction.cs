@@ -11,9 +11,9 @@ public abstract class PlayerAction
 		this.controller = _player.controller;
 	}
 
+	// The player stays set: actions unhook their player events after this.
 	public virtual void Free()
 	{
-		this.player = null;
 		this.controller = null;
 	}
 

@@ -668,6 +668,46 @@ public class PrefabDesc
 			this.powerPoint = power.powerPoint;
 		}
 		this.ReadColliders();
+		// Placement rules; a building without them has no land or water points to test.
+		BuildConditionConfig condition = this.prefab.GetComponentInChildren<BuildConditionConfig>(true);
+		this.landPoints = (condition != null && condition.landPoints != null) ? condition.landPoints : new Vector3[0];
+		this.waterPoints = (condition != null && condition.waterPoints != null) ? condition.waterPoints : new Vector3[0];
+		this.waterTypes = (condition != null && condition.waterTypes != null) ? condition.waterTypes : new int[0];
+		this.multiLevelAlternativeIds = (condition != null) ? condition.multiLevelAlternativeIds : new int[0];
+		this.multiLevelAlternativeYawTransposes = (condition != null) ? condition.multiLevelAlternativeYawTransposes : new bool[0];
+		if (condition != null)
+		{
+			this.landOffset = condition.landOffset;
+			this.allowBuildInWater = condition.allowBuildInWater;
+			this.needBuildInWaterTech = condition.needBuildInWaterTech;
+			this.multiLevel = condition.multiLevel;
+			this.multiLevelAllowPortsOrSlots = condition.multiLevelAllowInserter;
+			this.multiLevelAllowRotate = condition.multiLevelAllowRotate;
+			this.addonType = condition.addonType;
+			this.lapJoint = condition.lapJoint;
+			this.veinMiner = condition.veinMiner;
+			this.oilMiner = condition.oilMiner;
+			this.dragBuild = condition.dragBuild;
+			this.dragBuildDist = condition.dragBuildDistOverride;
+		}
+		// Slots (where belts and inserters join) as poses in the building's frame.
+		Transform root = this.prefab.transform;
+		Pose[] PosesOf(Transform[] marks)
+		{
+			Pose[] poses = new Pose[(marks != null) ? marks.Length : 0];
+			for (int i = 0; i < poses.Length; i++)
+			{
+				poses[i] = new Pose(root.InverseTransformPoint(marks[i].position), Quaternion.Inverse(root.rotation) * marks[i].rotation);
+			}
+			return poses;
+		}
+		SlotConfig slots = this.prefab.GetComponentInChildren<SlotConfig>(true);
+		this.slotPoses = PosesOf((slots != null) ? slots.slotPoses : null);
+		this.addonAreaColPoses = PosesOf((slots != null) ? slots.addonAreaCol : null);
+		this.selectSize = (slots != null) ? slots.selectSize : Vector3.one;
+		this.selectDistance = (slots != null) ? slots.selectDistance : 34f;
+		this.signHeight = (slots != null) ? slots.signHeight : 3f;
+		this.signSize = (slots != null) ? slots.signSize : 2f;
 		BeltDesc belt = this.prefab.GetComponentInChildren<BeltDesc>(true);
 		if (belt != null)
 		{

@@ -140,6 +140,23 @@ namespace NGPT
 		}
 	}
 
+	// Moves the alpha of the CanvasGroup on this object.
+	public class TweenCanvasGroupAlpha : Tween
+	{
+		public float from;
+
+		public float to = 1f;
+
+		public override void Apply(float t)
+		{
+			CanvasGroup group = this.GetComponent<CanvasGroup>();
+			if (group != null)
+			{
+				group.alpha = Mathf.Lerp(this.from, this.to, t);
+			}
+		}
+	}
+
 	// Moves the size of the RectTransform of this object.
 	public class TweenSizeDelta : Tween
 	{

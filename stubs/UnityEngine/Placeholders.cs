@@ -11,6 +11,9 @@ namespace UnityEngine
 		// One asset per ScriptableObject type, as a scene wires the same config asset wherever it is used.
 		internal static readonly Dictionary<Type, ScriptableObject> scriptables = new Dictionary<Type, ScriptableObject>();
 
+		// Set while the blanks of a scene object's saved form (Resources/Scene/...) are made.
+		internal static bool sceneForm;
+
 		// Fills the stored fields of target as Unity's loader leaves them: each null Object reference gets a blank
 		// placeholder (each type once along the path, so that it ends), null strings become "", null arrays and
 		// lists empty, null [Serializable] class fields a fresh instance; then tells it that it is loaded.
@@ -134,7 +137,8 @@ namespace UnityEngine
 				go.AddComponent(typeof(RectTransform));
 				go.isAsset = asAsset;
 				// A prefab that a scene object wires is its template beside it: a copy made under the prefab's parent lands there.
-				if (owner != null && !owner.gameObject.inAsset)
+				// In a scene object's saved form the blanks belong to it, so that each copy has its own.
+				if (owner != null && (!owner.gameObject.inAsset || Placeholders.sceneForm))
 					go.transform.SetParent(owner, false);
 				if (t == typeof(GameObject))
 					return go;

@@ -108,8 +108,17 @@ namespace UnityEngine
 						Resources.building = null;
 					}
 				}
-				foreach (Component c in made)
-					Placeholders.Fill(c, new List<Type> { c.GetType() }, true);
+				bool outer = Placeholders.sceneForm;
+				Placeholders.sceneForm = Path.GetFullPath(file).StartsWith(Path.Combine(Resources.Root, "Scene") + Path.DirectorySeparatorChar);
+				try
+				{
+					foreach (Component c in made)
+						Placeholders.Fill(c, new List<Type> { c.GetType() }, true);
+				}
+				finally
+				{
+					Placeholders.sceneForm = outer;
+				}
 			}
 			finally
 			{

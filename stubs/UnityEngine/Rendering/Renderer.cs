@@ -121,7 +121,8 @@ namespace UnityEngine
 
 	public class LineRenderer : Renderer
 	{
-		Vector3[] positions = new Vector3[0];
+		// A new line renderer has two points, as in Unity.
+		Vector3[] positions = { Vector3.zero, new Vector3(0f, 0f, 1f) };
 
 		public float startWidth = 1f;
 		public float endWidth = 1f;
