@@ -234,6 +234,8 @@ public class GameMain : MonoBehaviour
 		GameMain.iconSet = new IconSet();
 		GameMain.iconSet.Create();
 		GameMain.iconSet.SetShaderVars();
+		// The factories' model table, read by model index as they build, draw and remove things.
+		PlanetFactory.InitPrefabDescArray();
 		GameData gameData = new GameData();
 		GameMain.data = gameData;
 		bool ok = false;

@@ -179,7 +179,7 @@ public partial class PlanetFactory
 		}
 		this.prebuildPool[prebuild.id] = prebuild;
 		Array.Clear(this.prebuildConnPool, prebuild.id * 16, 16);
-		this.prebuildPool[prebuild.id].hashAddress = this.hashSystemStatic.AddObjectToBucket(-prebuild.id, prebuild.pos, EObjectType.Prebuild);
+		this.prebuildPool[prebuild.id].hashAddress = this.hashSystemStatic.AddObjectToBucket(prebuild.id, prebuild.pos, EObjectType.Prebuild);
 		return prebuild.id;
 	}
 
@@ -1480,15 +1480,20 @@ public partial class PlanetFactory
 	#region crafts and enemies
 
 	/// <summary>
-	/// A construction drone of the given module.
+	/// A construction drone of the given module, drawn with the given model (FactoryModel.kConstructionDroneModelIndex);
+	/// it is no item.
 	/// </summary>
-	public int CreateCraftFinally(int protoId, int ownerId, Vector3 pos, Quaternion rot, Vector3 vel)
+	public int CreateCraftFinally(int modelIndex, int ownerId, Vector3 pos, Quaternion rot, Vector3 vel)
 	{
-		int id = this.NewCraft(protoId, ownerId, 0, EPrototype.Item, pos, rot, vel);
-		if (id == 0)
-		{
-			return 0;
-		}
+		CraftData craft = default(CraftData);
+		craft.modelIndex = (short)modelIndex;
+		craft.astroId = this.planet.astroId;
+		craft.owner = (short)ownerId;
+		craft.dynamic = true;
+		craft.pos = pos;
+		craft.rot = rot;
+		craft.vel = vel;
+		int id = this.AddCraftData(ref craft);
 		ref DroneComponent drone = ref this.constructionSystem.drones.Add();
 		drone.craftId = id;
 		drone.owner = ownerId;
@@ -2367,7 +2372,7 @@ public partial class PlanetFactory
 		{
 			if (this.prebuildPool[i].id == i)
 			{
-				this.prebuildPool[i].hashAddress = this.hashSystemStatic.AddObjectToBucket(-i, this.prebuildPool[i].pos, EObjectType.Prebuild);
+				this.prebuildPool[i].hashAddress = this.hashSystemStatic.AddObjectToBucket(i, this.prebuildPool[i].pos, EObjectType.Prebuild);
 			}
 		}
 		this.SetCraftCapacity(r.ReadInt32());

@@ -113,6 +113,11 @@ public class PlanetModelingManager : MonoBehaviour
 		{
 			GameObject gameObject = new GameObject("Planet Modeling Manager");
 			PlanetModelingManager.instance = gameObject.AddComponent<PlanetModelingManager>();
+			// The camera that renders the local planet's heightmap on request; it never renders by itself.
+			GameObject cameraObject = new GameObject("Heightmap Camera");
+			cameraObject.transform.SetParent(gameObject.transform, false);
+			PlanetModelingManager.heightmapCamera = cameraObject.AddComponent<Camera>();
+			PlanetModelingManager.heightmapCamera.enabled = false;
 		}
 	}
 

@@ -690,7 +690,7 @@ public class PrefabDesc
 			this.dragBuild = condition.dragBuild;
 			this.dragBuildDist = condition.dragBuildDistOverride;
 		}
-		// Slots (where belts and inserters join) as poses in the building's frame.
+		// Where belts join (the config's slots) and where inserters reach (its insert points), as poses in the building's frame.
 		Transform root = this.prefab.transform;
 		Pose[] PosesOf(Transform[] marks)
 		{
@@ -702,7 +702,8 @@ public class PrefabDesc
 			return poses;
 		}
 		SlotConfig slots = this.prefab.GetComponentInChildren<SlotConfig>(true);
-		this.slotPoses = PosesOf((slots != null) ? slots.slotPoses : null);
+		this.portPoses = PosesOf((slots != null) ? slots.slotPoses : null);
+		this.slotPoses = PosesOf((slots != null) ? slots.insertPoses : null);
 		this.addonAreaColPoses = PosesOf((slots != null) ? slots.addonAreaCol : null);
 		this.selectSize = (slots != null) ? slots.selectSize : Vector3.one;
 		this.selectDistance = (slots != null) ? slots.selectDistance : 34f;

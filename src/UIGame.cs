@@ -309,7 +309,7 @@ public class UIGame : ManualBehaviour
 	}
 
 	/// <summary>
-	/// Fails without GameData. Every panel gets the same GameData.
+	/// Fails without GameData. Every panel but the mecha's gets the same GameData.
 	/// </summary>
 	protected override bool _OnInit()
 	{
@@ -324,7 +324,8 @@ public class UIGame : ManualBehaviour
 		UIGame.uiPanelActiveMask = default(EUIPanel);
 		foreach (ManualBehaviour child in this.children)
 		{
-			child._Init(this.gameData);
+			// The mecha's panels show the main player's mecha; the others read the game data.
+			child._Init((child == this.mechaEnergy || child == this.mechaWindow) ? (object)this.player.mecha : this.gameData);
 		}
 		return true;
 	}

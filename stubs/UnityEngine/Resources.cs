@@ -12,6 +12,8 @@ namespace UnityEngine
 	public static class Resources
 	{
 		internal static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
+		// The assets being read now.
+		static readonly HashSet<string> reading = new HashSet<string>();
 		static readonly Dictionary<string, Type> componentTypes = new Dictionary<string, Type>();
 
 		static string Root
@@ -35,7 +37,17 @@ namespace UnityEngine
 			Object obj;
 			if (Resources.loaded.TryGetValue(key, out obj) && obj != null)
 				return obj;
-			obj = Resources.Find(path, type);
+			// An asset that, through the blanks it wires, asks for itself while it is being read is not there yet.
+			if (!Resources.reading.Add(key))
+				return null;
+			try
+			{
+				obj = Resources.Find(path, type);
+			}
+			finally
+			{
+				Resources.reading.Remove(key);
+			}
 			Resources.loaded[key] = obj;
 			return obj;
 		}

@@ -249,6 +249,8 @@ namespace UnityEngine
 		}
 	}
 
+	// Stored with the object that holds it, as in Unity.
+	[Serializable]
 	public class RectOffset
 	{
 		public int left;
