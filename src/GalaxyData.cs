@@ -111,6 +111,8 @@ public class GalaxyData
 				StarData star = this.stars[i];
 				for (int j = 0; j < star.planetCount; j++)
 				{
+					// A loaded factory keeps its planet loaded, so it goes first.
+					star.planets[j].UnloadFactory();
 					star.planets[j].Unload();
 					star.planets[j].data = null;
 				}

@@ -297,9 +297,11 @@ public static class Maths
 		da -= n * Vector3.Dot(da, n);
 		db -= n * Vector3.Dot(db, n);
 		float m = da.magnitude * db.magnitude;
+		// With a or b at o (a belt's first piece sits on the port it leaves) there is no direction: the
+		// right angle of two directionless vectors, neither bent nor straight.
 		if (m < 1E-12f)
 		{
-			return 0f;
+			return 1.5707964f;
 		}
 		float cos = Vector3.Dot(da, db) / m;
 		cos = (cos > 1f) ? 1f : ((cos < -1f) ? -1f : cos);

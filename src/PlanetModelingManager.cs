@@ -256,6 +256,39 @@ public class PlanetModelingManager : MonoBehaviour
 					factory.CreateEntityDisplayComponents(i);
 				}
 			}
+			// Plants and veins get their models and colliders, as a planted vein does; the colliders are what
+			// miners and the build tools find them by.
+			for (int i = 1; i < factory.vegeCursor; i++)
+			{
+				ref VegeData vege = ref factory.vegePool[i];
+				VegeProto vegeProto = (vege.id == i) ? LDB.veges.Select(vege.protoId) : null;
+				if (vegeProto == null)
+				{
+					continue;
+				}
+				vege.modelId = GameMain.gpuiManager.AddModel(vege.modelIndex, i, vege.pos, vege.rot, false);
+				ColliderData[] colliders = vegeProto.prefabDesc.colliders;
+				for (int j = 0; colliders != null && j < colliders.Length; j++)
+				{
+					vege.colliderId = planet.physics.AddColliderData(colliders[j].BindToObject(i, vege.colliderId, EObjectType.Vegetable, vege.pos, vege.rot, vege.scl));
+				}
+			}
+			for (int i = 1; i < factory.veinCursor; i++)
+			{
+				ref VeinData vein = ref factory.veinPool[i];
+				VeinProto veinProto = (vein.id == i) ? LDB.veins.Select((int)vein.type) : null;
+				if (veinProto == null)
+				{
+					continue;
+				}
+				Quaternion rot = Quaternion.FromToRotation(Vector3.up, vein.pos.normalized);
+				vein.modelId = GameMain.gpuiManager.AddModel(vein.modelIndex, i, vein.pos, rot, false);
+				ColliderData[] colliders = veinProto.prefabDesc.colliders;
+				for (int j = 0; colliders != null && j < colliders.Length; j++)
+				{
+					vein.colliderId = planet.physics.AddColliderData(colliders[j].BindToObject(i, vein.colliderId, EObjectType.Vein, vein.pos, rot));
+				}
+			}
 			// The power and defense renderers take the factory as it stands; later changes
 			// refresh them as they happen.
 			planet.factoryModel.RefreshPowerNodes();
