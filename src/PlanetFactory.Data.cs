@@ -2305,6 +2305,7 @@ public partial class PlanetFactory
 		this.gameData = _gameData;
 		this.planet = _gameData.galaxy.PlanetById(r.ReadInt32());
 		this.planet.factory = this;
+		this.planet.factoryIndex = _index;
 		this.sector = _gameData.spaceSector;
 		this.skillSystem = _gameData.spaceSector.skillSystem;
 		this.landed = r.ReadBoolean();

@@ -1,0 +1,134 @@
+// Drives the program the way host/ does: the main scene's roots through the Unity stand-in, then frames.
+// The scene comes up once per test run, as the program starts once; each test then starts its game the
+// way the player does from the menu, which ends the game before it.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Tests;
+
+using Assert = Xunit.Assert;
+
+static class Play
+{
+	static bool booted;
+
+	// Brings the scene up as host/Program does, with its first frames run (Awake, Start, the main menu).
+	public static void Boot()
+	{
+		if (Play.booted && !Engine.quitRequested)
+		{
+			return;
+		}
+		Engine.Reset();
+		Engine.frameDeltaTime = 1f / 60f;
+		Program.LoadScene();
+		Play.Frames(5);
+		Play.BehindTheLicenceCheck();
+		Play.booted = true;
+	}
+
+	// The launch splash's loading that follows its licence check, which a machine without a Steam
+	// account never passes: the tests begin where a licensed start would stand (the splash's own
+	// table preloads LDB runs itself). A step that fails is kept for the start test to report, so
+	// that the jobs that do not need it still run.
+	public static readonly List<string> startFaults = new List<string>();
+
+	static void BehindTheLicenceCheck()
+	{
+		Play.Step("RandomTable.Init", RandomTable.Init);
+		Play.Step("achievementSystem.Start", DSPGame.achievementSystem.Start);
+		Play.Step("propertySystem.Start", DSPGame.propertySystem.Start);
+		DSPGame.milkyWayWebClient.started = true;
+		Play.Step("RaycastLogic.LoadStatic", RaycastLogic.LoadStatic);
+		Play.Step("AudioData.LoadStatic", AudioData.LoadStatic);
+		Play.Step("VFEffectEmitter.Init", VFEffectEmitter.Init);
+		Play.Step("DysonSphereSegmentRenderer.LoadStatic", DysonSphereSegmentRenderer.LoadStatic);
+	}
+
+	static void Step(string name, Action step)
+	{
+		try
+		{
+			step();
+		}
+		catch (Exception e)
+		{
+			Play.startFaults.Add(name + ": " + e.GetType().Name + " " + e.Message + " at " + e.StackTrace?.Split('\n')[0].Trim());
+		}
+	}
+
+	public static void Frames(int n)
+	{
+		for (int i = 0; i < n; i++)
+		{
+			Engine.RunFrame();
+		}
+	}
+
+	// Runs frames until the condition holds; false when it still does not after the given number.
+	public static bool Until(Func<bool> done, int maxFrames = 600)
+	{
+		for (int i = 0; i < maxFrames; i++)
+		{
+			if (done())
+			{
+				return true;
+			}
+			Engine.RunFrame();
+		}
+		return done();
+	}
+
+	// Runs frames until the condition holds, for what waits on the network: at most the given seconds.
+	public static bool UntilSeconds(Func<bool> done, double seconds)
+	{
+		System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+		while (clock.Elapsed.TotalSeconds < seconds)
+		{
+			if (done())
+			{
+				return true;
+			}
+			Engine.RunFrame();
+			System.Threading.Thread.Sleep(1);
+		}
+		return done();
+	}
+
+	// Hands items to a building the way an inserter does, a little each tick, until all are taken.
+	public static bool Feed(PlanetFactory factory, int entityId, int itemId, int count)
+	{
+		return Play.Until(() =>
+		{
+			count -= factory.InsertInto(entityId, 0, itemId, (byte)System.Math.Min(count, 4), 0, out byte _);
+			return count <= 0;
+		}, 600);
+	}
+
+	// A new game started as the galaxy-select screen starts one, run until it plays.
+	public static void NewGame(bool combat = false)
+	{
+		Play.Boot();
+		GameDesc desc = new GameDesc();
+		desc.galaxySeed = 1234;
+		desc.starCount = 8;
+		desc.isPeaceMode = !combat;
+		DSPGame.StartGame(desc);
+		Assert.True(Play.Until(() => GameMain.isRunning), "the new game did not start");
+	}
+}
+
+// The Milky Way upload runs first, before any save has used up the client's upload interval; the
+// combat game (the only one with the Dark Fog) after the peaceful ones; the tests that end the
+// program after all others.
+public class LastOrderer : ITestCollectionOrderer
+{
+	public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections)
+	{
+		return testCollections.OrderBy(c => c.DisplayName.Contains("MilkyWayTests") ? 0 : c.DisplayName.Contains("CombatDamageTests") ? 2 : c.DisplayName.Contains(nameof(EndTests)) ? 3 : 1);
+	}
+}

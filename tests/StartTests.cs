@@ -1,0 +1,72 @@
+// Start: the host's frame loop brings the program up; a new game and a saved game load through GameLoader and run.
+using UnityEngine;
+using Xunit;
+
+namespace Tests;
+
+using Assert = Xunit.Assert;
+
+public class StartTests
+{
+	// Issue 12: the scene comes up, a new game started as the galaxy-select screen starts one
+	// loads through GameLoader, and its tick advances with the frames.
+	[Fact]
+	public void NewGameLoadsAndTicks()
+	{
+		Play.Boot();
+		Assert.NotNull(DSPGame.achievementSystem);
+		Assert.NotNull(DSPGame.milkyWayWebClient);
+
+		GameDesc desc = new GameDesc();
+		desc.galaxySeed = 1234;
+		desc.starCount = 8;
+		DSPGame.StartGame(desc);
+		Assert.True(Play.Until(() => GameMain.isRunning), "the new game did not start");
+		long tick = GameMain.gameTick;
+		Play.Frames(30);
+		Assert.True(GameMain.gameTick >= tick + 20);
+		Assert.Equal(1234, GameMain.data.gameDesc.galaxySeed);
+		Assert.Empty(Play.startFaults);
+	}
+
+	// A save written by the running game starts through DSPGame.StartGame(file) the same way,
+	// at the tick, with the galaxy and the buildings it was saved with.
+	[Fact]
+	public void SavedGameLoadsWithItsFactoryAndTicks()
+	{
+		Play.NewGame();
+		Play.Frames(30);
+		UnityEngine.Vector3 at = Site.Spot(-6, 0);
+		int box = Site.Build(2101, at);
+		Site.factory.InsertIntoStorage(box, 1101, 50, 0, out int _);
+		Assert.True(GameSave.SaveCurrentGame("start-test"));
+		long saved = GameMain.gameTick;
+
+		DSPGame.StartGame("start-test");
+		Assert.True(Play.Until(() => GameMain.isRunning), "the saved game did not start");
+		Assert.InRange(GameMain.gameTick, saved, saved + 2);
+		Assert.Equal(1234, GameMain.data.gameDesc.galaxySeed);
+		PlanetFactory f = Site.factory;
+		Assert.Equal(at, f.entityPool[box].pos);
+		Assert.Equal(50, f.factoryStorage.storagePool[f.entityPool[box].storageId].GetItemCount(1101));
+		long tick = GameMain.gameTick;
+		Play.Frames(10);
+		Assert.True(GameMain.gameTick > tick);
+	}
+
+	// A damaged save is refused: the loader stops and the player is back at the main menu.
+	[Fact]
+	public void DamagedSaveIsRefused()
+	{
+		Play.NewGame();
+		Assert.True(GameSave.SaveCurrentGame("damaged"));
+		string file = GameConfig.gameSaveFolder + "damaged" + GameSave.saveExt;
+		byte[] bytes = System.IO.File.ReadAllBytes(file);
+		System.IO.File.WriteAllBytes(file, bytes[..(bytes.Length / 2)]);
+
+		DSPGame.StartGame("damaged");
+		Play.Frames(30);
+		Assert.False(GameMain.isRunning);
+		Assert.True(GameMain.isNull);
+	}
+}
