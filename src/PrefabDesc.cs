@@ -845,6 +845,7 @@ public class PrefabDesc
 			this.turretUniformAngleSpeed = turret.uniformAngleSpeed;
 			this.turretAngleAcc = turret.angleAcc;
 		}
+		this.ReadEnemyDescs();
 		AudioDesc audio = this.prefab.GetComponentInChildren<AudioDesc>(true);
 		if (audio != null)
 		{
@@ -856,6 +857,150 @@ public class PrefabDesc
 			this.audioPitch = audio.pitch;
 			this.audioDoppler = audio.doppler;
 		}
+	}
+
+	/// <summary>
+	/// The Dark Fog's parts: the builder's matter and energy, the hive's core, nodes, connectors, replicators,
+	/// gamma receivers and turrets, the ground's replicators and turrets, relays, tinders and units.
+	/// </summary>
+	private void ReadEnemyDescs()
+	{
+		EnemyBuilderDesc builder = this.prefab.GetComponentInChildren<EnemyBuilderDesc>(true);
+		if (builder != null)
+		{
+			this.isEnemyBuilder = true;
+			this.enemyMinMatter = builder.minMatter;
+			this.enemyMinEnergy = builder.minEnergy;
+			this.enemyMaxMatter = builder.maxMatter;
+			this.enemyMaxEnergy = builder.maxEnergy;
+			this.enemySpMatter = builder.spMatter;
+			this.enemySpEnergy = builder.spEnergy;
+			this.enemySpMax = builder.spMax;
+			this.enemyIdleEnergy = builder.idleEnergy;
+			this.enemyWorkEnergy = builder.workEnergy;
+			this.enemyGenMatter = builder.genMatter;
+			this.enemyGenEnergy = builder.genEnergy;
+		}
+		DFSCoreDesc core = this.prefab.GetComponentInChildren<DFSCoreDesc>(true);
+		if (core != null)
+		{
+			this.isDFSpaceCore = true;
+			if (core.relayBuilderDesc != null)
+			{
+				this.dfsCoreBuildRelaySpMatter = core.relayBuilderDesc.spMatter;
+				this.dfsCoreBuildRelaySpEnergy = core.relayBuilderDesc.spEnergy;
+				this.dfsCoreBuildRelaySpMax = core.relayBuilderDesc.spMax;
+			}
+			if (core.tinderBuilderDesc != null)
+			{
+				this.dfsCoreBuildTinderSpMatter = core.tinderBuilderDesc.spMatter;
+				this.dfsCoreBuildTinderSpEnergy = core.tinderBuilderDesc.spEnergy;
+				this.dfsCoreBuildTinderSpMax = core.tinderBuilderDesc.spMax;
+			}
+			this.dfsCoreBuildTinderTriggerMinTick = core.tinderTriggerMinTick;
+			this.dfsCoreBuildTinderTriggerKeyTick = core.tinderTriggerKeyTick;
+			this.dfsCoreBuildTinderTriggerProbability = core.tinderTriggerProbability;
+		}
+		this.isDFSpaceNode = this.prefab.GetComponentInChildren<DFSNodeDesc>(true) != null;
+		DFSConnectorDesc connector = this.prefab.GetComponentInChildren<DFSConnectorDesc>(true);
+		if (connector != null)
+		{
+			this.isDFSpaceConnector = !connector.isVertical;
+			this.isDFSpaceConnectorVertical = connector.isVertical;
+		}
+		DFSReplicatorDesc spaceReplicator = this.prefab.GetComponentInChildren<DFSReplicatorDesc>(true);
+		if (spaceReplicator != null)
+		{
+			this.isDFSpaceReplicator = true;
+			this.ReadReplicator(spaceReplicator.productId, spaceReplicator.productSpMatter, spaceReplicator.productSpEnergy, spaceReplicator.productSpMax, spaceReplicator.turboSpeed, spaceReplicator.unitSupply, spaceReplicator.productInitialPose, spaceReplicator.productInitialVel, spaceReplicator.productInitialTick);
+		}
+		DFGReplicatorDesc groundReplicator = this.prefab.GetComponentInChildren<DFGReplicatorDesc>(true);
+		if (groundReplicator != null)
+		{
+			this.isDFGroundReplicator = true;
+			this.ReadReplicator(groundReplicator.productId, groundReplicator.productSpMatter, groundReplicator.productSpEnergy, groundReplicator.productSpMax, groundReplicator.turboSpeed, groundReplicator.unitSupply, groundReplicator.productInitialPose, groundReplicator.productInitialVel, groundReplicator.productInitialTick);
+		}
+		this.isDFSpaceGammaReceiver = this.prefab.GetComponentInChildren<DFSGammaDesc>(true) != null;
+		DFSTurretDesc spaceTurret = this.prefab.GetComponentInChildren<DFSTurretDesc>(true);
+		if (spaceTurret != null)
+		{
+			this.isDFSpaceTurret = true;
+			this.ReadDFTurret(spaceTurret.type, spaceTurret.attackRange, spaceTurret.sensorRange, spaceTurret.rangeInc, spaceTurret.attackEnergy, spaceTurret.attackInterval, spaceTurret.attackHeat, spaceTurret.attackDamage, spaceTurret.attackDamageInc, spaceTurret.coldSpeed, spaceTurret.coldSpeedInc, spaceTurret.muzzleY);
+		}
+		DFGTurretDesc groundTurret = this.prefab.GetComponentInChildren<DFGTurretDesc>(true);
+		if (groundTurret != null)
+		{
+			this.isDFGroundTurret = true;
+			this.ReadDFTurret(groundTurret.type, groundTurret.attackRange, groundTurret.sensorRange, groundTurret.rangeInc, groundTurret.attackEnergy, groundTurret.attackInterval, groundTurret.attackHeat, groundTurret.attackDamage, groundTurret.attackDamageInc, groundTurret.coldSpeed, groundTurret.coldSpeedInc, groundTurret.muzzleY);
+		}
+		this.isDFRelay = this.prefab.GetComponentInChildren<DFRelayDesc>(true) != null;
+		this.isDFTinder = this.prefab.GetComponentInChildren<DFTinderDesc>(true) != null;
+		EnemyUnitDesc unit = this.prefab.GetComponentInChildren<EnemyUnitDesc>(true);
+		if (unit != null)
+		{
+			this.isEnemyUnit = true;
+			this.unitMaxMovementSpeed = unit.maxMovementSpeed;
+			this.unitMaxMovementAcceleration = unit.maxMovementAcceleration;
+			this.unitMarchMovementSpeed = unit.marchMovementSpeed;
+			this.unitAssaultArriveRange = unit.assaultArriveRange;
+			this.unitEngageArriveRange = unit.engageArriveRange;
+			this.unitSensorRange = unit.sensorRange;
+			this.unitAttackRange0 = unit.attackRange0;
+			this.unitAttackInterval0 = unit.attackInterval0;
+			this.unitAttackHeat0 = unit.attackHeat0;
+			this.unitAttackDamage0 = unit.attackDamage0;
+			this.unitAttackDamageInc0 = unit.attackDamageInc0;
+			this.unitAttackRange1 = unit.attackRange1;
+			this.unitAttackInterval1 = unit.attackInterval1;
+			this.unitAttackHeat1 = unit.attackHeat1;
+			this.unitAttackDamage1 = unit.attackDamage1;
+			this.unitAttackDamageInc1 = unit.attackDamageInc1;
+			this.unitAttackRange2 = unit.attackRange2;
+			this.unitAttackInterval2 = unit.attackInterval2;
+			this.unitAttackHeat2 = unit.attackHeat2;
+			this.unitAttackDamage2 = unit.attackDamage2;
+			this.unitAttackDamageInc2 = unit.attackDamageInc2;
+			this.unitColdSpeed = unit.coldSpeed;
+			this.unitColdSpeedInc = unit.coldSpeedInc;
+		}
+	}
+
+	// What a replicator makes, and where its product leaves it (poses in the prefab's frame).
+	private void ReadReplicator(int productId, int spMatter, int spEnergy, int spMax, int turboSpeed, int unitSupply, Transform initialPose, Transform initialVel, int initialTick)
+	{
+		this.dfReplicatorProductId = productId;
+		this.dfReplicatorProductSpMatter = spMatter;
+		this.dfReplicatorProductSpEnergy = spEnergy;
+		this.dfReplicatorProductSpMax = spMax;
+		this.dfReplicatorTurboSpeed = turboSpeed;
+		this.dfReplicatorUnitSupply = unitSupply;
+		this.dfReplicatorProductInitialTick = initialTick;
+		Transform root = this.prefab.transform;
+		if (initialPose != null)
+		{
+			this.dfReplicatorProductInitialPos = root.InverseTransformPoint(initialPose.position);
+			this.dfReplicatorProductInitialRot = Quaternion.Inverse(root.rotation) * initialPose.rotation;
+		}
+		if (initialVel != null)
+		{
+			this.dfReplicatorProductInitialVel = root.InverseTransformPoint(initialVel.position);
+		}
+	}
+
+	private void ReadDFTurret(EDFTurretType type, float attackRange, float sensorRange, float rangeInc, int attackEnergy, int attackInterval, int attackHeat, int attackDamage, int attackDamageInc, int coldSpeed, int coldSpeedInc, float muzzleY)
+	{
+		this.dfTurretType = type;
+		this.dfTurretAttackRange = attackRange;
+		this.dfTurretSensorRange = sensorRange;
+		this.dfTurretRangeInc = rangeInc;
+		this.dfTurretAttackEnergy = attackEnergy;
+		this.dfTurretAttackInterval = attackInterval;
+		this.dfTurretAttackHeat = attackHeat;
+		this.dfTurretAttackDamage = attackDamage;
+		this.dfTurretAttackDamageInc = attackDamageInc;
+		this.dfTurretColdSpeed = coldSpeed;
+		this.dfTurretColdSpeedInc = coldSpeedInc;
+		this.dfTurretMuzzleY = muzzleY;
 	}
 
 	/// <summary>
