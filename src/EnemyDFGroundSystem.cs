@@ -337,6 +337,27 @@ public class EnemyDFGroundSystem
 			{
 				ref EnemyData enemy = ref enemyPool[turretBuffer[i].enemyId];
 				turretBuffer[i].InternalUpdate(PlanetFactory.PrefabDescByModelIndex[enemy.modelIndex]);
+				// The turret's state machine: a searching turret looks for a target on its tick of ten, an aiming one turns and fires.
+				DFGBaseComponent dfBase = baseBuffer[turretBuffer[i].baseId];
+				switch (turretBuffer[i].state)
+				{
+				case EDFTurretState.None:
+					turretBuffer[i].NoneState();
+					break;
+				case EDFTurretState.Searching:
+					if (turretBuffer[i].DetermineSearchTarget(gameTick))
+					{
+						turretBuffer[i].SearchTarget(planetFactory, dfBase, agg);
+					}
+					break;
+				case EDFTurretState.Aiming:
+					if (turretBuffer[i].target.id == 0)
+					{
+						turretBuffer[i].state = EDFTurretState.Searching;
+					}
+					turretBuffer[i].Aim(planetFactory, dfBase, builderBuffer, agg);
+					break;
+				}
 				turretBuffer[i].LogicTick(builderBuffer, agg);
 			}
 		}

@@ -2009,7 +2009,8 @@ public partial class PlanetFactory
 		}
 		this.enemyPool[enemy.id] = enemy;
 		this.enemyAnimPool[enemy.id] = default(AnimData);
-		this.enemyPool[enemy.id].hashAddress = this.hashSystemDynamic.AddObjectToBucket(enemy.id, (Vector3)enemy.pos, EObjectType.Enemy);
+		// Moving enemies are hashed with the dynamic objects, structures with the static ones.
+		this.enemyPool[enemy.id].hashAddress = (enemy.dynamic ? this.hashSystemDynamic : this.hashSystemStatic).AddObjectToBucket(enemy.id, (Vector3)enemy.pos, EObjectType.Enemy);
 		return enemy.id;
 	}
 
@@ -2032,7 +2033,64 @@ public partial class PlanetFactory
 		enemy.port = (short)portId;
 		enemy.dynamic = !proto.IsBuilding;
 		enemy.rot = Quaternion.identity;
+		// A structure of a base stands where its builder (the port) lays it, before it is hashed and drawn.
+		if (baseId > 0 && proto.IsBuilding)
+		{
+			DFGBaseComponent dfBase = this.enemySystem.bases[baseId];
+			enemy.pos = dfBase.pbuilders[portId].pos;
+			enemy.rot = dfBase.pbuilders[portId].rot;
+		}
 		int id = this.AddEnemyData(enemy);
+		PrefabDesc pdesc = proto.prefabDesc;
+		// A structure of a base grows and works through its builder, as the hive's do; it takes over its pattern slot.
+		if (pdesc.isEnemyBuilder)
+		{
+			ref EnemyBuilderComponent builder = ref this.enemySystem.builders.Add();
+			builder.enemyId = id;
+			builder.minMatter = pdesc.enemyMinMatter;
+			builder.minEnergy = pdesc.enemyMinEnergy;
+			builder.maxMatter = pdesc.enemyMaxMatter;
+			builder.maxEnergy = pdesc.enemyMaxEnergy;
+			builder.genMatter = pdesc.enemyGenMatter;
+			builder.genEnergy = pdesc.enemyGenEnergy;
+			builder.spMax = pdesc.enemySpMax;
+			builder.spMatter = pdesc.enemySpMatter;
+			builder.spEnergy = pdesc.enemySpEnergy;
+			builder.idleEnergy = pdesc.enemyIdleEnergy;
+			builder.workEnergy = pdesc.enemyWorkEnergy;
+			if (baseId > 0 && proto.IsBuilding)
+			{
+				builder.builderIndex = portId;
+				ref GrowthPattern_DFGround.Builder pbuilder = ref this.enemySystem.bases[baseId].pbuilders[portId];
+				if (pbuilder.matterProvided == 0)
+				{
+					builder.SetPattern(ref pbuilder);
+				}
+				else
+				{
+					builder.SetPatternMatter(ref pbuilder);
+				}
+				pbuilder.instBuilderId = builder.id;
+			}
+			this.enemyPool[id].builderId = builder.id;
+		}
+		if (pdesc.isDFGroundTurret)
+		{
+			ref DFGTurretComponent turret = ref this.enemySystem.turrets.Add();
+			turret.enemyId = id;
+			turret.builderId = this.enemyPool[id].builderId;
+			turret.baseId = baseId;
+			turret.state = EDFTurretState.None;
+			turret.type = pdesc.dfTurretType;
+			turret.attackRange = pdesc.dfTurretAttackRange;
+			turret.sensorRange = pdesc.dfTurretSensorRange;
+			turret.rangeInc = pdesc.dfTurretRangeInc;
+			turret.muzzleY = pdesc.dfTurretMuzzleY;
+			// The barrel starts at its rest pose (see DFGTurretComponent.InternalUpdate).
+			turret.localDir = (turret.type == EDFTurretType.Laser) ? new Vector3(0f, 0.99f, -0.141067f) : new Vector3(0f, 0f, 1f);
+			turret.TurretDataSetup(ref this.enemyPool[id]);
+			this.enemyPool[id].dfGTurretId = turret.id;
+		}
 		if (enemy.dynamic)
 		{
 			ref EnemyUnitComponent unit = ref this.enemySystem.units.Add();
@@ -2064,8 +2122,6 @@ public partial class PlanetFactory
 		{
 			return 0;
 		}
-		this.enemyPool[id].pos = builder.pos;
-		this.enemyPool[id].rot = builder.rot;
 		builder.instId = id;
 		return id;
 	}
@@ -2076,6 +2132,11 @@ public partial class PlanetFactory
 	public DFGBaseComponent CreateEnemyPlanetBase(DFRelayComponent relay, GrowthPattern_DFGround.Builder[] builders)
 	{
 		DFGBaseComponent dfBase = this.enemySystem.bases.Add();
+		dfBase.InitFormations();
+		dfBase.InitIncomingSkills();
+		// The base goes on with the age and evolution the relay carried; the relay reads them back from it.
+		dfBase.ticks = relay.baseTicks;
+		dfBase.evolve = relay.baseEvolve;
 		dfBase.relayId = relay.id;
 		dfBase.relayEnemyId = relay.enemyId;
 		dfBase.hiveAstroId = relay.hiveAstroId;
@@ -2086,6 +2147,7 @@ public partial class PlanetFactory
 		dfBase.enemyId = coreId;
 		if (coreId > 0)
 		{
+			dfBase.builderId = this.enemyPool[coreId].builderId;
 			this.enemyPool[coreId].dfGBaseId = dfBase.id;
 		}
 		return dfBase;
@@ -2143,7 +2205,7 @@ public partial class PlanetFactory
 		{
 			this.skillSystem.combatStats.Remove(enemy.combatStatId);
 		}
-		this.hashSystemDynamic.RemoveObjectFromBucket(enemy.hashAddress);
+		(enemy.dynamic ? this.hashSystemDynamic : this.hashSystemStatic).RemoveObjectFromBucket(enemy.hashAddress);
 		this.enemyPool[id].SetEmpty();
 		this.enemyAnimPool[id] = default(AnimData);
 		this.enemyRecycle[this.enemyRecycleCursor++] = id;

@@ -622,6 +622,16 @@ public class PrefabDesc
 			this.lodCount = 1;
 			this.lodMeshes = new Mesh[] { this.mesh };
 			this.lodMaterials = new Material[][] { this.materials };
+			this.lodVertas = new VertaBuffer[1];
+		}
+		// How many instances its renderers start with and draw per batch, and where its levels of detail change.
+		LODModelDesc lodDesc = this.prefab.GetComponentInChildren<LODModelDesc>(true);
+		if (lodDesc != null)
+		{
+			this.startInstCapacity = lodDesc.startInstCapacity;
+			this.batchCapacity = lodDesc.batchCapacity;
+			this.lodDistances = lodDesc.lodDistances;
+			this.cullingHeight = lodDesc.cullingHeight;
 		}
 		AssemblerDesc assembler = this.prefab.GetComponentInChildren<AssemblerDesc>(true);
 		if (assembler != null)

@@ -69,6 +69,10 @@ public class SectorAudio
 		{
 			return -1;
 		}
+		if (auChunks[num] == null)
+		{
+			auChunks[num] = new AudioContainerLF();
+		}
 		// Id is block index above bit 16 and slot in the low 16 bits.
 		return num << 16 | auChunks[num].AddAudioDataLF(_objId, _objType, _astroId, _pos, _pdesc);
 	}

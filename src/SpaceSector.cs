@@ -391,7 +391,7 @@ public class SpaceSector
 		this.enemyRecycle[this.enemyRecycleCursor++] = id;
 	}
 
-	private int NewEnemy(EnemyDFHiveSystem hive, int protoId, int astroId, VectorLF3 pos, Quaternion rot, Vector3 vel, int port)
+	private int NewEnemy(EnemyDFHiveSystem hive, int protoId, int astroId, VectorLF3 pos, Quaternion rot, Vector3 vel, int port, int builderIndex)
 	{
 		EnemyProto proto = LDB.enemies.Select(protoId);
 		if (proto == null)
@@ -411,88 +411,56 @@ public class SpaceSector
 		enemy.rot = rot;
 		enemy.vel = vel;
 		int id = this.AddEnemyData(ref enemy);
-		this.CreateEnemyLogicComponents(id, hive, proto.prefabDesc);
+		this.CreateEnemyLogicComponents(id, hive, proto.prefabDesc, builderIndex);
 		return id;
 	}
 
-	// Gives the enemy the components its prefab asks for, in its hive's pools.
-	private void CreateEnemyLogicComponents(int id, EnemyDFHiveSystem hive, PrefabDesc pdesc)
+	// Gives the enemy the components its prefab asks for, made by its hive; builderIndex is its place in the hive's growth pattern (0 if none).
+	private void CreateEnemyLogicComponents(int id, EnemyDFHiveSystem hive, PrefabDesc pdesc, int builderIndex)
 	{
 		if (hive == null || pdesc == null)
 		{
 			return;
 		}
-		ref EnemyData enemy = ref this.enemyPool[id];
 		if (pdesc.isEnemyBuilder)
 		{
-			ref EnemyBuilderComponent builder = ref hive.builders.Add();
-			builder.enemyId = id;
-			enemy.builderId = builder.id;
+			hive.NewEnemyBuilderComponent(id, pdesc, builderIndex);
 		}
 		if (pdesc.isDFSpaceCore)
 		{
-			ref DFSCoreComponent core = ref hive.cores.Add();
-			core.enemyId = id;
-			core.builderId = enemy.builderId;
-			enemy.dfSCoreId = core.id;
+			hive.NewDFSCoreComponent(id, pdesc);
 		}
 		if (pdesc.isDFSpaceNode)
 		{
-			ref DFSNodeComponent node = ref hive.nodes.Add();
-			node.enemyId = id;
-			node.builderId = enemy.builderId;
-			enemy.dfSNodeId = node.id;
+			hive.NewDFSNodeComponent(id, pdesc);
 		}
 		if (pdesc.isDFSpaceConnector || pdesc.isDFSpaceConnectorVertical)
 		{
-			ref DFSConnectorComponent connector = ref hive.connectors.Add();
-			connector.enemyId = id;
-			connector.builderId = enemy.builderId;
-			enemy.dfSConnectorId = connector.id;
+			hive.NewDFSConnectorComponent(id, pdesc);
 		}
 		if (pdesc.isDFSpaceReplicator)
 		{
-			ref DFSReplicatorComponent replicator = ref hive.replicators.Add();
-			replicator.enemyId = id;
-			replicator.builderId = enemy.builderId;
-			enemy.dfSReplicatorId = replicator.id;
+			hive.NewDFSReplicatorComponent(id, pdesc);
 		}
 		if (pdesc.isDFSpaceGammaReceiver)
 		{
-			ref DFSGammaComponent gamma = ref hive.gammas.Add();
-			gamma.enemyId = id;
-			gamma.builderId = enemy.builderId;
-			enemy.dfSGammaId = gamma.id;
+			hive.NewDFSGammaComponent(id, pdesc);
 		}
 		if (pdesc.isDFSpaceTurret)
 		{
-			ref DFSTurretComponent turret = ref hive.turrets.Add();
-			turret.enemyId = id;
-			turret.builderId = enemy.builderId;
-			enemy.dfSTurretId = turret.id;
+			hive.NewDFSTurretComponent(id, pdesc);
 		}
 		if (pdesc.isDFRelay)
 		{
-			DFRelayComponent relay = hive.relays.Add();
-			relay.Init(hive);
-			relay.enemyId = id;
-			relay.builderId = enemy.builderId;
-			relay.hiveAstroId = hive.hiveAstroId;
-			enemy.dfRelayId = relay.id;
+			hive.NewDFRelayComponent(id, pdesc);
 		}
 		if (pdesc.isDFTinder)
 		{
-			ref DFTinderComponent tinder = ref hive.tinders.Add();
-			tinder.enemyId = id;
-			tinder.builderId = enemy.builderId;
-			enemy.dfTinderId = tinder.id;
+			hive.NewDFTinderComponent(id, pdesc);
 		}
 		if (pdesc.isEnemyUnit)
 		{
-			ref EnemyUnitComponent unit = ref hive.units.Add();
-			unit.enemyId = id;
-			unit.protoId = enemy.protoId;
-			enemy.unitId = unit.id;
+			hive.NewEnemyUnitComponent(id);
 		}
 	}
 
@@ -500,7 +468,7 @@ public class SpaceSector
 	public int CreateEnemyFinal(EnemyDFHiveSystem hive, int builderIndex, bool preview)
 	{
 		ref GrowthPattern_DFSpace.Builder builder = ref hive.pbuilders[builderIndex];
-		int id = this.NewEnemy(hive, builder.protoId, hive.hiveAstroId, (VectorLF3)builder.pos, builder.rot, Vector3.zero, 0);
+		int id = this.NewEnemy(hive, builder.protoId, hive.hiveAstroId, (VectorLF3)builder.pos, builder.rot, Vector3.zero, 0, builderIndex);
 		if (id == 0)
 		{
 			return 0;
@@ -516,7 +484,7 @@ public class SpaceSector
 
 	public int CreateEnemyFinal(EnemyDFHiveSystem hive, int protoId, int astroId, VectorLF3 lpos, Quaternion lrot)
 	{
-		int id = this.NewEnemy(hive, protoId, astroId, lpos, lrot, Vector3.zero, 0);
+		int id = this.NewEnemy(hive, protoId, astroId, lpos, lrot, Vector3.zero, 0, 0);
 		if (id != 0 && this.model != null)
 		{
 			this.CreateEnemyDisplayComponents(id, hive, false);
@@ -527,7 +495,7 @@ public class SpaceSector
 	// A unit leaving its formation at port, with a pose and velocity of its own.
 	public int CreateEnemyFinal(EnemyDFHiveSystem hive, int protoId, int astroId, int portId, VectorLF3 pos, Quaternion rot, Vector3 vel)
 	{
-		int id = this.NewEnemy(hive, protoId, astroId, pos, rot, vel, portId);
+		int id = this.NewEnemy(hive, protoId, astroId, pos, rot, vel, portId, 0);
 		if (id != 0 && this.model != null)
 		{
 			this.CreateEnemyDisplayComponents(id, hive, false);
@@ -540,7 +508,7 @@ public class SpaceSector
 	{
 		VectorLF3 pos = VectorLF3.zero;
 		Quaternion rot = Quaternion.identity;
-		int id = this.NewEnemy(hive, protoId, astroId, pos, rot, Vector3.zero, portId);
+		int id = this.NewEnemy(hive, protoId, astroId, pos, rot, Vector3.zero, portId, 0);
 		if (id == 0)
 		{
 			return 0;

@@ -109,15 +109,17 @@ static class Play
 		}, 600);
 	}
 
-	// A new game started as the galaxy-select screen starts one, run until it plays.
-	public static void NewGame(bool combat = false)
+	// A new game started as the galaxy-select screen starts one with the opening cut-scene off
+	// (the player stands on the birth planet), run until it plays.
+	public static void NewGame(bool combat = false, bool sandbox = false)
 	{
 		Play.Boot();
 		GameDesc desc = new GameDesc();
 		desc.galaxySeed = 1234;
 		desc.starCount = 8;
 		desc.isPeaceMode = !combat;
-		DSPGame.StartGame(desc);
+		desc.isSandboxMode = sandbox;
+		DSPGame.StartGameSkipPrologue(desc);
 		Assert.True(Play.Until(() => GameMain.isRunning), "the new game did not start");
 	}
 }
@@ -129,6 +131,6 @@ public class LastOrderer : ITestCollectionOrderer
 {
 	public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections)
 	{
-		return testCollections.OrderBy(c => c.DisplayName.Contains("MilkyWayTests") ? 0 : c.DisplayName.Contains("CombatDamageTests") ? 2 : c.DisplayName.Contains(nameof(EndTests)) ? 3 : 1);
+		return testCollections.OrderBy(c => c.DisplayName.Contains("MilkyWayTests") ? 0 : c.DisplayName.Contains("CombatDamageTests") ? 2 : c.DisplayName.Contains("EndTests") ? 3 : 1);
 	}
 }

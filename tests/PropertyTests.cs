@@ -1,5 +1,7 @@
-// Properties: a cluster's tallies of the items produced and spent, as the property file keeps them.
+// Properties: the account's property file is written through the cipher and read back; a file under
+// another account's key is refused.
 using System.IO;
+using UnityEngine;
 using Xunit;
 
 namespace Tests;
@@ -8,28 +10,37 @@ using Assert = Xunit.Assert;
 
 public class PropertyTests
 {
-	// Tallies add up per item and come back the same from the written record.
-	[Fact]
-	public void ClusterTalliesAddUpAndRoundTrip()
-	{
-		ClusterPropertyData data = new ClusterPropertyData();
-		data.Init(1234L);
-		data.AddItemProduction(6001, 30);
-		data.AddItemProduction(6002, 7);
-		data.AddItemProduction(6001, 12);
-		Assert.False(data.hasUsedProperty);
-		data.AddItemConsumption(6001, 5);
-		Assert.True(data.hasUsedProperty);
+	static readonly AccountData alice = new AccountData { platform = ESalePlatform.Steam, userId = 0x0000_0001_0000_0002UL, detail = new AccountData.Detail { userName = "alice" } };
+	static readonly AccountData bob = new AccountData { platform = ESalePlatform.Steam, userId = 0x0000_0001_0000_0007UL, detail = new AccountData.Detail { userName = "bob" } };
 
-		MemoryStream ms = new MemoryStream();
-		data.Export_Main(new BinaryWriter(ms));
-		ms.Position = 0;
-		ClusterPropertyData back = new ClusterPropertyData();
-		back.Import_Main(new BinaryReader(ms));
-		Assert.Equal(1234L, back.seedKey);
-		Assert.Equal(42, back.GetItemProduction(6001));
-		Assert.Equal(7, back.GetItemProduction(6002));
-		Assert.Equal(5, back.GetItemConsumption(6001));
-		Assert.Equal(0, back.GetItemConsumption(6002));
+	// Property tallies survive the file; another account's key is reported and changes nothing.
+	[Fact]
+	public void PropertiesReadBackAndRefuseAWrongKey()
+	{
+		Play.Boot();
+		AccountData.me = alice;
+		PropertySystem system = new PropertySystem();
+		system.Init();
+		system.Start();
+		system.AddItemProduction(1234L, 6001, 40);
+		system.NotifyBeforeGameSave();
+
+		PropertySystem again = new PropertySystem();
+		again.Init();
+		again.Start();
+		Assert.Equal(40, again.GetItemProduction(1234L, 6001));
+
+		File.Copy(GameConfig.propertyFolder + alice.userId, GameConfig.propertyFolder + bob.userId, true);
+		AccountData.me = bob;
+		string error = null;
+		Application.LogCallback log = (condition, stack, type) => { if (type == LogType.Error) { error = condition; } };
+		Application.logMessageReceived += log;
+		PropertySystem other = new PropertySystem();
+		other.Init();
+		other.Start();
+		Application.logMessageReceived -= log;
+		Assert.Contains("Decrypt code wrong", error);
+		Assert.Equal(0, other.GetItemProduction(1234L, 6001));
+		AccountData.me = AccountData.NULL;
 	}
 }

@@ -30,7 +30,8 @@ public class StartTests
 	}
 
 	// A save written by the running game starts through DSPGame.StartGame(file) the same way,
-	// at the tick, with the galaxy and the buildings it was saved with.
+	// at the tick, with the galaxy, the buildings, their contents and settings and the power
+	// network it was saved with.
 	[Fact]
 	public void SavedGameLoadsWithItsFactoryAndTicks()
 	{
@@ -39,6 +40,9 @@ public class StartTests
 		UnityEngine.Vector3 at = Site.Spot(-6, 0);
 		int box = Site.Build(2101, at);
 		Site.factory.InsertIntoStorage(box, 1101, 50, 0, out int _);
+		Site.Build(2203, Site.Spot(0, 0));
+		int assembler = Site.Build(2303, Site.Spot(5, 0), 5);
+		Play.Frames(5);
 		Assert.True(GameSave.SaveCurrentGame("start-test"));
 		long saved = GameMain.gameTick;
 
@@ -49,6 +53,11 @@ public class StartTests
 		PlanetFactory f = Site.factory;
 		Assert.Equal(at, f.entityPool[box].pos);
 		Assert.Equal(50, f.factoryStorage.storagePool[f.entityPool[box].storageId].GetItemCount(1101));
+		Assert.Equal(5, f.factorySystem.assemblerPool[f.entityPool[assembler].assemblerId].recipeId);
+		Play.Frames(5);
+		PowerSystem power = f.powerSystem;
+		int net = power.consumerPool[f.entityPool[assembler].powerConId].networkId;
+		Assert.True(net > 0 && power.netPool[net].energyCapacity > 0, "the assembler lost its power");
 		long tick = GameMain.gameTick;
 		Play.Frames(10);
 		Assert.True(GameMain.gameTick > tick);

@@ -39,8 +39,8 @@ namespace DSPWeb
 
 		public HttpProgressNotifyDelegate progressDelegate;
 
-		// Seconds to wait for the answer to begin.
-		public int responseTimeoutTime;
+		// Seconds to wait for the answer to begin; a caller that sets only the whole exchange's time gets this.
+		public int responseTimeoutTime = 30;
 
 		// Seconds the whole exchange may take.
 		public int maxTimeoutTime;

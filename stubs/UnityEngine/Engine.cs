@@ -34,6 +34,7 @@ namespace UnityEngine
 		internal static int loading;
 		static bool quitDone;
 		static bool initialized;
+		static bool destroyedSinceCompact;
 
 		// Seconds each frame lasts; 0 takes the real time since the last frame instead.
 		public static float frameDeltaTime;
@@ -211,6 +212,7 @@ namespace UnityEngine
 				if (!go.isDestroyed && !go.isAsset && go.transform.parentTransform == null)
 					Engine.DestroyNow(go);
 			Engine.pendingDestroys.Clear();
+			Engine.Compact();
 		}
 
 		static void RunStarts()
@@ -268,6 +270,7 @@ namespace UnityEngine
 				foreach (Object o in batch)
 					Engine.DestroyNow(o);
 			}
+			Engine.Compact();
 		}
 
 		// Brings a script's state in line with its object's: Awake once the object is active, OnEnable and
@@ -342,8 +345,8 @@ namespace UnityEngine
 					foreach (Component c in g.components)
 						Engine.Forget(c);
 					g.isDestroyed = true;
-					Engine.gameObjects.Remove(g);
 				}
+				Engine.destroyedSinceCompact = true;
 				return;
 			}
 			Component comp = obj as Component;
@@ -381,12 +384,19 @@ namespace UnityEngine
 		static void Forget(Component c)
 		{
 			c.isDestroyed = true;
-			MonoBehaviour b = c as MonoBehaviour;
-			if (b == null)
+			Engine.destroyedSinceCompact = true;
+		}
+
+		// Drops destroyed objects and scripts from the engine's lists in one pass, so a large scene ends in linear time.
+		static void Compact()
+		{
+			if (!Engine.destroyedSinceCompact)
 				return;
-			Engine.behaviours.Remove(b);
-			Engine.coroutines.RemoveAll(x => x.owner == (object)b);
-			Engine.invokes.RemoveAll(x => x.owner == (object)b);
+			Engine.destroyedSinceCompact = false;
+			Engine.gameObjects.RemoveAll(g => g.isDestroyed);
+			Engine.behaviours.RemoveAll(b => b.isDestroyed);
+			Engine.coroutines.RemoveAll(x => x.owner.isDestroyed);
+			Engine.invokes.RemoveAll(x => x.owner.isDestroyed);
 		}
 
 		// The components of a type on active objects of the scene, for FindObjectOfType.

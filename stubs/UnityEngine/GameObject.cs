@@ -221,7 +221,7 @@ namespace UnityEngine
 		{
 			foreach (GameObject go in Engine.gameObjects.ToArray())
 			{
-				if (!go.activeInHierarchy)
+				if (go.isDestroyed || !go.activeInHierarchy)
 					continue;
 				if (go.name == name)
 					return go;
