@@ -1,110 +1,18 @@
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Gizmo of the mecha editor that moves its target along the x, y or z axis of the target's parent.
-/// A handle is picked by pressing the left button within 10 pixels of its on-screen line; dragging
-/// then moves the target along that axis by the distance the mouse travels along the handle and
-/// reports the result to the listeners.
+/// Gizmo of the mecha editor that moves its target along the x, y or z axis of the target's parent
+/// by the distance the mouse travels along the handle, and reports the result to the listeners.
 /// </summary>
-public class MovingGizmo : ManualBehaviour
+public class MovingGizmo : AxisGizmo
 {
-	/// <summary>The transforms the gizmo works on; the first one is edited.</summary>
-	public List<Transform> Targets = new List<Transform>();
-
-	/// <summary>Length of a handle in world units.</summary>
-	[SerializeField]
-	private float handleLength = 1f;
-
 	public event Action<Vector3> OnTargetMove;
 
-	/// <summary>True while the mouse is over a handle or a handle is being dragged.</summary>
-	public bool MouseOver { get; private set; }
-
-	private const float kPickPixels = 10f;
-
-	private int dragAxis = -1;
-
-	private Vector3 lastMouse;
-
-	protected override void _OnClose()
+	protected override void Drag(Transform target, int axis, Vector2 mouseDelta, Vector2 screenAxis, float pixelLength)
 	{
-		this.dragAxis = -1;
-		this.MouseOver = false;
-	}
-
-	protected override void _OnUpdate()
-	{
-		Transform target = (this.Targets.Count > 0) ? this.Targets[0] : null;
-		Camera cam = UIRoot.instance.uiMechaEditor.cameraController.editorCamera;
-		if (target == null || cam == null)
-		{
-			this.dragAxis = -1;
-			this.MouseOver = false;
-			return;
-		}
-		base.transform.position = target.position;
-		base.transform.rotation = (target.parent != null) ? target.parent.rotation : Quaternion.identity;
-		Vector3 mouse = Input.mousePosition;
-		this.MouseOver = this.dragAxis >= 0 || this.PickAxis(cam, target, mouse) >= 0;
-		if (this.dragAxis < 0)
-		{
-			if (Input.GetMouseButtonDown(0) && !VFInput.onGUI)
-			{
-				this.dragAxis = this.PickAxis(cam, target, mouse);
-				this.lastMouse = mouse;
-			}
-			return;
-		}
-		if (!Input.GetMouseButton(0))
-		{
-			this.dragAxis = -1;
-			return;
-		}
-		Vector2 screenAxis = cam.WorldToScreenPoint(target.position + this.AxisOf(target, this.dragAxis) * this.handleLength) - cam.WorldToScreenPoint(target.position);
-		float pixelLength = screenAxis.magnitude;
-		Vector2 mouseDelta = mouse - this.lastMouse;
-		this.lastMouse = mouse;
-		if (pixelLength < 0.001f || mouseDelta.sqrMagnitude == 0f)
-		{
-			return;
-		}
 		float distance = Vector2.Dot(mouseDelta, screenAxis / pixelLength) / pixelLength * this.handleLength;
-		target.position += this.AxisOf(target, this.dragAxis) * distance;
+		target.position += this.AxisOf(target, axis) * distance;
 		this.OnTargetMove?.Invoke(target.localPosition);
-	}
-
-	/// <summary>
-	/// Handle axis i (0 x, 1 y, 2 z) in world space.
-	/// </summary>
-	private Vector3 AxisOf(Transform target, int i)
-	{
-		Vector3 axis = (i == 0) ? Vector3.right : ((i == 1) ? Vector3.up : Vector3.forward);
-		return (target.parent != null) ? target.parent.TransformDirection(axis) : axis;
-	}
-
-	/// <summary>
-	/// The handle whose on-screen line passes nearest the mouse, or -1 when none is near enough.
-	/// </summary>
-	private int PickAxis(Camera cam, Transform target, Vector3 mouse)
-	{
-		Vector2 p = mouse;
-		Vector2 a = cam.WorldToScreenPoint(target.position);
-		int best = -1;
-		float bestDist = kPickPixels;
-		for (int i = 0; i < 3; i++)
-		{
-			Vector2 b = cam.WorldToScreenPoint(target.position + this.AxisOf(target, i) * this.handleLength);
-			Vector2 ab = b - a;
-			float t = (ab.sqrMagnitude > 0f) ? Mathf.Clamp01(Vector2.Dot(p - a, ab) / ab.sqrMagnitude) : 0f;
-			float dist = Vector2.Distance(p, a + ab * t);
-			if (dist < bestDist)
-			{
-				bestDist = dist;
-				best = i;
-			}
-		}
-		return best;
 	}
 }

@@ -1,112 +1,31 @@
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Gizmo of the mecha editor that scales its target along its own x, y or z axis. A handle is
-/// picked by pressing the left button within 10 pixels of its on-screen line; dragging then scales
-/// the target on that axis by the handle's relative change in length (never below 0.01) and reports
-/// the result to the listeners.
+/// Gizmo of the mecha editor that scales its target along its own x, y or z axis by the handle's
+/// relative change in length (never below 0.01), and reports the result to the listeners.
 /// </summary>
-public class ScalingGizmo : ManualBehaviour
+public class ScalingGizmo : AxisGizmo
 {
-	/// <summary>The transforms the gizmo works on; the first one is edited.</summary>
-	public List<Transform> Targets = new List<Transform>();
-
-	/// <summary>Length of a handle in world units.</summary>
-	[SerializeField]
-	private float handleLength = 1f;
-
 	public event Action<Vector3> OnTargetScale;
 
-	/// <summary>True while the mouse is over a handle or a handle is being dragged.</summary>
-	public bool MouseOver { get; private set; }
-
-	private const float kPickPixels = 10f;
-
-	private int dragAxis = -1;
-
-	private Vector3 lastMouse;
-
-	protected override void _OnClose()
+	protected override Quaternion HandleRotation(Transform target)
 	{
-		this.dragAxis = -1;
-		this.MouseOver = false;
+		return target.rotation;
 	}
 
-	protected override void _OnUpdate()
-	{
-		Transform target = (this.Targets.Count > 0) ? this.Targets[0] : null;
-		Camera cam = UIRoot.instance.uiMechaEditor.cameraController.editorCamera;
-		if (target == null || cam == null)
-		{
-			this.dragAxis = -1;
-			this.MouseOver = false;
-			return;
-		}
-		base.transform.position = target.position;
-		base.transform.rotation = target.rotation;
-		Vector3 mouse = Input.mousePosition;
-		this.MouseOver = this.dragAxis >= 0 || this.PickAxis(cam, target, mouse) >= 0;
-		if (this.dragAxis < 0)
-		{
-			if (Input.GetMouseButtonDown(0) && !VFInput.onGUI)
-			{
-				this.dragAxis = this.PickAxis(cam, target, mouse);
-				this.lastMouse = mouse;
-			}
-			return;
-		}
-		if (!Input.GetMouseButton(0))
-		{
-			this.dragAxis = -1;
-			return;
-		}
-		Vector2 screenAxis = cam.WorldToScreenPoint(target.position + this.AxisOf(target, this.dragAxis) * this.handleLength) - cam.WorldToScreenPoint(target.position);
-		float pixelLength = screenAxis.magnitude;
-		Vector2 mouseDelta = mouse - this.lastMouse;
-		this.lastMouse = mouse;
-		if (pixelLength < 0.001f || mouseDelta.sqrMagnitude == 0f)
-		{
-			return;
-		}
-		float factor = 1f + Vector2.Dot(mouseDelta, screenAxis / pixelLength) / pixelLength;
-		Vector3 scale = target.localScale;
-		scale[this.dragAxis] = Mathf.Max(0.01f, scale[this.dragAxis] * factor);
-		target.localScale = scale;
-		this.OnTargetScale?.Invoke(target.localScale);
-	}
-
-	/// <summary>
-	/// Handle axis i (0 x, 1 y, 2 z) in world space.
-	/// </summary>
-	private Vector3 AxisOf(Transform target, int i)
+	protected override Vector3 AxisOf(Transform target, int i)
 	{
 		Vector3 axis = (i == 0) ? Vector3.right : ((i == 1) ? Vector3.up : Vector3.forward);
 		return target.TransformDirection(axis).normalized;
 	}
 
-	/// <summary>
-	/// The handle whose on-screen line passes nearest the mouse, or -1 when none is near enough.
-	/// </summary>
-	private int PickAxis(Camera cam, Transform target, Vector3 mouse)
+	protected override void Drag(Transform target, int axis, Vector2 mouseDelta, Vector2 screenAxis, float pixelLength)
 	{
-		Vector2 p = mouse;
-		Vector2 a = cam.WorldToScreenPoint(target.position);
-		int best = -1;
-		float bestDist = kPickPixels;
-		for (int i = 0; i < 3; i++)
-		{
-			Vector2 b = cam.WorldToScreenPoint(target.position + this.AxisOf(target, i) * this.handleLength);
-			Vector2 ab = b - a;
-			float t = (ab.sqrMagnitude > 0f) ? Mathf.Clamp01(Vector2.Dot(p - a, ab) / ab.sqrMagnitude) : 0f;
-			float dist = Vector2.Distance(p, a + ab * t);
-			if (dist < bestDist)
-			{
-				bestDist = dist;
-				best = i;
-			}
-		}
-		return best;
+		float factor = 1f + Vector2.Dot(mouseDelta, screenAxis / pixelLength) / pixelLength;
+		Vector3 scale = target.localScale;
+		scale[axis] = Mathf.Max(0.01f, scale[axis] * factor);
+		target.localScale = scale;
+		this.OnTargetScale?.Invoke(target.localScale);
 	}
 }
