@@ -156,10 +156,16 @@ public struct AssemblerComponent
 
 	public void UpdateNeeds()
 	{
-		int count = this.requires.Length;
+		AssemblerComponent.UpdateNeeds(this.needs, this.requires, this.requireCounts, this.served);
+	}
+
+	// The needs of a maker, assembler or lab in produce mode: each input below its buffer of batches.
+	internal static void UpdateNeeds(int[] needs, int[] requires, int[] requireCounts, int[] served)
+	{
+		int count = requires.Length;
 		for (int i = 0; i < 6; i++)
 		{
-			this.needs[i] = (i < count && this.served[i] < this.requireCounts[i] * kBufferBatches) ? this.requires[i] : 0;
+			needs[i] = (i < count && served[i] < requireCounts[i] * kBufferBatches) ? requires[i] : 0;
 		}
 	}
 
@@ -174,96 +180,102 @@ public struct AssemblerComponent
 	/// </summary>
 	public uint InternalUpdate(float power, int[] productRegister, int[] consumeRegister)
 	{
-		if (power < 0.1f || this.recipeId == 0)
+		return AssemblerComponent.Produce(power, this.recipeId, this.timeSpend, this.extraTimeSpend, this.speed, this.productive, this.forceAccMode, this.requires, this.requireCounts, this.served, this.incServed, this.products, this.productCounts, this.produced, ref this.time, ref this.extraTime, ref this.replicating, ref this.extraSpeed, ref this.speedOverride, ref this.extraPowerRatio, productRegister, consumeRegister);
+	}
+
+	// The production cycle of a maker, assembler or lab in produce mode, on the maker's own fields.
+	internal static uint Produce(float power, int recipeId, int timeSpend, int extraTimeSpend, int speed, bool productive, bool forceAccMode, int[] requires, int[] requireCounts, int[] served, int[] incServed, int[] products, int[] productCounts, int[] produced, ref int time, ref int extraTime, ref bool replicating, ref int extraSpeed, ref int speedOverride, ref int extraPowerRatio, int[] productRegister, int[] consumeRegister)
+	{
+		if (power < 0.1f || recipeId == 0)
 		{
 			return 0U;
 		}
-		if (this.extraTime >= this.extraTimeSpend)
+		if (extraTime >= extraTimeSpend)
 		{
-			for (int i = 0; i < this.products.Length; i++)
+			for (int i = 0; i < products.Length; i++)
 			{
-				this.produced[i] += this.productCounts[i];
+				produced[i] += productCounts[i];
 				lock (productRegister)
 				{
-					productRegister[this.products[i]] += this.productCounts[i];
+					productRegister[products[i]] += productCounts[i];
 				}
 			}
-			this.extraTime -= this.extraTimeSpend;
+			extraTime -= extraTimeSpend;
 		}
-		if (this.time >= this.timeSpend)
+		if (time >= timeSpend)
 		{
-			this.replicating = false;
-			for (int i = 0; i < this.products.Length; i++)
+			replicating = false;
+			for (int i = 0; i < products.Length; i++)
 			{
-				if (this.produced[i] + this.productCounts[i] > this.productCounts[i] * kBufferBatches * 2)
+				if (produced[i] + productCounts[i] > productCounts[i] * kBufferBatches * 2)
 				{
 					return 0U;
 				}
 			}
-			for (int i = 0; i < this.products.Length; i++)
+			for (int i = 0; i < products.Length; i++)
 			{
-				this.produced[i] += this.productCounts[i];
+				produced[i] += productCounts[i];
 				lock (productRegister)
 				{
-					productRegister[this.products[i]] += this.productCounts[i];
+					productRegister[products[i]] += productCounts[i];
 				}
 			}
-			this.extraSpeed = 0;
-			this.speedOverride = this.speed;
-			this.extraPowerRatio = 0;
-			this.time -= this.timeSpend;
+			extraSpeed = 0;
+			speedOverride = speed;
+			extraPowerRatio = 0;
+			time -= timeSpend;
 		}
-		if (!this.replicating)
+		if (!replicating)
 		{
-			int count = this.requires.Length;
+			int count = requires.Length;
 			for (int i = 0; i < count; i++)
 			{
-				if (this.served[i] < this.requireCounts[i])
+				if (served[i] < requireCounts[i])
 				{
-					this.time = 0;
+					time = 0;
 					return 0U;
 				}
 			}
 			int incLevel = 10;
 			for (int i = 0; i < count; i++)
 			{
-				int level = (this.served[i] > 0) ? (this.incServed[i] / this.served[i]) : 0;
+				int level = (served[i] > 0) ? (incServed[i] / served[i]) : 0;
 				incLevel = Math.Min(incLevel, level);
 			}
 			incLevel = Math.Max(incLevel, 0);
 			for (int i = 0; i < count; i++)
 			{
-				int incTaken = Math.Min(this.incServed[i], incLevel * this.requireCounts[i]);
-				this.served[i] -= this.requireCounts[i];
-				this.incServed[i] -= incTaken;
-				if (this.served[i] == 0)
+				int incTaken = Math.Min(incServed[i], incLevel * requireCounts[i]);
+				served[i] -= requireCounts[i];
+				incServed[i] -= incTaken;
+				if (served[i] == 0)
 				{
-					this.incServed[i] = 0;
+					incServed[i] = 0;
 				}
 				lock (consumeRegister)
 				{
-					consumeRegister[this.requires[i]] += this.requireCounts[i];
+					consumeRegister[requires[i]] += requireCounts[i];
 				}
 			}
-			if (this.productive && !this.forceAccMode)
+			if (productive && !forceAccMode)
 			{
-				this.extraSpeed = (int)((double)this.speed * Cargo.incTable[incLevel] * 0.01);
-				this.speedOverride = this.speed;
+				extraSpeed = (int)((double)speed * Cargo.incTable[incLevel] * 0.01);
+				speedOverride = speed;
 			}
 			else
 			{
-				this.extraSpeed = 0;
-				this.speedOverride = (int)((double)this.speed * (1.0 + Cargo.accTableMilli[incLevel]));
+				extraSpeed = 0;
+				speedOverride = (int)((double)speed * (1.0 + Cargo.accTableMilli[incLevel]));
 			}
-			this.extraPowerRatio = Cargo.powerTable[incLevel];
-			this.replicating = true;
+			extraPowerRatio = Cargo.powerTable[incLevel];
+			replicating = true;
 		}
-		this.time += (int)(power * this.speedOverride);
-		this.extraTime += (int)(power * this.extraSpeed);
+		time += (int)(power * speedOverride);
+		extraTime += (int)(power * extraSpeed);
 		return 1U;
 	}
 
-	private static void WriteArray(BinaryWriter w, int[] array)
+	internal static void WriteArray(BinaryWriter w, int[] array)
 	{
 		int count = (array == null) ? 0 : array.Length;
 		w.Write(count);
@@ -273,7 +285,7 @@ public struct AssemblerComponent
 		}
 	}
 
-	private static int[] ReadArray(BinaryReader r)
+	internal static int[] ReadArray(BinaryReader r)
 	{
 		int count = r.ReadInt32();
 		int[] array = new int[count];

@@ -86,8 +86,6 @@ public struct LabComponent
 	/// </summary>
 	public static float[] techShaderStates = BuildTechShaderStates();
 
-	private const int kBufferBatches = 3;
-
 	private const int kMatrixBuffer = 3600 * 4;
 
 	private static float[] BuildTechShaderStates()
@@ -198,11 +196,7 @@ public struct LabComponent
 
 	public void UpdateNeedsAssemble()
 	{
-		int count = this.requires.Length;
-		for (int i = 0; i < 6; i++)
-		{
-			this.needs[i] = (i < count && this.served[i] < this.requireCounts[i] * kBufferBatches) ? this.requires[i] : 0;
-		}
+		AssemblerComponent.UpdateNeeds(this.needs, this.requires, this.requireCounts, this.served);
 	}
 
 	public void UpdateNeedsResearch()
@@ -218,88 +212,7 @@ public struct LabComponent
 	/// </summary>
 	public uint InternalUpdateAssemble(float power, int[] productRegister, int[] consumeRegister)
 	{
-		if (power < 0.1f || this.recipeId == 0)
-		{
-			return 0U;
-		}
-		if (this.extraTime >= this.extraTimeSpend)
-		{
-			for (int i = 0; i < this.products.Length; i++)
-			{
-				this.produced[i] += this.productCounts[i];
-				lock (productRegister)
-				{
-					productRegister[this.products[i]] += this.productCounts[i];
-				}
-			}
-			this.extraTime -= this.extraTimeSpend;
-		}
-		if (this.time >= this.timeSpend)
-		{
-			this.replicating = false;
-			for (int i = 0; i < this.products.Length; i++)
-			{
-				if (this.produced[i] + this.productCounts[i] > this.productCounts[i] * kBufferBatches * 2)
-				{
-					return 0U;
-				}
-			}
-			for (int i = 0; i < this.products.Length; i++)
-			{
-				this.produced[i] += this.productCounts[i];
-				lock (productRegister)
-				{
-					productRegister[this.products[i]] += this.productCounts[i];
-				}
-			}
-			this.extraSpeed = 0;
-			this.speedOverride = this.speed;
-			this.extraPowerRatio = 0;
-			this.time -= this.timeSpend;
-		}
-		if (!this.replicating)
-		{
-			int count = this.requires.Length;
-			for (int i = 0; i < count; i++)
-			{
-				if (this.served[i] < this.requireCounts[i])
-				{
-					this.time = 0;
-					return 0U;
-				}
-			}
-			int incLevel = 10;
-			for (int i = 0; i < count; i++)
-			{
-				incLevel = Math.Min(incLevel, (this.served[i] > 0) ? (this.incServed[i] / this.served[i]) : 0);
-			}
-			incLevel = Math.Max(incLevel, 0);
-			for (int i = 0; i < count; i++)
-			{
-				int incTaken = Math.Min(this.incServed[i], incLevel * this.requireCounts[i]);
-				this.served[i] -= this.requireCounts[i];
-				this.incServed[i] = (this.served[i] == 0) ? 0 : (this.incServed[i] - incTaken);
-				lock (consumeRegister)
-				{
-					consumeRegister[this.requires[i]] += this.requireCounts[i];
-				}
-			}
-			if (this.productive && !this.forceAccMode)
-			{
-				this.extraSpeed = (int)((double)this.speed * Cargo.incTable[incLevel] * 0.01);
-				this.speedOverride = this.speed;
-			}
-			else
-			{
-				this.extraSpeed = 0;
-				this.speedOverride = (int)((double)this.speed * (1.0 + Cargo.accTableMilli[incLevel]));
-			}
-			this.extraPowerRatio = Cargo.powerTable[incLevel];
-			this.replicating = true;
-		}
-		this.time += (int)(power * this.speedOverride);
-		this.extraTime += (int)(power * this.extraSpeed);
-		return 1U;
+		return AssemblerComponent.Produce(power, this.recipeId, this.timeSpend, this.extraTimeSpend, this.speed, this.productive, this.forceAccMode, this.requires, this.requireCounts, this.served, this.incServed, this.products, this.productCounts, this.produced, ref this.time, ref this.extraTime, ref this.replicating, ref this.extraSpeed, ref this.speedOverride, ref this.extraPowerRatio, productRegister, consumeRegister);
 	}
 
 	/// <summary>
@@ -434,31 +347,6 @@ public struct LabComponent
 		}
 	}
 
-	private static void WriteArray(BinaryWriter w, int[] array)
-	{
-		int count = (array == null) ? -1 : array.Length;
-		w.Write(count);
-		for (int i = 0; i < count; i++)
-		{
-			w.Write(array[i]);
-		}
-	}
-
-	private static int[] ReadArray(BinaryReader r)
-	{
-		int count = r.ReadInt32();
-		if (count < 0)
-		{
-			return null;
-		}
-		int[] array = new int[count];
-		for (int i = 0; i < count; i++)
-		{
-			array[i] = r.ReadInt32();
-		}
-		return array;
-	}
-
 	public void Export(BinaryWriter w)
 	{
 		w.Write((byte)0);
@@ -482,16 +370,16 @@ public struct LabComponent
 		w.Write(this.recipeId);
 		w.Write(this.techId);
 		w.Write(this.hashBytes);
-		WriteArray(w, this.requires);
-		WriteArray(w, this.requireCounts);
-		WriteArray(w, this.served);
-		WriteArray(w, this.incServed);
-		WriteArray(w, this.products);
-		WriteArray(w, this.productCounts);
-		WriteArray(w, this.produced);
-		WriteArray(w, this.matrixServed);
-		WriteArray(w, this.matrixIncServed);
-		WriteArray(w, this.matrixPoints);
+		AssemblerComponent.WriteArray(w, this.requires);
+		AssemblerComponent.WriteArray(w, this.requireCounts);
+		AssemblerComponent.WriteArray(w, this.served);
+		AssemblerComponent.WriteArray(w, this.incServed);
+		AssemblerComponent.WriteArray(w, this.products);
+		AssemblerComponent.WriteArray(w, this.productCounts);
+		AssemblerComponent.WriteArray(w, this.produced);
+		AssemblerComponent.WriteArray(w, this.matrixServed);
+		AssemblerComponent.WriteArray(w, this.matrixIncServed);
+		AssemblerComponent.WriteArray(w, this.matrixPoints);
 	}
 
 	public void Import(BinaryReader r)
@@ -517,16 +405,16 @@ public struct LabComponent
 		this.recipeId = r.ReadInt32();
 		this.techId = r.ReadInt32();
 		this.hashBytes = r.ReadInt32();
-		this.requires = ReadArray(r);
-		this.requireCounts = ReadArray(r);
-		this.served = ReadArray(r);
-		this.incServed = ReadArray(r);
-		this.products = ReadArray(r);
-		this.productCounts = ReadArray(r);
-		this.produced = ReadArray(r);
-		this.matrixServed = ReadArray(r);
-		this.matrixIncServed = ReadArray(r);
-		this.matrixPoints = ReadArray(r);
+		this.requires = AssemblerComponent.ReadArray(r);
+		this.requireCounts = AssemblerComponent.ReadArray(r);
+		this.served = AssemblerComponent.ReadArray(r);
+		this.incServed = AssemblerComponent.ReadArray(r);
+		this.products = AssemblerComponent.ReadArray(r);
+		this.productCounts = AssemblerComponent.ReadArray(r);
+		this.produced = AssemblerComponent.ReadArray(r);
+		this.matrixServed = AssemblerComponent.ReadArray(r);
+		this.matrixIncServed = AssemblerComponent.ReadArray(r);
+		this.matrixPoints = AssemblerComponent.ReadArray(r);
 		this.needs = new int[6];
 	}
 }

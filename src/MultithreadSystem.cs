@@ -259,8 +259,8 @@ public class MultithreadSystem
 			{
 				isRevAllThreadCompleteSignal = false;
 
-				// For each worker, the events for the requested stages are reset before its work
-				// item is queued. If the order were reversed, a worker could finish and signal,
+				// For each worker, the events for the requested stages and its all-mission event are
+				// reset before its work item is queued. If the order were reversed, a worker could finish and signal,
 				// and a late Reset would then erase that signal, leaving the main thread waiting
 				// on WaitOne with no end.
 				for (int j = 0; j < usedThreadCnt; j++)
@@ -305,7 +305,7 @@ public class MultithreadSystem
 					{
 						workerThreadExecutors[j].rocketCompleteEvent.Reset();
 					}
-					
+					workerThreadExecutors[j].allMissionCompleteEvent.Reset();
 					ThreadPool.QueueUserWorkItem(workerThreadExecutors[j].computerThreadCallBack);
 				}
 			}

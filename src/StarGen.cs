@@ -147,10 +147,11 @@ public static class StarGen
 		return star;
 	}
 
-	// Period in seconds of an orbit of the given radius (AU) around the given mass (suns).
+	// Period in seconds of an orbit of the given radius (AU) around the given mass (suns): Kepler's third law
+	// with the gravitational constant that CosmicMessageManager uses.
 	private static double OrbitalPeriod(double radiusAU, double mass)
 	{
-		return 3600.0 * Math.Sqrt(radiusAU * radiusAU * radiusAU / Math.Max(mass, 0.1));
+		return Math.Sqrt(39.478417604357432 * radiusAU * radiusAU * radiusAU / (1.3538551990520382E-06 * mass));
 	}
 
 	// Picks themes (by planet type and warmth) and fills every orbit of the star.
