@@ -1135,14 +1135,8 @@ public class CargoTraffic
 					}
 					inPath.TryRemoveItemAtRear(cargoId);
 					outPath.TryInsertItemAtHead(cargo.item, cargo.stack, cargo.inc);
-					if (!sp.outPriority)
-					{
-						sp.OutputAlternate(m);
-					}
-					if (!sp.inPriority)
-					{
-						sp.InputAlternate(n);
-					}
+					sp.OutputAlternate(m);
+					sp.InputAlternate(n);
 					break;
 				}
 			}

@@ -115,6 +115,10 @@ public class DefenseSystem
 		turret.vsCaps = desc.turretVSCaps;
 		turret.vsSettings = desc.turretVSCaps;
 		turret.activeSearch = true;
+		// A turret only ever aims at enemies; its searches set just the id and astro of its target.
+		turret.target.type = ETargetType.Enemy;
+		turret.localDir = desc.turretDefaultDir;
+		turret.muzzleWPos = turret.CalculateMuzzleWorldPosition(desc.turretMuzzleY, ref entity);
 		entity.turretId = turret.id;
 		this.searchPairsDirty = true;
 	}
@@ -152,7 +156,8 @@ public class DefenseSystem
 		battleBase.entityId = entityId;
 		battleBase.pcId = entity.powerConId;
 		battleBase.energy = 0L;
-		battleBase.energyMax = (long)desc.workEnergyPerTick * 3600L;
+		BattleBaseDesc battleBaseDesc = (desc.prefab != null) ? desc.prefab.GetComponentInChildren<BattleBaseDesc>(true) : null;
+		battleBase.energyMax = (battleBaseDesc != null) ? battleBaseDesc.maxEnergyAcc : 0L;
 		battleBase.autoPickEnabled = true;
 		battleBase.ejectPos = entity.pos;
 		if (entity.storageId > 0)
@@ -657,8 +662,18 @@ public class DefenseSystem
 		this.otherGlobalTargetCursor = count;
 		this.ArrangeGlobalTargets();
 		this.searchPairsDirty = true;
-		// The battle bases point again at the combat modules and storages of their buildings.
+		// Where each turret's muzzle is, which is not saved.
 		PlanetFactory planetFactory = this.Factory;
+		for (int i = 1; i < this.turrets.cursor; i++)
+		{
+			ref TurretComponent turret = ref this.turrets.buffer[i];
+			if (turret.id == i)
+			{
+				ref EntityData turretEntity = ref planetFactory.entityPool[turret.entityId];
+				turret.muzzleWPos = turret.CalculateMuzzleWorldPosition(PlanetFactory.PrefabDescByModelIndex[turretEntity.modelIndex].turretMuzzleY, ref turretEntity);
+			}
+		}
+		// The battle bases point again at the combat modules and storages of their buildings.
 		for (int i = 1; i < this.battleBases.cursor; i++)
 		{
 			BattleBaseComponent battleBase = this.battleBases.buffer[i];
@@ -674,6 +689,10 @@ public class DefenseSystem
 			if (battleBase.combatModuleId > 0)
 			{
 				battleBase.combatModule = planetFactory.combatGroundSystem.combatModules.buffer[battleBase.combatModuleId];
+			}
+			if (entity.constructionModuleId > 0)
+			{
+				battleBase.constructionModule = planetFactory.constructionSystem.constructionModules.buffer[entity.constructionModuleId];
 			}
 		}
 	}

@@ -5,7 +5,9 @@ using UnityEngine;
 /// <summary>
 /// A logistics dispenser standing on a storage box. Its couriers carry its item (filter) to the
 /// player's delivery package where a slot asks for more, and take back what a slot holds beyond
-/// its recycle count. A pair's negative id is the player's slot -(slot + 1).
+/// its recycle count. A pair's negative id is the player's slot -(slot + 1). Set to supply, it
+/// also sends its item to the dispensers of the same item set to demand, while their storage has
+/// room for it.
 /// </summary>
 public class DispenserComponent
 {
@@ -74,8 +76,6 @@ public class DispenserComponent
 
 	public EPlayerDeliveryCondition playerDeliveryCondition;
 
-	private const long kTripEnergy = 300000L;
-
 	public void Init(int _id, int _entityId, int _pcId, PrefabDesc desc)
 	{
 		this.id = _id;
@@ -97,6 +97,30 @@ public class DispenserComponent
 		this.orders = null;
 		this.pairs = null;
 		this.holdupPackage = null;
+	}
+
+	/// <summary>
+	/// When the dispenser goes: what its couriers on the way out had ordered is taken off the
+	/// player's slots and the demanding dispensers.
+	/// </summary>
+	public void CancelOrders(DispenserComponent[] dispenserPool, DeliveryPackage package)
+	{
+		for (int i = 0; i < this.workCourierCount; i++)
+		{
+			int otherId = this.orders[i].otherId;
+			if (this.workCourierDatas[i].direction <= 0f)
+			{
+				continue;
+			}
+			if (otherId < 0 && package != null && -otherId - 1 < package.gridLength)
+			{
+				package.grids[-otherId - 1].ordered -= this.orders[i].otherOrdered;
+			}
+			else if (otherId > 0 && dispenserPool[otherId] != null && dispenserPool[otherId].id == otherId)
+			{
+				dispenserPool[otherId].storageOrdered = Math.Max(0, dispenserPool[otherId].storageOrdered - this.orders[i].otherOrdered);
+			}
+		}
 	}
 
 	public void SetPCState(PowerConsumerComponent[] consumerPool)
@@ -189,16 +213,24 @@ public class DispenserComponent
 			{
 				this.playerDeliveryCondition = EPlayerDeliveryCondition.HasPair;
 				double maxCos = Math.Cos(factory.gameData.history.dispenserDeliveryMaxAngle * Math.PI / 180.0);
-				if (this.CheckDeliveryRange(home, playerPos, (maxCos < -0.999) ? -1.0 : maxCos, out double _))
+				if (this.CheckDeliveryRange(home, playerPos, (maxCos < -0.999) ? -1.0 : maxCos, out double distance))
 				{
 					this.playerDeliveryCondition = EPlayerDeliveryCondition.InRange;
-					if (this.energy >= kTripEnergy)
+					if (this.energy >= TripEnergy(distance))
 					{
 						this.playerDeliveryCondition = EPlayerDeliveryCondition.EnergyEnough;
 						this.DispatchToPlayer(package, home, playerPos, courierSpeed, courierCarries);
 					}
 				}
 			}
+		}
+		if (this.storageMode == EStorageDeliveryMode.Supply && this.idleCourierCount > 0 && this.storage != null)
+		{
+			this.DispatchToDispensers(factory, dispenserPool, home, courierSpeed, courierCarries);
+		}
+		if (this.holdupItemCount > 0 && this.storage != null)
+		{
+			this.ReturnHoldup();
 		}
 		for (int i = this.workCourierCount - 1; i >= 0; i--)
 		{
@@ -232,16 +264,20 @@ public class DispenserComponent
 						package.grids[slot].ordered += want;
 					}
 				}
+				else if (courier.endId > 0)
+				{
+					this.Unload(dispenserPool, ref courier, ref order);
+				}
 				courier.direction = -1f;
 				courier.t = 0f;
 				continue;
 			}
 			if (courier.itemCount > 0)
 			{
-				int added = (this.storage != null) ? this.storage.AddItemStacked(courier.itemId, courier.itemCount, courier.inc, out int remainInc) : 0;
+				int added = this.AddToStack(courier.itemId, courier.itemCount, courier.inc, out int remainInc);
 				if (added < courier.itemCount)
 				{
-					this.Holdup(courier.itemId, courier.itemCount - added, 0);
+					this.Holdup(courier.itemId, courier.itemCount - added, remainInc);
 				}
 			}
 			this.idleCourierCount++;
@@ -272,6 +308,7 @@ public class DispenserComponent
 
 	private void DispatchToPlayer(DeliveryPackage package, Vector3 home, Vector3 playerPos, float courierSpeed, int courierCarries)
 	{
+		long tripEnergy = TripEnergy(Vector3.Distance(home, playerPos));
 		for (int p = 0; p < this.playerPairCount && this.idleCourierCount > 0 && this.workCourierCount < this.workCourierDatas.Length; p++)
 		{
 			ref SupplyDemandPair pair = ref this.pairs[p];
@@ -279,6 +316,10 @@ public class DispenserComponent
 			if (slot < 0 || slot >= package.gridLength)
 			{
 				continue;
+			}
+			if (this.energy < tripEnergy)
+			{
+				return;
 			}
 			ref DeliveryPackage.GRID grid = ref package.grids[slot];
 			int carry = 0;
@@ -292,18 +333,20 @@ public class DispenserComponent
 			{
 				continue;
 			}
+			// The pair's runtime state is what the delivery slot shows: 0 under way, 1 nothing
+			// to do, 3 nothing to give; for taking back, 2 nothing to do, 1 no room to put it.
 			if (provide)
 			{
 				int want = grid.clampedRequireCount - grid.count - grid.ordered;
 				if (want <= 0 || this.storage == null)
 				{
+					pair.runtimeState = 1;
 					continue;
 				}
-				int itemId = this.filter;
-				carry = Math.Min(want, courierCarries);
-				this.storage.TakeTailItems(ref itemId, ref carry, out inc, false);
+				carry = this.TakeFromStack(this.filter, Math.Min(want, courierCarries), out inc);
 				if (carry <= 0)
 				{
+					pair.runtimeState = 3;
 					continue;
 				}
 				grid.ordered += carry;
@@ -313,6 +356,12 @@ public class DispenserComponent
 				int surplus = grid.count + grid.ordered - grid.recycleCount;
 				if (grid.recycleCount <= 0 || surplus <= 0)
 				{
+					pair.runtimeState = 2;
+					continue;
+				}
+				if (this.storage == null || this.RoomFor(this.filter) <= 0)
+				{
+					pair.runtimeState = 1;
 					continue;
 				}
 				surplus = Math.Min(surplus, courierCarries);
@@ -333,13 +382,186 @@ public class DispenserComponent
 			order.itemId = this.filter;
 			order.otherId = -(slot + 1);
 			order.thisOrdered = provide ? -carry : 0;
+			pair.runtimeState = 0;
 			if (provide)
 			{
 				order.otherOrdered = carry;
 			}
 			this.workCourierCount++;
 			this.idleCourierCount--;
-			this.energy -= kTripEnergy;
+			this.energy -= tripEnergy;
+		}
+	}
+
+	/// <summary>
+	/// Sends a courier with its item along each pair to a demanding dispenser whose storage has room
+	/// beyond what is already on its way there.
+	/// </summary>
+	private void DispatchToDispensers(PlanetFactory factory, DispenserComponent[] dispenserPool, Vector3 home, float courierSpeed, int courierCarries)
+	{
+		for (int p = this.playerPairCount; p < this.pairCount && this.idleCourierCount > 0 && this.workCourierCount < this.workCourierDatas.Length; p++)
+		{
+			int otherId = this.pairs[p].demandId;
+			if (this.pairs[p].supplyId != this.id || otherId <= 0)
+			{
+				continue;
+			}
+			DispenserComponent other = dispenserPool[otherId];
+			if (other == null || other.id != otherId || other.storageMode != EStorageDeliveryMode.Demand || other.filter != this.filter || other.storage == null)
+			{
+				continue;
+			}
+			Vector3 end = factory.entityPool[other.entityId].pos;
+			float distance = Vector3.Distance(home, end);
+			long tripEnergy = TripEnergy(distance);
+			if (this.energy < tripEnergy)
+			{
+				continue;
+			}
+			int want = Math.Min(other.RoomFor(this.filter) - other.storageOrdered, courierCarries);
+			if (want <= 0)
+			{
+				continue;
+			}
+			int carry = this.TakeFromStack(this.filter, want, out int inc);
+			if (carry <= 0)
+			{
+				return;
+			}
+			other.storageOrdered += carry;
+			ref CourierData courier = ref this.workCourierDatas[this.workCourierCount];
+			ref DeliveryLogisticOrder order = ref this.orders[this.workCourierCount];
+			courier.begin = home;
+			courier.end = end;
+			courier.endId = otherId;
+			courier.direction = 1f;
+			courier.t = 0f;
+			courier.maxt = Mathf.Max(0.5f, distance / Mathf.Max(courierSpeed, 0.01f));
+			courier.itemId = this.filter;
+			courier.itemCount = carry;
+			courier.inc = inc;
+			order.itemId = this.filter;
+			order.otherId = otherId;
+			order.thisOrdered = -carry;
+			order.otherOrdered = carry;
+			this.workCourierCount++;
+			this.idleCourierCount--;
+			this.energy -= tripEnergy;
+		}
+	}
+
+	/// <summary>
+	/// A courier at a demanding dispenser puts its load into that storage as far as it goes; what
+	/// does not fit, or what the dispenser no longer asks for, it carries back.
+	/// </summary>
+	private void Unload(DispenserComponent[] dispenserPool, ref CourierData courier, ref DeliveryLogisticOrder order)
+	{
+		DispenserComponent other = dispenserPool[courier.endId];
+		if (other == null || other.id != courier.endId)
+		{
+			return;
+		}
+		other.storageOrdered = Math.Max(0, other.storageOrdered - order.otherOrdered);
+		order.otherOrdered = 0;
+		if (other.filter != courier.itemId || other.storage == null)
+		{
+			return;
+		}
+		int added = other.AddToStack(courier.itemId, courier.itemCount, courier.inc, out int remainInc);
+		courier.itemCount -= added;
+		courier.inc = remainInc;
+	}
+
+	/// <summary>
+	/// Energy for one trip there and back, as the delivery panel reckons it.
+	/// </summary>
+	private static long TripEnergy(double distance)
+	{
+		return (long)(distance * 20000.0 + 100000.0);
+	}
+
+	/// <summary>
+	/// Takes up to count of an item from the storage stack, from the top box down.
+	/// </summary>
+	private int TakeFromStack(int itemId, int count, out int inc)
+	{
+		inc = 0;
+		int got = 0;
+		for (StorageComponent s = this.storage; s != null && got < count; s = s.previousStorage)
+		{
+			int id = itemId;
+			int take = count - got;
+			s.TakeTailItems(ref id, ref take, out int takeInc, false);
+			got += take;
+			inc += takeInc;
+		}
+		return got;
+	}
+
+	/// <summary>
+	/// Puts items into the storage stack from the bottom box up, keeping out of banned grids.
+	/// </summary>
+	private int AddToStack(int itemId, int count, int inc, out int remainInc)
+	{
+		remainInc = inc;
+		if (this.storage == null)
+		{
+			return 0;
+		}
+		int added = 0;
+		for (StorageComponent s = this.storage.bottomStorage ?? this.storage; s != null && added < count; s = s.nextStorage)
+		{
+			added += s.AddItem(itemId, count - added, remainInc, out remainInc, true);
+		}
+		return added;
+	}
+
+	/// <summary>
+	/// How many of an item the open grids of the storage stack can still take.
+	/// </summary>
+	private int RoomFor(int itemId)
+	{
+		int stack = (itemId < StorageComponent.itemStackCount.Length && StorageComponent.itemStackCount[itemId] > 0) ? StorageComponent.itemStackCount[itemId] : 1;
+		int room = 0;
+		for (StorageComponent s = this.storage.bottomStorage ?? this.storage; s != null; s = s.nextStorage)
+		{
+			for (int i = 0; i < s.size - s.bans; i++)
+			{
+				ref StorageComponent.GRID grid = ref s.grids[i];
+				if (grid.filter != 0 && grid.filter != itemId)
+				{
+					continue;
+				}
+				if (grid.count == 0)
+				{
+					room += stack;
+				}
+				else if (grid.itemId == itemId)
+				{
+					room += Math.Max(0, stack - grid.count);
+				}
+			}
+		}
+		return room;
+	}
+
+	/// <summary>
+	/// Puts held-up items back into the storage as room comes free.
+	/// </summary>
+	private void ReturnHoldup()
+	{
+		for (int i = this.holdupItemCount - 1; i >= 0; i--)
+		{
+			ref DispenserStore store = ref this.holdupPackage[i];
+			int added = this.AddToStack(store.itemId, store.count, store.inc, out int remainInc);
+			store.count -= added;
+			store.inc = remainInc;
+			if (store.count <= 0)
+			{
+				this.holdupItemCount--;
+				this.holdupPackage[i] = this.holdupPackage[this.holdupItemCount];
+				this.holdupPackage[this.holdupItemCount] = default(DispenserStore);
+			}
 		}
 	}
 
@@ -378,15 +600,35 @@ public class DispenserComponent
 		w.Write(this.courierAutoReplenish);
 		w.Write((int)this.playerMode);
 		w.Write((int)this.storageMode);
-		w.Write(this.holdupItemCount);
+		int loaded = 0;
+		for (int i = 0; i < this.workCourierCount; i++)
+		{
+			if (this.workCourierDatas[i].itemCount > 0)
+			{
+				loaded++;
+			}
+		}
+		w.Write(this.holdupItemCount + loaded);
 		for (int i = 0; i < this.holdupItemCount; i++)
 		{
 			this.holdupPackage[i].Export(w);
 		}
+		for (int i = 0; i < this.workCourierCount; i++)
+		{
+			if (this.workCourierDatas[i].itemCount > 0)
+			{
+				DispenserStore cargo = default(DispenserStore);
+				cargo.itemId = this.workCourierDatas[i].itemId;
+				cargo.count = this.workCourierDatas[i].itemCount;
+				cargo.inc = this.workCourierDatas[i].inc;
+				cargo.Export(w);
+			}
+		}
 	}
 
 	/// <summary>
-	/// Couriers out on a trip come home with the save: they are loaded as idle.
+	/// Couriers out on a trip come home with the save: they are loaded as idle, and what they
+	/// carried is held up to go back into the storage (the orders they were on are not saved).
 	/// </summary>
 	public void Import(BinaryReader r)
 	{

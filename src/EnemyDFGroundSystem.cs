@@ -50,6 +50,8 @@ public class EnemyDFGroundSystem
 
 	private List<(int baseId, int formId, int portId, Vector3 pos, Quaternion rot, Vector3 vel, int tick)> initiateUnitList = new List<(int, int, int, Vector3, Quaternion, Vector3, int)>();
 
+	private List<int> deactivateUnitList = new List<int>();
+
 	// Ground unit kinds by formation: proto id = form + kUnitProtoBase.
 	private const int kUnitProtoBase = 8128;
 
@@ -105,6 +107,7 @@ public class EnemyDFGroundSystem
 		this.removeEnemyList.Clear();
 		this.addEnemyList.Clear();
 		this.initiateUnitList.Clear();
+		this.deactivateUnitList.Clear();
 		this.factory = null;
 		this.planet = null;
 		this.gameData = null;
@@ -123,12 +126,13 @@ public class EnemyDFGroundSystem
 		return (int)((float)ticks * speed + 0.9999f);
 	}
 
-	// Lays out a new base of the given pattern around pos, turned by yaw.
+	// Lays out a new base of the given pattern on the ground below pos (where its relay hovers),
+	// turned by yaw.
 	public GrowthPattern_DFGround.Builder[] BakePatternBuilders(int patternIndex, int seed, Vector3 pos, float yaw)
 	{
 		GrowthPattern_DFGround pattern = new GrowthPattern_DFGround();
 		pattern.LoadFromAsset(EnemyDFGroundSystem.kGroundPatternPath + patternIndex.ToString());
-		pattern.Bake(seed, pos, yaw);
+		pattern.Bake(seed, pos.normalized * this.planet.realRadius, yaw);
 		GrowthPattern_DFGround.Builder[] result = pattern.builders;
 		pattern.Free();
 		return result;
@@ -195,10 +199,12 @@ public class EnemyDFGroundSystem
 			enemy.pos = item.pos;
 			enemy.rot = item.rot;
 			enemy.vel = item.vel;
+			enemy.hashAddress = planetFactory.hashSystemDynamic.UpdateObjectHashAddress(enemy.hashAddress, enemyId, item.pos, EObjectType.Enemy);
 			ref EnemyUnitComponent unit = ref this.units.buffer[enemy.unitId];
 			if (unit.id == enemy.unitId)
 			{
 				unit.baseId = item.baseId;
+				unit.baseEnemyId = dfBase.enemyId;
 				unit.level = dfBase.evolve.level;
 				unit.stateTick = (item.tick > 0) ? item.tick : 0;
 				unit.behavior = (item.tick > 0) ? EEnemyBehavior.Initial : EEnemyBehavior.SeekForm;
@@ -230,10 +236,14 @@ public class EnemyDFGroundSystem
 		form.units[portId] = 2;
 		ref EnemyData enemy = ref planetFactory.enemyPool[enemyId];
 		ref EnemyData core = ref planetFactory.enemyPool[dfBase.enemyId];
-		enemy.pos = core.pos;
-		enemy.rot = core.rot;
+		// The unit takes up its place in the formation at once.
+		VectorLF3 pos = core.pos;
+		enemy.Formation((int)(((long)this.planet.seed + gameTick) % 151200L), ref core, this.planet.realRadius, ref pos, ref enemy.rot, ref enemy.vel);
+		enemy.pos = pos;
+		enemy.hashAddress = planetFactory.hashSystemDynamic.UpdateObjectHashAddress(enemy.hashAddress, enemyId, (Vector3)pos, EObjectType.Enemy);
 		ref EnemyUnitComponent unit = ref this.units.buffer[enemy.unitId];
 		unit.baseId = baseId;
+		unit.baseEnemyId = dfBase.enemyId;
 		unit.level = dfBase.evolve.level;
 		return enemy.unitId;
 	}
@@ -255,6 +265,165 @@ public class EnemyDFGroundSystem
 			dfBase.forms[formId].units[enemy.port] = 1;
 		}
 		planetFactory.RemoveEnemyFinal(enemyId);
+	}
+
+	// Joins a new structure of a base into it: a rail links the builders at its two ends (and the
+	// rails that end at a new structure link its builder), a replicator makes its base's units, a
+	// shield guards the base.
+	public void SetupReferenceOnEnemyCreate(int enemyId)
+	{
+		PlanetFactory planetFactory = this.Factory;
+		ref EnemyData enemy = ref planetFactory.enemyPool[enemyId];
+		DFGBaseComponent dfBase = this.bases[enemy.owner];
+		int builderId = enemy.builderId;
+		if (dfBase == null || dfBase.id != enemy.owner || builderId == 0)
+		{
+			return;
+		}
+		GrowthPattern_DFGround.Builder[] pbuilders = dfBase.pbuilders;
+		int pidx = this.builders.buffer[builderId].builderIndex;
+		PrefabDesc pdesc = PlanetFactory.PrefabDescByModelIndex[enemy.modelIndex];
+		int[] connections = pbuilders[pidx].connections;
+		if (pbuilders[pidx].isConn)
+		{
+			ref DFGConnectorComponent conn = ref this.connectors.Add();
+			conn.enemyId = enemyId;
+			conn.builderId = builderId;
+			conn.baseId = dfBase.id;
+			conn.length = pbuilders[pidx].length;
+			conn.matterSpeed = pbuilders[pidx].matterSpeed;
+			conn.builderAId = pbuilders[connections[0]].instBuilderId;
+			conn.builderBId = pbuilders[connections[1]].instBuilderId;
+			enemy.dfGConnectorId = conn.id;
+		}
+		else
+		{
+			for (int i = 0; i < connections.Length; i++)
+			{
+				int connEnemyId = pbuilders[connections[i]].instId;
+				int connId = (connEnemyId > 0) ? planetFactory.enemyPool[connEnemyId].dfGConnectorId : 0;
+				if (connId > 0)
+				{
+					ref DFGConnectorComponent conn = ref this.connectors.buffer[connId];
+					if (pbuilders[connections[i]].connections[0] == pidx)
+					{
+						conn.builderAId = builderId;
+					}
+					if (pbuilders[connections[i]].connections[1] == pidx)
+					{
+						conn.builderBId = builderId;
+					}
+				}
+			}
+		}
+		if (pdesc.isDFGroundReplicator)
+		{
+			ref DFGReplicatorComponent rep = ref this.replicators.Add();
+			rep.enemyId = enemyId;
+			rep.builderId = builderId;
+			rep.baseId = dfBase.id;
+			rep.productId = pdesc.dfReplicatorProductId;
+			rep.productFormId = DFGReplicatorComponent.ProductToForm(rep.productId);
+			rep.productSpMatter = pdesc.dfReplicatorProductSpMatter;
+			rep.productSpEnergy = pdesc.dfReplicatorProductSpEnergy;
+			rep.productSpMax = pdesc.dfReplicatorProductSpMax;
+			rep.turboSpeed = pdesc.dfReplicatorTurboSpeed;
+			rep.unitSupply = pdesc.dfReplicatorUnitSupply;
+			rep.productInitialPos = (Vector3)enemy.pos + enemy.rot * pdesc.dfReplicatorProductInitialPos;
+			rep.productInitialRot = enemy.rot * pdesc.dfReplicatorProductInitialRot;
+			rep.productInitialVel = enemy.rot * pdesc.dfReplicatorProductInitialVel;
+			rep.productInitialTick = pdesc.dfReplicatorProductInitialTick;
+			// A base that grew while nobody was near gets the units its replicator made meanwhile.
+			int workTicks = pbuilders[pidx].workTicks / 2;
+			int lastMatter = rep.unitSupply * rep.productSpMax;
+			if (workTicks > lastMatter)
+			{
+				workTicks = lastMatter;
+			}
+			int unitCount = workTicks / rep.productSpMax;
+			rep.productSp = workTicks % rep.productSpMax;
+			for (int i = 0; i < unitCount; i++)
+			{
+				dfBase.forms[rep.productFormId].AddUnit();
+			}
+			enemy.dfGReplicatorId = rep.id;
+		}
+		if (pdesc.prefab.GetComponentInChildren<DFGShieldDesc>(true) != null)
+		{
+			ref DFGShieldComponent shield = ref this.shields.Add();
+			shield.enemyId = enemyId;
+			shield.builderId = builderId;
+			shield.baseId = dfBase.id;
+			enemy.dfGShieldId = shield.id;
+		}
+	}
+
+	// Takes an enemy out of its base before it goes: a unit leaves its port, a structure its pattern
+	// place, its components go, and a rail left with no end is taken away too.
+	public void ClearReferencesOnEnemyRemove(int enemyId)
+	{
+		PlanetFactory planetFactory = this.Factory;
+		ref EnemyData enemy = ref planetFactory.enemyPool[enemyId];
+		DFGBaseComponent dfBase = (enemy.owner > 0) ? this.bases[enemy.owner] : null;
+		if (dfBase != null && dfBase.id != enemy.owner)
+		{
+			dfBase = null;
+		}
+		int formId = enemy.protoId - EnemyDFGroundSystem.kUnitProtoBase;
+		if (dfBase != null && enemy.unitId != 0 && formId >= 0 && formId < dfBase.forms.Length && enemy.port > 0 && dfBase.forms[formId].units[enemy.port] > 1)
+		{
+			dfBase.forms[formId].RemoveUnit(enemy.port);
+		}
+		int builderId = enemy.builderId;
+		if (builderId != 0)
+		{
+			int pidx = this.builders.buffer[builderId].builderIndex;
+			if (dfBase != null && pidx > 0)
+			{
+				GrowthPattern_DFGround.Builder[] pbuilders = dfBase.pbuilders;
+				int[] connections = pbuilders[pidx].connections;
+				for (int i = 0; i < connections.Length; i++)
+				{
+					int connEnemyId = pbuilders[connections[i]].instId;
+					int connId = (connEnemyId > 0) ? planetFactory.enemyPool[connEnemyId].dfGConnectorId : 0;
+					if (connId > 0)
+					{
+						ref DFGConnectorComponent conn = ref this.connectors.buffer[connId];
+						if (conn.builderAId == builderId)
+						{
+							conn.builderAId = 0;
+						}
+						if (conn.builderBId == builderId)
+						{
+							conn.builderBId = 0;
+						}
+						if (conn.builderAId == 0 && conn.builderBId == 0)
+						{
+							this.RemoveEnemyDeferred(connEnemyId);
+						}
+					}
+				}
+				pbuilders[pidx].instId = 0;
+				pbuilders[pidx].instBuilderId = 0;
+			}
+			this.builders.Remove(builderId);
+		}
+		if (enemy.dfGTurretId != 0)
+		{
+			this.turrets.Remove(enemy.dfGTurretId);
+		}
+		if (enemy.dfGConnectorId != 0)
+		{
+			this.connectors.Remove(enemy.dfGConnectorId);
+		}
+		if (enemy.dfGReplicatorId != 0)
+		{
+			this.replicators.Remove(enemy.dfGReplicatorId);
+		}
+		if (enemy.dfGShieldId != 0)
+		{
+			this.shields.Remove(enemy.dfGShieldId);
+		}
 	}
 
 	// Where the player is, as the bases and units sense it.
@@ -280,9 +449,47 @@ public class EnemyDFGroundSystem
 		DFGBaseComponent[] baseBuffer = this.bases.buffer;
 		EAggressiveLevel agg = this.aggressiveLevel;
 		SkillSystem skillSystem = planetFactory.sector.skillSystem;
+		HashSystem hashSystemDynamic = planetFactory.hashSystemDynamic;
 		float altitude = this.planet.realRadius;
-		int formTick = (int)(gameTick % 1512000L);
+		// The formation clock, offset by the planet seed as DFGBaseComponent.UnderAttack places the units.
+		int formTick = (int)(((long)this.planet.seed + gameTick) % 151200L);
 		int sensorKey = (int)(gameTick % 20L);
+		// The units' hatred fades slower the more aggressive the Dark Fog is.
+		float fadeRatio = 0.92f;
+		int fadeOffset = 30;
+		switch (agg)
+		{
+		case EAggressiveLevel.Rampage:
+			fadeRatio = 0.98f;
+			fadeOffset = 8;
+			break;
+		case EAggressiveLevel.Sharp:
+			fadeRatio = 0.96f;
+			fadeOffset = 17;
+			break;
+		case EAggressiveLevel.Passive:
+		case EAggressiveLevel.Torpid:
+			fadeRatio = 0.82f;
+			fadeOffset = 40;
+			break;
+		case EAggressiveLevel.Dummy:
+			fadeRatio = 0f;
+			fadeOffset = 0;
+			break;
+		}
+		for (int i = 1; i < this.bases.cursor; i++)
+		{
+			DFGBaseComponent dfBase = baseBuffer[i];
+			if (dfBase != null && dfBase.id == i)
+			{
+				dfBase.currentReadyUnitCount = 0;
+				dfBase.currentReadyRaiderCount = 0;
+				dfBase.currentReadyRangerCount = 0;
+				dfBase.currentActivatedUnitCount = 0;
+				dfBase.currentIncomingAssaultingUnitCount = 0;
+				dfBase.currentClosetIncomingAssaultingUnitDist2 = 0.0;
+			}
+		}
 		EnemyUnitComponent[] unitBuffer = this.units.buffer;
 		for (int i = 1; i < this.units.cursor; i++)
 		{
@@ -299,6 +506,7 @@ public class EnemyDFGroundSystem
 			PrefabDesc pdesc = PlanetFactory.PrefabDescByModelIndex[enemy.modelIndex];
 			if (i % 20 == sensorKey)
 			{
+				unit.hatred.Fade(fadeRatio, fadeOffset);
 				unit.SensorLogic_Ground(ref enemy, planetFactory, 10000, agg);
 			}
 			unit.UpdateFireCondition(pdesc);
@@ -311,7 +519,13 @@ public class EnemyDFGroundSystem
 				unit.RunBehavior_Initial(ref enemy);
 				break;
 			case EEnemyBehavior.KeepForm:
+				unit.ReclaimThreatCarry(this);
 				unit.RunBehavior_KeepForm(formTick, enemyPool, baseBuffer, altitude, ref enemy);
+				// An idle unit back in its place goes into its port once its time is up and nothing hurts it.
+				if (enemy.combatStatId == 0 && unit.stateTick == 0 && unit.behavior == EEnemyBehavior.KeepForm)
+				{
+					this.deactivateUnitList.Add(i);
+				}
 				break;
 			case EEnemyBehavior.SeekForm:
 				unit.RunBehavior_SeekForm_Ground(formTick, enemyPool, baseBuffer, altitude, ref enemy);
@@ -328,7 +542,42 @@ public class EnemyDFGroundSystem
 				unit.RunBehavior_Engage_Ground(planetFactory, ref enemy);
 				break;
 			}
+			enemy.hashAddress = hashSystemDynamic.UpdateObjectHashAddress(enemy.hashAddress, enemy.id, (Vector3)enemy.pos, EObjectType.Enemy);
+			DFGBaseComponent owner = (enemy.owner > 0) ? baseBuffer[enemy.owner] : null;
+			if (owner == null || owner.id != enemy.owner)
+			{
+				continue;
+			}
+			owner.currentActivatedUnitCount++;
+			if (unit.behavior >= EEnemyBehavior.SeekTarget && enemy.isAssaultingUnit)
+			{
+				// The assaulting unit nearest to its target is the one the assault marker follows.
+				owner.currentIncomingAssaultingUnitCount++;
+				double dist2 = ((Vector3)enemy.pos - unit.assaults.target).sqrMagnitude;
+				if (dist2 < owner.currentClosetIncomingAssaultingUnitDist2 || owner.currentClosetIncomingAssaultingUnitDist2 == 0.0)
+				{
+					owner.currentClosetIncomingAssaultingUnitDist2 = dist2;
+					owner.currentIncomingAssaultingUnitPos = (Vector3)enemy.pos;
+				}
+			}
+			else if (unit.behavior == EEnemyBehavior.KeepForm)
+			{
+				owner.currentReadyUnitCount++;
+				if (unit.protoId == EnemyDFGroundSystem.kUnitProtoBase)
+				{
+					owner.currentReadyRaiderCount++;
+				}
+				else if (unit.protoId == EnemyDFGroundSystem.kUnitProtoBase + 1)
+				{
+					owner.currentReadyRangerCount++;
+				}
+			}
 		}
+		for (int i = 0; i < this.deactivateUnitList.Count; i++)
+		{
+			this.DeactivateUnit(this.deactivateUnitList[i]);
+		}
+		this.deactivateUnitList.Clear();
 		EnemyBuilderComponent[] builderBuffer = this.builders.buffer;
 		DFGTurretComponent[] turretBuffer = this.turrets.buffer;
 		for (int i = 1; i < this.turrets.cursor; i++)
@@ -373,12 +622,45 @@ public class EnemyDFGroundSystem
 		bool isLocal = this.gameData.localPlanet == this.planet;
 		EnemyBuilderComponent[] builderBuffer = this.builders.buffer;
 		DFGBaseComponent[] baseBuffer = this.bases.buffer;
+		DFGReplicatorComponent[] replicatorBuffer = this.replicators.buffer;
+		// A formation holds as many units as the base's standing replicators supply.
+		int assaultingBases = 0;
+		for (int i = 1; i < this.bases.cursor; i++)
+		{
+			DFGBaseComponent dfBase = baseBuffer[i];
+			if (dfBase != null && dfBase.id == i)
+			{
+				for (int j = 0; j < dfBase.forms.Length; j++)
+				{
+					dfBase.forms[j].supply = 0;
+				}
+				if (dfBase.evolve.waveTicks > 0)
+				{
+					assaultingBases++;
+				}
+			}
+		}
+		for (int i = 1; i < this.replicators.cursor; i++)
+		{
+			if (replicatorBuffer[i].id == i && builderBuffer[replicatorBuffer[i].builderId].state > 0)
+			{
+				DFGBaseComponent dfBase = baseBuffer[replicatorBuffer[i].baseId];
+				if (dfBase != null && dfBase.id == replicatorBuffer[i].baseId)
+				{
+					dfBase.forms[replicatorBuffer[i].productFormId].supply += replicatorBuffer[i].unitSupply;
+				}
+			}
+		}
+		// The player standing on the planet threatens the bases as the combat settings weigh battle.
+		ref CombatSettings combatSettings = ref this.gameData.history.combatSettings;
+		float playerThreat = this.local_player_grounded_alive ? (combatSettings.battleThreatFactor * 1000f) : 0f;
 		for (int i = 1; i < this.bases.cursor; i++)
 		{
 			DFGBaseComponent dfBase = baseBuffer[i];
 			if (dfBase != null && dfBase.id == i && dfBase.builderId > 0)
 			{
 				dfBase.LogicTick(ref builderBuffer[dfBase.builderId], agg, time);
+				dfBase.UpdateFactoryThreat(ref builderBuffer[dfBase.builderId], agg, combatSettings.powerThreatFactor, playerThreat, assaultingBases);
 			}
 		}
 		DFGConnectorComponent[] connectorBuffer = this.connectors.buffer;
@@ -393,7 +675,6 @@ public class EnemyDFGroundSystem
 				}
 			}
 		}
-		DFGReplicatorComponent[] replicatorBuffer = this.replicators.buffer;
 		for (int i = 1; i < this.replicators.cursor; i++)
 		{
 			if (replicatorBuffer[i].id == i)
@@ -493,7 +774,7 @@ public class EnemyDFGroundSystem
 		}
 	}
 
-	// A base is a pit once its core is gone and only its ruin is left.
+	// A base is a pit while its core lies destroyed (its builder at no sp) in its ruin.
 	public bool IsBasePit(int baseId)
 	{
 		DFGBaseComponent dfBase = this.bases[baseId];
@@ -501,7 +782,7 @@ public class EnemyDFGroundSystem
 		{
 			return false;
 		}
-		return dfBase.enemyId == 0 || this.Factory.enemyPool[dfBase.enemyId].id != dfBase.enemyId;
+		return this.builders.buffer[dfBase.builderId].sp == 0;
 	}
 
 	// 0 when the base can be removed; otherwise bit 1: it is not a pit, bit 2: buildings remain,
@@ -513,14 +794,20 @@ public class EnemyDFGroundSystem
 		{
 			state |= 1;
 		}
+		DFGBaseComponent dfBase = this.bases[baseId];
 		EnemyData[] enemyPool = this.Factory.enemyPool;
 		int cursor = this.Factory.enemyCursor;
 		for (int i = 1; i < cursor; i++)
 		{
-			if (enemyPool[i].id == i && enemyPool[i].owner == baseId)
+			if (enemyPool[i].id == i && enemyPool[i].owner == baseId && (dfBase == null || i != dfBase.enemyId))
 			{
 				state |= enemyPool[i].dynamic ? 4 : 2;
 			}
+		}
+		// Units waiting in the formations' ports count as well.
+		if (dfBase != null && dfBase.id == baseId && dfBase.totalUnitCount > 0)
+		{
+			state |= 4;
 		}
 		return state;
 	}

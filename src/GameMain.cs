@@ -360,6 +360,13 @@ public class GameMain : MonoBehaviour
 		{
 			GameMain.onGameEnded();
 		}
+		// The sector's model reads the universe simulator and the data in every message it gets: it
+		// stops before they go, and is freed with this object at the end of the frame.
+		SectorModel sectorModel = main.GetComponent<SectorModel>();
+		if (sectorModel != null)
+		{
+			sectorModel.enabled = false;
+		}
 		if (GameMain.universeSimulator != null)
 		{
 			GameMain.universeSimulator.OnGameEnd();

@@ -18,7 +18,7 @@ public class ManualBehaviour : MonoBehaviour
 
 	public bool inited { get; private set; }
 
-	/// <summary>True between _Open and _Close; the game object is shown exactly then.</summary>
+	/// <summary>True between _Open and _Close; the game object is shown then and while _OnInit runs.</summary>
 	public bool active { get; private set; }
 
 	/// <summary>
@@ -85,6 +85,12 @@ public class ManualBehaviour : MonoBehaviour
 			return;
 		}
 		this.data = _data;
+		// Shown while it inits, as Unity's finders (GetComponentInChildren and the like) see only
+		// shown objects; hidden again after, since it is not open yet.
+		if (!this.unsafeGameObjectState)
+		{
+			base.gameObject.SetActive(true);
+		}
 		bool ok;
 		try
 		{
@@ -94,6 +100,10 @@ public class ManualBehaviour : MonoBehaviour
 		{
 			Debug.LogError(ex);
 			ok = false;
+		}
+		if (!this.unsafeGameObjectState)
+		{
+			base.gameObject.SetActive(false);
 		}
 		if (!ok)
 		{

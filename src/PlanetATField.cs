@@ -133,7 +133,10 @@ public class PlanetATField
 			if (generators[i].id == i)
 			{
 				holding += generators[i].fieldHolding;
-				generatorCount++;
+				if (generators[i].energy > generators[i].energyRequire0)
+				{
+					generatorCount++;
+				}
 			}
 		}
 		this.energyMax = (long)(holding * (double)PlanetATField.kEnergyMaxPerGenerator);
@@ -184,7 +187,8 @@ public class PlanetATField
 		}
 	}
 
-	// Works out which shell points lie within reach of a working generator.
+	// Works out which shell points lie within reach of a working generator (one holding energy
+	// above its first threshold); it is worked out again whenever their number changes.
 	public void UpdatePhysicsShape(bool force)
 	{
 		HighStopwatch watch = new HighStopwatch();
@@ -202,15 +206,11 @@ public class PlanetATField
 		Array.Clear(this.vertCovered, 0, this.vertCovered.Length);
 		for (int g = 1; g < cursor; g++)
 		{
-			if (generators[g].id != g)
+			if (generators[g].id != g || generators[g].energy <= generators[g].energyRequire0)
 			{
 				continue;
 			}
 			generatorCount++;
-			if (generators[g].energy <= generators[g].energyRequire0)
-			{
-				continue;
-			}
 			Vector3 center = entityPool[generators[g].entityId].pos.normalized * radius;
 			for (int i = 0; i < this.physicsMeshVertsOriginal.Length; i++)
 			{

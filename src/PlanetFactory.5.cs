@@ -171,6 +171,10 @@ public partial class PlanetFactory
 		if (this.cargoTraffic != null)
 		{
 			this.cargoTraffic.GameTick(time);
+			this.cargoTraffic.SplitterGameTick(time);
+			this.cargoTraffic.MonitorGameTick();
+			this.cargoTraffic.SpraycoaterGameTick();
+			this.cargoTraffic.PilerGameTick();
 		}
 		PerformanceMonitor.BeginSample(ECpuWorkEntry.Storage);
 		if (this.transport != null)

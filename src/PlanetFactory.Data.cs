@@ -907,6 +907,19 @@ public partial class PlanetFactory
 		{
 			return;
 		}
+		// A new belt, sorter or addon links up with what already stands around it.
+		if (desc != null && desc.isBelt)
+		{
+			this.OnBeltBuilt(entityId);
+		}
+		if (desc != null && desc.isInserter)
+		{
+			this.OnInserterBuilt(entityId);
+		}
+		if (desc != null && desc.addonType != EAddonType.None)
+		{
+			this.OnAddonBuilt(entityId);
+		}
 		GameMain.gameScenario?.NotifyOnBuild(this.planet.id, item.ID, entityId);
 		this.onBuild?.Invoke(entityId);
 	}
@@ -1098,6 +1111,27 @@ public partial class PlanetFactory
 					station.storage[i].count = 0;
 					station.storage[i].inc = 0;
 				}
+			}
+		}
+		if (entity.dispenserId > 0)
+		{
+			// The couriers (5003), what those out are carrying, and the held-up items; the orders of
+			// the couriers out are called off when the dispenser is removed.
+			DispenserComponent dispenser = this.transport.dispenserPool[entity.dispenserId];
+			if (dispenser != null && dispenser.id == entity.dispenserId)
+			{
+				this.GiveBack(player, 5003, dispenser.idleCourierCount + dispenser.workCourierCount, 0, entityId, takenItems);
+				dispenser.idleCourierCount = 0;
+				for (int i = 0; i < dispenser.workCourierCount; i++)
+				{
+					this.GiveBack(player, dispenser.workCourierDatas[i].itemId, dispenser.workCourierDatas[i].itemCount, dispenser.workCourierDatas[i].inc, entityId, takenItems);
+					dispenser.workCourierDatas[i].itemCount = 0;
+				}
+				for (int i = 0; i < dispenser.holdupItemCount; i++)
+				{
+					this.GiveBack(player, dispenser.holdupPackage[i].itemId, dispenser.holdupPackage[i].count, dispenser.holdupPackage[i].inc, entityId, takenItems);
+				}
+				dispenser.holdupItemCount = 0;
 			}
 		}
 	}
@@ -1383,6 +1417,7 @@ public partial class PlanetFactory
 		}
 		if (entity.turretId > 0)
 		{
+			this.defenseSystem.turrets.buffer[entity.turretId].BeforeRemove(this.skillSystem);
 			this.defenseSystem.turrets.Remove(entity.turretId);
 		}
 		if (entity.fieldGenId > 0)
@@ -1392,6 +1427,15 @@ public partial class PlanetFactory
 		if (entity.battleBaseId > 0)
 		{
 			this.defenseSystem.battleBases.Remove(entity.battleBaseId);
+		}
+		// The entity keeps no beacon id: its signal tower is found by its entity.
+		BeaconComponent[] beacons = this.defenseSystem.beacons.buffer;
+		for (int i = 1; i < this.defenseSystem.beacons.cursor; i++)
+		{
+			if (beacons[i].id == i && beacons[i].entityId == entityId)
+			{
+				this.defenseSystem.beacons.Remove(i);
+			}
 		}
 		if (entity.combatModuleId > 0)
 		{
@@ -2098,6 +2142,10 @@ public partial class PlanetFactory
 			unit.protoId = protoId;
 			this.enemyPool[id].unitId = unit.id;
 		}
+		if (baseId > 0 && proto.IsBuilding)
+		{
+			this.enemySystem.SetupReferenceOnEnemyCreate(id);
+		}
 		this.enemyAnimPool[id].time = tick / 60f;
 		if (this.planet.factoryLoaded)
 		{
@@ -2137,6 +2185,7 @@ public partial class PlanetFactory
 		// The base goes on with the age and evolution the relay carried; the relay reads them back from it.
 		dfBase.ticks = relay.baseTicks;
 		dfBase.evolve = relay.baseEvolve;
+		dfBase.evolve.maxThreat = EvolveData.GetGroundThreatMaxByWaves(dfBase.evolve.waves, GameMain.data.history.combatSettings.aggressiveLevel);
 		dfBase.relayId = relay.id;
 		dfBase.relayEnemyId = relay.enemyId;
 		dfBase.hiveAstroId = relay.hiveAstroId;
@@ -2197,6 +2246,7 @@ public partial class PlanetFactory
 		{
 			this.planet.audio.RemoveAudioData(enemy.audioId);
 		}
+		this.enemySystem.ClearReferencesOnEnemyRemove(id);
 		if (enemy.unitId != 0)
 		{
 			this.enemySystem.units.Remove(enemy.unitId);
@@ -2213,6 +2263,28 @@ public partial class PlanetFactory
 
 	public void KillEnemyFinally(Player player, int enemyId, ref CombatStat combatStat)
 	{
+		// A base's core is not taken away: it falls to no sp and lies in its ruin, the base's pit,
+		// from which it may grow again (DFGBaseComponent.LogicTick).
+		ref EnemyData enemy = ref this.enemyPool[enemyId];
+		if (enemyId > 0 && enemyId < this.enemyCursor && enemy.id == enemyId && enemy.dfGBaseId > 0 && enemy.builderId > 0)
+		{
+			ref EnemyBuilderComponent builder = ref this.enemySystem.builders.buffer[enemy.builderId];
+			builder.sp = 0;
+			builder.matter = 0;
+			builder.energy = 0;
+			builder.state = 0;
+			DFGBaseComponent dfBase = this.enemySystem.bases[enemy.dfGBaseId];
+			if (dfBase != null && dfBase.ruinId == 0)
+			{
+				RuinData ruin = default(RuinData);
+				ruin.modelIndex = DFGBaseComponent.kBaseRuinModelIndex;
+				ruin.pos = enemy.pos;
+				ruin.rot = enemy.rot;
+				ruin.lifeTime = -1;
+				dfBase.ruinId = this.AddRuinData(ruin);
+			}
+			return;
+		}
 		this.RemoveEnemyFinal(enemyId);
 	}
 

@@ -212,6 +212,7 @@ public class PlanetTransport
 		{
 			return;
 		}
+		dispenser.CancelOrders(this.dispenserPool, this.gameData.mainPlayer?.deliveryPackage);
 		dispenser.Free();
 		this.dispenserPool[id] = null;
 		this.dispenserRecycle[this.dispenserRecycleCursor++] = id;
@@ -253,7 +254,7 @@ public class PlanetTransport
 
 	/// <summary>
 	/// Pairs each dispenser with the player's delivery slots of its item (a negative id,
-	/// -(slot + 1)) and with the other dispensers of its item. The argument names what changed;
+	/// -(slot + 1)) and, when it supplies, with the other dispensers of its item that demand it. The argument names what changed;
 	/// every pair is rebuilt.
 	/// </summary>
 	public void RefreshDispenserTraffic(int changedId)
@@ -282,10 +283,10 @@ public class PlanetTransport
 					}
 				}
 			}
-			for (int j = 1; j < this.dispenserCursor; j++)
+			for (int j = 1; j < this.dispenserCursor && dispenser.storageMode == EStorageDeliveryMode.Supply; j++)
 			{
 				DispenserComponent other = this.dispenserPool[j];
-				if (j != i && other != null && other.id == j && other.filter == dispenser.filter)
+				if (j != i && other != null && other.id == j && other.filter == dispenser.filter && other.storageMode == EStorageDeliveryMode.Demand)
 				{
 					dispenser.AddPair(i, j, 0, false);
 				}

@@ -671,6 +671,9 @@ public class PrefabDesc
 			this.exchangeEnergyPerTick = power.exchangeEnergyPerTick;
 			this.emptyId = power.emptyId;
 			this.fullId = power.fullId;
+			// An exchanger's pool holds one cell: the energy of its full item.
+			ItemProto fullCell = power.exchanger ? LDB.items.Select(power.fullId) : null;
+			this.maxExcEnergy = (fullCell != null) ? fullCell.HeatValue : 0L;
 			this.isPowerConsumer = power.consumer;
 			this.isPowerCharger = power.charger;
 			this.workEnergyPerTick = power.workEnergyPerTick;
@@ -715,6 +718,14 @@ public class PrefabDesc
 		this.portPoses = PosesOf((slots != null) ? slots.slotPoses : null);
 		this.slotPoses = PosesOf((slots != null) ? slots.insertPoses : null);
 		this.addonAreaColPoses = PosesOf((slots != null) ? slots.addonAreaCol : null);
+		// An addon area's belt lies at its center, along its mark; the mark's scale is the box the area covers, kept as half extents.
+		this.addonAreaPoses = new Pose[this.addonAreaColPoses.Length];
+		this.addonAreaSize = new Vector3[this.addonAreaColPoses.Length];
+		for (int i = 0; i < this.addonAreaColPoses.Length; i++)
+		{
+			this.addonAreaPoses[i] = new Pose(slots.addonAreaCenter[i], this.addonAreaColPoses[i].rotation);
+			this.addonAreaSize[i] = slots.addonAreaCol[i].localScale * 0.5f;
+		}
 		this.selectSize = (slots != null) ? slots.selectSize : Vector3.one;
 		this.selectDistance = (slots != null) ? slots.selectDistance : 34f;
 		this.signHeight = (slots != null) ? slots.signHeight : 3f;
@@ -747,6 +758,18 @@ public class PrefabDesc
 			this.storageCol = storage.colCount;
 			this.storageRow = storage.rowCount;
 		}
+		StationDesc station = this.prefab.GetComponentInChildren<StationDesc>(true);
+		if (station != null)
+		{
+			this.isStation = true;
+			this.isStellarStation = station.isStellar;
+			this.isCollectStation = station.isCollector;
+			this.isVeinCollector = station.isVeinCollector;
+			this.stationMaxItemCount = station.maxItemCount;
+			this.stationMaxDroneCount = station.maxDroneCount;
+			this.stationMaxShipCount = station.maxShipCount;
+			this.stationCollectSpeed = station.collectSpeed;
+		}
 		this.isSplitter = this.prefab.GetComponentInChildren<SplitterDesc>(true) != null;
 		this.isPiler = this.prefab.GetComponentInChildren<PilerDesc>(true) != null;
 		EjectorDesc ejector = this.prefab.GetComponentInChildren<EjectorDesc>(true);
@@ -774,6 +797,24 @@ public class PrefabDesc
 			this.monitorPassOperator = monitor.passOperator;
 			this.monitorPassColorId = monitor.passColorId;
 			this.monitorFailColorId = monitor.failColorId;
+		}
+		SpeakerDesc speaker = this.prefab.GetComponentInChildren<SpeakerDesc>(true);
+		if (speaker != null)
+		{
+			this.isSpeaker = true;
+			this.speakerTone = speaker.tone;
+			this.speakerVolume = speaker.volume;
+			this.speakerPitch = speaker.pitch;
+			this.speakerLength = speaker.length;
+			this.speakerRepeat = speaker.repeat;
+		}
+		FractionatorDesc fractionator = this.prefab.GetComponentInChildren<FractionatorDesc>(true);
+		if (fractionator != null)
+		{
+			this.isFractionator = true;
+			this.fracFluidInputMax = fractionator.fluidInputMax;
+			this.fracProductOutputMax = fractionator.productOutputMax;
+			this.fracFluidOutputMax = fractionator.fluidOutputMax;
 		}
 		TankDesc tank = this.prefab.GetComponentInChildren<TankDesc>(true);
 		if (tank != null)
@@ -854,6 +895,13 @@ public class PrefabDesc
 			this.turretAimSpeed = turret.aimSpeed;
 			this.turretUniformAngleSpeed = turret.uniformAngleSpeed;
 			this.turretAngleAcc = turret.angleAcc;
+			this.turretDefaultDir = turret.defaultDir;
+		}
+		BeaconDesc beacon = this.prefab.GetComponentInChildren<BeaconDesc>(true);
+		if (beacon != null)
+		{
+			this.isBeacon = true;
+			this.beaconSignalRadius = beacon.signalRadius;
 		}
 		this.ReadEnemyDescs();
 		AudioDesc audio = this.prefab.GetComponentInChildren<AudioDesc>(true);

@@ -1056,6 +1056,16 @@ public class SkillSystem
 		}
 		stat.hp -= damage;
 		stat.lastCaster = caster;
+		// A turret's building as the caster: the turret counts the damage it dealt.
+		if (caster.type == ETargetType.Entity && caster.id > 0 && SkillSystem.IsPlanetAstro(caster.astroId) && this.astroFactories != null && this.astroFactories[caster.astroId] != null)
+		{
+			PlanetFactory casterFactory = this.astroFactories[caster.astroId];
+			int turretId = casterFactory.entityPool[caster.id].turretId;
+			if (turretId > 0)
+			{
+				casterFactory.defenseSystem.turrets.buffer[turretId].totalDamage += damage;
+			}
+		}
 	}
 
 	public void DamageGroundObjectByLocalCaster(PlanetFactory factory, int damage, int slice, ref SkillTargetLocal target, ref SkillTargetLocal caster)
@@ -1127,6 +1137,16 @@ public class SkillSystem
 
 	public void NotifyObjectKilled(SkillTarget killer, int objectType, int astroId, int objectId)
 	{
+		// A turret's building as the killer: the turret counts the kill.
+		if (killer.type == ETargetType.Entity && killer.id > 0 && SkillSystem.IsPlanetAstro(killer.astroId) && this.astroFactories != null && this.astroFactories[killer.astroId] != null)
+		{
+			PlanetFactory killerFactory = this.astroFactories[killer.astroId];
+			int turretId = killerFactory.entityPool[killer.id].turretId;
+			if (turretId > 0)
+			{
+				killerFactory.defenseSystem.turrets.buffer[turretId].totalKillCount++;
+			}
+		}
 		if (objectType == (int)ETargetType.Enemy)
 		{
 			if (this.onEnemyKilled == null)

@@ -127,7 +127,8 @@ public class StationComponent
 		this.workShipDatas = new ShipData[Math.Max(desc.stationMaxShipCount, 0)];
 		this.shipRenderers = new ShipRenderingData[this.workShipDatas.Length];
 		this.shipUIRenderers = new ShipUIRenderingData[this.workShipDatas.Length];
-		this.warperMaxCount = this.isStellar ? 50 : 0;
+		// Warpers are taken in only once warp drive is researched (which sets every station's maximum then).
+		this.warperMaxCount = (this.isStellar && GameMain.history.logisticShipWarpDrive) ? 50 : 0;
 		this.tripRangeDrones = Math.Cos(Math.PI / 3.0);
 		this.tripRangeShips = 240000000.0;
 		this.warpEnableDist = 20000.0;
@@ -301,11 +302,12 @@ public class StationComponent
 				{
 					continue;
 				}
-				StationComponent target = this.FindLocalDemand(factory, stationPool, stationCursor, store.itemId, home);
+				StationComponent target = this.FindLocalDemand(factory, stationPool, stationCursor, store.itemId, home, out int room);
 				if (target == null)
 				{
 					continue;
 				}
+				load = Math.Min(load, room);
 				int inc = store.inc * load / store.count;
 				store.count -= load;
 				store.inc -= inc;
@@ -362,7 +364,11 @@ public class StationComponent
 		}
 	}
 
-	private StationComponent FindLocalDemand(PlanetFactory factory, StationComponent[] stationPool, int stationCursor, int itemId, Vector3 home)
+	/// <summary>
+	/// The station on the planet, within drone range, that demands itemId with the most room left
+	/// once what is on its way there is counted; room is that room.
+	/// </summary>
+	private StationComponent FindLocalDemand(PlanetFactory factory, StationComponent[] stationPool, int stationCursor, int itemId, Vector3 home, out int room)
 	{
 		Vector3 up = home.normalized;
 		StationComponent best = null;
@@ -384,13 +390,14 @@ public class StationComponent
 			{
 				continue;
 			}
-			int room = other.storage[k].max - other.storage[k].count;
-			if (room > bestRoom)
+			int otherRoom = other.storage[k].max - other.storage[k].count - other.storage[k].totalOrdered;
+			if (otherRoom > bestRoom)
 			{
-				bestRoom = room;
+				bestRoom = otherRoom;
 				best = other;
 			}
 		}
+		room = bestRoom;
 		return best;
 	}
 
@@ -425,6 +432,13 @@ public class StationComponent
 				{
 					continue;
 				}
+				int orderIndex = target.StoreIndexOf(store.itemId);
+				int room = (orderIndex >= 0) ? target.storage[orderIndex].max - target.storage[orderIndex].count - target.storage[orderIndex].totalOrdered : 0;
+				if (room <= 0)
+				{
+					continue;
+				}
+				load = Math.Min(load, room);
 				double distance = this.PlanetDistance(astros, target.planetId);
 				if (distance > this.tripRangeShips)
 				{
@@ -451,11 +465,7 @@ public class StationComponent
 				ship.itemId = store.itemId;
 				ship.itemCount = load;
 				ship.inc = inc;
-				int orderIndex = target.StoreIndexOf(store.itemId);
-				if (orderIndex >= 0)
-				{
-					target.storage[orderIndex].totalOrdered += load;
-				}
+				target.storage[orderIndex].totalOrdered += load;
 				this.idleShipCount--;
 				this.energy -= kShipTripEnergy;
 				break;
@@ -612,6 +622,7 @@ public class StationComponent
 			w.Write(this.storage[i].count);
 			w.Write(this.storage[i].inc);
 			w.Write(this.storage[i].max);
+			w.Write(this.storage[i].totalOrdered);
 			w.Write(this.storage[i].keepMode);
 			w.Write((int)this.storage[i].localLogic);
 			w.Write((int)this.storage[i].remoteLogic);
@@ -698,6 +709,7 @@ public class StationComponent
 			this.storage[i].count = r.ReadInt32();
 			this.storage[i].inc = r.ReadInt32();
 			this.storage[i].max = r.ReadInt32();
+			this.storage[i].totalOrdered = r.ReadInt32();
 			this.storage[i].keepMode = r.ReadInt32();
 			this.storage[i].localLogic = (ELogisticStorage)r.ReadInt32();
 			this.storage[i].remoteLogic = (ELogisticStorage)r.ReadInt32();

@@ -372,8 +372,9 @@ public struct TurretComponent : IPoolElement
 		else
 		{
 			// Out of both loaded bullets and stock items, the turret drops its target, clears ammo
-			// type and cancels the burst. This lets a belt supply a different ammo.
-			if (this.bulletCount == 0 && this.itemCount == 0)
+			// type and cancels the burst. This lets a belt supply a different ammo. A laser turret
+			// fires on power alone.
+			if (this.type != ETurretType.Laser && this.bulletCount == 0 && this.itemCount == 0)
 			{
 				this.SetNullTarget(false, null, null, 0L);
 				this.ClearItem();

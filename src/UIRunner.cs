@@ -2,8 +2,10 @@ using UnityEngine;
 
 /// <summary>
 /// Drives the UI from Unity callbacks: it builds the root in Awake and wraps its updates in
-/// performance samples.
+/// performance samples. It runs after the game's scripts in each frame, so the UI shows the state
+/// they reached in it.
 /// </summary>
+[DefaultExecutionOrder(100)]
 public class UIRunner : MonoBehaviour
 {
     public UIRoot uiRoot;

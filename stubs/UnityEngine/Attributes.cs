@@ -90,6 +90,18 @@ namespace UnityEngine
 	{
 	}
 
+	// The script's place in the frame: lower orders get each message first; the default is 0.
+	[AttributeUsage(AttributeTargets.Class)]
+	public class DefaultExecutionOrder : Attribute
+	{
+		public int order { get; private set; }
+
+		public DefaultExecutionOrder(int order)
+		{
+			this.order = order;
+		}
+	}
+
 	// Names the components that AddComponent adds first when they are not there yet.
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public sealed class RequireComponent : Attribute

@@ -286,7 +286,12 @@ namespace UnityEngine
 			if (active && !b.awoken)
 			{
 				b.awoken = true;
-				Engine.behaviours.Add(b);
+				// Scripts get their messages by DefaultExecutionOrder, those of one order in the order they woke.
+				int order = Engine.OrderOf(b);
+				int at = Engine.behaviours.Count;
+				while (at > 0 && Engine.OrderOf(Engine.behaviours[at - 1]) > order)
+					at--;
+				Engine.behaviours.Insert(at, b);
 				b.Send(b.messages.awake);
 				if (b.isDestroyed)
 					return;
@@ -309,6 +314,12 @@ namespace UnityEngine
 			}
 			if (!active)
 				Engine.coroutines.RemoveAll(c => c.owner == (object)b);
+		}
+
+		static int OrderOf(MonoBehaviour b)
+		{
+			DefaultExecutionOrder attr = (DefaultExecutionOrder)Attribute.GetCustomAttribute(b.GetType(), typeof(DefaultExecutionOrder));
+			return attr == null ? 0 : attr.order;
 		}
 
 		internal static void RefreshTree(GameObject go)

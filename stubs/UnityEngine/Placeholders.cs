@@ -14,6 +14,9 @@ namespace UnityEngine
 		// Set while the blanks of a scene object's saved form (Resources/Scene/...) are made.
 		internal static bool sceneForm;
 
+		// The places where the saved forms being read now will be copied, outermost first.
+		static readonly List<Transform> places = new List<Transform>();
+
 		// Fills the stored fields of target as Unity's loader leaves them: each null Object reference gets a blank
 		// placeholder (each type once along the path, so that it ends), null strings become "", null arrays and
 		// lists empty, null [Serializable] class fields a fresh instance; then tells it that it is loaded.
@@ -123,11 +126,33 @@ namespace UnityEngine
 				return null;
 			if (t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t))
 			{
+				// In a scene object's saved form, a wired scene object (not a prefab) belongs to it as its blanks do; a script of
+				// the game's whose object holds a place where such a copy lands is that holder, as a scene wires the object above.
+				bool own = asAsset && Placeholders.sceneForm && owner != null && name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) < 0;
+				if (own && !SerializedFields.IsStandIn(t))
+					foreach (Transform place in Placeholders.places)
+					{
+						Component above = Placeholders.Above(null, place, t);
+						if (above != null)
+							return above;
+					}
 				// A scene object of a type whose saved form ships (Resources/Scene/<TypeName>.prefab.json) is a copy of it.
-				GameObject saved = t == typeof(GameObject) ? null : Resources.Load("Scene/" + t.Name, typeof(GameObject)) as GameObject;
+				GameObject saved = null;
+				if (own)
+					Placeholders.places.Add(owner);
+				try
+				{
+					if (t != typeof(GameObject))
+						saved = Resources.Load("Scene/" + t.Name, typeof(GameObject)) as GameObject;
+				}
+				finally
+				{
+					if (own)
+						Placeholders.places.RemoveAt(Placeholders.places.Count - 1);
+				}
 				if (saved != null)
 				{
-					if (asAsset)
+					if (asAsset && !own)
 						return saved.GetComponent(t);
 					GameObject copy = (GameObject)Cloner.Clone(saved, owner);
 					copy.name = name;
