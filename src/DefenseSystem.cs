@@ -526,6 +526,43 @@ public class DefenseSystem
 					battleBase.energy = battleBase.energyMax;
 				}
 			}
+			// Once a second a working base with auto-pick on takes the drops lying in its pick
+			// range into its storage.
+			if (battleBase != null && battleBase.id == i && battleBase.autoPickEnabled && battleBase.storage != null && battleBase.energy > 0L && time % 60L == (long)(i % 60))
+			{
+				this.PickDrops(battleBase, entityPool[battleBase.entityId].pos, PlanetFactory.PrefabDescByModelIndex[entityPool[battleBase.entityId].modelIndex].battleBasePickRange);
+			}
+		}
+	}
+
+	private void PickDrops(BattleBaseComponent battleBase, Vector3 basePos, float pickRange)
+	{
+		TrashContainer container = this.Factory.gameData.trashSystem.container;
+		TrashObject[] objPool = container.trashObjPool;
+		TrashData[] dataPool = container.trashDataPool;
+		float rangeSqr = pickRange * pickRange;
+		for (int t = 0; t < container.trashCursor; t++)
+		{
+			// A drop still on the ground: not being picked up (expire counts a pickup down).
+			if (objPool[t].item <= 0 || objPool[t].expire >= 0 || dataPool[t].landPlanetId != this.planet.id)
+			{
+				continue;
+			}
+			if (((Vector3)dataPool[t].lPos - basePos).sqrMagnitude > rangeSqr)
+			{
+				continue;
+			}
+			int remainInc;
+			int added = battleBase.storage.AddItemStacked(objPool[t].item, objPool[t].count, objPool[t].inc, out remainInc);
+			if (added >= objPool[t].count)
+			{
+				container.RemoveTrash(t);
+			}
+			else if (added > 0)
+			{
+				objPool[t].count -= added;
+				objPool[t].inc = remainInc;
+			}
 		}
 	}
 
@@ -673,7 +710,8 @@ public class DefenseSystem
 				turret.muzzleWPos = turret.CalculateMuzzleWorldPosition(PlanetFactory.PrefabDescByModelIndex[turretEntity.modelIndex].turretMuzzleY, ref turretEntity);
 			}
 		}
-		// The battle bases point again at the combat modules and storages of their buildings.
+		// The battle bases point again at the combat modules and storages of their buildings (the
+		// construction modules, read after them, point the bases at themselves).
 		for (int i = 1; i < this.battleBases.cursor; i++)
 		{
 			BattleBaseComponent battleBase = this.battleBases.buffer[i];
@@ -689,10 +727,6 @@ public class DefenseSystem
 			if (battleBase.combatModuleId > 0)
 			{
 				battleBase.combatModule = planetFactory.combatGroundSystem.combatModules.buffer[battleBase.combatModuleId];
-			}
-			if (entity.constructionModuleId > 0)
-			{
-				battleBase.constructionModule = planetFactory.constructionSystem.constructionModules.buffer[entity.constructionModuleId];
 			}
 		}
 	}

@@ -135,7 +135,52 @@ public class EnemyDFGroundSystem
 		pattern.Bake(seed, pos.normalized * this.planet.realRadius, yaw);
 		GrowthPattern_DFGround.Builder[] result = pattern.builders;
 		pattern.Free();
+		// The new base's rails take up the truck segments after those of the bases here.
+		int segCursor = 0;
+		for (int i = 1; i < this.bases.cursor; i++)
+		{
+			DFGBaseComponent dfBase = this.bases.buffer[i];
+			if (dfBase != null && dfBase.id == i && dfBase.pbuilders != null)
+			{
+				for (int j = 0; j < dfBase.pbuilders.Length; j++)
+				{
+					if (dfBase.pbuilders[j].isConn)
+					{
+						int end = dfBase.pbuilders[j].truckSegOffset + EnemyDFGroundSystem.TruckSegmentCount(dfBase.pbuilders[j].length);
+						segCursor = (end > segCursor) ? end : segCursor;
+					}
+				}
+			}
+		}
+		this.ArrangeTruckSegments(result, segCursor);
 		return result;
+	}
+
+	// A rail carries a truck segment for every three metres of its length, as the renderer draws them.
+	private static int TruckSegmentCount(float length)
+	{
+		return (int)(length / 3f + 1f);
+	}
+
+	// Lays the rails of a base one after the other in the truck segments from segCursor on, making
+	// room as needed; returns where the next base's rails begin.
+	private int ArrangeTruckSegments(GrowthPattern_DFGround.Builder[] pbuilders, int segCursor)
+	{
+		for (int i = 0; i < pbuilders.Length; i++)
+		{
+			if (pbuilders[i].isConn)
+			{
+				pbuilders[i].truckSegOffset = segCursor;
+				segCursor += EnemyDFGroundSystem.TruckSegmentCount(pbuilders[i].length);
+			}
+		}
+		if (segCursor > this.truckSegments.Length)
+		{
+			byte[] segments = new byte[this.truckSegments.Length * 2 > segCursor ? this.truckSegments.Length * 2 : segCursor];
+			System.Array.Copy(this.truckSegments, segments, this.truckSegments.Length);
+			this.truckSegments = segments;
+		}
+		return segCursor;
 	}
 
 	public void RemoveEnemyDeferred(int enemyId)
@@ -164,7 +209,8 @@ public class EnemyDFGroundSystem
 		for (int i = 0; i < this.addEnemyList.Count; i++)
 		{
 			DFGBaseComponent dfBase = this.bases[this.addEnemyList[i].baseId];
-			if (dfBase != null && dfBase.id == this.addEnemyList[i].baseId)
+			// Two builders may have asked for the same place; it is built once.
+			if (dfBase != null && dfBase.id == this.addEnemyList[i].baseId && dfBase.pbuilders[this.addEnemyList[i].builderIndex].instId == 0)
 			{
 				planetFactory.CreateEnemyFinal(this.addEnemyList[i].baseId, this.addEnemyList[i].builderIndex);
 			}
@@ -887,11 +933,14 @@ public class EnemyDFGroundSystem
 		this.units.Import(r);
 		int length = r.ReadInt32();
 		this.truckSegments = r.ReadBytes(length);
+		// The rails' truck segments are not saved with the pattern; they are laid out again.
+		int segCursor = 0;
 		for (int i = 1; i < this.bases.cursor; i++)
 		{
 			if (this.bases.buffer[i] != null && this.bases.buffer[i].id == i)
 			{
 				this.bases.buffer[i].groundSystem = this;
+				segCursor = this.ArrangeTruckSegments(this.bases.buffer[i].pbuilders, segCursor);
 			}
 		}
 	}

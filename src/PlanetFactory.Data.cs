@@ -1111,6 +1111,22 @@ public partial class PlanetFactory
 					station.storage[i].count = 0;
 					station.storage[i].inc = 0;
 				}
+				// Its drones (5001), vessels (5002) and warpers, and what those out are carrying; their
+				// orders are called off when the station is removed.
+				this.GiveBack(player, 5001, station.idleDroneCount + station.workDroneCount, 0, entityId, takenItems);
+				this.GiveBack(player, 5002, station.idleShipCount + station.workShipCount, 0, entityId, takenItems);
+				this.GiveBack(player, 1210, station.warperCount, 0, entityId, takenItems);
+				station.idleDroneCount = 0;
+				station.idleShipCount = 0;
+				station.warperCount = 0;
+				for (int i = 0; i < station.workDroneCount; i++)
+				{
+					this.GiveBack(player, station.workDroneDatas[i].itemId, station.workDroneDatas[i].itemCount, station.workDroneDatas[i].inc, entityId, takenItems);
+				}
+				for (int i = 0; i < station.workShipCount; i++)
+				{
+					this.GiveBack(player, station.workShipDatas[i].itemId, station.workShipDatas[i].itemCount, station.workShipDatas[i].inc, entityId, takenItems);
+				}
 			}
 		}
 		if (entity.dispenserId > 0)
@@ -2416,11 +2432,12 @@ public partial class PlanetFactory
 		this.cargoTraffic.Export(w);
 		this.factoryStorage.Export(w);
 		this.powerSystem.Export(w);
-		this.constructionSystem.Export(w);
 		this.factorySystem.Export(w);
 		this.enemySystem.Export(w);
 		this.combatGroundSystem.Export(w);
 		this.defenseSystem.Export(w);
+		// After the battle bases, which the construction modules point at again when read.
+		this.constructionSystem.Export(w);
 		this.planetATField.Export(w);
 		this.transport.Export(w);
 		this.platformSystem.Export(w);
@@ -2592,8 +2609,6 @@ public partial class PlanetFactory
 		this.factoryStorage.Import(r);
 		this.powerSystem = new PowerSystem(this.planet);
 		this.powerSystem.Import(r);
-		this.constructionSystem = new ConstructionSystem(this.planet);
-		this.constructionSystem.Import(r);
 		this.factorySystem = new FactorySystem(this.planet);
 		this.factorySystem.Import(r);
 		this.enemySystem = new EnemyDFGroundSystem(this.planet);
@@ -2602,6 +2617,8 @@ public partial class PlanetFactory
 		this.combatGroundSystem.Import(r);
 		this.defenseSystem = new DefenseSystem(this.planet);
 		this.defenseSystem.Import(r);
+		this.constructionSystem = new ConstructionSystem(this.planet);
+		this.constructionSystem.Import(r);
 		this.planetATField = new PlanetATField(this.planet);
 		this.planetATField.Import(r);
 		this.transport = new PlanetTransport(_gameData, this.planet);

@@ -181,6 +181,7 @@ public class PlanetTransport
 		{
 			return;
 		}
+		station.CancelOrders(this.stationPool, this.gameData.galacticTransport.stationPool);
 		if (station.gid > 0)
 		{
 			this.gameData.galacticTransport.RemoveStationComponent(station.gid);

@@ -245,6 +245,34 @@ public class StationComponent
 		return -1;
 	}
 
+	/// <summary>
+	/// The station goes: what its drones and vessels on their way out carry leaves the orders of
+	/// the stations they fly to.
+	/// </summary>
+	public void CancelOrders(StationComponent[] stationPool, StationComponent[] gStationPool)
+	{
+		for (int i = 0; i < this.workDroneCount; i++)
+		{
+			ref DroneData drone = ref this.workDroneDatas[i];
+			StationComponent target = (drone.direction > 0f && drone.endId < stationPool.Length) ? stationPool[drone.endId] : null;
+			int k = (target != null && target.id == drone.endId) ? target.StoreIndexOf(drone.itemId) : -1;
+			if (k >= 0)
+			{
+				target.storage[k].totalOrdered -= drone.itemCount;
+			}
+		}
+		for (int i = 0; i < this.workShipCount; i++)
+		{
+			ref ShipData ship = ref this.workShipDatas[i];
+			StationComponent target = (ship.direction > 0f && ship.otherGId < gStationPool.Length) ? gStationPool[ship.otherGId] : null;
+			int k = (target != null && target.gid == ship.otherGId) ? target.StoreIndexOf(ship.itemId) : -1;
+			if (k >= 0)
+			{
+				target.storage[k].totalOrdered -= ship.itemCount;
+			}
+		}
+	}
+
 	public void SetPCState(PowerConsumerComponent[] consumerPool)
 	{
 		consumerPool[this.pcId].SetRequiredEnergy(this.energy < this.energyMax);

@@ -14,7 +14,7 @@ namespace UnityEngine
 		// Set while the blanks of a scene object's saved form (Resources/Scene/...) are made.
 		internal static bool sceneForm;
 
-		// The places where the saved forms being read now will be copied, outermost first.
+		// The places where the saved forms being read now will be copied, the nearest last.
 		static readonly List<Transform> places = new List<Transform>();
 
 		// Fills the stored fields of target as Unity's loader leaves them: each null Object reference gets a blank
@@ -130,9 +130,9 @@ namespace UnityEngine
 				// the game's whose object holds a place where such a copy lands is that holder, as a scene wires the object above.
 				bool own = asAsset && Placeholders.sceneForm && owner != null && name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) < 0;
 				if (own && !SerializedFields.IsStandIn(t))
-					foreach (Transform place in Placeholders.places)
+					for (int i = Placeholders.places.Count - 1; i >= 0; i--)
 					{
-						Component above = Placeholders.Above(null, place, t);
+						Component above = Placeholders.Above(null, Placeholders.places[i], t);
 						if (above != null)
 							return above;
 					}
