@@ -589,6 +589,10 @@ public class EnemyDFGroundSystem
 				break;
 			}
 			enemy.hashAddress = hashSystemDynamic.UpdateObjectHashAddress(enemy.hashAddress, enemy.id, (Vector3)enemy.pos, EObjectType.Enemy);
+			if (enemy.modelId != 0)
+			{
+				GameMain.gpuiManager.AlterModel(enemy.modelIndex, enemy.modelId, enemy.id, (Vector3)enemy.pos, enemy.rot, true);
+			}
 			DFGBaseComponent owner = (enemy.owner > 0) ? baseBuffer[enemy.owner] : null;
 			if (owner == null || owner.id != enemy.owner)
 			{

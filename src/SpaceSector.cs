@@ -1069,14 +1069,23 @@ public class SpaceSector
 
 	#endregion
 
-	// Moves the hives along their orbits and runs their logic, then the player's space fleets.
+	// Moves the hives along their orbits and runs their logic, then the player's space fleets. Each hive has
+	// its key tick (decisions, growth, relays) once in every 60 ticks, the hives spread over them as
+	// GameData spreads the ground bases'.
 	public void GameTick(long time)
 	{
+		int hiveIndex = 0;
 		for (int i = 0; i < this.dfHives.Length; i++)
 		{
 			for (EnemyDFHiveSystem hive = this.dfHives[i]; hive != null; hive = hive.nextSibling)
 			{
 				hive.GameTickLogic(time, this.galaxyAstros, this.astros, this.enemyPool, this.enemyAnimPool);
+				if (time > 0L && (time + hiveIndex++) % 60L == 0L)
+				{
+					hive.DecisionAI(time);
+					hive.KeyTickLogic(time);
+					hive.ExecuteDeferredEnemyChange();
+				}
 			}
 		}
 		this.combatSpaceSystem.GameTick(time);

@@ -131,6 +131,6 @@ public class LastOrderer : ITestCollectionOrderer
 {
 	public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections)
 	{
-		return testCollections.OrderBy(c => c.DisplayName.Contains("MilkyWayTests") ? 0 : c.DisplayName.Contains("CombatDamageTests") ? 2 : c.DisplayName.Contains("EndTests") ? 3 : 1);
+		return testCollections.OrderBy(c => c.DisplayName.Contains("MilkyWayTests") ? 0 : c.DisplayName.Contains("CombatDamageTests") || c.DisplayName.Contains("DarkFogGroundTests") ? 2 : c.DisplayName.Contains("EndTests") ? 3 : 1);
 	}
 }

@@ -158,20 +158,20 @@ namespace UnityEngine
 			{
 				Engine.fixedTimeDebt -= Time.fixedDeltaTime;
 				Time.inFixedStep = true;
-				foreach (MonoBehaviour b in Engine.behaviours.ToArray())
-					if (b.live && b.started)
-						b.Send(b.messages.fixedUpdate);
+				for (int i = 0, n = Engine.Snapshot(); i < n; i++)
+					if (Engine.round[i].live && Engine.round[i].started)
+						Engine.round[i].Send(Engine.round[i].messages.fixedUpdate);
 				Time.inFixedStep = false;
 			}
 			Engine.RunStarts();
-			foreach (MonoBehaviour b in Engine.behaviours.ToArray())
-				if (b.live && b.started)
-					b.Send(b.messages.update);
+			for (int i = 0, n = Engine.Snapshot(); i < n; i++)
+				if (Engine.round[i].live && Engine.round[i].started)
+					Engine.round[i].Send(Engine.round[i].messages.update);
 			Engine.RunInvokes();
 			Engine.RunCoroutines();
-			foreach (MonoBehaviour b in Engine.behaviours.ToArray())
-				if (b.live && b.started)
-					b.Send(b.messages.lateUpdate);
+			for (int i = 0, n = Engine.Snapshot(); i < n; i++)
+				if (Engine.round[i].live && Engine.round[i].started)
+					Engine.round[i].Send(Engine.round[i].messages.lateUpdate);
 			Engine.RunDestroys();
 			if (Engine.quitRequested && !Engine.quitDone)
 			{
@@ -180,6 +180,19 @@ namespace UnityEngine
 					b.Send(b.messages.onApplicationQuit);
 				Engine.DestroyAll();
 			}
+		}
+
+		// The behaviours as they stand when a round of messages begins (those that come or go during it wait for the
+		// next), copied into one buffer that every round reuses: a scene's scripts are many and the rounds run each frame.
+		static MonoBehaviour[] round = new MonoBehaviour[0];
+
+		static int Snapshot()
+		{
+			int n = Engine.behaviours.Count;
+			if (Engine.round.Length < n)
+				Engine.round = new MonoBehaviour[n * 2];
+			Engine.behaviours.CopyTo(Engine.round);
+			return n;
 		}
 
 		// Ends the scene (OnDisable and OnDestroy for every object) and starts time, input, the frame loop and loaded assets afresh.
