@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>
 /// Base of the behaviours whose lifecycle is driven by hand from their owner instead of by Unity's
 /// callbacks: _Create once, _Init with a data object, _Open and _Close any number of times, _Update
-/// and _LateUpdate every frame, _Free to drop the data, _Destroy at the end. Each step runs only
+/// and _LateUpdate every frame, _Free to drop the data, _Destroy at the end (with its object). Each step runs only
 /// from the state before it, calls the matching _On* hook, and a failing hook only logs.
 /// </summary>
 public class ManualBehaviour : MonoBehaviour
@@ -72,6 +72,7 @@ public class ManualBehaviour : MonoBehaviour
 		}
 		this.created = false;
 		this.destroyed = true;
+		UnityEngine.Object.Destroy(base.gameObject);
 	}
 
 	/// <summary>
