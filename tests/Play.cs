@@ -31,10 +31,10 @@ static class Play
 		Play.booted = true;
 	}
 
-	// The launch splash's loading that follows its licence check, which a machine without a Steam
-	// account never passes: the tests begin where a licensed start would stand (the splash's own
-	// table preloads LDB runs itself). A step that fails is kept for the start test to report, so
-	// that the jobs that do not need it still run.
+	// The launch splash's loading that follows its licence check (JalveVel.PreloadThread), which a
+	// machine without a Steam account never passes: the tests begin where a licensed start would
+	// stand. A step that fails is kept for the start test to report, so that the jobs that do not
+	// need it still run.
 	public static readonly List<string> startFaults = new List<string>();
 
 	static void BehindTheLicenceCheck()
@@ -43,10 +43,80 @@ static class Play
 		Play.Step("achievementSystem.Start", DSPGame.achievementSystem.Start);
 		Play.Step("propertySystem.Start", DSPGame.propertySystem.Start);
 		DSPGame.milkyWayWebClient.started = true;
+		Play.Step("the planets' and models' tables", () =>
+		{
+			ThemeProto[] themes = LDB.themes.dataArray;
+			ThemeProto.themeIds = themes.Select(t => t.ID).ToArray();
+			Play.Each(themes, t => t.Preload());
+			Play.Each(LDB.models.dataArray, m => m.Preload());
+			Play.Each(LDB.veges.dataArray, v => v.Preload());
+			Play.Each(LDB.veins.dataArray, v => v.Preload());
+		});
+		Play.Step("the items', recipes' and techs' tables", () =>
+		{
+			ItemProto.itemProtoById = new ItemProto[12000];
+			ItemProto[] items = LDB.items.dataArray;
+			for (int i = 0; i < items.Length; i++)
+			{
+				items[i].Preload(i);
+			}
+			Play.Each(LDB.enemies.dataArray, e => e.Preload());
+			Play.Each(LDB.fleets.dataArray, f => f.Preload());
+			RecipeProto[] recipes = LDB.recipes.dataArray;
+			for (int i = 0; i < recipes.Length; i++)
+			{
+				recipes[i].Preload(i);
+			}
+			Play.Each(LDB.techs.dataArray, t => t.Preload());
+			ItemProto.InitFuelNeeds();
+			ItemProto.InitTurretNeeds();
+			ItemProto.InitFluids();
+			ItemProto.InitTurrets();
+			ItemProto.InitEnemyDropTables();
+			ItemProto.InitItemIds();
+			ItemProto.InitItemIndices();
+			ItemProto.InitMechaMaterials();
+			ItemProto.InitFighterIndices();
+			ModelProto.InitMaxModelIndex();
+			ModelProto.InitModelIndices();
+			ModelProto.InitModelOrders();
+			RecipeProto.InitFractionatorNeeds();
+		});
 		Play.Step("RaycastLogic.LoadStatic", RaycastLogic.LoadStatic);
+		Play.Step("the signals' and sounds' tables", () =>
+		{
+			Play.Each(LDB.techs.dataArray, t => t.Preload2());
+			Play.Each(LDB.signals.dataArray, s => s.Preload());
+			Play.Each(LDB.audios.dataArray, a => a.Preload());
+		});
 		Play.Step("AudioData.LoadStatic", AudioData.LoadStatic);
+		Play.Step("the music's, tips' and effects' tables", () =>
+		{
+			Play.Each(LDB.MIDIs.dataArray, m => m.Preload());
+			Play.Each(LDB.advisorTips.dataArray, t => t.Preload());
+			Play.Each(LDB.effectEmitters.dataArray, e => e.Preload());
+		});
 		Play.Step("VFEffectEmitter.Init", VFEffectEmitter.Init);
 		Play.Step("DysonSphereSegmentRenderer.LoadStatic", DysonSphereSegmentRenderer.LoadStatic);
+		Play.Step("the other tables", () =>
+		{
+			Play.Each(LDB.prompts.dataArray, p => p.text = Localization.Translate(p.Text));
+			Play.Each(LDB.tutorial.dataArray, t => t.Preload());
+			Play.Each(LDB.achievements.dataArray, a => a.Preload());
+			Play.Each(LDB.milestones.dataArray, m => m.Preload());
+			Play.Each(LDB.journalPatterns.dataArray, j => j.Preload());
+			Play.Each(LDB.doodads.dataArray, d => d.Preload());
+			DoodadProto.InitMaxProtoId();
+			CosmicMessageProto.InitMaxProtoId();
+		});
+	}
+
+	static void Each<T>(T[] protos, Action<T> preload)
+	{
+		foreach (T proto in protos)
+		{
+			preload(proto);
+		}
 	}
 
 	static void Step(string name, Action step)
