@@ -500,29 +500,7 @@ public class EnemyDFGroundSystem
 		// The formation clock, offset by the planet seed as DFGBaseComponent.UnderAttack places the units.
 		int formTick = (int)(((long)this.planet.seed + gameTick) % 151200L);
 		int sensorKey = (int)(gameTick % 20L);
-		// The units' hatred fades slower the more aggressive the Dark Fog is.
-		float fadeRatio = 0.92f;
-		int fadeOffset = 30;
-		switch (agg)
-		{
-		case EAggressiveLevel.Rampage:
-			fadeRatio = 0.98f;
-			fadeOffset = 8;
-			break;
-		case EAggressiveLevel.Sharp:
-			fadeRatio = 0.96f;
-			fadeOffset = 17;
-			break;
-		case EAggressiveLevel.Passive:
-		case EAggressiveLevel.Torpid:
-			fadeRatio = 0.82f;
-			fadeOffset = 40;
-			break;
-		case EAggressiveLevel.Dummy:
-			fadeRatio = 0f;
-			fadeOffset = 0;
-			break;
-		}
+		EnemyDFHiveSystem.HatredFade(agg, out float fadeRatio, out int fadeOffset);
 		for (int i = 1; i < this.bases.cursor; i++)
 		{
 			DFGBaseComponent dfBase = baseBuffer[i];

@@ -2353,34 +2353,8 @@ public class EnemyDFHiveSystem
             // 仇恨衰减与感知分帧更新
             int key4 = (int)(gameTick % 20);
 
-            float fadeRatio01 = 0.92f;
-            int limitOffset01 = 30;
+            EnemyDFHiveSystem.HatredFade(agg, out float fadeRatio01, out int limitOffset01);
             int skillMaxHatred = sector.skillSystem.maxHatredSpaceTmp;
-
-            switch (agg)
-            {
-                case EAggressiveLevel.Rampage:
-                    fadeRatio01 = 0.98f;
-                    limitOffset01 = 8;
-                    break;
-                case EAggressiveLevel.Sharp:
-                    fadeRatio01 = 0.96f;
-                    limitOffset01 = 17;
-                    break;
-                case EAggressiveLevel.Normal:
-                    fadeRatio01 = 0.92f;
-                    limitOffset01 = 30;
-                    break;
-                case EAggressiveLevel.Passive:
-                case EAggressiveLevel.Torpid:
-                    fadeRatio01 = 0.82f;
-                    limitOffset01 = 40;
-                    break;
-                case EAggressiveLevel.Dummy:
-                    fadeRatio01 = 0f;
-                    limitOffset01 = 0;
-                    break;
-            }
 
             currentReadyLancerCount = 0;
 
@@ -2673,6 +2647,38 @@ public class EnemyDFHiveSystem
         {
             _growth_tick -= (int)(3600 * baseChance + 0.9999);
             return (int)(_growth_tick / adjChance + 3600 + 0.9999);
+        }
+    }
+
+    // How fast the units' hatred fades at an aggressiveness level, and the offset below which it is dropped; the ground
+    // bases use the same.
+    public static void HatredFade(EAggressiveLevel agg, out float fadeRatio01, out int limitOffset01)
+    {
+        fadeRatio01 = 0.92f;
+        limitOffset01 = 30;
+        switch (agg)
+        {
+            case EAggressiveLevel.Rampage:
+                fadeRatio01 = 0.98f;
+                limitOffset01 = 8;
+                break;
+            case EAggressiveLevel.Sharp:
+                fadeRatio01 = 0.96f;
+                limitOffset01 = 17;
+                break;
+            case EAggressiveLevel.Normal:
+                fadeRatio01 = 0.92f;
+                limitOffset01 = 30;
+                break;
+            case EAggressiveLevel.Passive:
+            case EAggressiveLevel.Torpid:
+                fadeRatio01 = 0.82f;
+                limitOffset01 = 40;
+                break;
+            case EAggressiveLevel.Dummy:
+                fadeRatio01 = 0f;
+                limitOffset01 = 0;
+                break;
         }
     }
 
