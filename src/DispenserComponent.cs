@@ -251,7 +251,7 @@ public class DispenserComponent
 						int added = package.AddItem(slot, courier.itemId, courier.itemCount, courier.inc, out int remainInc);
 						courier.itemCount -= added;
 						courier.inc = remainInc;
-						package.grids[slot].ordered -= added;
+						package.grids[slot].ordered -= order.otherOrdered;
 					}
 					else
 					{

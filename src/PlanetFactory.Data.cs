@@ -1031,9 +1031,112 @@ public partial class PlanetFactory
 		{
 			this.factoryStorage.storagePool[entity.storageId].SetSize(desc.storageCol * desc.storageRow);
 		}
+		if (entity.stationId > 0 && this.transport.stationPool[entity.stationId].isStellar != desc.isStellarStation)
+		{
+			this.UpgradeStation(player, this.transport.stationPool[entity.stationId], desc);
+		}
 		if (this.planet.factoryLoaded)
 		{
 			entity.modelId = GameMain.gpuiManager.AddModel(entity.modelIndex, objId, entity.pos, entity.rot, true);
+		}
+	}
+
+	/// <summary>
+	/// A station turning planetary or interstellar takes what StationComponent.Init gives the new
+	/// kind (slots, drone and vessel room, energy, warper room, vessel ranges) and keeps its items,
+	/// settings, drones and belt slots. Going interstellar puts it on the galaxy's register. Going
+	/// planetary takes it off: what is under way is called off as on dismantling, the drones come
+	/// home with their loads, and the player gets back the vessels with their loads, the warpers,
+	/// the items of the slot it loses and the drones it has no room for.
+	/// </summary>
+	private void UpgradeStation(Player player, StationComponent station, PrefabDesc desc)
+	{
+		int entityId = station.entityId;
+		GalacticTransport galactic = this.gameData.galacticTransport;
+		if (station.isStellar)
+		{
+			station.CancelOrders(this.transport.stationPool, galactic.stationPool);
+			for (int i = 0; i < station.workDroneCount; i++)
+			{
+				ref DroneData drone = ref station.workDroneDatas[i];
+				if (drone.itemCount > 0 && station.AddItem(drone.itemId, drone.itemCount, drone.inc) == 0)
+				{
+					this.GiveBack(player, drone.itemId, drone.itemCount, drone.inc, entityId, null);
+				}
+			}
+			station.idleDroneCount += station.workDroneCount;
+			station.workDroneCount = 0;
+			for (int i = 0; i < station.workShipCount; i++)
+			{
+				this.GiveBack(player, station.workShipDatas[i].itemId, station.workShipDatas[i].itemCount, station.workShipDatas[i].inc, entityId, null);
+			}
+			this.GiveBack(player, 5002, station.idleShipCount + station.workShipCount, 0, entityId, null);
+			this.GiveBack(player, 1210, station.warperCount, 0, entityId, null);
+			station.idleShipCount = 0;
+			station.workShipCount = 0;
+			station.warperCount = 0;
+			// Vessels of other stations on their way here turn back with their loads.
+			for (int g = 1; g < galactic.stationCursor; g++)
+			{
+				StationComponent other = galactic.stationPool[g];
+				for (int i = 0; other != null && other.gid == g && i < other.workShipCount; i++)
+				{
+					ref ShipData ship = ref other.workShipDatas[i];
+					if (ship.otherGId != station.gid || ship.direction <= 0f)
+					{
+						continue;
+					}
+					for (int k = 0; k < station.storage.Length; k++)
+					{
+						if (station.storage[k].itemId == ship.itemId)
+						{
+							station.storage[k].totalOrdered -= ship.itemCount;
+						}
+					}
+					ship.otherGId = 0;
+				}
+			}
+			galactic.RemoveStationComponent(station.gid);
+			station.gid = 0;
+		}
+		StationStore[] storage = station.storage;
+		SlotData[] slots = station.slots;
+		DroneData[] drones = station.workDroneDatas;
+		double tripRangeDrones = station.tripRangeDrones;
+		int deliveryDrones = station.deliveryDrones;
+		int deliveryShips = station.deliveryShips;
+		station.Init(station.id, entityId, station.pcId, station.planetId, desc);
+		for (int k = station.storage.Length; k < storage.Length; k++)
+		{
+			this.GiveBack(player, storage[k].itemId, storage[k].count, storage[k].inc, entityId, null);
+		}
+		for (int k = 0; k < storage.Length && k < station.storage.Length; k++)
+		{
+			station.storage[k] = storage[k];
+			if (!station.isStellar)
+			{
+				station.storage[k].max = Math.Min(storage[k].max, desc.stationMaxItemCount + this.gameData.history.localStationExtraStorage);
+				station.storage[k].remoteLogic = ELogisticStorage.None;
+			}
+		}
+		station.slots = slots;
+		Array.Copy(drones, station.workDroneDatas, station.workDroneCount);
+		station.tripRangeDrones = tripRangeDrones;
+		station.deliveryDrones = deliveryDrones;
+		station.deliveryShips = deliveryShips;
+		station.energy = Math.Min(station.energy, station.energyMax);
+		station.remotePairCount = 0;
+		int spareDrones = station.idleDroneCount - desc.stationMaxDroneCount;
+		if (spareDrones > 0)
+		{
+			this.GiveBack(player, 5001, spareDrones, 0, entityId, null);
+			station.idleDroneCount -= spareDrones;
+		}
+		this.entityNeeds[entityId] = station.needs;
+		if (station.isStellar)
+		{
+			galactic.AddStationComponent(this.planet.id, station);
+			this.transport.RefreshStationTraffic();
 		}
 	}
 
@@ -2553,7 +2656,7 @@ public partial class PlanetFactory
 		{
 			if (this.enemyPool[i].id == i)
 			{
-				this.enemyPool[i].hashAddress = this.hashSystemDynamic.AddObjectToBucket(i, (Vector3)this.enemyPool[i].pos, EObjectType.Enemy);
+				this.enemyPool[i].hashAddress = (this.enemyPool[i].dynamic ? this.hashSystemDynamic : this.hashSystemStatic).AddObjectToBucket(i, (Vector3)this.enemyPool[i].pos, EObjectType.Enemy);
 			}
 		}
 		this.SetVeinCapacity(r.ReadInt32());

@@ -163,6 +163,20 @@ public class PlanetTransport
 		}
 		StationComponent station = new StationComponent();
 		station.Init(id, entityId, pcId, this.planet.id, desc);
+		if (station.isCollector && this.planet.gasItems != null)
+		{
+			// A collector gathers the planet's gases, each at collectSpeed times the planet's rate, less
+			// the share of their heat it burns for its own work; every gas is offered to other planets.
+			double workHeat = desc.workEnergyPerTick * 60.0 / desc.stationCollectSpeed;
+			double net = (this.planet.gasTotalHeat > 0.0) ? Math.Max(1.0 - workHeat / this.planet.gasTotalHeat, 0.0) : 0.0;
+			for (int i = 0; i < station.storage.Length && i < this.planet.gasItems.Length; i++)
+			{
+				station.collectionIds[i] = this.planet.gasItems[i];
+				station.collectionPerTick[i] = this.planet.gasSpeeds[i] * desc.stationCollectSpeed / 60.0 * net;
+				station.storage[i].itemId = this.planet.gasItems[i];
+				station.storage[i].remoteLogic = ELogisticStorage.Supply;
+			}
+		}
 		this.stationPool[id] = station;
 		if (station.isStellar || station.isCollector)
 		{
@@ -394,6 +408,12 @@ public class PlanetTransport
 		StationComponent[] gStationPool = this.gameData.galacticTransport.stationPool;
 		AstroData[] astros = this.gameData.galaxy.astrosData;
 		Vector3 playerPos = isMultithreadMode ? this.multithreadPlayerPos : ((this.gameData.mainPlayer != null) ? this.gameData.mainPlayer.position : Vector3.zero);
+		// A collector runs on the heat of what it gathers: its rates hold at mining speed 1, and a higher
+		// mining speed raises only the heat above what it burns.
+		PrefabDesc collector = LDB.items.Select(ItemProto.stationCollectorId).prefabDesc;
+		double workHeat = collector.workEnergyPerTick * 60.0 / collector.stationCollectSpeed;
+		double gasHeat = this.planet.gasTotalHeat;
+		float collectPower = (gasHeat - workHeat <= 0.0) ? 1f : (float)((history.miningSpeedScale * gasHeat - workHeat) / (gasHeat - workHeat));
 		int weight = 0;
 		for (int i = 1; i < this.stationCursor; i++)
 		{
@@ -402,7 +422,7 @@ public class PlanetTransport
 			{
 				continue;
 			}
-			float power = networkServes[consumerPool[station.pcId].networkId];
+			float power = station.isCollector ? collectPower : networkServes[consumerPool[station.pcId].networkId];
 			station.Charge((long)(consumerPool[station.pcId].requiredEnergy * power));
 			station.UpdateCollection(power);
 			station.UpdateNeeds();

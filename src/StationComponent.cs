@@ -246,8 +246,8 @@ public class StationComponent
 	}
 
 	/// <summary>
-	/// The station goes: what its drones and vessels on their way out carry leaves the orders of
-	/// the stations they fly to.
+	/// The station goes: what its drones and vessels on their way out carry, or go to fetch, leaves
+	/// the orders of the stations they fly to.
 	/// </summary>
 	public void CancelOrders(StationComponent[] stationPool, StationComponent[] gStationPool)
 	{
@@ -313,8 +313,11 @@ public class StationComponent
 	}
 
 	/// <summary>
-	/// Sends an idle drone to a station on the same planet that demands what this one supplies,
-	/// then flies every working drone on and unloads at the far end or home.
+	/// Sends an idle drone from a supply slot to a station on the same planet that demands its item,
+	/// or from a demand slot to one that supplies it to fetch it, then flies every working drone on:
+	/// it unloads or loads at the far end and unloads home. A drone out to fetch carries nothing and
+	/// holds its order as a negative itemCount; the supplier's slot counts it as a negative order
+	/// and home's as a positive one, as what a drone brings home is on order there.
 	/// </summary>
 	public void InternalTickLocal(PlanetFactory factory, StationComponent[] stationPool, int stationCursor, float dt, float droneSpeed, int droneCarries)
 	{
@@ -325,20 +328,30 @@ public class StationComponent
 			for (int i = 0; i < this.storage.Length; i++)
 			{
 				ref StationStore store = ref this.storage[i];
-				int load = Math.Min(store.count, droneCarries);
-				if (store.localLogic != ELogisticStorage.Supply || load <= 0 || load < droneCarries * this.deliveryDrones / 100)
+				bool fetch = store.localLogic == ELogisticStorage.Demand;
+				int stock = store.count + Math.Min(store.totalOrdered, 0);
+				int room = store.max - store.count - store.totalOrdered;
+				if ((fetch ? room : stock) <= 0 || (!fetch && store.localLogic != ELogisticStorage.Supply))
 				{
 					continue;
 				}
-				StationComponent target = this.FindLocalDemand(factory, stationPool, stationCursor, store.itemId, home, out int room);
-				if (target == null)
+				StationComponent target = this.FindLocalStation(factory, stationPool, stationCursor, store.itemId, fetch ? ELogisticStorage.Supply : ELogisticStorage.Demand, home, out int amount);
+				int load = Math.Min(fetch ? amount : stock, droneCarries);
+				if (target == null || load < droneCarries * this.deliveryDrones / 100)
 				{
 					continue;
 				}
-				load = Math.Min(load, room);
-				int inc = store.inc * load / store.count;
-				store.count -= load;
-				store.inc -= inc;
+				load = Math.Min(load, fetch ? room : amount);
+				int inc = fetch ? 0 : store.inc * load / store.count;
+				if (fetch)
+				{
+					store.totalOrdered += load;
+				}
+				else
+				{
+					store.count -= load;
+					store.inc -= inc;
+				}
 				ref DroneData drone = ref this.workDroneDatas[this.workDroneCount++];
 				drone.begin = home;
 				drone.end = entityPool[target.entityId].pos;
@@ -347,9 +360,9 @@ public class StationComponent
 				drone.t = 0f;
 				drone.maxt = Mathf.Max(0.5f, Vector3.Distance(drone.begin, drone.end) / Mathf.Max(droneSpeed, 0.01f));
 				drone.itemId = store.itemId;
-				drone.itemCount = load;
+				drone.itemCount = fetch ? -load : load;
 				drone.inc = inc;
-				target.storage[target.StoreIndexOf(store.itemId)].totalOrdered += load;
+				target.storage[target.StoreIndexOf(store.itemId)].totalOrdered += drone.itemCount;
 				this.idleDroneCount--;
 				this.energy -= kDroneTripEnergy;
 				break;
@@ -367,15 +380,35 @@ public class StationComponent
 			{
 				StationComponent target = (drone.endId < stationPool.Length) ? stationPool[drone.endId] : null;
 				int targetIndex = (target != null && target.id == drone.endId) ? target.StoreIndexOf(drone.itemId) : -1;
+				int homeIndex = this.StoreIndexOf(drone.itemId);
 				if (targetIndex >= 0)
 				{
 					target.storage[targetIndex].totalOrdered -= drone.itemCount;
 				}
-				if (targetIndex >= 0 && target.AddItem(drone.itemId, drone.itemCount, drone.inc) > 0)
+				if (drone.itemCount < 0)
+				{
+					// A fetch takes what the supplier has of its order; home's order drops to that.
+					if (homeIndex >= 0)
+					{
+						this.storage[homeIndex].totalOrdered += drone.itemCount;
+					}
+					drone.itemCount = (targetIndex >= 0 && target.storage[targetIndex].count > 0) ? -drone.itemCount : 0;
+					if (drone.itemCount > 0)
+					{
+						target.TakeItem(ref drone.itemId, ref drone.itemCount, out drone.inc);
+						GameMain.gameScenario?.NotifyOnDroneDelivery(factory, target, this, drone.itemId, drone.itemCount);
+					}
+				}
+				else if (targetIndex >= 0 && target.AddItem(drone.itemId, drone.itemCount, drone.inc) > 0)
 				{
 					GameMain.gameScenario?.NotifyOnDroneDelivery(factory, this, target, drone.itemId, drone.itemCount);
 					drone.itemCount = 0;
 					drone.inc = 0;
+				}
+				// What a drone brings home is on order there until it lands.
+				if (homeIndex >= 0)
+				{
+					this.storage[homeIndex].totalOrdered += drone.itemCount;
 				}
 				drone.direction = -1f;
 				drone.t = 0f;
@@ -383,6 +416,11 @@ public class StationComponent
 			}
 			if (drone.itemCount > 0)
 			{
+				int homeIndex = this.StoreIndexOf(drone.itemId);
+				if (homeIndex >= 0)
+				{
+					this.storage[homeIndex].totalOrdered -= drone.itemCount;
+				}
 				this.AddItem(drone.itemId, drone.itemCount, drone.inc);
 			}
 			this.idleDroneCount++;
@@ -393,14 +431,15 @@ public class StationComponent
 	}
 
 	/// <summary>
-	/// The station on the planet, within drone range, that demands itemId with the most room left
-	/// once what is on its way there is counted; room is that room.
+	/// The station on the planet, within drone range, whose slot of itemId has the given local
+	/// logic and the most room left (Demand) or stock left (Supply) once what is on order there is
+	/// counted; amount is that room or stock.
 	/// </summary>
-	private StationComponent FindLocalDemand(PlanetFactory factory, StationComponent[] stationPool, int stationCursor, int itemId, Vector3 home, out int room)
+	private StationComponent FindLocalStation(PlanetFactory factory, StationComponent[] stationPool, int stationCursor, int itemId, ELogisticStorage logic, Vector3 home, out int amount)
 	{
 		Vector3 up = home.normalized;
 		StationComponent best = null;
-		int bestRoom = 0;
+		int bestAmount = 0;
 		for (int j = 1; j < stationCursor; j++)
 		{
 			StationComponent other = stationPool[j];
@@ -409,7 +448,7 @@ public class StationComponent
 				continue;
 			}
 			int k = other.StoreIndexOf(itemId);
-			if (k < 0 || other.storage[k].localLogic != ELogisticStorage.Demand)
+			if (k < 0 || other.storage[k].localLogic != logic)
 			{
 				continue;
 			}
@@ -418,21 +457,23 @@ public class StationComponent
 			{
 				continue;
 			}
-			int otherRoom = other.storage[k].max - other.storage[k].count - other.storage[k].totalOrdered;
-			if (otherRoom > bestRoom)
+			ref StationStore store = ref other.storage[k];
+			int otherAmount = (logic == ELogisticStorage.Demand) ? store.max - store.count - store.totalOrdered : store.count + Math.Min(store.totalOrdered, 0);
+			if (otherAmount > bestAmount)
 			{
-				bestRoom = otherRoom;
+				bestAmount = otherAmount;
 				best = other;
 			}
 		}
-		room = bestRoom;
+		amount = bestAmount;
 		return best;
 	}
 
 	/// <summary>
-	/// Sends an idle vessel of a stellar station along one of its remote pairs where this station
-	/// supplies, then moves every working vessel on. A trip longer than warpEnableDist uses a
-	/// warper when the station has one, which shortens it.
+	/// Sends an idle vessel of a stellar station along one of its remote pairs: to the demander
+	/// where this station supplies, to the supplier to fetch where it demands (an order held as for
+	/// drones); then moves every working vessel on. A trip longer than warpEnableDist uses a warper
+	/// when the station has one, which shortens it.
 	/// </summary>
 	public void InternalTickRemote(PlanetFactory factory, StationComponent[] gStationPool, AstroData[] astros, float dt, float sailSpeed, float warpSpeed, int shipCarries)
 	{
@@ -445,23 +486,26 @@ public class StationComponent
 			for (int p = 0; p < this.remotePairCount; p++)
 			{
 				ref SupplyDemandPair pair = ref this.remotePairs[p];
-				if (pair.supplyId != this.gid || pair.demandId <= 0 || pair.demandId >= gStationPool.Length)
+				bool fetch = pair.demandId == this.gid;
+				int targetGId = fetch ? pair.supplyId : pair.demandId;
+				if ((!fetch && pair.supplyId != this.gid) || targetGId <= 0 || targetGId >= gStationPool.Length)
 				{
 					continue;
 				}
-				StationComponent target = gStationPool[pair.demandId];
-				if (target == null || target.gid != pair.demandId)
+				StationComponent target = gStationPool[targetGId];
+				if (target == null || target.gid != targetGId)
 				{
 					continue;
 				}
-				ref StationStore store = ref this.storage[pair.demandIndex];
-				int load = Math.Min(store.count, shipCarries);
+				StationComponent demander = fetch ? this : target;
+				ref StationStore store = ref (fetch ? target : this).storage[pair.demandIndex];
+				int load = Math.Min(store.count + Math.Min(store.totalOrdered, 0), shipCarries);
 				if (load <= 0 || load < shipCarries * this.deliveryShips / 100)
 				{
 					continue;
 				}
-				int orderIndex = target.StoreIndexOf(store.itemId);
-				int room = (orderIndex >= 0) ? target.storage[orderIndex].max - target.storage[orderIndex].count - target.storage[orderIndex].totalOrdered : 0;
+				int orderIndex = demander.StoreIndexOf(store.itemId);
+				int room = (orderIndex >= 0) ? demander.storage[orderIndex].max - demander.storage[orderIndex].count - demander.storage[orderIndex].totalOrdered : 0;
 				if (room <= 0)
 				{
 					continue;
@@ -477,9 +521,16 @@ public class StationComponent
 				{
 					continue;
 				}
-				int inc = store.inc * load / store.count;
-				store.count -= load;
-				store.inc -= inc;
+				int inc = fetch ? 0 : store.inc * load / store.count;
+				if (fetch)
+				{
+					store.totalOrdered -= load;
+				}
+				else
+				{
+					store.count -= load;
+					store.inc -= inc;
+				}
 				ref ShipData ship = ref this.workShipDatas[this.workShipCount++];
 				ship.otherGId = target.gid;
 				ship.direction = 1f;
@@ -491,9 +542,9 @@ public class StationComponent
 				}
 				ship.maxt = (float)Math.Max(2.0, distance / (warp ? Math.Max(warpSpeed, 1f) : Math.Max(sailSpeed, 1f)));
 				ship.itemId = store.itemId;
-				ship.itemCount = load;
+				ship.itemCount = fetch ? -load : load;
 				ship.inc = inc;
-				target.storage[orderIndex].totalOrdered += load;
+				demander.storage[orderIndex].totalOrdered += load;
 				this.idleShipCount--;
 				this.energy -= kShipTripEnergy;
 				break;
@@ -515,15 +566,33 @@ public class StationComponent
 			{
 				StationComponent target = (ship.otherGId < gStationPool.Length) ? gStationPool[ship.otherGId] : null;
 				int targetIndex = (target != null && target.gid == ship.otherGId) ? target.StoreIndexOf(ship.itemId) : -1;
+				int homeIndex = this.StoreIndexOf(ship.itemId);
 				if (targetIndex >= 0)
 				{
 					target.storage[targetIndex].totalOrdered -= ship.itemCount;
 				}
-				if (targetIndex >= 0 && target.AddItem(ship.itemId, ship.itemCount, ship.inc) > 0)
+				if (ship.itemCount < 0)
+				{
+					if (homeIndex >= 0)
+					{
+						this.storage[homeIndex].totalOrdered += ship.itemCount;
+					}
+					ship.itemCount = (targetIndex >= 0 && target.storage[targetIndex].count > 0) ? -ship.itemCount : 0;
+					if (ship.itemCount > 0)
+					{
+						target.TakeItem(ref ship.itemId, ref ship.itemCount, out ship.inc);
+						GameMain.gameScenario?.NotifyOnShipDelivery(target.planetId, target, this.planetId, this, ship.itemId, ship.itemCount);
+					}
+				}
+				else if (targetIndex >= 0 && target.AddItem(ship.itemId, ship.itemCount, ship.inc) > 0)
 				{
 					GameMain.gameScenario?.NotifyOnShipDelivery(this.planetId, this, target.planetId, target, ship.itemId, ship.itemCount);
 					ship.itemCount = 0;
 					ship.inc = 0;
+				}
+				if (homeIndex >= 0)
+				{
+					this.storage[homeIndex].totalOrdered += ship.itemCount;
 				}
 				ship.direction = -1f;
 				ship.t = 0f;
@@ -531,6 +600,11 @@ public class StationComponent
 			}
 			if (ship.itemCount > 0)
 			{
+				int homeIndex = this.StoreIndexOf(ship.itemId);
+				if (homeIndex >= 0)
+				{
+					this.storage[homeIndex].totalOrdered -= ship.itemCount;
+				}
 				this.AddItem(ship.itemId, ship.itemCount, ship.inc);
 			}
 			this.idleShipCount++;

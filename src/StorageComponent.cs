@@ -66,7 +66,7 @@ public class StorageComponent
 	public int searchStart;
 
 	/// <summary>
-	/// Item that last found this storage full (-1 none), so inserters skip it until it takes one.
+	/// Item that last found this storage full (-1 none), so inserters skip it until its contents change.
 	/// </summary>
 	public int lastFullItem;
 
@@ -195,6 +195,7 @@ public class StorageComponent
 	public void NotifyStorageChange()
 	{
 		this.changed = true;
+		this.lastFullItem = -1;
 		this.lastEmptyItem = -1;
 		this.UpdateSearchStart();
 		this.onStorageChange?.Invoke();

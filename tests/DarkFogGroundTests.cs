@@ -149,4 +149,43 @@ public class DarkFogGroundTests
 		Assert.True(f.enemySystem.IsBasePit(dfBase.id), "the base is no pit");
 		Assert.Equal(2, f.enemySystem.CheckBaseCanRemoved(dfBase.id) & 3);
 	}
+
+	// Whether the hash holds the enemy near its place, read as the player's and turrets' searches read it.
+	static bool Hashed(HashSystem hash, int enemyId, Vector3 pos)
+	{
+		bool found = false;
+		hash.ClearActiveBuckets();
+		hash.GetBucketIdxesInArea(pos, 4f);
+		for (int k = 0; k < hash.activeBucketsCount; k++)
+		{
+			int bucket = hash.activeBuckets[k];
+			for (int j = 0; j < hash.bucketCursors[bucket]; j++)
+			{
+				found |= hash.hashPool[hash.bucketOffsets[bucket] + j] == (4 << 28 | enemyId);
+			}
+		}
+		hash.ClearActiveBuckets();
+		return found;
+	}
+
+	// A base's core stands with the static objects, as when it was founded, after the game is saved and loaded.
+	[Fact]
+	public void SavedBaseStructuresStayWithTheStaticObjects()
+	{
+		Play.NewGame(true);
+		DFGBaseComponent dfBase = Land(80f, 600);
+		Assert.NotNull(dfBase);
+		int baseId = dfBase.id;
+		int core = dfBase.enemyId;
+		Assert.True(Hashed(Site.factory.hashSystemStatic, core, (Vector3)Site.factory.enemyPool[core].pos));
+		Assert.True(GameSave.SaveCurrentGame("factory-audit-base"));
+
+		DSPGame.StartGame("factory-audit-base");
+		Assert.True(Play.Until(() => GameMain.isRunning), "the saved game did not start");
+		PlanetFactory f = Site.factory;
+		Assert.Equal(core, f.enemySystem.bases[baseId].enemyId);
+		Vector3 pos = (Vector3)f.enemyPool[core].pos;
+		Assert.True(Hashed(f.hashSystemStatic, core, pos), "the loaded core is not with the static objects");
+		Assert.False(Hashed(f.hashSystemDynamic, core, pos), "the loaded core is with the moving objects");
+	}
 }

@@ -63,6 +63,33 @@ static class Site
 		return 0;
 	}
 
+	// A point on another planet, x and z metres east and north of its north pole.
+	public static Vector3 Pole(PlanetData planet, float x, float z)
+	{
+		return new Vector3(x, planet.realRadius, z).normalized * (planet.realRadius + 0.2f);
+	}
+
+	// Builds on another planet's factory as Build does on the local one; returns the entity id.
+	public static int BuildOn(PlanetFactory f, int itemId, Vector3 pos)
+	{
+		PrebuildData prebuild = new PrebuildData();
+		prebuild.protoId = (short)itemId;
+		prebuild.modelIndex = (short)LDB.items.Select(itemId).ModelIndex;
+		prebuild.pos = pos;
+		prebuild.pos2 = pos;
+		prebuild.rot = Maths.SphericalRotation(pos, 0f);
+		prebuild.rot2 = prebuild.rot;
+		f.BuildFinally(GameMain.mainPlayer, f.AddPrebuildDataWithComponents(prebuild), true, false);
+		for (int i = f.entityCursor - 1; i > 0; i--)
+		{
+			if (f.entityPool[i].id == i && f.entityPool[i].pos == pos)
+			{
+				return i;
+			}
+		}
+		return 0;
+	}
+
 	// A row of belts from a to b, each feeding the next, written as BuildTool_Path links its previews.
 	public static int[] Belts(Vector3[] points)
 	{

@@ -139,11 +139,11 @@ public class StationTests
 		PlanetData other = Array.Find(home.star.planets, p => p != home && p.type != EPlanetType.Gas);
 		PlanetFactory there = GameMain.data.GetOrCreateFactory(other);
 		int a = Site.Build(2104, Site.Spot(-30, 0));
-		int b = StationTests.BuildOn(there, 2104, other, 0, 0);
+		int b = Site.BuildOn(there, 2104, Site.Pole(other, 0, 0));
 		for (int k = 0; k < 4; k++)
 		{
 			Site.Build(2203, Site.Spot(-30 + k * 3, 9));
-			StationTests.BuildOn(there, 2203, other, k * 3, 9);
+			Site.BuildOn(there, 2203, Site.Pole(other, k * 3, 9));
 		}
 		StationComponent from = StationTests.Station(a);
 		StationComponent to = there.transport.stationPool[there.entityPool[b].stationId];
@@ -158,29 +158,5 @@ public class StationTests
 		Assert.True(Play.Until(() => to.storage[0].count > 0, 1800), "no vessel delivered");
 		Assert.Equal(GameMain.history.logisticShipCarries, to.storage[0].count);
 		Assert.Equal(1, from.warperCount);
-	}
-
-	// Builds on another planet's factory as Site builds on the local one; x and z are metres east and
-	// north of the planet's north pole.
-	static int BuildOn(PlanetFactory f, int itemId, PlanetData planet, float x, float z)
-	{
-		Vector3 pos = new Vector3(x, planet.realRadius, z).normalized * (planet.realRadius + 0.2f);
-		PrebuildData prebuild = new PrebuildData();
-		prebuild.protoId = (short)itemId;
-		prebuild.modelIndex = (short)LDB.items.Select(itemId).ModelIndex;
-		prebuild.pos = pos;
-		prebuild.pos2 = pos;
-		prebuild.rot = Maths.SphericalRotation(pos, 0f);
-		prebuild.rot2 = prebuild.rot;
-		int prebuildId = f.AddPrebuildDataWithComponents(prebuild);
-		f.BuildFinally(GameMain.mainPlayer, prebuildId, true, false);
-		for (int i = f.entityCursor - 1; i > 0; i--)
-		{
-			if (f.entityPool[i].id == i && f.entityPool[i].pos == pos)
-			{
-				return i;
-			}
-		}
-		return 0;
 	}
 }
