@@ -133,6 +133,7 @@ public class CombatGroundSystem
 			ref CraftData craft = ref craftPool[fleet.craftId];
 			PrefabDesc pdesc = PlanetFactory.PrefabDescByModelIndex[craft.modelIndex];
 			fleet.InternalUpdate_Ground(ref craft, ref playerPose, pdesc, enemyPool, mecha, realRadius, planetFactory);
+			craft.hashAddress = planetFactory.hashSystemDynamic.UpdateObjectHashAddress(craft.hashAddress, craft.id, (Vector3)craft.pos, EObjectType.Craft);
 		}
 	}
 

@@ -476,6 +476,7 @@ public class ConstructionSystem
 						BattleBaseComponent battleBaseComponent = this.factory.defenseSystem.battleBases.buffer[baseEntity.battleBaseId];
 						result = drone.InternalUpdate(ref craft, this.factory, ejectPos, constructionDroneSpeed, dt, ref battleBaseComponent.energy, droneEnergyPerMeter, repairEnergyPerTick, out ratio);
 					}
+					craft.hashAddress = this.factory.hashSystemDynamic.UpdateObjectHashAddress(craft.hashAddress, craft.id, (Vector3)craft.pos, EObjectType.Craft);
 					// Working stage on a positive target means a repair; the repair result
 					// overrides the flight result, returning 1 once hp is full.
 					if (drone.stage == 3 && drone.targetObjectId > 0)

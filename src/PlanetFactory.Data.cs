@@ -212,6 +212,8 @@ public partial class PlanetFactory
 		{
 			this.SetCraftCapacity(this.craftCapacity * 2);
 		}
+		// Flying crafts are hashed with the moving objects, where the Dark Fog looks for them.
+		craftData.hashAddress = (craftData.dynamic ? this.hashSystemDynamic : this.hashSystemStatic).AddObjectToBucket(craftData.id, (Vector3)craftData.pos, EObjectType.Craft);
 		this.craftPool[craftData.id] = craftData;
 		this.craftAnimPool[craftData.id] = default(AnimData);
 		return craftData.id;
@@ -223,6 +225,7 @@ public partial class PlanetFactory
 		{
 			return;
 		}
+		(this.craftPool[id].dynamic ? this.hashSystemDynamic : this.hashSystemStatic).RemoveObjectFromBucket(this.craftPool[id].hashAddress);
 		this.craftPool[id].SetEmpty();
 		this.craftAnimPool[id] = default(AnimData);
 		this.craftRecycle[this.craftRecycleCursor++] = id;
@@ -2640,6 +2643,13 @@ public partial class PlanetFactory
 		for (int i = 0; i < this.craftRecycleCursor; i++)
 		{
 			this.craftRecycle[i] = r.ReadInt32();
+		}
+		for (int i = 1; i < this.craftCursor; i++)
+		{
+			if (this.craftPool[i].id == i)
+			{
+				this.craftPool[i].hashAddress = (this.craftPool[i].dynamic ? this.hashSystemDynamic : this.hashSystemStatic).AddObjectToBucket(i, (Vector3)this.craftPool[i].pos, EObjectType.Craft);
+			}
 		}
 		this.SetEnemyCapacity(r.ReadInt32());
 		this.enemyCursor = r.ReadInt32();

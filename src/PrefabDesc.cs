@@ -1063,7 +1063,9 @@ public class PrefabDesc
 
 	/// <summary>
 	/// Solid colliders (of the collider prefab when there is one) block and are hit; trigger
-	/// colliders mark the footprint checked when placing the building.
+	/// colliders mark the footprint checked when placing the building. The rough size is the box
+	/// around them all and the prefab's origin (its foot): its widest side across the ground and
+	/// its top, in metres.
 	/// </summary>
 	private void ReadColliders()
 	{
@@ -1071,10 +1073,20 @@ public class PrefabDesc
 		Collider[] found = source.GetComponentsInChildren<Collider>(true);
 		System.Collections.Generic.List<ColliderData> solid = new System.Collections.Generic.List<ColliderData>();
 		System.Collections.Generic.List<ColliderData> build = new System.Collections.Generic.List<ColliderData>();
+		Vector3 lo = Vector3.zero;
+		Vector3 hi = Vector3.zero;
 		for (int i = 0; i < found.Length; i++)
 		{
 			ColliderData data = default(ColliderData);
 			data.InitFromCollider(found[i], false);
+			// A box's half sides turned by its rotation; a capsule's half segment and a sphere's
+			// nothing, each grown by the radius.
+			Vector3 ax = data.q * new Vector3(data.ext.x, 0f, 0f);
+			Vector3 ay = data.q * new Vector3(0f, data.ext.y, 0f);
+			Vector3 az = data.q * new Vector3(0f, 0f, data.ext.z);
+			Vector3 half = new Vector3(Mathf.Abs(ax.x) + Mathf.Abs(ay.x) + Mathf.Abs(az.x), Mathf.Abs(ax.y) + Mathf.Abs(ay.y) + Mathf.Abs(az.y), Mathf.Abs(ax.z) + Mathf.Abs(ay.z) + Mathf.Abs(az.z)) + Vector3.one * data.radius;
+			lo = new Vector3(Mathf.Min(lo.x, data.pos.x - half.x), 0f, Mathf.Min(lo.z, data.pos.z - half.z));
+			hi = new Vector3(Mathf.Max(hi.x, data.pos.x + half.x), Mathf.Max(hi.y, data.pos.y + half.y), Mathf.Max(hi.z, data.pos.z + half.z));
 			if (data.isForBuild)
 			{
 				build.Add(data);
@@ -1084,6 +1096,8 @@ public class PrefabDesc
 				solid.Add(data);
 			}
 		}
+		this.roughWidth = Mathf.Max(hi.x - lo.x, hi.z - lo.z);
+		this.roughHeight = hi.y;
 		this.colliders = solid.ToArray();
 		this.buildColliders = (build.Count > 0) ? build.ToArray() : this.colliders;
 		this.hasBuildCollider = this.buildColliders.Length > 0;

@@ -3,16 +3,21 @@ using System.IO;
 using UnityEngine;
 
 /// <summary>
-/// The thrown-away items of the game. Trash thrown on a planet lands where it was thrown and
-/// stays there (expire below 0) until picked up; trash in space drifts with the velocity it was
-/// thrown at. A pickup starts when expire is set above 0; when it has counted down to 0 the item
-/// goes to the player.
+/// The thrown-away items of the game. Thrown trash flies from the player, pulled by the near star
+/// and its planets, until it lands on a planet; there it stays (expire below 0) until picked up.
+/// A pickup starts when expire is set above 0; when it has counted down to 0 the item goes to the
+/// player.
 /// </summary>
 public class TrashSystem
 {
 	public GameData gameData;
 
 	public TrashContainer container;
+
+	/// <summary>
+	/// Runs the worker threads' trash step on the main thread while they are off.
+	/// </summary>
+	private WorkerThreadExecutor executor = new WorkerThreadExecutor(1, 0);
 
 	/// <summary>
 	/// Items the player does not want enemies to drop.
@@ -48,8 +53,7 @@ public class TrashSystem
 	}
 
 	/// <summary>
-	/// Trash thrown by the player: it lands at the player's feet on a planet, or drifts from the
-	/// player in space.
+	/// Trash thrown by the player: it leaves from the player's place with the player's velocity.
 	/// </summary>
 	public void AddTrash(int itemId, int count, int inc, int objId, int life = 0)
 	{
@@ -63,12 +67,6 @@ public class TrashSystem
 		data.uVel = player.uVelocity;
 		data.uRot = Quaternion.identity;
 		data.uAgl = Random.onUnitSphere;
-		PlanetData planet = this.gameData.localPlanet;
-		if (planet != null)
-		{
-			data.landPlanetId = planet.id;
-			data.lPos = (VectorLF3)player.position;
-		}
 		this.container.NewTrash(new TrashObject(itemId, count, inc, player.position, Quaternion.identity) { expire = -1 }, data);
 		GameMain.gameScenario?.NotifyOnAddTrash(itemId, count);
 	}
@@ -101,50 +99,54 @@ public class TrashSystem
 	}
 
 	/// <summary>
-	/// Moves trash on (landed trash with its planet, drifting trash by its velocity), places it
-	/// relative to the player's frame, and hands finished pickups to the player.
+	/// Moves trash on with the worker threads' trash step (drifting trash pulled by the near star and
+	/// planets until it lands, landed trash carried with its planet, both placed relative to the
+	/// player's frame), then hands finished pickups to the player.
 	/// </summary>
 	public void GameTick(long time)
 	{
-		TrashObject[] objPool = this.container.trashObjPool;
-		TrashData[] dataPool = this.container.trashDataPool;
+		PlanetData planet = this.gameData.localPlanet;
+		StarData star = this.gameData.localStar;
 		AstroData[] astros = this.gameData.galaxy.astrosData;
-		VectorLF3 relativePos = this.gameData.relativePos;
-		Quaternion relativeRot = this.gameData.relativeRot;
-		Player player = this.gameData.mainPlayer;
+		int localPlanetId = (planet != null) ? planet.id : 0;
+		// Drifting trash near the local star takes it as its near star, with the pull that
+		// DysonSphere.gravity reckons from the star's mass.
+		int testStarId = (star != null) ? star.astroId : 0;
+		double testStarGravity = (star != null) ? (86646732.73933044 * (double)star.mass * 4.0) : 0.0;
 		double dt = 1.0 / 60.0;
+		MultithreadSystem threads = GameMain.multithreadSystem;
+		if (threads.multithreadSystemEnable)
+		{
+			threads.PrepareTrashData(this.container, astros, localPlanetId, testStarId, testStarGravity, this.gameData.relativePos, this.gameData.relativeRot, dt);
+			threads.Schedule();
+			threads.Complete();
+		}
+		else
+		{
+			this.executor.trashContainer = this.container;
+			this.executor.astroPoses = astros;
+			this.executor.localPlanetId = localPlanetId;
+			this.executor.testStarId = testStarId;
+			this.executor.testStarGravity = testStarGravity;
+			this.executor.relativePos = this.gameData.relativePos;
+			this.executor.relativeRot = this.gameData.relativeRot;
+			this.executor.dt = dt;
+			this.executor.TrashPartExecute();
+		}
+		TrashObject[] objPool = this.container.trashObjPool;
+		Player player = this.gameData.mainPlayer;
 		for (int i = 0; i < this.container.trashCursor; i++)
 		{
-			if (objPool[i].item <= 0)
+			// The trash step counts a pickup down and leaves it at 0 once it is done.
+			if (objPool[i].item > 0 && objPool[i].expire == 0)
 			{
-				continue;
-			}
-			if (objPool[i].expire > 0)
-			{
-				objPool[i].expire--;
-				if (objPool[i].expire == 0)
+				if (player != null)
 				{
-					if (player != null)
-					{
-						player.TryAddItemToPackage(objPool[i].item, objPool[i].count, objPool[i].inc, true, 0, true);
-						UIItemup.Up(objPool[i].item, objPool[i].count);
-					}
-					this.container.RemoveTrash(i);
-					continue;
+					player.TryAddItemToPackage(objPool[i].item, objPool[i].count, objPool[i].inc, true, 0, true);
+					UIItemup.Up(objPool[i].item, objPool[i].count);
 				}
+				this.container.RemoveTrash(i);
 			}
-			int planetId = dataPool[i].landPlanetId;
-			if (planetId > 0 && astros != null && planetId < astros.Length)
-			{
-				dataPool[i].uPos = Maths.QRotateLF(astros[planetId].uRot, dataPool[i].lPos) + astros[planetId].uPos;
-			}
-			else
-			{
-				dataPool[i].uPos += dataPool[i].uVel * dt;
-			}
-			dataPool[i].uRot = Quaternion.AngleAxis(1f, dataPool[i].uAgl) * dataPool[i].uRot;
-			objPool[i].rPos = Maths.QInvRotateLF(relativeRot, dataPool[i].uPos - relativePos);
-			objPool[i].rRot = Quaternion.Inverse(relativeRot) * dataPool[i].uRot;
 		}
 	}
 

@@ -100,6 +100,7 @@ public class WorkerThreadExecutor
                 }
                 if ((threadMissionOrders & 1U) > 0U)
                 {
+                    TrashPartExecute();
                     trashCompleteEvent.Set();
                 }
                 if ((threadMissionOrders & 256U) > 0U)
