@@ -375,6 +375,7 @@ public class GameData
 		// and history.
 		PlanetData planet = this.galaxy.PlanetById(this.galaxy.birthPlanetId);
 		this.ArrivePlanet(planet);
+		this.DetermineRelative();
 		this.mainPlayer.SetAfterGameDataReady();
 		this.history.SetAfterGameDataReady();
 	}

@@ -495,6 +495,14 @@ public class GameMain : MonoBehaviour
 		GameMain.gameTick++;
 		GameMain.onceGameTick++;
 		PerformanceMonitor.BeginSample(ECpuWorkEntry.GameLogic);
+		// The star and planet nearest the player become local (or are left) before the tick, so a
+		// position the player was moved to after the last one (fast travel) is the one that counts;
+		// while a star or planet is still loading this changes nothing. The menu demo's scene picks
+		// its planets itself (UIMainMenu.UpdateDemoScene).
+		if (!this.isMenuDemo)
+		{
+			GameMain.data.DetermineLocalPlanet();
+		}
 		GameMain.data.GameTick(GameMain.gameTick);
 		if (GameMain.gameScenario != null)
 		{

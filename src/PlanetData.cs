@@ -447,7 +447,9 @@ public class PlanetData
 				return;
 			}
 		}
-		this.birthPoint = sunDir * (rawData.QueryHeight(sunDir) + 0.2f);
+		// A gas giant has no terrain: its surface is its radius.
+		float sunHeight = (this.type == EPlanetType.Gas) ? this.realRadius : rawData.QueryHeight(sunDir);
+		this.birthPoint = sunDir * (sunHeight + 0.2f);
 		this.birthResourcePoint0 = (sunDir + Vector3.Cross(sunDir, Vector3.up).normalized * 0.05f).normalized;
 		this.birthResourcePoint1 = (sunDir - Vector3.Cross(sunDir, Vector3.up).normalized * 0.05f).normalized;
 	}
@@ -693,6 +695,8 @@ public class PlanetData
 		}
 		this.factoryLoaded = false;
 		this.factingCompletedStage = 0;
+		// The factory's models, colliders and sounds go with the physics and audio that held them.
+		this.factory.UnloadDisplay();
 		if (this.physics != null)
 		{
 			this.physics.Free();
@@ -705,10 +709,16 @@ public class PlanetData
 		}
 		if (this.factoryModel != null)
 		{
-			this.factoryModel.Free();
-			UnityEngine.Object.Destroy(this.factoryModel);
+			// Gone at once, freed by its OnDestroy: a model freed but still in the frame would draw
+			// with nothing, and one freed at the frame's end would clear the next planet's instances.
+			UnityEngine.Object.DestroyImmediate(this.factoryModel);
 			this.factoryModel = null;
 		}
-		this.factoryAudio = null;
+		if (this.factoryAudio != null)
+		{
+			this.factoryAudio.Free();
+			UnityEngine.Object.Destroy(this.factoryAudio);
+			this.factoryAudio = null;
+		}
 	}
 }

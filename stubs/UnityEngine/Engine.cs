@@ -151,6 +151,9 @@ namespace UnityEngine
 			Engine.lastFrameClock = now;
 			Time.BeginFrame(dt);
 			Input.BeginFrame();
+			// What was destroyed between frames (by the host or a test) is gone before this frame's
+			// messages, as Unity removes a destroyed object before the frame it was destroyed in renders.
+			Engine.RunDestroys();
 
 			Engine.RunStarts();
 			Engine.fixedTimeDebt += Time.deltaTime;
