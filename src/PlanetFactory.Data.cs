@@ -767,7 +767,7 @@ public partial class PlanetFactory
 		return id;
 	}
 
-	private void CreatePrebuildDisplayComponents(int id)
+	public void CreatePrebuildDisplayComponents(int id)
 	{
 		ref PrebuildData prebuild = ref this.prebuildPool[id];
 		ModelProto model = LDB.models.Select(prebuild.modelIndex);
@@ -2324,7 +2324,7 @@ public partial class PlanetFactory
 		return dfBase;
 	}
 
-	private void CreateEnemyDisplayComponents(int id)
+	public void CreateEnemyDisplayComponents(int id)
 	{
 		ref EnemyData enemy = ref this.enemyPool[id];
 		PrefabDesc pdesc = PlanetFactory.PrefabDescByModelIndex[enemy.modelIndex];

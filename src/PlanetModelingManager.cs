@@ -256,6 +256,27 @@ public class PlanetModelingManager : MonoBehaviour
 					factory.CreateEntityDisplayComponents(i);
 				}
 			}
+			for (int i = 1; i < factory.prebuildCursor; i++)
+			{
+				if (factory.prebuildPool[i].id == i)
+				{
+					factory.CreatePrebuildDisplayComponents(i);
+				}
+			}
+			for (int i = 1; i < factory.craftCursor; i++)
+			{
+				if (factory.craftPool[i].id == i)
+				{
+					factory.CreateCraftDisplayComponents(i);
+				}
+			}
+			for (int i = 1; i < factory.enemyCursor; i++)
+			{
+				if (factory.enemyPool[i].id == i)
+				{
+					factory.CreateEnemyDisplayComponents(i);
+				}
+			}
 			// Plants and veins get their models and colliders, as a planted vein does; the colliders are what
 			// miners and the build tools find them by.
 			for (int i = 1; i < factory.vegeCursor; i++)

@@ -13,7 +13,7 @@ public class TravelTests
 {
 	// The sandbox starmap's fast travel takes the player to the next planet: the birth planet is left,
 	// the other one loads with its factory, becomes local, and takes a building; back home the birth
-	// planet's factory is local again with its own buildings.
+	// planet's factory is local again with its own buildings and plans.
 	[Fact]
 	public void ThePlayerBuildsOnAnotherPlanetAndComesBack()
 	{
@@ -45,6 +45,7 @@ public class TravelTests
 		Play.Frames(10);
 		Vector3 homeAt = Site.Spot(4, 0);
 		int homeBox = Site.Build(2101, homeAt);
+		int plan = Site.Prebuild(2101, Site.Spot(-4, 0));
 
 		TravelTests.FastTravel(other);
 		Assert.Equal(other, GameMain.localPlanet);
@@ -69,6 +70,8 @@ public class TravelTests
 			colliders++;
 		}
 		Assert.Equal(LDB.items.Select(2101).prefabDesc.colliders.Length, colliders);
+		// What is planned but not built yet takes its place again too.
+		Assert.NotEqual(0, Site.factory.prebuildPool[plan].colliderId);
 		Assert.Equal(at, other.factory.entityPool[box].pos);
 	}
 
