@@ -1062,6 +1062,7 @@ public partial class PlanetFactory
 			for (int i = 0; i < station.workDroneCount; i++)
 			{
 				ref DroneData drone = ref station.workDroneDatas[i];
+				PlanetFactory.CallOffHomeOrder(station, drone.itemId, drone.itemCount, drone.direction);
 				if (drone.itemCount > 0 && station.AddItem(drone.itemId, drone.itemCount, drone.inc) == 0)
 				{
 					this.GiveBack(player, drone.itemId, drone.itemCount, drone.inc, entityId, null);
@@ -1071,6 +1072,7 @@ public partial class PlanetFactory
 			station.workDroneCount = 0;
 			for (int i = 0; i < station.workShipCount; i++)
 			{
+				PlanetFactory.CallOffHomeOrder(station, station.workShipDatas[i].itemId, station.workShipDatas[i].itemCount, station.workShipDatas[i].direction);
 				this.GiveBack(player, station.workShipDatas[i].itemId, station.workShipDatas[i].itemCount, station.workShipDatas[i].inc, entityId, null);
 			}
 			this.GiveBack(player, 5002, station.idleShipCount + station.workShipCount, 0, entityId, null);
@@ -1140,6 +1142,21 @@ public partial class PlanetFactory
 		{
 			galactic.AddStationComponent(this.planet.id, station);
 			this.transport.RefreshStationTraffic();
+		}
+	}
+
+	/// <summary>
+	/// A drone or vessel of the station that goes to fetch, or flies home loaded, holds an order at
+	/// home; it is called off when the trip is.
+	/// </summary>
+	private static void CallOffHomeOrder(StationComponent station, int itemId, int itemCount, float direction)
+	{
+		for (int k = 0; k < station.storage.Length && (itemCount < 0 || direction < 0f); k++)
+		{
+			if (station.storage[k].itemId == itemId)
+			{
+				station.storage[k].totalOrdered -= Math.Abs(itemCount);
+			}
 		}
 	}
 

@@ -54,6 +54,36 @@ public class StationUpgradeTests
 		Assert.Equal(3, from.idleDroneCount);
 	}
 
+	// Downgraded while its vessel is out to fetch, a demanding station waits for nothing: neither it
+	// nor the supplier keeps the trip's order.
+	[Fact]
+	public void DowngradeCallsOffAFetch()
+	{
+		Play.NewGame();
+		PlanetData other = Array.Find(GameMain.localPlanet.star.planets, p => p != GameMain.localPlanet && p.type != EPlanetType.Gas);
+		PlanetFactory there = GameMain.data.GetOrCreateFactory(other);
+		int a = Site.BuildOn(there, 2104, Site.Pole(other, 0, 0));
+		int b = Site.Build(2104, Site.Spot(-30, 0));
+		for (int k = 0; k < 4; k++)
+		{
+			Site.Build(2203, Site.Spot(-30 + k * 3, 9));
+		}
+		StationComponent from = there.transport.stationPool[there.entityPool[a].stationId];
+		StationComponent to = Site.factory.transport.stationPool[Site.factory.entityPool[b].stationId];
+		there.transport.SetStationStorage(from.id, 0, 1101, 1000, ELogisticStorage.Supply, ELogisticStorage.Supply, GameMain.mainPlayer);
+		Site.factory.transport.SetStationStorage(to.id, 0, 1101, 1000, ELogisticStorage.Demand, ELogisticStorage.Demand, GameMain.mainPlayer);
+		to.idleShipCount += 1;
+		Assert.True(Play.Feed(there, a, 1101, GameMain.history.logisticShipCarries));
+		Assert.True(Play.Until(() => to.workShipCount == 1, 600), "no vessel set out");
+		GameMain.history.UnlockRecipe(92);
+		GameMain.mainPlayer.TryAddItemToPackage(2103, 1, 0, false);
+
+		Assert.True(GameMain.mainPlayer.controller.actionBuild.DoUpgradeObject(b, 0, -1, out int error));
+		Assert.Equal(0, error);
+		Assert.Equal(0, to.storage[0].totalOrdered);
+		Assert.Equal(0, from.storage[0].totalOrdered);
+	}
+
 	// A powered planetary station at home holding a vessel load of iron ingots is upgraded through
 	// the player's build action with an interstellar station in the package, warp drive researched;
 	// then it supplies the ingots to an interstellar station on the next planet that demands them.
