@@ -115,6 +115,29 @@ public class GalacticTransport
 		{
 			return;
 		}
+		StationComponent station = this.stationPool[gid];
+		// Vessels of other stations on their way here turn back with their loads, so none flies to a
+		// station that takes this gid later.
+		for (int g = 1; g < this.stationCursor; g++)
+		{
+			StationComponent other = this.stationPool[g];
+			for (int i = 0; other != null && other.gid == g && i < other.workShipCount; i++)
+			{
+				ref ShipData ship = ref other.workShipDatas[i];
+				if (ship.otherGId != gid || ship.direction <= 0f)
+				{
+					continue;
+				}
+				for (int k = 0; k < station.storage.Length; k++)
+				{
+					if (station.storage[k].itemId == ship.itemId)
+					{
+						station.storage[k].totalOrdered -= ship.itemCount;
+					}
+				}
+				ship.otherGId = 0;
+			}
+		}
 		this.stationPool[gid] = null;
 		this.stationRecycle[this.stationRecycleCursor++] = gid;
 		this.RefreshTraffic(0);

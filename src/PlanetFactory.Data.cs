@@ -1080,27 +1080,6 @@ public partial class PlanetFactory
 			station.idleShipCount = 0;
 			station.workShipCount = 0;
 			station.warperCount = 0;
-			// Vessels of other stations on their way here turn back with their loads.
-			for (int g = 1; g < galactic.stationCursor; g++)
-			{
-				StationComponent other = galactic.stationPool[g];
-				for (int i = 0; other != null && other.gid == g && i < other.workShipCount; i++)
-				{
-					ref ShipData ship = ref other.workShipDatas[i];
-					if (ship.otherGId != station.gid || ship.direction <= 0f)
-					{
-						continue;
-					}
-					for (int k = 0; k < station.storage.Length; k++)
-					{
-						if (station.storage[k].itemId == ship.itemId)
-						{
-							station.storage[k].totalOrdered -= ship.itemCount;
-						}
-					}
-					ship.otherGId = 0;
-				}
-			}
 			galactic.RemoveStationComponent(station.gid);
 			station.gid = 0;
 		}

@@ -159,4 +159,43 @@ public class StationTests
 		Assert.Equal(GameMain.history.logisticShipCarries, to.storage[0].count);
 		Assert.Equal(1, from.warperCount);
 	}
+
+	// A vessel on its way to a station that is dismantled turns back with its load: a station built
+	// after it, which takes the gone one's global id, gets nothing it did not order.
+	[Fact]
+	public void VesselsToADismantledStationTurnBack()
+	{
+		Play.NewGame();
+		PlanetData home = GameMain.localPlanet;
+		PlanetData other = Array.Find(home.star.planets, p => p != home && p.type != EPlanetType.Gas);
+		PlanetFactory there = GameMain.data.GetOrCreateFactory(other);
+		int a = Site.Build(2104, Site.Spot(-30, 0));
+		int b = Site.BuildOn(there, 2104, Site.Pole(other, 0, 0));
+		for (int k = 0; k < 4; k++)
+		{
+			Site.Build(2203, Site.Spot(-30 + k * 3, 9));
+		}
+		StationComponent from = StationTests.Station(a);
+		StationComponent to = there.transport.stationPool[there.entityPool[b].stationId];
+		Site.factory.transport.SetStationStorage(from.id, 0, 1101, 1000, ELogisticStorage.Supply, ELogisticStorage.Supply, GameMain.mainPlayer);
+		there.transport.SetStationStorage(to.id, 0, 1101, 1000, ELogisticStorage.Demand, ELogisticStorage.Demand, GameMain.mainPlayer);
+		GameMain.history.UnlockTechFunction(17, 0.0, 1);
+		from.idleShipCount += 1;
+		int carries = GameMain.history.logisticShipCarries;
+		Assert.True(Play.Feed(Site.factory, a, 1210, 1));
+		Assert.True(Play.Feed(Site.factory, a, 1101, carries));
+		Assert.True(Play.Until(() => from.workShipCount == 1, 600), "no vessel set out");
+		int gid = to.gid;
+		int protoId = 0;
+		there.DismantleFinally(GameMain.mainPlayer, b, ref protoId);
+		int c = Site.BuildOn(there, 2104, Site.Pole(other, 20, 0));
+		StationComponent next = there.transport.stationPool[there.entityPool[c].stationId];
+		Assert.Equal(gid, next.gid);
+		there.transport.SetStationStorage(next.id, 0, 1101, 1000, ELogisticStorage.Demand, ELogisticStorage.Demand, GameMain.mainPlayer);
+
+		Assert.True(Play.Until(() => from.workShipCount == 0, 3600), "the vessel did not come home");
+		Assert.Equal(carries, from.storage[0].count);
+		Assert.Equal(0, next.storage[0].count);
+		Assert.Equal(0, next.storage[0].totalOrdered);
+	}
 }
