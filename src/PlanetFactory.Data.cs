@@ -1682,6 +1682,9 @@ public partial class PlanetFactory
 		{
 			ref FleetComponent fleet = ref this.combatGroundSystem.fleets.Add();
 			fleet.craftId = id;
+			fleet.owner = ownerId;
+			// Its owner launches it against an enemy it has found.
+			fleet.dispatch = true;
 			this.craftPool[id].fleetId = fleet.id;
 		}
 		else if (pdesc != null && pdesc.isCraftUnit)
@@ -1699,14 +1702,16 @@ public partial class PlanetFactory
 
 	private int NewCraft(int protoId, int ownerId, int port, EPrototype prototype, Vector3 pos, Quaternion rot, Vector3 vel)
 	{
-		ItemProto item = LDB.items.Select(protoId);
-		if (item == null)
+		// A fleet's proto is a fleet kind, a unit's is its item.
+		FleetProto fleetProto = (prototype == EPrototype.Fleet) ? LDB.fleets.Select(protoId) : null;
+		ItemProto item = (prototype == EPrototype.Fleet) ? null : LDB.items.Select(protoId);
+		if (fleetProto == null && item == null)
 		{
 			return 0;
 		}
 		CraftData craft = default(CraftData);
 		craft.protoId = (short)protoId;
-		craft.modelIndex = (short)item.ModelIndex;
+		craft.modelIndex = (short)((fleetProto != null) ? fleetProto.ModelIndex : item.ModelIndex);
 		craft.astroId = this.planet.astroId;
 		craft.owner = (short)ownerId;
 		craft.port = (short)port;
@@ -1808,6 +1813,12 @@ public partial class PlanetFactory
 
 	public void KillCraftFinally(int craftId, ref CombatStat combatStat)
 	{
+		ref CraftData craft = ref this.craftPool[craftId];
+		if (craft.id == craftId && craft.unitId != 0 && craft.owner > 0 && this.craftPool[craft.owner].fleetId != 0)
+		{
+			this.combatGroundSystem.RemoveUnitCraft(craftId, true);
+			return;
+		}
 		this.RemoveCraftWithComponents(craftId);
 	}
 

@@ -875,6 +875,29 @@ public class PrefabDesc
 		{
 			this.fleetPorts = ports;
 		}
+		// A craft's flight: a fleet (the craft with fighter ports) senses and wakes the enemy as far
+		// as its sensor reaches and makes all its fighters at once; any other is a fighter, whose
+		// interval in centiseconds becomes ticks.
+		UnitDesc craftUnit = this.prefab.GetComponentInChildren<UnitDesc>(true);
+		if (craftUnit != null && this.fleetPorts != null)
+		{
+			this.fleetMaxMovementSpeed = craftUnit.maxMovementSpeed;
+			this.fleetMaxMovementAcceleration = craftUnit.maxMovementAcceleration;
+			this.fleetMaxRotateAcceleration = craftUnit.maxRotateAcceleration;
+			this.fleetSensorRange = craftUnit.sensorRange;
+			this.fleetMaxActiveArea = Mathf.RoundToInt(craftUnit.sensorRange);
+			this.fleetMaxAssembleCount = this.fleetPorts.Length;
+		}
+		else if (craftUnit != null)
+		{
+			this.isCraftUnit = true;
+			this.unitMaxMovementSpeed = craftUnit.maxMovementSpeed;
+			this.unitMaxMovementAcceleration = craftUnit.maxMovementAcceleration;
+			this.unitSensorRange = craftUnit.sensorRange;
+			this.unitAttackRange0 = craftUnit.attackRange0;
+			this.unitAttackInterval0 = Mathf.Max(1, Mathf.RoundToInt(craftUnit.roundInterval0 * 0.6f));
+			this.unitAttackDamage0 = craftUnit.attackDamage0;
+		}
 		TurretDesc turret = this.prefab.GetComponentInChildren<TurretDesc>(true);
 		if (turret != null)
 		{
