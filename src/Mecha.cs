@@ -941,6 +941,15 @@ public class Mecha
 			{
 				this.ReplenishFromPackage(this.fighterStorage);
 			}
+			// The fleets take the fighters they lack from the hangar.
+			if (this.groundCombatModule.autoReplenishFleet)
+			{
+				this.groundCombatModule.AutoReplenishAllFleets(this.fighterStorage);
+			}
+			if (this.spaceCombatModule.autoReplenishFleet)
+			{
+				this.spaceCombatModule.AutoReplenishAllFleets(this.fighterStorage);
+			}
 		}
 		this.lab.GameTick(time, dt);
 		PlanetFactory factory = this.player.factory;

@@ -1,5 +1,6 @@
-// The mecha's fighters in a combat game: fighters put into the ports of its ground fleet launch with
-// the fleet when the Dark Fog comes near the player, fly out and shoot it, and dock again after.
+// The mecha's fighters in a combat game: fighters that fill the ports of its ground fleet from the
+// hangar launch with the fleet when the Dark Fog comes near the player, fly out and shoot it, and
+// dock again after.
 using UnityEngine;
 using Xunit;
 
@@ -11,10 +12,11 @@ using Assert = Xunit.Assert;
 [Collection("FleetTests with the CombatDamageTests")]
 public class FleetTests
 {
-	// Three fighters in the mecha's first ground fleet, with the techs that give it the fleet and its
-	// ports, stay in the mecha until a raider comes near the player (beyond the mecha's own laser);
-	// then the fleet launches, its fighters come out and destroy the raider, and once the fight is
-	// long over the fighters that are left dock and the fleet goes back into the mecha.
+	// Three fighters in the mecha's hangar fill its first ground fleet, with the techs that give it
+	// the fleet and its ports, and stay in the mecha until a raider comes near the player (beyond the
+	// mecha's own laser); then the fleet launches, its fighters come out and destroy the raider, and
+	// once the fight is long over the fighters that are left dock and the fleet goes back into the
+	// mecha.
 	[Fact]
 	public void MechaFleetLaunchesAndItsFightersKillARaider()
 	{
@@ -24,11 +26,9 @@ public class FleetTests
 		history.UnlockTechFunction(77, 1.0, 1);
 		history.UnlockTechFunction(78, 3.0, 1);
 		CombatModuleComponent module = GameMain.mainPlayer.mecha.groundCombatModule;
-		for (int i = 0; i < 3; i++)
-		{
-			Assert.True(module.moduleFleets[0].AddFighterToPort(i, 5101));
-		}
-		Play.Frames(30);
+		GameMain.mainPlayer.mecha.fighterStorage.AddItem(5101, 3, 0, out int _);
+		Play.Frames(60);
+		Assert.Equal(3, module.moduleFleets[0].fighterCount);
 		Assert.Equal(0, module.moduleFleets[0].fleetId);
 
 		Vector3 pos = Site.Spot(0f, 68f);
