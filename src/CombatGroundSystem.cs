@@ -233,7 +233,7 @@ public class CombatGroundSystem
 
 	// One tick of flight toward a point: the velocity turns toward it by at most one tick of
 	// acceleration and at most at the speed from which it can still stop there.
-	private static void Fly(ref CraftData craft, VectorLF3 point, float maxSpeed, float maxAcceleration)
+	internal static void Fly(ref CraftData craft, VectorLF3 point, float maxSpeed, float maxAcceleration)
 	{
 		Vector3 delta = (Vector3)(point - craft.pos);
 		float distance = delta.magnitude;

@@ -1238,7 +1238,7 @@ public class SkillSystem
 		else if (target.type == ETargetType.Enemy && !SkillSystem.IsPlanetAstro(target.astroId))
 		{
 			ref EnemyData enemy = ref this.sector.enemyPool[target.id];
-			urot = (enemy.astroId > 0) ? (this.sector.galaxyAstros[enemy.astroId].uRot * enemy.rot) : enemy.rot;
+			this.sector.TransformFromAstro(enemy.astroId, out upos, out urot, enemy.pos, enemy.rot);
 		}
 		else if (target.type == ETargetType.Craft && !SkillSystem.IsPlanetAstro(target.astroId))
 		{
@@ -1306,8 +1306,9 @@ public class SkillSystem
 			{
 				return false;
 			}
-			this.sector.TransformFromAstro(enemy.astroId, out upos, enemy.pos);
-			uvel = (enemy.astroId > 0) ? (this.sector.galaxyAstros[enemy.astroId].uRot * enemy.vel) : enemy.vel;
+			// A space enemy's frame is mostly its hive's, which the sector keeps beside the galaxy's astros.
+			this.sector.TransformFromAstro(enemy.astroId, out upos, out Quaternion urot, enemy.pos, Quaternion.identity);
+			uvel = urot * enemy.vel;
 			return true;
 		}
 		if (target.type == ETargetType.Craft)

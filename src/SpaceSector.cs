@@ -722,14 +722,16 @@ public class SpaceSector
 	// A fleet or unit craft of the player's; owner is the craft it belongs to, or -1 for the mecha.
 	public int CreateCraftFinally(int protoId, int astroId, int ownerId, int port, EPrototype prototype, VectorLF3 pos, Quaternion rot, Vector3 vel)
 	{
-		ItemProto item = LDB.items.Select(protoId);
-		if (item == null)
+		// A fleet's proto is a fleet kind, a unit's is its item.
+		FleetProto fleetProto = (prototype == EPrototype.Fleet) ? LDB.fleets.Select(protoId) : null;
+		ItemProto item = (prototype == EPrototype.Fleet) ? null : LDB.items.Select(protoId);
+		if (fleetProto == null && item == null)
 		{
 			return 0;
 		}
 		CraftData craft = default(CraftData);
 		craft.protoId = (short)protoId;
-		craft.modelIndex = (short)item.ModelIndex;
+		craft.modelIndex = (short)((fleetProto != null) ? fleetProto.ModelIndex : item.ModelIndex);
 		craft.astroId = astroId;
 		craft.owner = (short)ownerId;
 		craft.port = (short)port;
@@ -745,6 +747,9 @@ public class SpaceSector
 		{
 			ref FleetComponent fleet = ref this.combatSpaceSystem.fleets.Add();
 			fleet.craftId = id;
+			fleet.owner = ownerId;
+			// Its owner launches it against an enemy it has found.
+			fleet.dispatch = true;
 			this.craftPool[id].fleetId = fleet.id;
 		}
 		else if (pdesc != null && pdesc.isCraftUnit)
@@ -854,6 +859,11 @@ public class SpaceSector
 			{
 				this.model.AddWreckage(modelProto, 0, craft.astroId, ref craft.pos, ref craft.rot, ref craft.vel);
 			}
+		}
+		if (craft.unitId != 0 && craft.owner > 0 && this.craftPool[craft.owner].fleetId != 0)
+		{
+			this.combatSpaceSystem.RemoveUnitCraft(id, true);
+			return;
 		}
 		this.RemoveCraftWithComponents(id);
 	}
