@@ -128,12 +128,10 @@ public class GalacticTransport
 				{
 					continue;
 				}
-				for (int k = 0; k < station.storage.Length; k++)
+				int k = station.StoreIndexOf(ship.itemId);
+				if (k >= 0)
 				{
-					if (station.storage[k].itemId == ship.itemId)
-					{
-						station.storage[k].totalOrdered -= ship.itemCount;
-					}
+					station.storage[k].totalOrdered -= ship.itemCount;
 				}
 				ship.otherGId = 0;
 			}

@@ -1130,12 +1130,10 @@ public partial class PlanetFactory
 	/// </summary>
 	private static void CallOffHomeOrder(StationComponent station, int itemId, int itemCount, float direction)
 	{
-		for (int k = 0; k < station.storage.Length && (itemCount < 0 || direction < 0f); k++)
+		int k = station.StoreIndexOf(itemId);
+		if (k >= 0 && (itemCount < 0 || direction < 0f))
 		{
-			if (station.storage[k].itemId == itemId)
-			{
-				station.storage[k].totalOrdered -= Math.Abs(itemCount);
-			}
+			station.storage[k].totalOrdered -= Math.Abs(itemCount);
 		}
 	}
 

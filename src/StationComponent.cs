@@ -233,7 +233,7 @@ public class StationComponent
 		return 0;
 	}
 
-	private int StoreIndexOf(int itemId)
+	public int StoreIndexOf(int itemId)
 	{
 		for (int i = 0; i < this.storage.Length; i++)
 		{
