@@ -16,6 +16,7 @@ public class OptionsTests
 	static readonly PointerEventData leftClick = new PointerEventData { button = PointerEventData.InputButton.Left, clickCount = 1 };
 
 	// The main menu's options button opens the window; its first frames show the settings in its controls.
+	// A game left running by another test is ended first from its Esc menu, back to the main menu.
 	static UIOptionWindow Open()
 	{
 		Play.Boot();
@@ -90,7 +91,7 @@ public class OptionsTests
 	}
 
 	// Issue 21: the star map's key rebound to a free key (K) is kept and read back on the next start; rebound to
-	// the tech tree's key (T) it is refused as a conflict.
+	// the mecha light's key (L) it is refused as a conflict.
 	[Fact]
 	public void AKeyReboundToAFreeKeyIsKeptAndToAKeyInUseRefused()
 	{
@@ -103,9 +104,9 @@ public class OptionsTests
 			Assert.NotNull(starmap);
 			Rebind(starmap, KeyCode.K);
 			Assert.Equal((int)KeyCode.K, window.GetTempOption().overrideKeys[BuiltinKey.打开星图].keyCode);
-			Rebind(starmap, KeyCode.T);
+			Rebind(starmap, KeyCode.L);
 			Assert.Equal((int)KeyCode.K, window.GetTempOption().overrideKeys[BuiltinKey.打开星图].keyCode);
-			Assert.True(starmap.conflictText.gameObject.activeSelf, "no conflict was shown for the tech tree's key");
+			Assert.Contains(Localization.Translate("KEY开启关闭夜晚指示灯光"), starmap.conflictText.text);
 			Apply(window);
 			Assert.Equal((int)KeyCode.K, VFInput.override_keys[BuiltinKey.打开星图].keyCode);
 			Assert.Equal((int)KeyCode.K, NextStart().overrideKeys[BuiltinKey.打开星图].keyCode);
