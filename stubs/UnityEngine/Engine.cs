@@ -208,6 +208,7 @@ namespace UnityEngine
 			Engine.coroutines.Clear();
 			Engine.invokes.Clear();
 			Engine.pendingDestroys.Clear();
+			Physics.colliders.Clear();
 			Engine.fixedTimeDebt = 0f;
 			Engine.quitRequested = false;
 			Engine.quitDone = false;
@@ -422,6 +423,7 @@ namespace UnityEngine
 			Engine.destroyedSinceCompact = false;
 			Engine.gameObjects.RemoveAll(g => g.isDestroyed);
 			Engine.behaviours.RemoveAll(b => b.isDestroyed);
+			Physics.colliders.RemoveAll(c => c.isDestroyed);
 			Engine.coroutines.RemoveAll(x => x.owner.isDestroyed);
 			Engine.invokes.RemoveAll(x => x.owner.isDestroyed);
 		}

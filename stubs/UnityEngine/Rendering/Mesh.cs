@@ -7,12 +7,12 @@ namespace UnityEngine
 {
 	public class Mesh : Object
 	{
-		Vector3[] vertexArray = new Vector3[0];
+		internal Vector3[] vertexArray = new Vector3[0];
 		Vector3[] normalArray = new Vector3[0];
 		Vector4[] tangentArray = new Vector4[0];
 		Color[] colorArray = new Color[0];
 		Vector2[][] uvArrays = { new Vector2[0], new Vector2[0], new Vector2[0], new Vector2[0] };
-		List<int[]> subMeshes = new List<int[]> { new int[0] };
+		internal List<int[]> subMeshes = new List<int[]> { new int[0] };
 
 		public Bounds bounds;
 
