@@ -1085,8 +1085,9 @@ public class PrefabDesc
 	}
 
 	/// <summary>
-	/// Solid colliders (of the collider prefab when there is one) block and are hit; trigger
-	/// colliders mark the footprint checked when placing the building. The rough size is the box
+	/// Solid colliders (of the collider prefab when there is one) block; trigger colliders mark
+	/// the footprint that the cursor hits and that placing checks. An entity takes both, its
+	/// triggers first (a belt keeps only its first). The rough size is the box
 	/// around them all and the prefab's origin (its foot): its widest side across the ground and
 	/// its top, in metres.
 	/// </summary>
@@ -1121,8 +1122,9 @@ public class PrefabDesc
 		}
 		this.roughWidth = Mathf.Max(hi.x - lo.x, hi.z - lo.z);
 		this.roughHeight = hi.y;
-		this.colliders = solid.ToArray();
-		this.buildColliders = (build.Count > 0) ? build.ToArray() : this.colliders;
+		this.buildColliders = (build.Count > 0) ? build.ToArray() : solid.ToArray();
+		build.AddRange(solid);
+		this.colliders = build.ToArray();
 		this.hasBuildCollider = this.buildColliders.Length > 0;
 		if (this.hasBuildCollider)
 		{
