@@ -379,6 +379,15 @@ public class UIBuildMenu : ManualBehaviour
 		uxFacilityCheck.onClick += OnUXFacilityFilterClick;
 		uxBeltCheck.onClick += OnUXBeltFilterClick;
 		uxInserterCheck.onClick += OnUXInserterFilterClick;
+		// The bar's buttons carry their category or slot as data.
+		for (int i = 1; i < categoryButtons.Length; i++)
+		{
+			categoryButtons[i].onClick += OnCategoryButtonClick;
+		}
+		for (int j = 1; j < childButtons.Length; j++)
+		{
+			childButtons[j].onClick += OnChildButtonClick;
+		}
 	}
 
 	protected override void _OnUnregEvent()
@@ -390,6 +399,14 @@ public class UIBuildMenu : ManualBehaviour
 		uxFacilityCheck.onClick -= OnUXFacilityFilterClick;
 		uxBeltCheck.onClick -= OnUXBeltFilterClick;
 		uxInserterCheck.onClick -= OnUXInserterFilterClick;
+		for (int i = 1; i < categoryButtons.Length; i++)
+		{
+			categoryButtons[i].onClick -= OnCategoryButtonClick;
+		}
+		for (int j = 1; j < childButtons.Length; j++)
+		{
+			childButtons[j].onClick -= OnChildButtonClick;
+		}
 	}
 
 	protected override void _OnOpen()

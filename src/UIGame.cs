@@ -402,6 +402,7 @@ public class UIGame : ManualBehaviour
 		this.OpenHud(this.advisorTip);
 		this.OpenHud(this.tutorialTip);
 		this.OpenHud(this.functionPanel);
+		this.OpenHud(this.buildMenu);
 		// The statistics window's achievement panel builds its entries from the achievement record.
 		this.statWindow.OnGameBegin();
 		if (GameMain.sandboxToolsEnabled)
