@@ -517,6 +517,12 @@ public class Mecha
 		{
 			return;
 		}
+		// The sandbox's infinite energy (the mecha window's switch) keeps the core full without fuel.
+		if (GameMain.sandboxToolsEnabled && this.gameData.history.HasFeatureKey(1100000))
+		{
+			this.coreEnergy = this.coreEnergyCap;
+			return;
+		}
 		double need = this.coreEnergyCap - this.coreEnergy;
 		double gen = this.reactorPowerGen * dt;
 		if (gen > need)
