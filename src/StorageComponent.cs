@@ -288,6 +288,7 @@ public class StorageComponent
 					int put = Math.Min(room, left);
 					int putInc = SplitInc(left, remainInc, put);
 					grid.itemId = itemId;
+					grid.stackSize = this.StackOf(itemId, i);
 					grid.count += put;
 					grid.inc += putInc;
 					left -= put;
@@ -554,6 +555,7 @@ public class StorageComponent
 				int put = Math.Min(room, left);
 				int putInc = SplitInc(left, leftInc, put);
 				grid.itemId = items[i].itemId;
+				grid.stackSize = this.StackOf(items[i].itemId, slot);
 				grid.count += put;
 				grid.inc += putInc;
 				left -= put;
