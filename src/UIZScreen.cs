@@ -55,7 +55,8 @@ public class UIZScreen : ManualBehaviour
 
 	protected override bool _OnInit()
 	{
-		if (!(base.data is GameData))
+		GameData gameData = base.data as GameData;
+		if (gameData == null)
 		{
 			return false;
 		}
@@ -63,7 +64,8 @@ public class UIZScreen : ManualBehaviour
 		{
 			if (panel != null)
 			{
-				panel._Init(base.data);
+				// The stat bars show the mecha; the other panels read the game data.
+				panel._Init((panel == this.mechaStatBars) ? (object)gameData.mainPlayer.mecha : gameData);
 			}
 		}
 		return true;
