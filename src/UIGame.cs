@@ -591,6 +591,35 @@ public class UIGame : ManualBehaviour
 		{
 			this.variousPopupGroup.Determine();
 		}
+		if (this.warningWindow != null)
+		{
+			this.warningWindow.Determine();
+		}
+		if (this.planetDetail != null)
+		{
+			// The starmap details the planet picked on it; the globe view and the Z screen the local planet.
+			PlanetData planet = null;
+			if (this.starmap != null && this.starmap.active)
+			{
+				planet = (this.starmap.focusPlanet != null) ? this.starmap.focusPlanet.planet : null;
+			}
+			else if ((this.globemap != null && this.globemap.active) || this.inZScreen)
+			{
+				planet = this.gameData.localPlanet;
+			}
+			if (planet != null)
+			{
+				this.planetDetail.planet = planet;
+				if (!this.planetDetail.active)
+				{
+					this.planetDetail._Open();
+				}
+			}
+			else if (this.planetDetail.active)
+			{
+				this.planetDetail._Close();
+			}
+		}
 	}
 
 	private void DeterminePanelMask()
