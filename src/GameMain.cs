@@ -492,7 +492,12 @@ public class GameMain : MonoBehaviour
 		{
 			return;
 		}
-		GameMain.gameTick++;
+		// The game's clock starts when the opening has landed: the flight runs at time 0, with the
+		// planets where the guide reckoned its path and landing point.
+		if (GameMain.data.guideComplete)
+		{
+			GameMain.gameTick++;
+		}
 		GameMain.onceGameTick++;
 		PerformanceMonitor.BeginSample(ECpuWorkEntry.GameLogic);
 		// The star and planet nearest the player become local (or are left) before the tick, so a
