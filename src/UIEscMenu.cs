@@ -153,6 +153,7 @@ public class UIEscMenu : ManualBehaviour
         {
             return;
         }
+        _Close();
         GameMain.Resume();
     }
 

@@ -736,6 +736,7 @@ public class UIGame : ManualBehaviour
 		if (this.escMenu != null && this.escMenu.active)
 		{
 			this.escMenu._Close();
+			GameMain.Resume();
 			return;
 		}
 		if (this.isAnyFunctionWindowActive)
@@ -770,6 +771,7 @@ public class UIGame : ManualBehaviour
 		}
 		if (this.escMenu != null)
 		{
+			GameMain.Pause();
 			this.escMenu._Open();
 		}
 	}

@@ -30,4 +30,38 @@ public class NewGameTests
 		double altitude = (GameMain.mainPlayer.uPosition - birth.uPosition).magnitude - birth.realRadius;
 		Assert.InRange(altitude, 0.0, 5.0);
 	}
+
+	static void PressEscape()
+	{
+		Engine.PressKey(KeyCode.Escape);
+		Play.Frames(1);
+		Engine.ReleaseKey(KeyCode.Escape);
+		Play.Frames(3);
+	}
+
+	// Issue 20: Esc opens the menu and pauses the game; Esc again closes it and the game goes on, and
+	// so does the menu's continue button.
+	[Fact]
+	public void EscPausesAndContinueResumes()
+	{
+		Play.NewGame();
+		Play.Frames(10);
+		UIEscMenu escMenu = UIRoot.instance.uiGame.escMenu;
+		NewGameTests.PressEscape();
+		Assert.True(escMenu.active, "Escape did not open the Esc menu");
+		Assert.True(GameMain.isPaused, "the Esc menu did not pause the game");
+		long tick = GameMain.gameTick;
+		Play.Frames(10);
+		Assert.Equal(tick, GameMain.gameTick);
+		NewGameTests.PressEscape();
+		Assert.False(escMenu.active, "Escape in the menu did not close it");
+		Assert.False(GameMain.isPaused);
+		NewGameTests.PressEscape();
+		Assert.True(escMenu.active);
+		escMenu.button1.onClick.Invoke();
+		Play.Frames(10);
+		Assert.False(escMenu.active, "continue left the Esc menu open");
+		Assert.False(GameMain.isPaused, "continue did not resume the game");
+		Assert.True(GameMain.gameTick > tick);
+	}
 }
