@@ -766,6 +766,7 @@ public class UIGame : ManualBehaviour
 		if (this.escMenu != null && this.escMenu.active)
 		{
 			this.escMenu._Close();
+			GameMain.Resume();
 			return;
 		}
 		if (this.isAnyFunctionWindowActive)
@@ -800,6 +801,7 @@ public class UIGame : ManualBehaviour
 		}
 		if (this.escMenu != null)
 		{
+			GameMain.Pause();
 			this.escMenu._Open();
 		}
 	}
