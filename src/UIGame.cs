@@ -266,7 +266,7 @@ public class UIGame : ManualBehaviour
 		this.functionWindows = new List<ManualBehaviour>
 		{
 			this.inventoryWindow, this.replicator, this.mechaWindow, this.statWindow, this.tutorialWindow,
-			this.blueprintBrowser, this.warningWindow, this.dfCommunicatorWindow
+			this.blueprintBrowser, this.dfCommunicatorWindow
 		};
 		// Children are created, inited and updated in this order; pickers and tips come last so
 		// they draw over the windows.
@@ -274,7 +274,7 @@ public class UIGame : ManualBehaviour
 		{
 			this.gameMenu, this.planetGlobe, this.globemap, this.starmap, this.zScreen, this.sailHud, this.functionPanel, this.buildMenu,
 			this.sandboxMenu, this.generalTips, this.keyTips, this.fpsStat, this.mechaEnergy, this.mechaLab,
-			this.researchQueue, this.planetDetail, this.shieldDetail, this.veinDetail, this.spaceGuide, this.powerGizmo,
+			this.researchQueue, this.warningWindow, this.planetDetail, this.shieldDetail, this.veinDetail, this.spaceGuide, this.powerGizmo,
 			this.defenseGizmo, this.spaceCommandGizmo, this.sailPanel, this.sailIndicator, this.trashPanel, this.zoomWatcher,
 			this.autoSave, this.removeBasePitBtn, this.beltBuildTip, this.inserterBuildTip, this.sandUpTip, this.dfMonitor,
 			this.dfAssaultTip, this.communicatorIndicator, this.variousPopupGroup, this.techTree, this.dysonEditor,

@@ -16,10 +16,11 @@ static class Play
 {
 	static bool booted;
 
-	// Brings the scene up as host/Program does, with its first frames run (Awake, Start, the main menu).
+	// Brings the scene up as host/Program does, with its first frames run (Awake, Start, the main menu);
+	// again when the program has quit or gone back to its launch splash (a refused save does).
 	public static void Boot()
 	{
-		if (Play.booted && !Engine.quitRequested)
+		if (Play.booted && !Engine.quitRequested && !UIRoot.instance.launchSplash.gameObject.activeSelf)
 		{
 			return;
 		}

@@ -22,9 +22,10 @@ public class StartTests
 		desc.starCount = 8;
 		DSPGame.StartGame(desc);
 		Assert.True(Play.Until(() => GameMain.isRunning), "the new game did not start");
-		long tick = GameMain.gameTick;
+		// The opening flight runs before the game's clock starts: the loop's own count advances.
+		long tick = GameMain.onceGameTick;
 		Play.Frames(30);
-		Assert.True(GameMain.gameTick >= tick + 20);
+		Assert.True(GameMain.onceGameTick >= tick + 20);
 		Assert.Equal(1234, GameMain.data.gameDesc.galaxySeed);
 		Assert.Empty(Play.startFaults);
 	}
