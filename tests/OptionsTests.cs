@@ -42,12 +42,17 @@ public class OptionsTests
 		return next;
 	}
 
-	// Issue 21: opening the options and applying changes nothing; volumes set to 70 and 30 are kept and read back.
+	// Issue 21: opening the options and applying changes nothing (the language the player chose included); volumes
+	// set to 70 and 30 are kept and read back.
 	[Fact]
 	public void ApplyKeepsWhatThePlayerDidNotTouchAndTheVolumesSet()
 	{
 		Play.Boot();
-		GameOption before = DSPGame.globalOption;
+		GameOption original = DSPGame.globalOption;
+		GameOption before = original;
+		before.languageLCID = 2052;
+		DSPGame.globalOption = before;
+		DSPGame.globalOption.Apply();
 		try
 		{
 			Apply(Open());
@@ -66,7 +71,7 @@ public class OptionsTests
 		}
 		finally
 		{
-			DSPGame.globalOption = before;
+			DSPGame.globalOption = original;
 			DSPGame.globalOption.Apply();
 		}
 	}
