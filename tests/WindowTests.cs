@@ -1,0 +1,161 @@
+// The game's windows opened as the player opens them, by their keys or a click on a building, and
+// what they show.
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests;
+
+using Assert = Xunit.Assert;
+
+public class WindowTests
+{
+	static void Key(KeyCode key)
+	{
+		Engine.PressKey(key);
+		Play.Frames(1);
+		Engine.ReleaseKey(key);
+		Play.Frames(1);
+	}
+
+	// Runs the action with every error logged meanwhile collected, and fails on any.
+	static void WithoutFaults(System.Action action)
+	{
+		List<string> faults = new List<string>();
+		Application.LogCallback log = (condition, stack, type) =>
+		{
+			if ((type == LogType.Error || type == LogType.Exception) && faults.Count < 10)
+			{
+				faults.Add(condition + "\n" + stack);
+			}
+		};
+		Application.logMessageReceived += log;
+		try
+		{
+			action();
+		}
+		catch (System.Exception e)
+		{
+			faults.Insert(0, e.Message + "\n" + e.StackTrace);
+		}
+		finally
+		{
+			Application.logMessageReceived -= log;
+		}
+		Assert.True(faults.Count == 0, string.Join("\n----\n", faults));
+	}
+
+	// Issue 22: in a sandbox game, each window opens from its key or from the building it shows,
+	// shows the game and runs 300 frames with nothing logged as an error.
+	[Fact]
+	public void EachWindowOpensAndRunsWithoutFaults()
+	{
+		Play.Boot();
+		WindowTests.WithoutFaults(() =>
+		{
+			Play.NewGame(sandbox: true);
+			UIGame ui = UIRoot.instance.uiGame;
+			PlanetFactory f = Site.factory;
+			int assembler = Site.Build(2303, Site.Spot(8, 0), 5);
+			int lab = Site.Build(2901, Site.Spot(-8, 0));
+			int turret = Site.Build(3001, Site.Spot(0, 8));
+			Site.Build(2203, Site.Spot(20, -4));
+			int gears = Site.Build(2303, Site.Spot(24, -4), 5);
+			Assert.True(Play.Feed(f, gears, 1101, 20));
+
+			// A click on a building opens its window through the player's inspect action.
+			PlayerAction_Inspect inspect = GameMain.mainPlayer.controller.actionInspect;
+			inspect.SetInspectee(EObjectType.Entity, lab);
+			Play.Frames(300);
+			Assert.True(ui.labWindow.active);
+			inspect.SetInspectee(EObjectType.Entity, turret);
+			Play.Frames(300);
+			Assert.True(ui.turretWindow.active);
+			inspect.SetInspectee(EObjectType.Entity, assembler);
+			Play.Frames(10);
+			Assert.True(ui.assemblerWindow.active);
+			// The alarm switch makes the unpowered machine a warning, which opens the warning window.
+			ui.assemblerWindow.alarmSwitchButton.onClick(0);
+			Play.Frames(300);
+			Assert.True(ui.warningWindow.active, "no warning for the unpowered machine");
+			WindowTests.Key(KeyCode.Escape);
+
+			// P: the last minute's production of gears, picked in the time-range box.
+			WindowTests.Key(KeyCode.P);
+			ui.statWindow.productTimeBox.itemIndex = 0;
+			Play.Frames(300);
+			Assert.Equal(0, ui.statWindow.timeLevel);
+			UIProductEntry gearRow = ui.statWindow.GetComponentsInChildren<UIProductEntry>().FirstOrDefault(e => e.entryData != null && e.entryData.itemId == 1201);
+			Assert.True(gearRow != null && gearRow.productText.text != "" && gearRow.productText.text != "0", "no gears in the statistics");
+			WindowTests.Key(KeyCode.P);
+			// E, C, then Z and M, where the planet detail shows the local planet.
+			foreach (KeyCode key in new[] { KeyCode.E, KeyCode.C, KeyCode.Z, KeyCode.M })
+			{
+				WindowTests.Key(key);
+				Play.Frames(300);
+				Assert.True(key == KeyCode.E || key == KeyCode.C || (ui.planetDetail.active && ui.planetDetail.planet == GameMain.localPlanet), "no planet detail");
+				WindowTests.Key(key);
+				Play.Frames(30);
+			}
+
+			// The starmap: a double click on the local star shows its planets.
+			WindowTests.Key(KeyCode.V);
+			UIStarmap starmap = ui.starmap;
+			UIStarmapStar local = starmap.starUIs.First(s => s.star == GameMain.localStar);
+			starmap.OnStarClick(local);
+			starmap.OnStarClick(local);
+			Play.Frames(300);
+			Assert.True(starmap.planetUIs != null && starmap.planetUIs.Length == GameMain.localStar.planetCount);
+			WindowTests.Key(KeyCode.V);
+			Play.Frames(30);
+
+			// The sandbox menu: 1 opens the first vein category; the fast-build slider's step 3 is a batch of 10.
+			WindowTests.Key(KeyCode.Alpha1);
+			Assert.Equal(1, ui.sandboxMenu.currentCategory);
+			ui.sandboxMenu.fastBuildBatchSizeSlider.value = 3;
+			Assert.Equal(10, GameMain.preferences.fastBuildBatchSize);
+			Play.Frames(300);
+
+			GameMain.history.UnlockTechUnlimited(1001, false);
+			Play.Frames(300);
+			Assert.True(ui.researchResultTip.active);
+			Assert.True(ui.researchResultTip.itemIcons[0].gameObject.activeSelf, "no recipe icons");
+		});
+	}
+
+	// Issue 22: the inventory (E) shows how many items each grid holds.
+	[Fact]
+	public void InventoryShowsCounts()
+	{
+		Play.NewGame();
+		StorageComponent package = GameMain.mainPlayer.package;
+		package.AddItem(1101, 7, 0, out int _);
+		string count = package.grids[0].count.ToString();
+		WindowTests.Key(KeyCode.E);
+		Play.Frames(10);
+		UIGame ui = UIRoot.instance.uiGame;
+		Assert.True(ui.inventoryWindow.active);
+		Assert.Contains(ui.inventoryWindow.GetComponentsInChildren<Text>(), t => t.text.Trim() == count);
+		WindowTests.Key(KeyCode.E);
+	}
+
+	// Issue 22: a building destroyed in combat leaves a ruin where it stood.
+	[Fact]
+	public void DestroyedBuildingLeavesRuin()
+	{
+		Play.NewGame(combat: true);
+		PlanetFactory f = Site.factory;
+		Vector3 pos = Site.Spot(8, 8);
+		int box = Site.Build(2101, pos);
+		SkillTargetLocal target;
+		target.type = ETargetType.Entity;
+		target.id = box;
+		SkillTargetLocal caster = SkillTargetLocal.none;
+		GameMain.data.spaceSector.skillSystem.DamageGroundObjectByLocalCaster(f, 1000000, 1, ref target, ref caster);
+		Play.Frames(10);
+		Assert.NotEqual(box, f.entityPool[box].id);
+		Assert.Contains(f.ruinPool.Take(f.ruinCursor), r => r.id > 0 && r.pos == pos);
+	}
+}
