@@ -145,17 +145,21 @@ public class WindowTests
 	[Fact]
 	public void DestroyedBuildingLeavesRuin()
 	{
-		Play.NewGame(combat: true);
-		PlanetFactory f = Site.factory;
-		Vector3 pos = Site.Spot(8, 8);
-		int box = Site.Build(2101, pos);
-		SkillTargetLocal target;
-		target.type = ETargetType.Entity;
-		target.id = box;
-		SkillTargetLocal caster = SkillTargetLocal.none;
-		GameMain.data.spaceSector.skillSystem.DamageGroundObjectByLocalCaster(f, 1000000, 1, ref target, ref caster);
-		Play.Frames(10);
-		Assert.NotEqual(box, f.entityPool[box].id);
-		Assert.Contains(f.ruinPool.Take(f.ruinCursor), r => r.id > 0 && r.pos == pos);
+		Play.Boot();
+		WindowTests.WithoutFaults(() =>
+		{
+			Play.NewGame(combat: true);
+			PlanetFactory f = Site.factory;
+			Vector3 pos = Site.Spot(8, 8);
+			int box = Site.Build(2101, pos);
+			SkillTargetLocal target;
+			target.type = ETargetType.Entity;
+			target.id = box;
+			SkillTargetLocal caster = SkillTargetLocal.none;
+			GameMain.data.spaceSector.skillSystem.DamageGroundObjectByLocalCaster(f, 1000000, 1, ref target, ref caster);
+			Play.Frames(10);
+			Assert.NotEqual(box, f.entityPool[box].id);
+			Assert.Contains(f.ruinPool.Take(f.ruinCursor), r => r.id > 0 && r.pos == pos);
+		});
 	}
 }
