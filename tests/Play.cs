@@ -16,11 +16,10 @@ static class Play
 {
 	static bool booted;
 
-	// Brings the scene up as host/Program does, with its first frames run (Awake, Start, the main menu);
-	// again when the program has quit or gone back to its launch splash (a refused save does).
+	// Brings the scene up as host/Program does, with its first frames run (Awake, Start, the main menu).
 	public static void Boot()
 	{
-		if (Play.booted && !Engine.quitRequested && !UIRoot.instance.launchSplash.gameObject.activeSelf)
+		if (Play.booted && !Engine.quitRequested)
 		{
 			return;
 		}

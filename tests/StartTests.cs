@@ -78,5 +78,7 @@ public class StartTests
 		Play.Frames(30);
 		Assert.False(GameMain.isRunning);
 		Assert.True(GameMain.isNull);
+		// The program went back to its launch splash, whose licence check ends it here.
+		Assert.True(Play.Until(() => Engine.quitRequested, 600));
 	}
 }
