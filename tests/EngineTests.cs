@@ -9,14 +9,26 @@ using Assert = Xunit.Assert;
 
 public class EngineTests
 {
-	// The ground the local planet's surface stands for, at the height the player stands on.
+	// The ground the local planet's surface stands for, at the terrain's height under the player.
 	static GameObject Ground(out float radius)
 	{
-		radius = GameMain.mainPlayer.position.magnitude;
+		radius = GameMain.localPlanet.data.QueryModifiedHeight(GameMain.mainPlayer.position);
 		GameObject ground = new GameObject("Ground");
 		ground.layer = 9;
 		ground.AddComponent<SphereCollider>().radius = radius;
 		return ground;
+	}
+
+	// Runs frames with the camera above and behind the point, looking at it, as the game camera follows the player.
+	static bool Until(System.Func<Vector3> at, System.Func<bool> done, int frames)
+	{
+		return Play.Until(() =>
+		{
+			Vector3 p = at();
+			Camera.main.transform.position = p + p.normalized * 10f + Vector3.Cross(p.normalized, Vector3.right) * 10f;
+			Camera.main.transform.LookAt(p);
+			return done();
+		}, frames);
 	}
 
 	// With nothing in hand, the cursor over the ground makes the spot under it the player's walk target.
@@ -28,14 +40,28 @@ public class EngineTests
 		PlayerController controller = GameMain.mainPlayer.controller;
 		Vector3 spot = Site.Spot(5f, 0f).normalized * radius;
 		Engine.MoveMouse(new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f));
-		// The camera looks down at the spot from above when the game tick casts the cursor's ray.
-		Assert.True(Play.Until(() =>
-		{
-			Camera.main.transform.position = spot * 1.1f;
-			Camera.main.transform.LookAt(spot);
-			return controller.cmd.type == ECommand.Move;
-		}, 10), "the cursor found no ground");
+		Assert.True(EngineTests.Until(() => spot, () => controller.cmd.type == ECommand.Move, 10), "the cursor found no ground");
 		Assert.True((controller.cmd.target - spot).magnitude < 0.01f, "the walk target is not the spot under the cursor");
+		Object.Destroy(ground);
+	}
+
+	// Held W walks the player on the ground: its body moves by the velocity the walk gives it and stays on the
+	// surface, which takes the pull of the planet.
+	[Fact]
+	public void ThePlayerWalksOnTheGround()
+	{
+		Play.NewGame();
+		GameObject ground = EngineTests.Ground(out float radius);
+		Player player = GameMain.mainPlayer;
+		EngineTests.Until(() => player.position, () => false, 30);
+		Vector3 start = player.position;
+		Engine.PressKey(KeyCode.W);
+		EngineTests.Until(() => player.position, () => false, 120);
+		Engine.ReleaseKey(KeyCode.W);
+		Assert.True((player.position - start).magnitude > 5f, "the player did not walk");
+		Assert.InRange(player.position.magnitude - radius, 0f, 0.05f);
+		Assert.True(player.controller.actionWalk.isGrounded);
+		Assert.InRange(player.controller.vertSpeed, -0.5f, 0.5f);
 		Object.Destroy(ground);
 	}
 }

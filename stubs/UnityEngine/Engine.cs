@@ -142,7 +142,7 @@ namespace UnityEngine
 			Input.scrollPending += amount;
 		}
 
-		// Runs one frame: Start for new scripts, FixedUpdate at the fixed step, Update, Invoke and coroutines,
+		// Runs one frame: Start for new scripts, FixedUpdate and the bodies' moves at the fixed step, Update, Invoke and coroutines,
 		// LateUpdate, then the end of the frame with pending destroys; a requested quit then ends the scene.
 		public static void RunFrame()
 		{
@@ -164,6 +164,7 @@ namespace UnityEngine
 				for (int i = 0, n = Engine.Snapshot(); i < n; i++)
 					if (Engine.round[i].live && Engine.round[i].started)
 						Engine.round[i].Send(Engine.round[i].messages.fixedUpdate);
+				Physics.Step(Time.fixedDeltaTime);
 				Time.inFixedStep = false;
 			}
 			Engine.RunStarts();
@@ -209,6 +210,7 @@ namespace UnityEngine
 			Engine.invokes.Clear();
 			Engine.pendingDestroys.Clear();
 			Physics.colliders.Clear();
+			Physics.bodies.Clear();
 			Engine.fixedTimeDebt = 0f;
 			Engine.quitRequested = false;
 			Engine.quitDone = false;
@@ -424,6 +426,7 @@ namespace UnityEngine
 			Engine.gameObjects.RemoveAll(g => g.isDestroyed);
 			Engine.behaviours.RemoveAll(b => b.isDestroyed);
 			Physics.colliders.RemoveAll(c => c.isDestroyed);
+			Physics.bodies.RemoveAll(b => b.isDestroyed);
 			Engine.coroutines.RemoveAll(x => x.owner.isDestroyed);
 			Engine.invokes.RemoveAll(x => x.owner.isDestroyed);
 		}

@@ -45,12 +45,12 @@ namespace UnityEngine
 					}
 					continue;
 				}
-				if (ft == typeof(Camera) && owner != null)
+				if ((ft == typeof(Camera) || ft == typeof(Rigidbody)) && owner != null)
 				{
-					// A script that wires a camera sits on that camera in the scene, and reads it from its own object.
-					v = owner.GetComponent<Camera>();
+					// A script that wires a camera or a body sits on it in the scene, and reads it from its own object.
+					v = owner.gameObject.GetComponent(ft);
 					if (v == null)
-						v = owner.gameObject.AddComponent<Camera>();
+						v = owner.gameObject.AddComponent(ft);
 				}
 				else if (typeof(Component).IsAssignableFrom(ft) && path.Contains(ft) && owner != null)
 					v = Placeholders.Above(target, owner, ft);

@@ -7,27 +7,31 @@ namespace UnityEngine
 {
 	public static class Physics
 	{
-		// Every collider made, until destroyed.
+		// Every collider and body made, until destroyed.
 		internal static readonly List<Collider> colliders = new List<Collider>();
+		internal static readonly List<Rigidbody> bodies = new List<Rigidbody>();
+
+		// How far above a surface a body is put back.
+		internal const float skin = 0.001f;
 
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
 		{
-			return Physics.Cast(ray.origin, ray.direction, 0f, maxDistance, layerMask, QueryTriggerInteraction.UseGlobal, out hitInfo);
+			return Physics.Cast(ray.origin, ray.direction, 0f, maxDistance, layerMask, QueryTriggerInteraction.UseGlobal, null, out hitInfo);
 		}
 
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction)
 		{
-			return Physics.Cast(ray.origin, ray.direction, 0f, maxDistance, layerMask, queryTriggerInteraction, out hitInfo);
+			return Physics.Cast(ray.origin, ray.direction, 0f, maxDistance, layerMask, queryTriggerInteraction, null, out hitInfo);
 		}
 
 		public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance, int layerMask)
 		{
-			return Physics.Cast(ray.origin, ray.direction, radius, maxDistance, layerMask, QueryTriggerInteraction.UseGlobal, out hitInfo);
+			return Physics.Cast(ray.origin, ray.direction, radius, maxDistance, layerMask, QueryTriggerInteraction.UseGlobal, null, out hitInfo);
 		}
 
 		public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction)
 		{
-			return Physics.Cast(ray.origin, ray.direction, radius, maxDistance, layerMask, queryTriggerInteraction, out hitInfo);
+			return Physics.Cast(ray.origin, ray.direction, radius, maxDistance, layerMask, queryTriggerInteraction, null, out hitInfo);
 		}
 
 		public static bool CheckSphere(Vector3 position, float radius, int layerMask)
@@ -75,8 +79,9 @@ namespace UnityEngine
 			return c.WorldBounds(out lo, out hi) && lo.x <= max.x && hi.x >= min.x && lo.y <= max.y && hi.y >= min.y && lo.z <= max.z && hi.z >= min.z;
 		}
 
-		// The nearest collider a moving sphere (a ray when the radius is 0) meets.
-		internal static bool Cast(Vector3 origin, Vector3 direction, float radius, float maxDistance, int mask, QueryTriggerInteraction rule, out RaycastHit hit)
+		// The nearest collider a moving sphere (a ray when the radius is 0) meets; for a body, only the
+		// solid colliders that no body carries.
+		internal static bool Cast(Vector3 origin, Vector3 direction, float radius, float maxDistance, int mask, QueryTriggerInteraction rule, Rigidbody body, out RaycastHit hit)
 		{
 			hit = default(RaycastHit);
 			direction = direction.normalized;
@@ -91,6 +96,8 @@ namespace UnityEngine
 				Collider c = Physics.colliders[i];
 				RaycastHit h;
 				if (!Physics.Counts(c, mask, rule) || !Physics.InBox(c, min, max))
+					continue;
+				if (body != null && (c.isTrigger || c.GetComponentInParent<Rigidbody>() != null))
 					continue;
 				if (c.Cast(origin, direction, radius, best, out h) && h.distance <= best)
 				{
@@ -117,6 +124,17 @@ namespace UnityEngine
 				results[n++] = c;
 			}
 			return n;
+		}
+
+		// The fixed step: each awake body that is not kinematic moves by its velocity.
+		internal static void Step(float dt)
+		{
+			for (int i = 0; i < Physics.bodies.Count; i++)
+			{
+				Rigidbody b = Physics.bodies[i];
+				if (!b.isDestroyed && !b.isKinematic && !b.IsSleeping() && b.gameObject.activeInHierarchy)
+					b.Move(dt);
+			}
 		}
 
 		// A box in world space: its center, half extents and axes.
