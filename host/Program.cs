@@ -11,7 +11,7 @@ public static class Program
 	{
 		"Configs", "SteamManager", "RailManager", "STEAMX", "RAILX", "XGPX", "DSPGame", "FPSController",
 		"GameCamera", "AudioPool", "AudioPoolLF", "ColliderPool", "ColliderPoolLF", "VFEffectEmitter",
-		"BGMController", "HttpManager", "UIRunner"
+		"BGMController", "HttpManager", "UIRunner", "XConsole"
 	};
 
 	public static int Main(string[] args)

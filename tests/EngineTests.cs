@@ -64,4 +64,24 @@ public class EngineTests
 		Assert.InRange(player.controller.vertSpeed, -0.5f, 0.5f);
 		Object.Destroy(ground);
 	}
+
+	// The developer console opens with O; a click in its command line and a typed command give the player items.
+	[Fact]
+	public void TheConsoleRunsATypedCommand()
+	{
+		Play.NewGame();
+		StorageComponent package = GameMain.mainPlayer.package;
+		int before = package.GetItemCount(1101);
+		Engine.PressKey(KeyCode.O);
+		Play.Frames(1);
+		Engine.ReleaseKey(KeyCode.O);
+		// The command line runs along the bottom of the console window, which stands 800 x 880 at the top right.
+		Engine.MoveMouse(new Vector3(Screen.width - 700f, Screen.height - 870f, 0f));
+		Engine.PressKey(KeyCode.Mouse0);
+		Play.Frames(1);
+		Engine.ReleaseKey(KeyCode.Mouse0);
+		Engine.TypeText("-giveitem 1101,5\n");
+		Play.Frames(2);
+		Assert.Equal(before + 5, package.GetItemCount(1101));
+	}
 }

@@ -142,8 +142,14 @@ namespace UnityEngine
 			Input.scrollPending += amount;
 		}
 
+		// Types text on the keyboard ("\n" for Return, "\b" for Backspace), for the focused text control of the next frame.
+		public static void TypeText(string text)
+		{
+			Input.typedPending += text;
+		}
+
 		// Runs one frame: Start for new scripts, FixedUpdate and the bodies' moves at the fixed step, Update, Invoke and coroutines,
-		// LateUpdate, then the end of the frame with pending destroys; a requested quit then ends the scene.
+		// LateUpdate, OnGUI, then the end of the frame with pending destroys; a requested quit then ends the scene.
 		public static void RunFrame()
 		{
 			double now = Engine.clock.Elapsed.TotalSeconds;
@@ -176,6 +182,14 @@ namespace UnityEngine
 			for (int i = 0, n = Engine.Snapshot(); i < n; i++)
 				if (Engine.round[i].live && Engine.round[i].started)
 					Engine.round[i].Send(Engine.round[i].messages.lateUpdate);
+			for (int i = 0, n = Engine.Snapshot(); i < n; i++)
+			{
+				if (Engine.round[i].live && Engine.round[i].started && Engine.round[i].messages.onGUI != null)
+				{
+					GUI.Begin();
+					Engine.round[i].Send(Engine.round[i].messages.onGUI);
+				}
+			}
 			Engine.RunDestroys();
 			if (Engine.quitRequested && !Engine.quitDone)
 			{

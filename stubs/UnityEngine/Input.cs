@@ -1,5 +1,5 @@
 // Stands in for Unity's Input: a device on which no key or button is down until host/ or a test presses it
-// (Engine.PressKey, ReleaseKey, MoveMouse, ScrollMouse); presses take effect from the next frame.
+// (Engine.PressKey, ReleaseKey, MoveMouse, ScrollMouse, TypeText); presses take effect from the next frame.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -16,6 +16,9 @@ namespace UnityEngine
 		static Vector3 mouseDelta;
 		internal static float scrollPending;
 		static float scrollThisFrame;
+		internal static string typedPending = "";
+		// The text typed on the device this frame.
+		internal static string typed = "";
 
 		internal static void Press(KeyCode key)
 		{
@@ -39,6 +42,8 @@ namespace UnityEngine
 			Input.lastMousePosition = Input.mousePositionValue;
 			Input.scrollThisFrame = Input.scrollPending;
 			Input.scrollPending = 0f;
+			Input.typed = Input.typedPending;
+			Input.typedPending = "";
 		}
 
 		public static bool GetKey(KeyCode key)

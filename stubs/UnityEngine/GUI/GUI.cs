@@ -1,5 +1,6 @@
-// Stands in for Unity's immediate-mode GUI: nothing is drawn, no button is pressed, text fields hand back what they
-// were given; styles, skins and the copy buffer keep what is set.
+// Stands in for Unity's immediate-mode GUI: nothing is drawn; a button answers a click of the mouse inside its rect,
+// a click in a text area gives it focus and the focused one takes the text typed on the input device (Engine.TypeText);
+// a window and a group place their controls; styles, skins and the copy buffer keep what is set.
 using System;
 using System.Collections.Generic;
 
@@ -18,6 +19,25 @@ namespace UnityEngine
 		static string nextControlName = "";
 		static string focusedControl = "";
 
+		// Where the current window or group starts on the screen, from the top left.
+		static Vector2 origin;
+		static readonly Stack<Vector2> groups = new Stack<Vector2>();
+
+		// Before each script's OnGUI: nothing changed yet, no window or group open.
+		internal static void Begin()
+		{
+			GUI.changed = false;
+			GUI.origin = Vector2.zero;
+			GUI.groups.Clear();
+		}
+
+		// Whether the mouse was pressed this frame inside the rect.
+		static bool Clicked(Rect position)
+		{
+			Vector3 mouse = Input.mousePosition;
+			return Input.GetMouseButtonDown(0) && new Rect(position.position + GUI.origin, position.size).Contains(new Vector2(mouse.x, Screen.height - mouse.y));
+		}
+
 		public static void Label(Rect position, string text)
 		{
 		}
@@ -32,20 +52,35 @@ namespace UnityEngine
 
 		public static bool Button(Rect position, string text)
 		{
-			return false;
+			GUI.nextControlName = "";
+			return GUI.Clicked(position);
 		}
 
 		public static void DrawTexture(Rect position, Texture image)
 		{
 		}
 
+		// Backspace takes back the last character.
 		public static string TextArea(Rect position, string text)
 		{
+			string name = GUI.nextControlName;
+			GUI.nextControlName = "";
+			if (GUI.Clicked(position))
+				GUI.focusedControl = name;
+			string typed = Input.typed;
+			if (name.Length == 0 || name != GUI.focusedControl || typed.Length == 0)
+				return text;
+			foreach (char c in typed)
+				text = c == '\b' ? (text.Length > 0 ? text.Substring(0, text.Length - 1) : text) : text + c;
+			GUI.changed = true;
 			return text;
 		}
 
 		public static Rect Window(int id, Rect clientRect, WindowFunction func, string text)
 		{
+			GUI.BeginGroup(clientRect);
+			func(id);
+			GUI.EndGroup();
 			return clientRect;
 		}
 
@@ -55,10 +90,14 @@ namespace UnityEngine
 
 		public static void BeginGroup(Rect position)
 		{
+			GUI.groups.Push(GUI.origin);
+			GUI.origin += position.position;
 		}
 
 		public static void EndGroup()
 		{
+			if (GUI.groups.Count > 0)
+				GUI.origin = GUI.groups.Pop();
 		}
 
 		public static void SetNextControlName(string name)
