@@ -31,9 +31,16 @@ namespace UnityEngine
 
 	public class CanvasGroup : Behaviour
 	{
-		public float alpha = 1f;
+		float alphaValue = 1f;
 		public bool interactable = true;
 		public bool blocksRaycasts = true;
+
+		// Kept to 0..1, as the engine's own.
+		public float alpha
+		{
+			get { return this.alphaValue; }
+			set { this.alphaValue = Mathf.Clamp01(value); }
+		}
 	}
 
 	public static class RectTransformUtility
