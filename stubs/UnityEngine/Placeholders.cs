@@ -14,6 +14,9 @@ namespace UnityEngine
 		// Set while the blanks of a scene object's saved form (Resources/Scene/...) are made.
 		internal static bool sceneForm;
 
+		// The blank object whose own blanks are being made.
+		static Transform blank;
+
 		// The places where the saved forms being read now will be copied, the nearest last.
 		static readonly List<Transform> places = new List<Transform>();
 
@@ -162,8 +165,8 @@ namespace UnityEngine
 				go.AddComponent(typeof(RectTransform));
 				go.isAsset = asAsset;
 				// A prefab that a scene object wires is its template beside it: a copy made under the prefab's parent lands there.
-				// In a scene object's saved form the blanks belong to it, so that each copy has its own.
-				if (owner != null && (!owner.gameObject.inAsset || Placeholders.sceneForm))
+				// In a scene object's saved form, and in a blank template, the blanks belong to it, so that each copy has its own.
+				if (owner != null && (!owner.gameObject.inAsset || Placeholders.sceneForm || owner == Placeholders.blank))
 					go.transform.SetParent(owner, false);
 				if (t == typeof(GameObject))
 					return go;
@@ -172,7 +175,16 @@ namespace UnityEngine
 				if (c is Renderer)
 					((Renderer)c).sharedMaterial = (Material)Placeholders.Make(typeof(Material), name, path, true, null);
 				path.Add(t);
-				Placeholders.Fill(c, path, asAsset);
+				Transform outer = Placeholders.blank;
+				Placeholders.blank = go.transform;
+				try
+				{
+					Placeholders.Fill(c, path, asAsset);
+				}
+				finally
+				{
+					Placeholders.blank = outer;
+				}
 				path.RemoveAt(path.Count - 1);
 				return c;
 			}
