@@ -1,9 +1,12 @@
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
 
 /// <summary>
 /// The new-game screen: it makes a fresh game description with a random seed, previews the
-/// galaxy that seed makes, lets the player reroll the seed, change the star count and the combat
-/// settings, and starts the game. The preview camera turns slowly while it is left alone.
+/// galaxy that seed makes, lets the player type or reroll the seed, change the star count (within
+/// its slider's range), the resource multiplier, peace or combat and its settings, and sandbox,
+/// and starts the game. The preview camera turns slowly while it is left alone.
 /// </summary>
 public class UIGalaxySelect : ManualBehaviour
 {
@@ -27,6 +30,28 @@ public class UIGalaxySelect : ManualBehaviour
 	public ThirdPersonPoser cameraPoser;
 
 	public SampleAnimation dfDemo1Anim;
+
+	public InputField seedInput;
+
+	public Slider starCountSlider;
+
+	/// <summary>The multipliers on offer, each item's data in tenths (1000 is infinite).</summary>
+	public UIComboBox resourceMultiplierBox;
+
+	public Toggle combatToggle;
+
+	public Toggle sandboxToggle;
+
+	public Button randomButton;
+
+	public Button combatSettingsButton;
+
+	/// <summary>The combat settings screen's apply button.</summary>
+	public Button combatApplyButton;
+
+	public Button startButton;
+
+	public Button backButton;
 
 	/// <summary>While set, the preview camera keeps turning; dragging the view clears it.</summary>
 	public bool autoCameraYaw;
@@ -78,6 +103,34 @@ public class UIGalaxySelect : ManualBehaviour
 		return true;
 	}
 
+	protected override void _OnRegEvent()
+	{
+		this.seedInput.onEndEdit.AddListener(new UnityAction<string>(this.OnSeedInputEndEdit));
+		this.starCountSlider.onValueChanged.AddListener(new UnityAction<float>(this.OnStarCountChange));
+		this.resourceMultiplierBox.onItemIndexChange.AddListener(new UnityAction(this.OnResourceMultiplierChange));
+		this.combatToggle.onValueChanged.AddListener(new UnityAction<bool>(this.OnCombatToggleChange));
+		this.sandboxToggle.onValueChanged.AddListener(new UnityAction<bool>(this.OnSandboxToggleChange));
+		this.randomButton.onClick.AddListener(new UnityAction(this.OnRandomSeedClick));
+		this.combatSettingsButton.onClick.AddListener(new UnityAction(this.OnCombatSettingsClick));
+		this.combatApplyButton.onClick.AddListener(new UnityAction(this.combatSettings.ApplySettings));
+		this.startButton.onClick.AddListener(new UnityAction(this.OnStartClick));
+		this.backButton.onClick.AddListener(new UnityAction(this.OnBackClick));
+	}
+
+	protected override void _OnUnregEvent()
+	{
+		this.seedInput.onEndEdit.RemoveAllListeners();
+		this.starCountSlider.onValueChanged.RemoveAllListeners();
+		this.resourceMultiplierBox.onItemIndexChange.RemoveAllListeners();
+		this.combatToggle.onValueChanged.RemoveAllListeners();
+		this.sandboxToggle.onValueChanged.RemoveAllListeners();
+		this.randomButton.onClick.RemoveAllListeners();
+		this.combatSettingsButton.onClick.RemoveAllListeners();
+		this.combatApplyButton.onClick.RemoveAllListeners();
+		this.startButton.onClick.RemoveAllListeners();
+		this.backButton.onClick.RemoveAllListeners();
+	}
+
 	protected override void _OnFree()
 	{
 		if (this.starmap != null)
@@ -95,6 +148,12 @@ public class UIGalaxySelect : ManualBehaviour
 	{
 		this.gameDesc = new GameDesc();
 		this.gameDesc.galaxySeed = this.random.Next(100000000);
+		// The controls show the fresh description.
+		this.seedInput.text = this.gameDesc.galaxySeed.ToString();
+		this.starCountSlider.value = this.gameDesc.starCount;
+		this.resourceMultiplierBox.itemIndex = this.resourceMultiplierBox.ItemsData.IndexOf((int)(this.gameDesc.resourceMultiplier * 10f + 0.5f));
+		this.combatToggle.isOn = this.gameDesc.isCombatMode;
+		this.sandboxToggle.isOn = this.gameDesc.isSandboxMode;
 		this.autoCameraYaw = true;
 		if (this.cameraPoser != null)
 		{
@@ -172,13 +231,48 @@ public class UIGalaxySelect : ManualBehaviour
 	public void OnRandomSeedClick()
 	{
 		this.gameDesc.galaxySeed = this.random.Next(100000000);
+		this.seedInput.text = this.gameDesc.galaxySeed.ToString();
 		this.SetStarmapGalaxy();
+	}
+
+	/// <summary>
+	/// A typed seed is taken when it is a number of at most eight digits; the field then shows the
+	/// seed in use either way.
+	/// </summary>
+	public void OnSeedInputEndEdit(string text)
+	{
+		int seed;
+		if (int.TryParse(text, out seed) && seed >= 0 && seed < 100000000)
+		{
+			this.gameDesc.galaxySeed = seed;
+			this.SetStarmapGalaxy();
+		}
+		this.seedInput.text = this.gameDesc.galaxySeed.ToString();
 	}
 
 	public void OnStarCountChange(float value)
 	{
 		this.gameDesc.starCount = Mathf.RoundToInt(value);
 		this.SetStarmapGalaxy();
+	}
+
+	public void OnResourceMultiplierChange()
+	{
+		int index = this.resourceMultiplierBox.itemIndex;
+		if (index >= 0)
+		{
+			this.gameDesc.resourceMultiplier = this.resourceMultiplierBox.ItemsData[index] / 10f;
+		}
+	}
+
+	public void OnCombatToggleChange(bool isOn)
+	{
+		this.gameDesc.isPeaceMode = !isOn;
+	}
+
+	public void OnSandboxToggleChange(bool isOn)
+	{
+		this.gameDesc.isSandboxMode = isOn;
 	}
 
 	public void OnCombatSettingsClick()

@@ -64,4 +64,79 @@ public class NewGameTests
 		Assert.False(GameMain.isPaused, "continue did not resume the game");
 		Assert.True(GameMain.gameTick > tick);
 	}
+
+	// Ends the game the way the player does, with the Esc menu's return to the main menu.
+	static UIMainMenu ToMainMenu()
+	{
+		if (!GameMain.isRunning)
+		{
+			Play.NewGame();
+		}
+		NewGameTests.PressEscape();
+		UIRoot.instance.uiGame.escMenu.button5.onClick.Invoke();
+		Assert.True(Play.Until(() => UIRoot.instance.uiMainMenu.active, 60), "the Esc menu did not return to the main menu");
+		return UIRoot.instance.uiMainMenu;
+	}
+
+	static UIGalaxySelect OpenGalaxySelect()
+	{
+		NewGameTests.ToMainMenu().newGameButton.button.onClick.Invoke();
+		Play.Frames(2);
+		UIGalaxySelect galaxySelect = UIRoot.instance.galaxySelect;
+		Assert.True(galaxySelect.active, "the main menu's new game button did not open the galaxy screen");
+		return galaxySelect;
+	}
+
+	// Issue 20: the galaxy screen's controls start a combat game with the seed typed, the star count,
+	// resource multiplier and aggressiveness chosen; a seed that is no number and star counts out of
+	// the slider's range are refused; then a peaceful sandbox game.
+	[Fact]
+	public void TheGalaxyScreenStartsTheGameItsControlsSet()
+	{
+		UIGalaxySelect galaxySelect = NewGameTests.OpenGalaxySelect();
+		UIGalaxySelect.isPlayCutScene = false;
+		galaxySelect.seedInput.text = "4321";
+		galaxySelect.seedInput.onEndEdit.Invoke(galaxySelect.seedInput.text);
+		galaxySelect.seedInput.text = "43x";
+		galaxySelect.seedInput.onEndEdit.Invoke(galaxySelect.seedInput.text);
+		Assert.Equal("4321", galaxySelect.seedInput.text);
+		galaxySelect.starCountSlider.value = 500f;
+		Assert.Equal(64, galaxySelect.gameDesc.starCount);
+		galaxySelect.starCountSlider.value = 0f;
+		Assert.Equal(1, galaxySelect.gameDesc.starCount);
+		galaxySelect.starCountSlider.value = 6f;
+		galaxySelect.resourceMultiplierBox.itemIndex = 1;
+		galaxySelect.combatToggle.isOn = true;
+		galaxySelect.combatSettingsButton.onClick.Invoke();
+		UICombatSettingsDF combatSettings = galaxySelect.combatSettings;
+		Assert.True(combatSettings.active, "the combat settings did not open");
+		Assert.Equal(EAggressiveLevel.Normal, combatSettings.combatSettings.aggressiveLevel);
+		combatSettings.aggresiveSlider.value = 4f;
+		galaxySelect.combatApplyButton.onClick.Invoke();
+		Assert.False(combatSettings.active);
+		galaxySelect.startButton.onClick.Invoke();
+		Assert.True(Play.Until(() => GameMain.isRunning, 600), "the galaxy screen did not start the game");
+		GameDesc desc = GameMain.data.gameDesc;
+		Assert.Equal(4321, desc.galaxySeed);
+		Assert.Equal(6, GameMain.galaxy.starCount);
+		Assert.Equal(0.5f, desc.resourceMultiplier);
+		Assert.True(desc.isCombatMode);
+		Assert.Equal(EAggressiveLevel.Sharp, desc.combatSettings.aggressiveLevel);
+		Assert.False(desc.isSandboxMode);
+
+		galaxySelect = NewGameTests.OpenGalaxySelect();
+		galaxySelect.starCountSlider.value = 5f;
+		galaxySelect.resourceMultiplierBox.itemIndex = 10;
+		galaxySelect.sandboxToggle.isOn = true;
+		int seed = galaxySelect.gameDesc.galaxySeed;
+		galaxySelect.startButton.onClick.Invoke();
+		Assert.True(Play.Until(() => GameMain.isRunning, 600), "the galaxy screen did not start the game");
+		desc = GameMain.data.gameDesc;
+		Assert.Equal(seed, desc.galaxySeed);
+		Assert.Equal(5, GameMain.galaxy.starCount);
+		Assert.True(desc.isInfiniteResource);
+		Assert.True(desc.isPeaceMode);
+		Assert.True(desc.isSandboxMode);
+		Assert.True(GameMain.sandboxToolsEnabled, "the sandbox game has no sandbox tools");
+	}
 }
