@@ -68,7 +68,7 @@ public class NewGameTests
 	// Ends the game the way the player does, with the Esc menu's return to the main menu.
 	static UIMainMenu ToMainMenu()
 	{
-		if (!GameMain.isRunning)
+		if (!GameMain.isRunning || DSPGame.IsMenuDemo)
 		{
 			Play.NewGame();
 		}
@@ -138,5 +138,19 @@ public class NewGameTests
 		Assert.True(desc.isPeaceMode);
 		Assert.True(desc.isSandboxMode);
 		Assert.True(GameMain.sandboxToolsEnabled, "the sandbox game has no sandbox tools");
+	}
+
+	// Issue 20: the main menu's demo button starts the demo game shipped as save 1, a game to play.
+	[Fact]
+	public void TheDemoButtonStartsTheDemoGame()
+	{
+		NewGameTests.ToMainMenu().demoButton.button.onClick.Invoke();
+		Assert.True(Play.Until(() => GameMain.isRunning, 600), "the demo game did not start");
+		Assert.False(DSPGame.IsMenuDemo);
+		Assert.Equal(20, GameMain.data.gameDesc.galaxySeed);
+		Assert.Equal(GameMain.galaxy.birthPlanetId, GameMain.mainPlayer.planetId);
+		long tick = GameMain.gameTick;
+		Play.Frames(10);
+		Assert.True(GameMain.gameTick > tick, "the demo game does not run");
 	}
 }
