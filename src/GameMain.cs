@@ -271,8 +271,12 @@ public class GameMain : MonoBehaviour
 			return;
 		}
 		GameMain.sandboxToolsEnabled = isNewGame ? DSPGame.WillEnableSandboxTools : gameData.gameDesc.isSandboxMode;
-		GameMain.gameScenario = new GameScenarioLogic(gameData);
-		GameMain.gameScenario.Init();
+		// A menu demo is a backdrop: no scenario (tutorials, achievements) and no game UI.
+		if (!this.isMenuDemo)
+		{
+			GameMain.gameScenario = new GameScenarioLogic(gameData);
+			GameMain.gameScenario.Init();
+		}
 		// The space sector is drawn by a model on Game Main, as each loaded factory is by one on
 		// its planet.
 		base.gameObject.AddComponent<SectorModel>().Init(gameData);
@@ -282,7 +286,7 @@ public class GameMain : MonoBehaviour
 			GameMain.universeSimulator.galaxyData = gameData.galaxy;
 			GameMain.universeSimulator.OnGameLoaded();
 		}
-		if (UIRoot.instance != null)
+		if (UIRoot.instance != null && !this.isMenuDemo)
 		{
 			UIRoot.instance.OnGameMainObjectCreated();
 		}

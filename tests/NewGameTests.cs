@@ -1,5 +1,6 @@
 // A new game as the player starts one from the main menu: the galaxy-select screen's controls, the
 // opening flight to the birth planet, the Esc menu's pause, and the demo games shipped as saves.
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -140,17 +141,41 @@ public class NewGameTests
 		Assert.True(GameMain.sandboxToolsEnabled, "the sandbox game has no sandbox tools");
 	}
 
-	// Issue 20: the main menu's demo button starts the demo game shipped as save 1, a game to play.
+	// Issue 20: the launch splash ends by starting a menu demo behind the main menu; the menu's demo
+	// button then starts the demo game shipped as save 1, a game to play, whose UI is its own.
 	[Fact]
 	public void TheDemoButtonStartsTheDemoGame()
 	{
-		NewGameTests.ToMainMenu().demoButton.button.onClick.Invoke();
-		Assert.True(Play.Until(() => GameMain.isRunning, 600), "the demo game did not start");
-		Assert.False(DSPGame.IsMenuDemo);
-		Assert.Equal(20, GameMain.data.gameDesc.galaxySeed);
-		Assert.Equal(GameMain.galaxy.birthPlanetId, GameMain.mainPlayer.planetId);
-		long tick = GameMain.gameTick;
-		Play.Frames(10);
-		Assert.True(GameMain.gameTick > tick, "the demo game does not run");
+		List<string> faults = new List<string>();
+		Application.LogCallback log = (condition, stack, type) =>
+		{
+			if ((type == LogType.Error || type == LogType.Exception) && faults.Count < 5)
+			{
+				faults.Add(condition + "\n" + stack);
+			}
+		};
+		Play.Boot();
+		Application.logMessageReceived += log;
+		try
+		{
+			DSPGame.StartDemoGame(-1);
+			Assert.True(Play.Until(() => GameMain.isRunning, 600), "the menu demo did not start");
+			Assert.True(DSPGame.IsMenuDemo);
+			UIRoot.instance.OpenMainMenuUI();
+			UIRoot.instance.uiMainMenu.demoButton.button.onClick.Invoke();
+			Assert.True(Play.Until(() => GameMain.isRunning, 600), "the demo game did not start");
+			Assert.False(DSPGame.IsMenuDemo);
+			Assert.Equal(20, GameMain.data.gameDesc.galaxySeed);
+			Assert.Same(GameMain.data, UIRoot.instance.uiGame.data);
+			Assert.Equal(GameMain.galaxy.birthPlanetId, GameMain.mainPlayer.planetId);
+			long tick = GameMain.gameTick;
+			Play.Frames(30);
+			Assert.True(GameMain.gameTick > tick, "the demo game does not run");
+		}
+		finally
+		{
+			Application.logMessageReceived -= log;
+		}
+		Assert.True(faults.Count == 0, string.Join("\n----\n", faults));
 	}
 }
