@@ -10,17 +10,17 @@ using Assert = Xunit.Assert;
 
 public class NewGameTests
 {
-	// Issue 20: with the opening on (the default), the capsule flies its path past the star, drives
-	// in, lands, and the player stands on the birth planet when the guide ends.
+	// Issue 20: a new game started from the galaxy screen with the opening on (the options' default):
+	// the capsule flies its path past the star, drives in, lands, and the player stands on the
+	// birth planet when the guide ends.
 	[Fact]
 	public void TheOpeningFlightLandsOnTheBirthPlanet()
 	{
-		Play.Boot();
-		GameDesc desc = new GameDesc();
-		desc.galaxySeed = 1234;
-		desc.starCount = 8;
+		UIGalaxySelect galaxySelect = NewGameTests.OpenGalaxySelect();
 		UIGalaxySelect.isPlayCutScene = true;
-		DSPGame.StartGame(desc);
+		galaxySelect.seedInput.onEndEdit.Invoke("1234");
+		galaxySelect.starCountSlider.value = 8f;
+		galaxySelect.startButton.onClick.Invoke();
 		Assert.True(Play.Until(() => GameMain.isRunning), "the new game did not start");
 		Assert.True(GameMain.data.guideRunning, "the opening did not start");
 		GuideMissionStandardMode guide = (GuideMissionStandardMode)GameMain.data.guideMission;
@@ -30,6 +30,9 @@ public class NewGameTests
 		Assert.Equal(EMovementState.Walk, GameMain.mainPlayer.movementState);
 		double altitude = (GameMain.mainPlayer.uPosition - birth.uPosition).magnitude - birth.realRadius;
 		Assert.InRange(altitude, 0.0, 5.0);
+		long tick = GameMain.gameTick;
+		Play.Frames(2);
+		Assert.True(GameMain.gameTick > tick, "the game's clock did not start after the landing");
 	}
 
 	static void PressEscape()
