@@ -9,7 +9,8 @@ using Assert = Xunit.Assert;
 public class StartTests
 {
 	// Issue 12: the scene comes up, a new game started as the galaxy-select screen starts one
-	// loads through GameLoader, and its tick advances with the frames.
+	// loads through GameLoader, and its ticks run with the frames (the game's clock waits for the
+	// opening to land).
 	[Fact]
 	public void NewGameLoadsAndTicks()
 	{
@@ -22,9 +23,9 @@ public class StartTests
 		desc.starCount = 8;
 		DSPGame.StartGame(desc);
 		Assert.True(Play.Until(() => GameMain.isRunning), "the new game did not start");
-		long tick = GameMain.gameTick;
+		long tick = GameMain.onceGameTick;
 		Play.Frames(30);
-		Assert.True(GameMain.gameTick >= tick + 20);
+		Assert.True(GameMain.onceGameTick >= tick + 20);
 		Assert.Equal(1234, GameMain.data.gameDesc.galaxySeed);
 		Assert.Empty(Play.startFaults);
 	}
