@@ -27,7 +27,8 @@ public class TestLocateCosmicMessages : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        // Index 0 is excluded; LocateAllMessages must run first or the list lookup fails.
+        // targetIndex counts the listed messages from 1; LocateAllMessages must run first or the
+        // list lookup fails.
         if(goToTarget && this.doodadName != null && this.targetIndex != 0){
             
 
@@ -38,7 +39,7 @@ public class TestLocateCosmicMessages : MonoBehaviour
                 return;
             }
 
-            player.controller.actionSail.StartFastTravelToUPosition(this.messagesList[this.targetIndex].uPosition);
+            player.controller.actionSail.StartFastTravelToUPosition(this.messagesList[this.targetIndex - 1].uPosition);
             this.goToTarget = false;
         }
     }
@@ -58,8 +59,7 @@ public class TestLocateCosmicMessages : MonoBehaviour
             }
 
             this.doodadName = new string[this.messagesList.Count];
-            // Slot 0 is left unnamed, matching the skipped index elsewhere.
-            for (int i = 1;i < this.doodadName.Length;i++)
+            for (int i = 0;i < this.doodadName.Length;i++)
             {
                 this.doodadName[i] = LDB.doodads.Select(this.messagesList[i].doodadProtoId).Name;
             }
