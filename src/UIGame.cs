@@ -348,6 +348,7 @@ public class UIGame : ManualBehaviour
 		if (this.player != null && this.player.controller != null)
 		{
 			this.player.controller.actionInspect.onInspecteeChange += this.OnPlayerInspecteeChange;
+			this.player.controller.actionInspect.onDoodadClicked += this.OnPlayerDoodadClicked;
 		}
 	}
 
@@ -356,6 +357,7 @@ public class UIGame : ManualBehaviour
 		if (this.player != null && this.player.controller != null)
 		{
 			this.player.controller.actionInspect.onInspecteeChange -= this.OnPlayerInspecteeChange;
+			this.player.controller.actionInspect.onDoodadClicked -= this.OnPlayerDoodadClicked;
 		}
 	}
 
@@ -696,10 +698,6 @@ public class UIGame : ManualBehaviour
 		else if (VFInput._openDysonEditor)
 		{
 			this.On_Y_Switch();
-		}
-		else if (VFInput._openTutorialPanel)
-		{
-			this.OpenTutorialWindow(0);
 		}
 		else if (VFInput._openBlueprintLibrary)
 		{
@@ -1206,6 +1204,17 @@ public class UIGame : ManualBehaviour
 		if (this.canvasGroup != null)
 		{
 			this.canvasGroup.alpha = 1f;
+		}
+	}
+
+	/// <summary>
+	/// A click on the Dark Fog communicator in space opens its window.
+	/// </summary>
+	private void OnPlayerDoodadClicked(int doodadId)
+	{
+		if (doodadId == DoodadProto.kDFCommunicatorID && this.dfCommunicatorWindow != null)
+		{
+			this.dfCommunicatorWindow._Open();
 		}
 	}
 

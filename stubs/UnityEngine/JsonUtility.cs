@@ -103,11 +103,18 @@ namespace UnityEngine
 				return t.IsValueType ? Activator.CreateInstance(t) : null;
 			if (typeof(Object).IsAssignableFrom(t))
 			{
-				// A string names the asset by its path in Resources, or within the prefab being read when it starts with "/";
+				// A string names the asset by its path in Resources, or within the prefab being read when it starts with "/"
+				// ("/a/b:Type" names that component of the object, for a field that holds any component);
 				// an asset that ships no file is a blank placeholder.
 				if (e.ValueKind == JsonValueKind.String && e.GetString().StartsWith("/") && Resources.building != null)
 				{
 					string path = e.GetString().Substring(1);
+					int colon = path.IndexOf(':');
+					if (colon >= 0)
+					{
+						t = Resources.ComponentType(path.Substring(colon + 1));
+						path = path.Substring(0, colon);
+					}
 					Transform found = path.Length == 0 ? Resources.building : Resources.building.Find(path);
 					if (found == null)
 						throw new InvalidDataException("No object " + e.GetString() + " in " + Resources.building.name);

@@ -167,7 +167,7 @@ namespace UnityEngine
 		}
 
 		// A component type by its name (or full name) in any loaded assembly.
-		static Type ComponentType(string name)
+		internal static Type ComponentType(string name)
 		{
 			Type t;
 			if (Resources.componentTypes.TryGetValue(name, out t))
