@@ -178,10 +178,12 @@ public class UITutorialWindow : ManualBehaviour
 
 	protected override void _OnCreate()
 	{
+		entryList.onSelectionChange.AddListener(OnListItemSelected);
 	}
 
 	protected override void _OnDestroy()
 	{
+		entryList.onSelectionChange.RemoveListener(OnListItemSelected);
 	}
 
 	protected override bool _OnInit()
