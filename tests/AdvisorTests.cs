@@ -93,4 +93,19 @@ public class AdvisorTests
 		UIVariousPopupCard[] cards = UIRoot.instance.uiGame.variousPopupGroup.GetComponentsInChildren<UIVariousPopupCard>(false);
 		Assert.Contains(cards, c => c.active && c.data == LDB.achievements.Select(id));
 	}
+
+	// A peaceful game's cosmic messages move along their orbits, each with its doodad's logic.
+	[Fact]
+	public void CosmicMessagesTickInAPeacefulGame()
+	{
+		Play.NewGame();
+		CosmicMessageManager manager = GameMain.gameScenario.cosmicMessageManager;
+		CosmicMessageData message = manager.messages[1];
+		Assert.Equal(1, message.protoId);
+		Assert.NotNull(LDB.doodads.Select(message.doodadProtoId));
+		VectorLF3 before = message.uPosition;
+		Play.Frames(60);
+		Assert.True((message.uPosition - before).magnitude > 0.0 && !double.IsNaN(message.uPosition.x), "the message did not move: " + message.uPosition);
+		Assert.Equal(0, manager.messages[manager.messages.Length - 1].protoId);
+	}
 }
