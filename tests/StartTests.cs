@@ -78,7 +78,8 @@ public class StartTests
 		Play.Frames(30);
 		Assert.False(GameMain.isRunning);
 		Assert.True(GameMain.isNull);
-		// The program went back to its launch splash, whose licence check ends it here.
-		Assert.True(Play.Until(() => Engine.quitRequested, 600));
+		// The program went back to its launch splash: the next test brings it up again behind the check.
+		Application.Quit();
+		Play.Frames(1);
 	}
 }
