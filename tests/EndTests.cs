@@ -10,6 +10,23 @@ using Assert = Xunit.Assert;
 [TestCaseOrderer("Tests.ByName", "tests")]
 public class EndTests
 {
+	// A damaged save is refused: the loader stops and the player is back at the main menu, behind the
+	// launch splash played again; it runs with these, after the tests that play games.
+	[Fact]
+	public void A0_DamagedSaveIsRefused()
+	{
+		Play.NewGame();
+		Assert.True(GameSave.SaveCurrentGame("damaged"));
+		string file = GameConfig.gameSaveFolder + "damaged" + GameSave.saveExt;
+		byte[] bytes = System.IO.File.ReadAllBytes(file);
+		System.IO.File.WriteAllBytes(file, bytes[..(bytes.Length / 2)]);
+
+		DSPGame.StartGame("damaged");
+		Play.Frames(30);
+		Assert.False(GameMain.isRunning);
+		Assert.True(GameMain.isNull);
+	}
+
 	// The host runs the frames it is given and ends cleanly.
 	[Fact]
 	public void A_HostRunsAndQuits()

@@ -63,23 +63,4 @@ public class StartTests
 		Play.Frames(10);
 		Assert.True(GameMain.gameTick > tick);
 	}
-
-	// A damaged save is refused: the loader stops and the player is back at the main menu.
-	[Fact]
-	public void DamagedSaveIsRefused()
-	{
-		Play.NewGame();
-		Assert.True(GameSave.SaveCurrentGame("damaged"));
-		string file = GameConfig.gameSaveFolder + "damaged" + GameSave.saveExt;
-		byte[] bytes = System.IO.File.ReadAllBytes(file);
-		System.IO.File.WriteAllBytes(file, bytes[..(bytes.Length / 2)]);
-
-		DSPGame.StartGame("damaged");
-		Play.Frames(30);
-		Assert.False(GameMain.isRunning);
-		Assert.True(GameMain.isNull);
-		// The program went back to its launch splash: the next test brings it up again behind the check.
-		Application.Quit();
-		Play.Frames(1);
-	}
 }
