@@ -384,6 +384,8 @@ public class BoneArmor : BinaryData {
 	/// </summary>
 	public VoxelFilter PushFilter(int classId, EAxis axis) {
 		var newFilter = VoxelFilter.CreateInstance(classId);
+		if (newFilter == null)
+			return null;
 		newFilter.Init(axis, new IntVector3(xSize, ySize, zSize));
 		newFilter.Normalize();
 		var last = filters;

@@ -1,0 +1,166 @@
+// The mecha editor, opened from the mecha window's customise button: a part's colours and its hiding, a bone
+// with a voxel filter, a design saved under a name and loaded back, applied to the player's mecha.
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests;
+
+using Assert = Xunit.Assert;
+
+public class MechaEditorTests
+{
+	static readonly PointerEventData leftClick = new PointerEventData { button = PointerEventData.InputButton.Left, clickCount = 1 };
+
+	// A new game, the mecha window opened with C and its customise button clicked.
+	static UIMechaEditor OpenEditor()
+	{
+		Play.NewGame();
+		UIGame uiGame = UIRoot.instance.uiGame;
+		Engine.PressKey(KeyCode.C);
+		Play.Frames(1);
+		Engine.ReleaseKey(KeyCode.C);
+		Assert.True(Play.Until(() => uiGame.mechaWindow.active, 10), "C did not open the mecha window");
+		uiGame.mechaWindow.armorCustomizeButton.OnPointerClick(MechaEditorTests.leftClick);
+		UIMechaEditor editor = UIRoot.instance.uiMechaEditor;
+		Assert.True(Play.Until(() => editor.active, 10), "the customise button did not open the editor");
+		Play.Frames(30);
+		return editor;
+	}
+
+	static void CloseEditor(UIMechaEditor editor)
+	{
+		DSPGame.ResumeGameFromMechaEditor();
+		Play.Frames(2);
+		Assert.False(editor.active);
+	}
+
+	static UIMechaPartEntry PartEntry(UIMechaEditor editor, int partId)
+	{
+		return editor.partGroup.GetComponentsInChildren<UIMechaPartEntry>(true).First(e => e.partId == partId && e.inited);
+	}
+
+	// Presses the second (confirming) button of the message box opened last.
+	static void Confirm()
+	{
+		UIMessageBox box = UIRoot.instance.overlayCanvasTop.GetComponentsInChildren<UIMessageBox>(true).Last(b => b.gameObject.activeSelf);
+		box.transform.Find("Button 2").GetComponent<Button>().onClick.Invoke();
+		Play.Frames(2);
+	}
+
+	// The selected part's first colour card opens the picker; a colour typed as a hex code is ended like an edit.
+	static void TypeHex(UIMechaEditor editor, string hex)
+	{
+		editor.partGroup.inspector.colorCards.OnCardButtonClick(0);
+		Play.Frames(2);
+		UIMechaEditorColorPicker picker = editor.leftColorPicker;
+		Assert.True(picker.active, "the colour card did not open the picker");
+		picker.hexaDecInputField.text = hex;
+		picker.hexaDecInputField.onEndEdit.Invoke(hex);
+		Play.Frames(3);
+		UIMechaEditorColorPicker.CloseCurrent();
+		Play.Frames(1);
+	}
+
+	[Fact]
+	public void ADesignWithABoneIsSavedLoadedAndApplied()
+	{
+		List<string> faults = new List<string>();
+		Application.LogCallback log = (condition, stack, type) =>
+		{
+			if ((type == LogType.Error || type == LogType.Exception) && faults.Count < 5)
+			{
+				faults.Add(condition + "\n" + string.Join("\n", stack.Split('\n').Take(6)));
+			}
+		};
+		UIMechaEditor editor = MechaEditorTests.OpenEditor();
+		Application.logMessageReceived += log;
+		try
+		{
+			Mecha mecha = GameMain.mainPlayer.mecha;
+			MechaAppearance diy = mecha.diyAppearance;
+			// Part 1: chosen from its entry, coloured from its first card's picker, then hidden.
+			MechaEditorTests.PartEntry(editor, 1).labelButton.OnPointerClick(MechaEditorTests.leftClick);
+			Play.Frames(3);
+			Assert.Equal(1, editor.selection.partId);
+			editor.partGroup.inspector.colorCards.OnCardButtonClick(0);
+			Play.Frames(2);
+			editor.leftColorPicker.HInputField.text = "120";
+			Play.Frames(3);
+			Color32 picked = diy.partColors[1, 0];
+			Assert.True(picked.g > picked.r && picked.g > picked.b, "the picker's hue did not colour the part: " + picked);
+			Assert.NotEqual(0UL, diy.partCustomMask & (1UL << 1));
+			UIMechaEditorColorPicker.CloseCurrent();
+			MechaEditorTests.TypeHex(editor, "3366CC");
+			Assert.Equal(new Color32(0x33, 0x66, 0xCC, 255), diy.partColors[1, 0]);
+			MechaEditorTests.PartEntry(editor, 1).toggleButton.OnPointerClick(MechaEditorTests.leftClick);
+			Play.Frames(2);
+			Assert.NotEqual(0UL, diy.partHideMask & (1UL << 1));
+			MechaEditorTests.PartEntry(editor, 1).labelButton.OnPointerClick(MechaEditorTests.leftClick);
+			Play.Frames(3);
+
+			// Bone 1: the Add button starts the bone brush, which creates the bone the player picks.
+			editor.boneGroup.addButton.onClick.Invoke();
+			Play.Frames(2);
+			Assert.Equal(UIMechaEditor.EBrushMode.CreateBone, editor.brushMode);
+			editor.mechaArmorModel.CreateBoneArmor(1);
+			editor.brushMode = UIMechaEditor.EBrushMode.None;
+			Play.Frames(3);
+			Assert.NotNull(diy.customArmor.boneArmors[1]);
+			editor.boneGroup.OnEntryClick(1);
+			Play.Frames(3);
+			editor.boneGroup.inspector.funcButton2.onClick.Invoke();
+			Play.Frames(3);
+			UIMechaBoneInspectorFilter filters = editor.boneGroup.inspector.filterPanel;
+			Assert.True(filters.active, "the filter tab did not open");
+			filters.filterProtoButtons[(int)FilterProtoType.Fan].OnPointerClick(MechaEditorTests.leftClick);
+			Play.Frames(3);
+			Assert.Equal(1, diy.customArmor.boneArmors[1].filter_cnt);
+			editor.boneGroup.OnEntryClick(1);
+			Play.Frames(3);
+
+			// Saved under a name, changed, and loaded back from its entry in the load list.
+			string file = GameConfig.mechaFolder + "blue-arm.mecha";
+			File.Delete(file);
+			editor.saveGroup.fileInput.text = "blue-arm";
+			editor.saveGroup.OnSaveButtonClick();
+			Play.Frames(2);
+			Assert.True(File.Exists(file), "the design was not saved");
+			UIMessageBox.CloseTopMessage();
+			editor.NewMechaAppearance();
+			Play.Frames(3);
+			Assert.Null(diy.customArmor.boneArmors[1]);
+			Assert.Equal(0UL, diy.partHideMask);
+			UIMechaLoadFileEntry entry = editor.loadGroup.GetComponentsInChildren<UIMechaLoadFileEntry>(true).First(e => e.filePath.EndsWith("blue-arm.mecha"));
+			entry.loadButton.onClick.Invoke();
+			MechaEditorTests.Confirm();
+			Play.Frames(3);
+			Assert.Equal(new Color32(0x33, 0x66, 0xCC, 255), diy.partColors[1, 0]);
+			Assert.NotEqual(0UL, diy.partHideMask & (1UL << 1));
+			Assert.Equal(1, diy.customArmor.boneArmors[1].filter_cnt);
+
+			// Applied to the player's mecha, with the materials the bone costs.
+			foreach (int itemId in ItemProto.mechaMaterials)
+			{
+				mecha.diyItems.Alter(itemId, 10000);
+			}
+			editor.matsGroup.OnApplyClick();
+			Play.Frames(2);
+			UIMessageBox.CloseTopMessage();
+			Assert.Equal(new Color32(0x33, 0x66, 0xCC, 255), mecha.appearance.partColors[1, 0]);
+			Assert.NotEqual(0UL, mecha.appearance.partHideMask & (1UL << 1));
+			Assert.Equal(1, mecha.appearance.customArmor.boneArmors[1].filter_cnt);
+			Assert.True(GameMain.mainPlayer.mechaArmorModel.boneModels[1].hasArmorObject, "the player's mecha does not wear the bone");
+			MechaEditorTests.CloseEditor(editor);
+		}
+		finally
+		{
+			Application.logMessageReceived -= log;
+		}
+		Assert.True(faults.Count == 0, string.Join("\n----\n", faults));
+	}
+}
