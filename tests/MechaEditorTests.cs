@@ -163,4 +163,43 @@ public class MechaEditorTests
 		}
 		Assert.True(faults.Count == 0, string.Join("\n----\n", faults));
 	}
+
+	// A hex code shorter than the field's six digits is not taken: the field shows the last code again and
+	// the part keeps its colour.
+	[Fact]
+	public void AShortHexCodeIsNotTaken()
+	{
+		UIMechaEditor editor = MechaEditorTests.OpenEditor();
+		MechaEditorTests.PartEntry(editor, 2).labelButton.OnPointerClick(MechaEditorTests.leftClick);
+		Play.Frames(3);
+		MechaEditorTests.TypeHex(editor, "CC3366");
+		Assert.Equal(new Color32(0xCC, 0x33, 0x66, 255), GameMain.mainPlayer.mecha.diyAppearance.partColors[2, 0]);
+		editor.partGroup.inspector.colorCards.OnCardButtonClick(0);
+		Play.Frames(2);
+		UIMechaEditorColorPicker picker = editor.leftColorPicker;
+		picker.hexaDecInputField.text = "12AB";
+		picker.hexaDecInputField.onEndEdit.Invoke("12AB");
+		Play.Frames(3);
+		Assert.Equal("CC3366", picker.hexaDecInputField.text);
+		Assert.Equal(new Color32(0xCC, 0x33, 0x66, 255), GameMain.mainPlayer.mecha.diyAppearance.partColors[2, 0]);
+		MechaEditorTests.CloseEditor(editor);
+	}
+
+	// A file in the mecha folder that is not a saved design is refused when loaded from its list entry.
+	[Fact]
+	public void AFileOfTheWrongFormIsRefused()
+	{
+		UIMechaEditor editor = MechaEditorTests.OpenEditor();
+		string file = GameConfig.mechaFolder + "not-a-design.mecha";
+		File.WriteAllText(file, "a saved game, not a design");
+		editor.loadGroup.RefreshFileEntries();
+		Play.Frames(2);
+		UIMechaLoadFileEntry entry = editor.loadGroup.GetComponentsInChildren<UIMechaLoadFileEntry>(true).First(e => e.filePath.EndsWith("not-a-design.mecha"));
+		entry.loadButton.onClick.Invoke();
+		MechaEditorTests.Confirm();
+		Assert.NotEqual(file, editor.mechaFilename);
+		Assert.True(UIMessageBox.CloseTopMessage(), "no message told that the load failed");
+		File.Delete(file);
+		MechaEditorTests.CloseEditor(editor);
+	}
 }
