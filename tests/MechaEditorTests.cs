@@ -103,16 +103,24 @@ public class MechaEditorTests
 			MechaEditorTests.PartEntry(editor, 1).labelButton.OnPointerClick(MechaEditorTests.leftClick);
 			Play.Frames(3);
 
-			// Bone 1: the Add button starts the bone brush, which creates the bone the player picks.
+			// Bone 1: the Add button starts the bone brush; a click on the bone, once the camera has turned to it, creates it.
 			editor.boneGroup.addButton.onClick.Invoke();
 			Play.Frames(2);
 			Assert.Equal(UIMechaEditor.EBrushMode.CreateBone, editor.brushMode);
-			editor.mechaArmorModel.CreateBoneArmor(1);
-			editor.brushMode = UIMechaEditor.EBrushMode.None;
+			Play.Frames(60);
+			Camera camera = editor.cameraController.editorCamera;
+			Vector3 onBone = camera.WorldToScreenPoint(editor.mechaArmorModel.boneModels[1].transform.position);
+			Engine.MoveMouse(onBone);
+			Play.Frames(5);
+			Engine.PressKey(KeyCode.Mouse0);
+			Play.Frames(1);
+			Engine.ReleaseKey(KeyCode.Mouse0);
 			Play.Frames(3);
 			Assert.NotNull(diy.customArmor.boneArmors[1]);
-			editor.boneGroup.OnEntryClick(1);
+			UIMechaBoneEntry boneEntry = editor.boneGroup.GetComponentsInChildren<UIMechaBoneEntry>(true).First(e => e.boneId == 1 && e.inited);
+			boneEntry.labelButton.OnPointerClick(MechaEditorTests.leftClick);
 			Play.Frames(3);
+			Assert.Equal(1, editor.selection.boneId);
 			editor.boneGroup.inspector.funcButton2.onClick.Invoke();
 			Play.Frames(3);
 			UIMechaBoneInspectorFilter filters = editor.boneGroup.inspector.filterPanel;
@@ -120,7 +128,7 @@ public class MechaEditorTests
 			filters.filterProtoButtons[(int)FilterProtoType.Fan].OnPointerClick(MechaEditorTests.leftClick);
 			Play.Frames(3);
 			Assert.Equal(1, diy.customArmor.boneArmors[1].filter_cnt);
-			editor.boneGroup.OnEntryClick(1);
+			boneEntry.labelButton.OnPointerClick(MechaEditorTests.leftClick);
 			Play.Frames(3);
 
 			// Saved under a name, changed, and loaded back from its entry in the load list.
