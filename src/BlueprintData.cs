@@ -85,7 +85,7 @@ public class BlueprintData
 		{
 			blueprint.FromBase64String(File.ReadAllText(fullPath));
 		}
-		return blueprint;
+		return blueprint.isValid ? blueprint : null;
 	}
 
 	public static string GenerateNewFileName()
