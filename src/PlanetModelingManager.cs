@@ -192,20 +192,74 @@ public class PlanetModelingManager : MonoBehaviour
 			surface.AddComponent<MeshFilter>().sharedMesh = new Mesh();
 			MeshRenderer surfaceRenderer = surface.AddComponent<MeshRenderer>();
 			surfaceRenderer.sharedMaterial = planet.terrainMaterial;
-			MeshCollider surfaceCollider = surface.AddComponent<MeshCollider>();
+			// The ground that rays meet where the player sees it: the surface at its heights, sampled
+			// every 8 cells, in tiles of 128 x 128 cells, each a mesh collider facing outward.
+			bool simulated = GameMain.universeSimulator != null && planet.star == GameMain.localStar;
+			List<Collider> surfaceColliders = new List<Collider>();
+			PlanetRawData raw = planet.data;
+			for (int y0 = 0; simulated && planet.type != EPlanetType.Gas && y0 + 1 < raw.stride; y0 += 128)
+			{
+				for (int x0 = 0; x0 + 1 < raw.stride; x0 += 128)
+				{
+					int w = Mathf.Min(17, (raw.stride - x0 + 6) / 8 + 1);
+					int h = Mathf.Min(17, (raw.stride - y0 + 6) / 8 + 1);
+					Vector3[] verts = new Vector3[w * h];
+					for (int k = 0; k < verts.Length; k++)
+					{
+						Vector3 dir = raw.vertices[Mathf.Min(y0 + k / w * 8, raw.stride - 1) * raw.stride + Mathf.Min(x0 + k % w * 8, raw.stride - 1)];
+						verts[k] = dir * raw.QueryModifiedHeight(dir);
+					}
+					int[] tris = new int[(w - 1) * (h - 1) * 6];
+					int t = 0;
+					for (int k = 0; k < verts.Length - w; k++)
+					{
+						if (k % w == w - 1)
+						{
+							continue;
+						}
+						bool outward = Vector3.Dot(Vector3.Cross(verts[k + w] - verts[k], verts[k + 1] - verts[k]), verts[k]) > 0f;
+						int b = outward ? k + w : k + 1;
+						int c = outward ? k + 1 : k + w;
+						tris[t++] = k;
+						tris[t++] = b;
+						tris[t++] = c;
+						tris[t++] = c;
+						tris[t++] = b;
+						tris[t++] = k + w + 1;
+					}
+					Mesh mesh = new Mesh();
+					mesh.vertices = verts;
+					mesh.triangles = tris;
+					GameObject tile = new GameObject("Ground");
+					tile.transform.SetParent(surface.transform, false);
+					MeshCollider tileCollider = tile.AddComponent<MeshCollider>();
+					tileCollider.sharedMesh = mesh;
+					surfaceColliders.Add(tileCollider);
+				}
+			}
 			GameObject reform = new GameObject("Reform");
 			reform.transform.SetParent(planet.bodyObject.transform, false);
 			reform.AddComponent<MeshFilter>().sharedMesh = new Mesh();
 			MeshRenderer reformRenderer = reform.AddComponent<MeshRenderer>();
 			SphereCollider sphereCollider = planet.bodyObject.AddComponent<SphereCollider>();
 			sphereCollider.radius = planet.realRadius;
-			if (GameMain.universeSimulator != null && planet.star == GameMain.localStar)
+			// The sea at its level, a trigger that rays of the water layer meet.
+			SphereCollider oceanCollider = null;
+			if (simulated && planet.waterItemId != 0)
+			{
+				oceanCollider = new GameObject("Ocean").AddComponent<SphereCollider>();
+				oceanCollider.transform.SetParent(planet.gameObject.transform, false);
+				oceanCollider.radius = planet.realRadius + planet.waterHeight;
+				oceanCollider.isTrigger = true;
+			}
+			if (simulated)
 			{
 				PlanetSimulator simulator = planet.gameObject.AddComponent<PlanetSimulator>();
 				simulator.surfaceRenderer = new Renderer[] { surfaceRenderer };
-				simulator.surfaceCollider = new Collider[] { surfaceCollider };
+				simulator.surfaceCollider = surfaceColliders.ToArray();
 				simulator.reformRenderer = reformRenderer;
 				simulator.sphereCollider = sphereCollider;
+				simulator.oceanCollider = oceanCollider;
 				GameMain.universeSimulator.SetPlanetSimulator(simulator, planet);
 			}
 		}
