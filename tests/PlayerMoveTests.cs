@@ -12,6 +12,51 @@ public class PlayerMoveTests
 {
 	static readonly PointerEventData leftClick = new PointerEventData { button = PointerEventData.InputButton.Left };
 
+	// With the cursor on a vein and then on a tree next to the player, the mine button (right click)
+	// mines them: the vein's ore and the tree's wood go into the package, and the tree is gone.
+	[Fact]
+	public void TheCursorMinesAVeinAndATree()
+	{
+		Play.NewGame();
+		Player player = GameMain.mainPlayer;
+		PlanetFactory factory = GameMain.localPlanet.factory;
+		Play.Frames(10);
+		int vein = PlayerMoveTests.Nearest(factory.veinCursor, i => factory.veinPool[i].id == i && factory.veinPool[i].type == EVeinType.Iron, i => factory.veinPool[i].pos);
+		PlayerMoveTests.MineAt(factory.veinPool[vein].pos, 0f, 1001);
+		int tree = PlayerMoveTests.Nearest(factory.vegeCursor, i => factory.vegePool[i].id == i && factory.vegePool[i].protoId == 1, i => factory.vegePool[i].pos);
+		PlayerMoveTests.MineAt(factory.vegePool[tree].pos, 2f, 1030);
+		Assert.Equal(0, factory.vegePool[tree].id);
+	}
+
+	static int Nearest(int cursor, System.Func<int, bool> which, System.Func<int, Vector3> pos)
+	{
+		int best = 0;
+		for (int i = 1; i < cursor; i++)
+		{
+			if (which(i) && (best == 0 || (pos(i) - GameMain.mainPlayer.position).sqrMagnitude < (pos(best) - GameMain.mainPlayer.position).sqrMagnitude))
+			{
+				best = i;
+			}
+		}
+		return best;
+	}
+
+	// The player stands 3 m beside the object, points the cursor at it (the given height above its
+	// foot) and right-clicks; the mined item comes into the package.
+	static void MineAt(Vector3 pos, float height, int itemId)
+	{
+		Player player = GameMain.mainPlayer;
+		player.position = (pos + Vector3.Cross(pos.normalized, Vector3.up).normalized * 3f).normalized * pos.magnitude;
+		Play.Frames(5);
+		Engine.MoveMouse(Camera.main.WorldToScreenPoint(pos + pos.normalized * height));
+		Assert.True(Play.Until(() => player.controller.cmd.type == ECommand.Mine, 10), "the cursor did not find the object");
+		int had = player.package.GetItemCount(itemId);
+		Engine.PressKey(KeyCode.Mouse1);
+		Play.Frames(2);
+		Engine.ReleaseKey(KeyCode.Mouse1);
+		Assert.True(Play.Until(() => player.package.GetItemCount(itemId) > had, 600), "nothing was mined");
+	}
+
 	// A killed player sees the death panel with its redeploy options (the first death costs 6 of the
 	// first metadata); the first option chosen and confirmed brings the player back alive on the
 	// birth planet, and the cost is paid.
