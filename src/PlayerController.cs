@@ -386,7 +386,9 @@ public class PlayerController : MonoBehaviour {
             }
         }
 
-        if (VFInput.readyToBuild) {
+        // readyToBuild was taken before the tick left or reached a planet; the header's onPlanet is
+        // this tick's, and the raycast below is there only with it.
+        if (VFInput.readyToBuild && cmd.onPlanet) {
             if (VFInput._buildModeKey) {
                 if (cmd.type != ECommand.Build && VFInput.inScreen) {
                     VFInput.UseBuildKey();
@@ -419,8 +421,6 @@ public class PlayerController : MonoBehaviour {
             // prebuild, then the ground.
             bool freeCommand = cmd.type == ECommand.None || cmd.type == ECommand.Move || cmd.type == ECommand.Follow || cmd.type == ECommand.Mine;
             if (!actionPick.pickMode && freeCommand) {
-                // cmd.raycast is null when off-planet. This block assumes a loaded planet whenever
-                // readyToBuild is true.
                 if (cmd.raycast.castEnemy.id != 0) {
                     cmd.type = ECommand.Follow;
                     cmd.target = cmd.raycast.castObjectPos;
