@@ -12,6 +12,46 @@ public class PlayerMoveTests
 {
 	static readonly PointerEventData leftClick = new PointerEventData { button = PointerEventData.InputButton.Left };
 
+	// Held W walks the player 20 m over the ground; Space jumps, a second Space in the air takes off
+	// (with the thrusters of the first drive tech); held Space and W climb to the flight ceiling,
+	// where the player goes into sail.
+	[Fact]
+	public void ThePlayerWalksJumpsFliesAndSailsByTheKeys()
+	{
+		Play.NewGame();
+		Player player = GameMain.mainPlayer;
+		PlanetData planet = GameMain.localPlanet;
+		Play.Frames(30);
+		Assert.True(player.controller.actionWalk.isGrounded, "the player does not stand on the ground");
+		Vector3 start = player.position;
+		double energy = player.mecha.coreEnergy;
+		Engine.PressKey(KeyCode.W);
+		Assert.True(Play.Until(() => (player.position - start).magnitude > 20f, 600), "the player did not walk 20 m");
+		Engine.ReleaseKey(KeyCode.W);
+		Assert.True(player.controller.actionWalk.isGrounded, "the player left the ground");
+		Assert.InRange(player.position.magnitude - planet.data.QueryModifiedHeight(player.position), -1f, 1f);
+		Assert.True(player.mecha.coreEnergy < energy, "walking used no energy");
+
+		GameMain.history.UnlockTechFunction(4, 2.0, 0);
+		Play.Frames(30);
+		Engine.PressKey(KeyCode.Space);
+		Play.Frames(2);
+		Engine.ReleaseKey(KeyCode.Space);
+		Assert.True(Play.Until(() => player.position.magnitude - planet.realRadius > 2f, 30), "the player did not jump");
+		Assert.Equal(EMovementState.Walk, player.movementState);
+		Engine.PressKey(KeyCode.Space);
+		Play.Frames(2);
+		Engine.ReleaseKey(KeyCode.Space);
+		Assert.True(Play.Until(() => player.movementState == EMovementState.Fly, 30), "the second jump did not take off");
+
+		Engine.PressKey(KeyCode.Space);
+		Engine.PressKey(KeyCode.W);
+		Assert.True(Play.Until(() => player.movementState == EMovementState.Sail, 900), "the player did not go into sail");
+		Engine.ReleaseKey(KeyCode.W);
+		Engine.ReleaseKey(KeyCode.Space);
+		Assert.True(player.position.magnitude - planet.realRadius > 45f);
+	}
+
 	// With the cursor on a vein and then on a tree next to the player, the mine button (right click)
 	// mines them: the vein's ore and the tree's wood go into the package, and the tree is gone.
 	[Fact]
@@ -21,19 +61,19 @@ public class PlayerMoveTests
 		Player player = GameMain.mainPlayer;
 		PlanetFactory factory = GameMain.localPlanet.factory;
 		Play.Frames(10);
-		int vein = PlayerMoveTests.Nearest(factory.veinCursor, i => factory.veinPool[i].id == i && factory.veinPool[i].type == EVeinType.Iron, i => factory.veinPool[i].pos);
+		int vein = PlayerMoveTests.Nearest(factory.veinCursor, i => factory.veinPool[i].id == i && factory.veinPool[i].type == EVeinType.Iron, i => factory.veinPool[i].pos, player.position);
 		PlayerMoveTests.MineAt(factory.veinPool[vein].pos, 0f, 1001);
-		int tree = PlayerMoveTests.Nearest(factory.vegeCursor, i => factory.vegePool[i].id == i && factory.vegePool[i].protoId == 1, i => factory.vegePool[i].pos);
+		int tree = PlayerMoveTests.Nearest(factory.vegeCursor, i => factory.vegePool[i].id == i && factory.vegePool[i].protoId == 1, i => factory.vegePool[i].pos, player.position);
 		PlayerMoveTests.MineAt(factory.vegePool[tree].pos, 2f, 1030);
 		Assert.Equal(0, factory.vegePool[tree].id);
 	}
 
-	static int Nearest(int cursor, System.Func<int, bool> which, System.Func<int, Vector3> pos)
+	static int Nearest(int cursor, System.Func<int, bool> which, System.Func<int, Vector3> pos, Vector3 to)
 	{
 		int best = 0;
 		for (int i = 1; i < cursor; i++)
 		{
-			if (which(i) && (best == 0 || (pos(i) - GameMain.mainPlayer.position).sqrMagnitude < (pos(best) - GameMain.mainPlayer.position).sqrMagnitude))
+			if (which(i) && (best == 0 || (pos(i) - to).sqrMagnitude < (pos(best) - to).sqrMagnitude))
 			{
 				best = i;
 			}
@@ -55,6 +95,32 @@ public class PlayerMoveTests
 		Play.Frames(2);
 		Engine.ReleaseKey(KeyCode.Mouse1);
 		Assert.True(Play.Until(() => player.package.GetItemCount(itemId) > had, 600), "nothing was mined");
+	}
+
+	// In sandbox, a tree taken from the sandbox menu's plants is planted where the cursor points on
+	// the ground with a left click.
+	[Fact]
+	public void ATreeIsPlantedInSandbox()
+	{
+		Play.NewGame(sandbox: true);
+		Player player = GameMain.mainPlayer;
+		PlanetFactory factory = GameMain.localPlanet.factory;
+		Play.Frames(30);
+		UISandboxMenu menu = UIRoot.instance.uiGame.sandboxMenu;
+		menu.OnCategoryButtonClick(3);
+		menu.OnChildButtonClick(1);
+		Vector3 spot = player.position - Vector3.Cross(player.position.normalized, Vector3.up).normalized * 8f;
+		spot = spot.normalized * GameMain.localPlanet.data.QueryModifiedHeight(spot);
+		Engine.MoveMouse(Camera.main.WorldToScreenPoint(spot));
+		Assert.True(Play.Until(() => player.controller.actionPlant.handPlantPreview?.condition == EBuildCondition.Ok, 10), "the tree cannot be planted there");
+		int count = factory.vegeCount;
+		Engine.PressKey(KeyCode.Mouse0);
+		Play.Frames(2);
+		Engine.ReleaseKey(KeyCode.Mouse0);
+		Assert.Equal(count + 1, factory.vegeCount);
+		int planted = PlayerMoveTests.Nearest(factory.vegeCursor, i => factory.vegePool[i].id == i && factory.vegePool[i].protoId == 1, i => factory.vegePool[i].pos, spot);
+		Assert.InRange((factory.vegePool[planted].pos - spot).magnitude, 0f, 1.5f);
+		Assert.NotEqual(0, factory.vegePool[planted].colliderId);
 	}
 
 	// A killed player sees the death panel with its redeploy options (the first death costs 6 of the
