@@ -247,11 +247,11 @@ public class UIEjectorWindow : ManualBehaviour
         // A throwaway one-slot storage that stands in for the ejector's ammo so the standard
         // storage grid UI can be reused; it is freed and rebuilt whenever the ejector changes.
         this.servingStorage = new StorageComponent(1);
-        this.servingStorage.onStorageChange += OnManualServingContentChange;
         this.servingStorage.type = EStorageType.Filtered;
         this.servingStorage.SetFilterDirect(0, ejector.bulletId, 20);
         this.servingStorage.grids[0].count = ejector.bulletCount;
         this.servingStorage.grids[0].inc = ejector.bulletInc;
+        this.servingStorage.onStorageChange += OnManualServingContentChange;
         this.servingBox.colCount = 1;
         this.servingBox._Init(servingStorage);
         this.servingBox._Open();

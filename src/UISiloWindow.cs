@@ -285,11 +285,11 @@ public class UISiloWindow : ManualBehaviour
 		// One slot, filtered to the silo's rocket item with a stack of 20, seeded with the silo's
 		// current count and inc.
 		this.servingStorage = new StorageComponent(1);
-		this.servingStorage.onStorageChange += this.OnManualServingContentChange;
 		this.servingStorage.type = EStorageType.Filtered;
 		this.servingStorage.SetFilterDirect(0, siloComponent.bulletId, 20);
 		this.servingStorage.grids[0].count = siloComponent.bulletCount;
 		this.servingStorage.grids[0].inc = siloComponent.bulletInc;
+		this.servingStorage.onStorageChange += this.OnManualServingContentChange;
 		this.servingBox.colCount = 1;
 		this.servingBox._Init(this.servingStorage);
 		this.servingBox._Open();

@@ -1,0 +1,59 @@
+// The Dyson sphere's buildings in a running game, built as the build tool builds and fed as an inserter
+// feeds: an ejector shoots sails into the orbit picked in its window; a silo's rockets build a node planned
+// in the editor (Y) with the node brush, which refuses a node too close to another or beyond the latitude.
+using System;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace Tests;
+
+using Assert = Xunit.Assert;
+
+public class DysonSphereTests
+{
+	static void Click(UIButton b)
+	{
+		b.OnPointerClick(new PointerEventData { button = PointerEventData.InputButton.Left });
+	}
+
+	// Stands the player where the direction to the given point of the star system is 35° above the horizon.
+	static void StandFacing(VectorLF3 uPoint)
+	{
+		PlanetData planet = GameMain.localPlanet;
+		AstroData astro = planet.galaxy.astrosData[planet.id];
+		Vector3 d = ((Vector3)Maths.QInvRotateLF(astro.uRot, uPoint - astro.uPos)).normalized;
+		Vector3 side = Vector3.Cross(d, Vector3.up).normalized;
+		GameMain.mainPlayer.position = (d * 0.57f + side * 0.82f).normalized * planet.realRadius;
+	}
+
+	[Fact]
+	public void EjectorShootsSailsIntoTheOrbitPickedInItsWindow()
+	{
+		Play.NewGame();
+		GameMain.history.UnlockTech(1503);
+		PlanetFactory f = Site.factory;
+		DysonSwarm swarm = f.CheckOrCreateDysonSphere().swarm;
+		PlanetData planet = GameMain.localPlanet;
+		VectorLF3 star = planet.galaxy.astrosData[planet.id / 100 * 100].uPos;
+		VectorLF3 toStar = star - planet.galaxy.astrosData[planet.id].uPos;
+		StandFacing(star + VectorLF3.Cross((VectorLF3)swarm.orbits[1].up, toStar).normalized * swarm.orbits[1].radius);
+
+		int plant = Site.Build(2204, Site.Spot(-4, 6));
+		Site.Build(2201, Site.Spot(0, 6));
+		int ejector = Site.Build(2311, Site.Spot(6, 6));
+		Assert.True(Play.Feed(f, plant, 1006, 2));
+		Assert.True(Play.Feed(f, ejector, 1501, 4));
+		GameMain.mainPlayer.controller.actionInspect.SetInspectee(EObjectType.Entity, ejector);
+		Play.Frames(2);
+		UIEjectorWindow window = UIRoot.instance.uiGame.ejectorWindow;
+		Assert.True(window.active);
+		Click(window.orbitPicker.orbitButtons[1]);
+		ref EjectorComponent e = ref f.factorySystem.ejectorPool[f.entityPool[ejector].ejectorId];
+		Assert.Equal(1, e.orbitId);
+		Assert.True(Play.Until(() => swarm.sailCount > 0, 3000), "no sail reached the orbit");
+		Console.Error.WriteLine("PROBE " + GameMain.gameTick + " bullets=" + e.bulletCount + " sails=" + swarm.sailCount + " on1=" + swarm.SailCountOnOrbit(1));
+		Play.Frames(2);
+		Assert.True(f.dysonSphere.energyGenCurrentTick > 0);
+	}
+}
