@@ -1,7 +1,6 @@
 // The Dyson sphere's buildings in a running game, built as the build tool builds and fed as an inserter
 // feeds: an ejector shoots sails into the orbit picked in its window; a silo's rockets build a node planned
 // in the editor (Y) with the node brush, which refuses a node too close to another or beyond the latitude.
-using System;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -25,6 +24,19 @@ public class DysonSphereTests
 		Vector3 d = ((Vector3)Maths.QInvRotateLF(astro.uRot, uPoint - astro.uPos)).normalized;
 		Vector3 side = Vector3.Cross(d, Vector3.up).normalized;
 		GameMain.mainPlayer.position = (d * 0.57f + side * 0.82f).normalized * planet.realRadius;
+	}
+
+	// Clicks the node brush at a point of the layer (in its own frame, scaled as the editor draws it); the layer's node count after.
+	static int ClickOnLayer(UIDysonEditor editor, Vector3 local)
+	{
+		DysonSphereLayer layer = editor.selection.singleSelectedLayer;
+		Engine.MoveMouse(editor.screenCamera.WorldToScreenPoint(layer.currentRotation * local));
+		Play.Frames(1);
+		Engine.PressKey(KeyCode.Mouse0);
+		Play.Frames(1);
+		Engine.ReleaseKey(KeyCode.Mouse0);
+		Play.Frames(1);
+		return layer.nodeCount;
 	}
 
 	[Fact]
@@ -52,8 +64,52 @@ public class DysonSphereTests
 		ref EjectorComponent e = ref f.factorySystem.ejectorPool[f.entityPool[ejector].ejectorId];
 		Assert.Equal(1, e.orbitId);
 		Assert.True(Play.Until(() => swarm.sailCount > 0, 3000), "no sail reached the orbit");
-		Console.Error.WriteLine("PROBE " + GameMain.gameTick + " bullets=" + e.bulletCount + " sails=" + swarm.sailCount + " on1=" + swarm.SailCountOnOrbit(1));
 		Play.Frames(2);
 		Assert.True(f.dysonSphere.energyGenCurrentTick > 0);
+	}
+
+	[Fact]
+	public void SiloBuildsANodeDrawnWithTheNodeBrush()
+	{
+		Play.NewGame();
+		GameMain.history.UnlockTech(1503);
+		GameMain.history.UnlockTech(1522);
+		Engine.PressKey(KeyCode.Y);
+		Play.Frames(1);
+		Engine.ReleaseKey(KeyCode.Y);
+		Play.Frames(2);
+		UIDysonEditor editor = UIRoot.instance.uiGame.dysonEditor;
+		Assert.True(editor.active);
+		Click(editor.controlPanel.hierarchy.layerPanel.layerAddButton);
+		Click(editor.controlPanel.addLayerDialogue.okButton);
+		DysonSphereLayer layer = editor.selection.singleSelectedLayer;
+		Assert.NotNull(layer);
+		Click(editor.controlPanel.toolbox.nodeToolButton);
+		Play.Frames(1);
+		Assert.Equal(UIDysonEditor.EBrushMode.Node, editor.brushMode);
+
+		float r = layer.orbitRadius * 0.00025f;
+		UIDEToolbox toolbox = editor.controlPanel.toolbox;
+		Assert.Equal(1, ClickOnLayer(editor, Quaternion.Euler(0f, 20f, 0f) * new Vector3(0f, 0f, r)));
+		Assert.Equal(1, ClickOnLayer(editor, Quaternion.Euler(0f, 22f, 0f) * new Vector3(0f, 0f, r)));
+		Assert.Equal("布局太拥挤", toolbox.brushError);
+		Assert.Equal(1, ClickOnLayer(editor, Quaternion.Euler(-30f, 20f, 0f) * new Vector3(0f, 0f, r)));
+		Assert.Equal("超出应力系统", toolbox.brushError);
+		Engine.PressKey(KeyCode.Y);
+		Play.Frames(1);
+		Engine.ReleaseKey(KeyCode.Y);
+		Play.Frames(1);
+		Assert.False(editor.active);
+
+		PlanetFactory f = Site.factory;
+		int plant = Site.Build(2204, Site.Spot(-4, 6));
+		Site.Build(2201, Site.Spot(0, 6));
+		int silo = Site.Build(2312, Site.Spot(8, 6));
+		Assert.True(Play.Feed(f, plant, 1006, 8));
+		Assert.True(Play.Feed(f, silo, 1503, 1));
+		DysonNode node = layer.nodePool[1];
+		Assert.Equal(0, node.sp);
+		Assert.True(Play.Until(() => node.sp > 0, 3600), "the rocket built nothing");
+		Assert.Equal(0, f.factorySystem.siloPool[f.entityPool[silo].siloId].bulletCount);
 	}
 }
