@@ -112,4 +112,35 @@ public class DysonSphereTests
 		Assert.True(Play.Until(() => node.sp > 0, 3600), "the rocket built nothing");
 		Assert.Equal(0, f.factorySystem.siloPool[f.entityPool[silo].siloId].bulletCount);
 	}
+	// Frames drawn with the frame brush through three points and back close a loop; the shell brush fills it.
+	[Fact]
+	public void FramesAndAShellDrawnWithTheBrushes()
+	{
+		Play.NewGame();
+		GameMain.history.UnlockTech(1522);
+		UIDysonEditor editor = UIRoot.instance.uiGame.dysonEditor;
+		Engine.PressKey(KeyCode.Y);
+		Play.Frames(1);
+		Engine.ReleaseKey(KeyCode.Y);
+		Play.Frames(2);
+		Click(editor.controlPanel.hierarchy.layerPanel.layerAddButton);
+		Click(editor.controlPanel.addLayerDialogue.okButton);
+		DysonSphereLayer layer = editor.selection.singleSelectedLayer;
+		Click(editor.controlPanel.toolbox.frameGeoToolButton);
+		Play.Frames(1);
+		Vector3 front = new Vector3(0f, 0f, layer.orbitRadius * 0.00025f);
+		Vector3 a = Quaternion.Euler(0f, 10f, 0f) * front;
+		ClickOnLayer(editor, a);
+		ClickOnLayer(editor, Quaternion.Euler(0f, 30f, 0f) * front);
+		ClickOnLayer(editor, Quaternion.Euler(-10f, 20f, 0f) * front);
+		ClickOnLayer(editor, a);
+		Assert.Equal(3, layer.nodeCount);
+		Assert.Equal(3, layer.frameCount);
+
+		Click(editor.controlPanel.toolbox.shellToolButton);
+		Play.Frames(1);
+		Assert.Equal(UIDysonEditor.EBrushMode.Shell, editor.brushMode);
+		ClickOnLayer(editor, Quaternion.Euler(-3f, 20f, 0f) * front);
+		Assert.Equal(1, layer.shellCount);
+	}
 }
