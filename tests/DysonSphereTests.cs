@@ -1,6 +1,7 @@
 // The Dyson sphere's buildings in a running game, built as the build tool builds and fed as an inserter
 // feeds: an ejector shoots sails into the orbit picked in its window; a silo's rockets build a node planned
-// in the editor (Y) with the node brush, which refuses a node too close to another or beyond the latitude.
+// in the editor (Y) with the node brush, which refuses a node too close to another or beyond the latitude;
+// the frame and shell brushes draw on a layer; a ray receiver feeds the swarm's power into the grid.
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -142,5 +143,28 @@ public class DysonSphereTests
 		Assert.Equal(UIDysonEditor.EBrushMode.Shell, editor.brushMode);
 		ClickOnLayer(editor, Quaternion.Euler(-3f, 20f, 0f) * front);
 		Assert.Equal(1, layer.shellCount);
+	}
+	// A ray receiver on the sunward side draws the swarm's power into the planet's grid and runs a machine.
+	[Fact]
+	public void RayReceiverPowersTheGridFromTheSwarm()
+	{
+		Play.NewGame();
+		PlanetFactory f = Site.factory;
+		DysonSphere sphere = f.CheckOrCreateDysonSphere();
+		PlanetData planet = GameMain.localPlanet;
+		StandFacing(planet.galaxy.astrosData[planet.id / 100 * 100].uPos);
+		for (int i = 0; i < 2000; i++)
+		{
+			sphere.swarm.AddSolarSail(default(DysonSail), 1, GameMain.gameTick + 100000);
+		}
+		int receiver = Site.Build(2208, Site.Spot(0, 6));
+		Site.Build(2201, Site.Spot(4, 6));
+		int assembler = Site.Build(2303, Site.Spot(9, 6), 5);
+		Assert.True(Play.Feed(f, assembler, 1101, 4));
+		PowerSystem power = f.powerSystem;
+		int gen = f.entityPool[receiver].powerGenId;
+		Assert.Equal(power.consumerPool[f.entityPool[assembler].powerConId].networkId, power.genPool[gen].networkId);
+		Assert.True(Play.Until(() => f.factorySystem.assemblerPool[f.entityPool[assembler].assemblerId].produced[0] > 0, 1200));
+		Assert.True(power.genPool[gen].capacityCurrentTick > 0);
 	}
 }
