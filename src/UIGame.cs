@@ -266,7 +266,7 @@ public class UIGame : ManualBehaviour
 		this.functionWindows = new List<ManualBehaviour>
 		{
 			this.inventoryWindow, this.replicator, this.mechaWindow, this.statWindow, this.tutorialWindow,
-			this.blueprintBrowser, this.warningWindow, this.dfCommunicatorWindow
+			this.blueprintBrowser, this.dfCommunicatorWindow
 		};
 		// Children are created, inited and updated in this order; pickers and tips come last so
 		// they draw over the windows.
@@ -274,7 +274,7 @@ public class UIGame : ManualBehaviour
 		{
 			this.gameMenu, this.planetGlobe, this.globemap, this.starmap, this.zScreen, this.sailHud, this.functionPanel, this.buildMenu,
 			this.sandboxMenu, this.generalTips, this.keyTips, this.fpsStat, this.mechaEnergy, this.mechaLab,
-			this.researchQueue, this.planetDetail, this.shieldDetail, this.veinDetail, this.spaceGuide, this.powerGizmo,
+			this.researchQueue, this.warningWindow, this.planetDetail, this.shieldDetail, this.veinDetail, this.spaceGuide, this.powerGizmo,
 			this.defenseGizmo, this.spaceCommandGizmo, this.sailPanel, this.sailIndicator, this.trashPanel, this.zoomWatcher,
 			this.autoSave, this.removeBasePitBtn, this.beltBuildTip, this.inserterBuildTip, this.sandUpTip, this.dfMonitor,
 			this.dfAssaultTip, this.communicatorIndicator, this.variousPopupGroup, this.techTree, this.dysonEditor,
@@ -402,6 +402,7 @@ public class UIGame : ManualBehaviour
 		this.OpenHud(this.advisorTip);
 		this.OpenHud(this.tutorialTip);
 		this.OpenHud(this.functionPanel);
+		this.OpenHud(this.buildMenu);
 		// The statistics window's achievement panel builds its entries from the achievement record.
 		this.statWindow.OnGameBegin();
 		if (GameMain.sandboxToolsEnabled)
@@ -591,6 +592,35 @@ public class UIGame : ManualBehaviour
 		{
 			this.variousPopupGroup.Determine();
 		}
+		if (this.warningWindow != null)
+		{
+			this.warningWindow.Determine();
+		}
+		if (this.planetDetail != null)
+		{
+			// The starmap details the planet picked on it; the globe view and the Z screen the local planet.
+			PlanetData planet = null;
+			if (this.starmap != null && this.starmap.active)
+			{
+				planet = (this.starmap.focusPlanet != null) ? this.starmap.focusPlanet.planet : null;
+			}
+			else if ((this.globemap != null && this.globemap.active) || this.inZScreen)
+			{
+				planet = this.gameData.localPlanet;
+			}
+			if (planet != null)
+			{
+				this.planetDetail.planet = planet;
+				if (!this.planetDetail.active)
+				{
+					this.planetDetail._Open();
+				}
+			}
+			else if (this.planetDetail.active)
+			{
+				this.planetDetail._Close();
+			}
+		}
 	}
 
 	private void DeterminePanelMask()
@@ -736,6 +766,7 @@ public class UIGame : ManualBehaviour
 		if (this.escMenu != null && this.escMenu.active)
 		{
 			this.escMenu._Close();
+			GameMain.Resume();
 			return;
 		}
 		if (this.isAnyFunctionWindowActive)
@@ -770,6 +801,7 @@ public class UIGame : ManualBehaviour
 		}
 		if (this.escMenu != null)
 		{
+			GameMain.Pause();
 			this.escMenu._Open();
 		}
 	}
