@@ -198,10 +198,13 @@ public class DysonSphereSegmentRenderer
 
 
     /// <summary>
-    /// Does not reset staticLoaded or the counts, so LoadStatic will not reload after this runs.
+    /// Resets staticLoaded and the counts, so that a later LoadStatic loads the meshes again.
     /// </summary>
     public static void FreeStatic()
     {
+        staticLoaded = false;
+        nodeProtoCount = 0;
+        frameProtoCount = 0;
         if (protoMeshes != null)
         {
             for (int i = 0; i < protoMeshes.Length; i++)
