@@ -1,5 +1,6 @@
 // A new game as the player starts one from the main menu: the galaxy-select screen's controls, the
 // opening flight to the birth planet, the Esc menu's pause, and the demo games shipped as saves.
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -9,17 +10,17 @@ using Assert = Xunit.Assert;
 
 public class NewGameTests
 {
-	// Issue 20: with the opening on (the default), the capsule flies its path past the star, drives
-	// in, lands, and the player stands on the birth planet when the guide ends.
+	// Issue 20: a new game started from the galaxy screen with the opening on (the options' default):
+	// the capsule flies its path past the star, drives in, lands, and the player stands on the
+	// birth planet when the guide ends.
 	[Fact]
 	public void TheOpeningFlightLandsOnTheBirthPlanet()
 	{
-		Play.Boot();
-		GameDesc desc = new GameDesc();
-		desc.galaxySeed = 1234;
-		desc.starCount = 8;
+		UIGalaxySelect galaxySelect = NewGameTests.OpenGalaxySelect();
 		UIGalaxySelect.isPlayCutScene = true;
-		DSPGame.StartGame(desc);
+		galaxySelect.seedInput.onEndEdit.Invoke("1234");
+		galaxySelect.starCountSlider.value = 8f;
+		galaxySelect.startButton.onClick.Invoke();
 		Assert.True(Play.Until(() => GameMain.isRunning), "the new game did not start");
 		Assert.True(GameMain.data.guideRunning, "the opening did not start");
 		GuideMissionStandardMode guide = (GuideMissionStandardMode)GameMain.data.guideMission;
@@ -29,6 +30,9 @@ public class NewGameTests
 		Assert.Equal(EMovementState.Walk, GameMain.mainPlayer.movementState);
 		double altitude = (GameMain.mainPlayer.uPosition - birth.uPosition).magnitude - birth.realRadius;
 		Assert.InRange(altitude, 0.0, 5.0);
+		long tick = GameMain.gameTick;
+		Play.Frames(2);
+		Assert.True(GameMain.gameTick > tick, "the game's clock did not start after the landing");
 	}
 
 	static void PressEscape()
@@ -63,5 +67,118 @@ public class NewGameTests
 		Assert.False(escMenu.active, "continue left the Esc menu open");
 		Assert.False(GameMain.isPaused, "continue did not resume the game");
 		Assert.True(GameMain.gameTick > tick);
+	}
+
+	// Ends the game the way the player does, with the Esc menu's return to the main menu.
+	static UIMainMenu ToMainMenu()
+	{
+		if (!GameMain.isRunning || DSPGame.IsMenuDemo)
+		{
+			Play.NewGame();
+		}
+		NewGameTests.PressEscape();
+		UIRoot.instance.uiGame.escMenu.button5.onClick.Invoke();
+		Assert.True(Play.Until(() => UIRoot.instance.uiMainMenu.active, 60), "the Esc menu did not return to the main menu");
+		return UIRoot.instance.uiMainMenu;
+	}
+
+	static UIGalaxySelect OpenGalaxySelect()
+	{
+		NewGameTests.ToMainMenu().newGameButton.button.onClick.Invoke();
+		Play.Frames(2);
+		UIGalaxySelect galaxySelect = UIRoot.instance.galaxySelect;
+		Assert.True(galaxySelect.active, "the main menu's new game button did not open the galaxy screen");
+		return galaxySelect;
+	}
+
+	// Issue 20: the galaxy screen's controls start a combat game with the seed typed, the star count,
+	// resource multiplier and aggressiveness chosen; a seed that is no number and star counts out of
+	// the slider's range are refused; then a peaceful sandbox game.
+	[Fact]
+	public void TheGalaxyScreenStartsTheGameItsControlsSet()
+	{
+		UIGalaxySelect galaxySelect = NewGameTests.OpenGalaxySelect();
+		UIGalaxySelect.isPlayCutScene = false;
+		galaxySelect.seedInput.text = "4321";
+		galaxySelect.seedInput.onEndEdit.Invoke(galaxySelect.seedInput.text);
+		galaxySelect.seedInput.text = "43x";
+		galaxySelect.seedInput.onEndEdit.Invoke(galaxySelect.seedInput.text);
+		Assert.Equal("4321", galaxySelect.seedInput.text);
+		galaxySelect.starCountSlider.value = 500f;
+		Assert.Equal(64, galaxySelect.gameDesc.starCount);
+		galaxySelect.starCountSlider.value = 0f;
+		Assert.Equal(1, galaxySelect.gameDesc.starCount);
+		galaxySelect.starCountSlider.value = 6f;
+		galaxySelect.resourceMultiplierBox.itemIndex = 1;
+		galaxySelect.combatToggle.isOn = true;
+		galaxySelect.combatSettingsButton.onClick.Invoke();
+		UICombatSettingsDF combatSettings = galaxySelect.combatSettings;
+		Assert.True(combatSettings.active, "the combat settings did not open");
+		Assert.Equal(EAggressiveLevel.Normal, combatSettings.combatSettings.aggressiveLevel);
+		combatSettings.aggresiveSlider.value = 4f;
+		galaxySelect.combatApplyButton.onClick.Invoke();
+		Assert.False(combatSettings.active);
+		galaxySelect.startButton.onClick.Invoke();
+		Assert.True(Play.Until(() => GameMain.isRunning, 600), "the galaxy screen did not start the game");
+		GameDesc desc = GameMain.data.gameDesc;
+		Assert.Equal(4321, desc.galaxySeed);
+		Assert.Equal(6, GameMain.galaxy.starCount);
+		Assert.Equal(0.5f, desc.resourceMultiplier);
+		Assert.True(desc.isCombatMode);
+		Assert.Equal(EAggressiveLevel.Sharp, desc.combatSettings.aggressiveLevel);
+		Assert.False(desc.isSandboxMode);
+
+		galaxySelect = NewGameTests.OpenGalaxySelect();
+		galaxySelect.starCountSlider.value = 5f;
+		galaxySelect.resourceMultiplierBox.itemIndex = 10;
+		galaxySelect.sandboxToggle.isOn = true;
+		int seed = galaxySelect.gameDesc.galaxySeed;
+		galaxySelect.startButton.onClick.Invoke();
+		Assert.True(Play.Until(() => GameMain.isRunning, 600), "the galaxy screen did not start the game");
+		desc = GameMain.data.gameDesc;
+		Assert.Equal(seed, desc.galaxySeed);
+		Assert.Equal(5, GameMain.galaxy.starCount);
+		Assert.True(desc.isInfiniteResource);
+		Assert.True(desc.isPeaceMode);
+		Assert.True(desc.isSandboxMode);
+		Assert.True(GameMain.sandboxToolsEnabled, "the sandbox game has no sandbox tools");
+	}
+
+	// Issue 20: the launch splash ends by starting a menu demo behind the main menu; the menu's demo
+	// button then starts the demo game shipped as save 1, a game to play, whose UI is its own.
+	[Fact]
+	public void TheDemoButtonStartsTheDemoGame()
+	{
+		List<string> faults = new List<string>();
+		Application.LogCallback log = (condition, stack, type) =>
+		{
+			if ((type == LogType.Error || type == LogType.Exception) && faults.Count < 5)
+			{
+				faults.Add(condition + "\n" + stack);
+			}
+		};
+		Play.Boot();
+		Application.logMessageReceived += log;
+		try
+		{
+			DSPGame.StartDemoGame(-1);
+			Assert.True(Play.Until(() => GameMain.isRunning, 600), "the menu demo did not start");
+			Assert.True(DSPGame.IsMenuDemo);
+			UIRoot.instance.OpenMainMenuUI();
+			UIRoot.instance.uiMainMenu.demoButton.button.onClick.Invoke();
+			Assert.True(Play.Until(() => GameMain.isRunning, 600), "the demo game did not start");
+			Assert.False(DSPGame.IsMenuDemo);
+			Assert.Equal(20, GameMain.data.gameDesc.galaxySeed);
+			Assert.Same(GameMain.data, UIRoot.instance.uiGame.data);
+			Assert.Equal(GameMain.galaxy.birthPlanetId, GameMain.mainPlayer.planetId);
+			long tick = GameMain.gameTick;
+			Play.Frames(30);
+			Assert.True(GameMain.gameTick > tick, "the demo game does not run");
+		}
+		finally
+		{
+			Application.logMessageReceived -= log;
+		}
+		Assert.True(faults.Count == 0, string.Join("\n----\n", faults));
 	}
 }

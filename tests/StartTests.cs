@@ -9,7 +9,8 @@ using Assert = Xunit.Assert;
 public class StartTests
 {
 	// Issue 12: the scene comes up, a new game started as the galaxy-select screen starts one
-	// loads through GameLoader, and its tick advances with the frames.
+	// loads through GameLoader, and its ticks run with the frames (the game's clock waits for the
+	// opening to land).
 	[Fact]
 	public void NewGameLoadsAndTicks()
 	{
@@ -22,7 +23,6 @@ public class StartTests
 		desc.starCount = 8;
 		DSPGame.StartGame(desc);
 		Assert.True(Play.Until(() => GameMain.isRunning), "the new game did not start");
-		// The opening flight runs before the game's clock starts: the loop's own count advances.
 		long tick = GameMain.onceGameTick;
 		Play.Frames(30);
 		Assert.True(GameMain.onceGameTick >= tick + 20);
@@ -78,5 +78,8 @@ public class StartTests
 		Play.Frames(30);
 		Assert.False(GameMain.isRunning);
 		Assert.True(GameMain.isNull);
+		// The program went back to its launch splash: the next test brings it up again behind the check.
+		Application.Quit();
+		Play.Frames(1);
 	}
 }
