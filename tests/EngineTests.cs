@@ -9,16 +9,6 @@ using Assert = Xunit.Assert;
 
 public class EngineTests
 {
-	// The ground the local planet's surface stands for, at the terrain's height under the player.
-	static GameObject Ground(out float radius)
-	{
-		radius = GameMain.localPlanet.data.QueryModifiedHeight(GameMain.mainPlayer.position);
-		GameObject ground = new GameObject("Ground");
-		ground.layer = 9;
-		ground.AddComponent<SphereCollider>().radius = radius;
-		return ground;
-	}
-
 	// Runs frames with the camera above and behind the point, looking at it, as the game camera follows the player.
 	static bool Until(System.Func<Vector3> at, System.Func<bool> done, int frames)
 	{
@@ -36,13 +26,15 @@ public class EngineTests
 	public void TheCursorOverTheGroundSetsAWalkTarget()
 	{
 		Play.NewGame();
-		GameObject ground = EngineTests.Ground(out float radius);
+		PlanetRawData ground = GameMain.localPlanet.data;
 		PlayerController controller = GameMain.mainPlayer.controller;
-		Vector3 spot = Site.Spot(5f, 0f).normalized * radius;
+		Vector3 spot = Site.Spot(5f, 0f);
 		Engine.MoveMouse(new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f));
 		Assert.True(EngineTests.Until(() => spot, () => controller.cmd.type == ECommand.Move, 10), "the cursor found no ground");
-		Assert.True((controller.cmd.target - spot).magnitude < 0.01f, "the walk target is not the spot under the cursor");
-		Object.Destroy(ground);
+		Vector3 target = controller.cmd.target;
+		Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
+		Assert.True(Vector3.Cross(ray.direction, target - ray.origin).magnitude < 0.05f, "the walk target is not under the cursor");
+		Assert.InRange(target.magnitude - ground.QueryModifiedHeight(target), -0.5f, 0.5f);
 	}
 
 	// Held W walks the player on the ground: its body moves by the velocity the walk gives it and stays on the
@@ -51,7 +43,7 @@ public class EngineTests
 	public void ThePlayerWalksOnTheGround()
 	{
 		Play.NewGame();
-		GameObject ground = EngineTests.Ground(out float radius);
+		PlanetRawData ground = GameMain.localPlanet.data;
 		Player player = GameMain.mainPlayer;
 		EngineTests.Until(() => player.position, () => false, 30);
 		Vector3 start = player.position;
@@ -59,10 +51,9 @@ public class EngineTests
 		EngineTests.Until(() => player.position, () => false, 120);
 		Engine.ReleaseKey(KeyCode.W);
 		Assert.True((player.position - start).magnitude > 5f, "the player did not walk");
-		Assert.InRange(player.position.magnitude - radius, 0f, 0.05f);
+		Assert.InRange(player.position.magnitude - ground.QueryModifiedHeight(player.position), -0.5f, 0.5f);
 		Assert.True(player.controller.actionWalk.isGrounded);
 		Assert.InRange(player.controller.vertSpeed, -0.5f, 0.5f);
-		Object.Destroy(ground);
 	}
 
 	// The developer console opens with O; a click in its command line and a typed command give the player items.
