@@ -109,10 +109,17 @@ public class PlayerMoveTests
 		UISandboxMenu menu = UIRoot.instance.uiGame.sandboxMenu;
 		menu.OnCategoryButtonClick(3);
 		menu.OnChildButtonClick(1);
-		Vector3 spot = player.position - Vector3.Cross(player.position.normalized, Vector3.up).normalized * 8f;
-		spot = spot.normalized * GameMain.localPlanet.data.QueryModifiedHeight(spot);
-		Engine.MoveMouse(Camera.main.WorldToScreenPoint(spot));
-		Assert.True(Play.Until(() => player.controller.actionPlant.handPlantPreview?.condition == EBuildCondition.Ok, 10), "the tree cannot be planted there");
+		// The cursor goes round the player, 8 m away, to a free spot.
+		Vector3 side = Vector3.Cross(player.position.normalized, Vector3.up).normalized;
+		Vector3 spot = Vector3.zero;
+		for (int k = 0; k < 8 && player.controller.actionPlant.handPlantPreview?.condition != EBuildCondition.Ok; k++)
+		{
+			spot = player.position + Quaternion.AngleAxis(45f * k, player.position.normalized) * side * 8f;
+			spot = spot.normalized * GameMain.localPlanet.data.QueryModifiedHeight(spot);
+			Engine.MoveMouse(Camera.main.WorldToScreenPoint(spot));
+			Play.Until(() => player.controller.actionPlant.handPlantPreview?.condition == EBuildCondition.Ok, 5);
+		}
+		Assert.True(player.controller.actionPlant.handPlantPreview?.condition == EBuildCondition.Ok, "the tree can be planted nowhere");
 		int count = factory.vegeCount;
 		Engine.PressKey(KeyCode.Mouse0);
 		Play.Frames(2);
