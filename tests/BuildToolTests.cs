@@ -1,6 +1,7 @@
 // The build tools driven as the player drives them: the build bar's number keys pick a building, the
 // cursor over the ground places it, a click on a building opens its window, the upgrade key and a click
-// upgrade a belt; a building over another is refused; a damaged blueprint file reads as corrupt.
+// upgrade a belt; clicks lay a belt line and a sorter from it into a box; a building over another is
+// refused; a damaged blueprint file reads as corrupt.
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
@@ -108,6 +109,56 @@ public class BuildToolTests
 		BuildToolTests.Click(f.entityPool[box].pos + f.entityPool[box].pos.normalized);
 		Assert.True(UIRoot.instance.uiGame.storageWindow.active, "the box's window did not open");
 		Assert.Equal(f.entityPool[box].storageId, UIRoot.instance.uiGame.storageWindow.storageId);
+	}
+
+	// A belt line placed by the mouse (3, F1: a click at its start, the cursor moved, a click at its
+	// end) and a sorter (4, F1) from the belt into a box are built by the drones; the sorter picks
+	// from the belt and puts into the box.
+	[Fact]
+	public void ABeltLineAndASorterIntoABoxAreBuiltByTheMouse()
+	{
+		Vector3 spot = BuildToolTests.NewGame(3, 2001, 2011);
+		PlanetFactory f = Site.factory;
+		Vector3 up = spot.normalized;
+		Vector3 east = Vector3.Cross(up, Vector3.up).normalized;
+		Vector3 north = Vector3.Cross(east, up);
+		int box = Site.Build(2101, spot);
+		Vector3 a = (spot - north * 3f - east * 2f).normalized * spot.magnitude;
+		Vector3 b = (spot - north * 3f).normalized * spot.magnitude;
+		BuildToolTests.Key(KeyCode.Alpha3);
+		BuildToolTests.Key(KeyCode.F1);
+		BuildToolTests.Click(a);
+		for (int i = 0; i < 3 && f.prebuildCount == 0; i++)
+		{
+			BuildToolTests.Click(b);
+		}
+		Assert.True(f.prebuildCount > 1, "no belt line was placed");
+		Assert.True(Play.Until(() => f.prebuildCount == 0, 3600), "the drones did not build the belts");
+		int belt = 0;
+		for (int i = 1; i < f.entityCursor; i++)
+		{
+			if (f.entityPool[i].id == i && f.entityPool[i].protoId == 2001 && (belt == 0 || (f.entityPool[i].pos - b).magnitude < (f.entityPool[belt].pos - b).magnitude))
+			{
+				belt = i;
+			}
+		}
+		Assert.True(belt > 0);
+
+		BuildToolTests.Key(KeyCode.Escape);
+		BuildToolTests.Key(KeyCode.Alpha4);
+		BuildToolTests.Key(KeyCode.F1);
+		BuildToolTests.Click(f.entityPool[belt].pos + f.entityPool[belt].pos.normalized * 0.3f);
+		for (int i = 0; i < 3 && f.prebuildCount == 0; i++)
+		{
+			BuildToolTests.Click(f.entityPool[box].pos + f.entityPool[box].pos.normalized * 0.5f);
+		}
+		Assert.Equal(1, f.prebuildCount);
+		Assert.True(Play.Until(() => f.prebuildCount == 0, 3600), "the drones did not build the sorter");
+		int sorter = f.entityCursor - 1;
+		Assert.Equal(2011, f.entityPool[sorter].protoId);
+		InserterComponent inserter = f.factorySystem.inserterPool[f.entityPool[sorter].inserterId];
+		Assert.Equal(belt, inserter.pickTarget);
+		Assert.Equal(box, inserter.insertTarget);
 	}
 
 	// A box placed by the mouse half over a built box is refused.
