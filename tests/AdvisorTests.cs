@@ -108,4 +108,27 @@ public class AdvisorTests
 		Assert.True((message.uPosition - before).magnitude > 0.0 && !double.IsNaN(message.uPosition.x), "the message did not move: " + message.uPosition);
 		Assert.Equal(0, manager.messages[manager.messages.Length - 1].protoId);
 	}
+
+	// In a combat game, a click on the Dark Fog communicator, seen in space at the birth star, opens its window.
+	[Fact]
+	public void ClickingTheCommunicatorOpensItsWindow()
+	{
+		Play.NewGame(true);
+		CosmicMessageManager manager = GameMain.gameScenario.cosmicMessageManager;
+		int index = System.Array.FindIndex(manager.messages, m => m.protoId != 0 && m.doodadProtoId == DoodadProto.kDFCommunicatorID);
+		Player player = GameMain.mainPlayer;
+		player.movementState = EMovementState.Sail;
+		player.uPosition = manager.messages[index].uPosition + new VectorLF3(0, 0, 300);
+		Assert.True(Play.Until(() => GameMain.localPlanet == null, 120), "the player did not leave the planet");
+		Vector3 forward = Camera.main.transform.forward;
+		player.uPosition = manager.messages[index].uPosition - new VectorLF3(forward.x, forward.y, forward.z) * 300.0;
+		Play.Frames(3);
+		Engine.MoveMouse(Camera.main.WorldToScreenPoint(manager.messageSimulators[index].transform.position));
+		Play.Frames(3);
+		Engine.PressKey(KeyCode.Mouse0);
+		Play.Frames(1);
+		Engine.ReleaseKey(KeyCode.Mouse0);
+		Play.Frames(2);
+		Assert.True(UIRoot.instance.uiGame.dfCommunicatorWindow.active, "the communicator window did not open");
+	}
 }
