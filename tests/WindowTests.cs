@@ -162,4 +162,37 @@ public class WindowTests
 			Assert.Contains(f.ruinPool.Take(f.ruinCursor), r => r.id > 0 && r.pos == pos);
 		});
 	}
+
+	// Issue 22: magazines taken into the hand from the inventory and put into a gauss turret by a
+	// click on its window's ammo slot show there as the turret holds them.
+	[Fact]
+	public void TurretWindowShowsTheAmmoItHolds()
+	{
+		Play.Boot();
+		WindowTests.WithoutFaults(() =>
+		{
+			Play.NewGame();
+			PlanetFactory f = Site.factory;
+			Player player = GameMain.mainPlayer;
+			int turret = Site.Build(3001, Site.Spot(0, 8));
+			Play.Frames(30);
+			Engine.MoveMouse(Camera.main.WorldToScreenPoint(f.entityPool[turret].pos + f.entityPool[turret].pos.normalized));
+			Play.Frames(3);
+			WindowTests.Key(KeyCode.Mouse0);
+			UITurretWindow window = UIRoot.instance.uiGame.turretWindow;
+			Assert.True(window.active, "the turret's window did not open");
+
+			player.package.AddItem(1601, 30, 0, out int _);
+			player.SetHandItems(1601, 30, System.Array.FindIndex(player.package.grids, g => g.itemId == 1601));
+			window.ammoBtn.onClick.Invoke();
+			Play.Frames(300);
+			ref TurretComponent t = ref f.defenseSystem.turrets.buffer[f.entityPool[turret].turretId];
+			Assert.Equal(0, player.inhandItemCount);
+			Assert.Equal(1601, t.itemId);
+			Assert.Equal(30, t.itemCount);
+			Assert.Equal("30", window.ammoCntText.text);
+			Assert.True(window.ammoIcon.enabled);
+			Assert.Equal((float)t.bulletCount / t.itemBulletCount, window.magazineFillAmount.fillAmount);
+		});
+	}
 }
