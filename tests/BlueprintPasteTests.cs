@@ -18,6 +18,7 @@ public class BlueprintPasteTests
 	public void CopiedBuildingsArePastedElsewhere()
 	{
 		Play.NewGame();
+		GameMain.history.UnlockTech(2701);
 		PlanetFactory f = Site.factory;
 		PlayerController controller = GameMain.mainPlayer.controller;
 		int assembler = Site.Build(2303, Site.Spot(10, 0), 5);
