@@ -11,8 +11,8 @@ using Assert = Xunit.Assert;
 
 public class FactoryUpgradeTests
 {
-	// A level of vein utilization researched speeds up the miner its window shows and lowers the ore
-	// it uses; the checks of upgraded values, run when the tech tree opens on T, find nothing.
+	// A level of vein utilization researched speeds up the miner its window shows and lowers the
+	// mining cost rate; the checks of upgraded values, run when the tech tree opens on T, find nothing.
 	[Fact]
 	public void VeinUtilizationSpeedsMiningAndIsNotAbnormal()
 	{
