@@ -1,0 +1,84 @@
+// The sandbox menu's tools used as the player uses them: its keys pick a tool, the mouse uses it.
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+namespace Tests;
+
+using Assert = Xunit.Assert;
+
+public class SandboxTests
+{
+	static void Key(KeyCode key)
+	{
+		Engine.PressKey(key);
+		Play.Frames(1);
+		Engine.ReleaseKey(key);
+		Play.Frames(1);
+	}
+
+	// Issue 22: in a sandbox game, 1 opens the menu's veins, F1 puts an iron vein in the hand, and a left
+	// click on the ground plants it at the cursor, where a miner then mines it; nothing is logged as an
+	// error meanwhile.
+	[Fact]
+	public void AVeinIsPlantedByKeysAndMouse()
+	{
+		List<string> faults = new List<string>();
+		Application.LogCallback log = (condition, stack, type) =>
+		{
+			if ((type == LogType.Error || type == LogType.Exception) && faults.Count < 10)
+			{
+				faults.Add(condition + "\n" + stack);
+			}
+		};
+		Application.logMessageReceived += log;
+		try
+		{
+			Play.NewGame(sandbox: true);
+			Player player = GameMain.mainPlayer;
+			PlanetFactory factory = GameMain.localPlanet.factory;
+			PlayerAction_Plant plant = player.controller.actionPlant;
+			Play.Frames(30);
+			SandboxTests.Key(KeyCode.Alpha1);
+			SandboxTests.Key(KeyCode.F1);
+			Assert.Equal(1, plant.handVeinProtoId);
+			// The cursor goes round the player, 10 m away, to a free spot.
+			Vector3 side = Vector3.Cross(player.position.normalized, Vector3.up).normalized;
+			Vector3 spot = Vector3.zero;
+			for (int k = 0; k < 8; k++)
+			{
+				spot = player.position + Quaternion.AngleAxis(45f * k, player.position.normalized) * side * 10f;
+				spot = spot.normalized * GameMain.localPlanet.data.QueryModifiedHeight(spot);
+				Engine.MoveMouse(Camera.main.WorldToScreenPoint(spot));
+				Play.Frames(5);
+				if (plant.handPlantPreview?.condition == EBuildCondition.Ok)
+				{
+					break;
+				}
+			}
+			Assert.True(plant.handPlantPreview?.condition == EBuildCondition.Ok, "the vein can be planted nowhere");
+			int vein = factory.veinCursor;
+			Engine.PressKey(KeyCode.Mouse0);
+			Play.Frames(2);
+			Engine.ReleaseKey(KeyCode.Mouse0);
+			Assert.True(factory.veinPool[vein].id == vein && factory.veinPool[vein].type == EVeinType.Iron, "no vein was planted");
+			Vector3 at = factory.veinPool[vein].pos;
+			Assert.InRange((at - spot).magnitude, 0f, 1.5f);
+			long amount = factory.veinPool[vein].amount;
+			Site.Build(2203, at + Vector3.Cross(at.normalized, Vector3.up).normalized * 4f);
+			int miner = Site.Build(2301, at, 0, new[] { vein });
+			Assert.True(Play.Until(() => factory.factorySystem.minerPool[factory.entityPool[miner].minerId].productCount > 0, 1200), "the planted vein was not mined");
+			Assert.True(factory.veinPool[vein].amount < amount);
+			Play.Frames(300);
+		}
+		catch (System.Exception e)
+		{
+			faults.Insert(0, e.Message + "\n" + e.StackTrace);
+		}
+		finally
+		{
+			Application.logMessageReceived -= log;
+		}
+		Assert.True(faults.Count == 0, string.Join("\n----\n", faults));
+	}
+}
