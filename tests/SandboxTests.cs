@@ -18,8 +18,8 @@ public class SandboxTests
 	}
 
 	// Issue 22: in a sandbox game, 1 opens the menu's veins, F1 puts an iron vein in the hand, and a left
-	// click on the ground plants it at the cursor, where a miner then mines it; nothing is logged as an
-	// error meanwhile.
+	// click on the ground plants it at the cursor, where a miner then mines it; X then removes it. Nothing
+	// is logged as an error meanwhile.
 	[Fact]
 	public void AVeinIsPlantedByKeysAndMouse()
 	{
@@ -42,6 +42,8 @@ public class SandboxTests
 			SandboxTests.Key(KeyCode.Alpha1);
 			SandboxTests.Key(KeyCode.F1);
 			Assert.Equal(1, plant.handVeinProtoId);
+			// The amount slider's step 28 is 200,000 ore.
+			UIRoot.instance.uiGame.sandboxMenu.veinAmountSlider.value = 28;
 			// The cursor goes round the player, 10 m away, to a free spot.
 			Vector3 side = Vector3.Cross(player.position.normalized, Vector3.up).normalized;
 			Vector3 spot = Vector3.zero;
@@ -65,10 +67,19 @@ public class SandboxTests
 			Vector3 at = factory.veinPool[vein].pos;
 			Assert.InRange((at - spot).magnitude, 0f, 1.5f);
 			long amount = factory.veinPool[vein].amount;
+			Assert.Equal(200000, amount);
 			Site.Build(2203, at + Vector3.Cross(at.normalized, Vector3.up).normalized * 4f);
 			int miner = Site.Build(2301, at, 0, new[] { vein });
 			Assert.True(Play.Until(() => factory.factorySystem.minerPool[factory.entityPool[miner].minerId].productCount > 0, 1200), "the planted vein was not mined");
 			Assert.True(factory.veinPool[vein].amount < amount);
+			// X is the removal tool, F2 its area cursor: a click there takes the vein away under the miner.
+			SandboxTests.Key(KeyCode.X);
+			SandboxTests.Key(KeyCode.F2);
+			Play.Frames(10);
+			Engine.PressKey(KeyCode.Mouse0);
+			Play.Frames(2);
+			Engine.ReleaseKey(KeyCode.Mouse0);
+			Assert.NotEqual(vein, factory.veinPool[vein].id);
 			Play.Frames(300);
 		}
 		catch (System.Exception e)
