@@ -182,6 +182,16 @@ namespace UnityEngine
 			for (int i = 0, n = Engine.Snapshot(); i < n; i++)
 				if (Engine.round[i].live && Engine.round[i].started)
 					Engine.round[i].Send(Engine.round[i].messages.lateUpdate);
+			// Each enabled camera renders (drawing nothing), and the scripts on it hear that it has.
+			for (int i = 0, n = Engine.Snapshot(); i < n; i++)
+			{
+				if (Engine.round[i].live && Engine.round[i].started && Engine.round[i].messages.onPostRender != null)
+				{
+					Camera camera = Engine.round[i].GetComponent<Camera>();
+					if (camera != null && camera.enabled)
+						Engine.round[i].Send(Engine.round[i].messages.onPostRender);
+				}
+			}
 			for (int i = 0, n = Engine.Snapshot(); i < n; i++)
 			{
 				if (Engine.round[i].live && Engine.round[i].started && Engine.round[i].messages.onGUI != null)

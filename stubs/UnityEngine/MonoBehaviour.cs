@@ -17,6 +17,7 @@ namespace UnityEngine
 			public MethodInfo fixedUpdate;
 			public MethodInfo update;
 			public MethodInfo lateUpdate;
+			public MethodInfo onPostRender;
 			public MethodInfo onGUI;
 			public MethodInfo onDisable;
 			public MethodInfo onDestroy;
@@ -42,6 +43,7 @@ namespace UnityEngine
 				m.fixedUpdate = MonoBehaviour.FindMessage(type, "FixedUpdate");
 				m.update = MonoBehaviour.FindMessage(type, "Update");
 				m.lateUpdate = MonoBehaviour.FindMessage(type, "LateUpdate");
+				m.onPostRender = MonoBehaviour.FindMessage(type, "OnPostRender");
 				m.onGUI = MonoBehaviour.FindMessage(type, "OnGUI");
 				m.onDisable = MonoBehaviour.FindMessage(type, "OnDisable");
 				m.onDestroy = MonoBehaviour.FindMessage(type, "OnDestroy");

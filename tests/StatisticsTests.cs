@@ -1,0 +1,59 @@
+// The statistics window (P) as the player opens it and picks its tabs.
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace Tests;
+
+using Assert = Xunit.Assert;
+
+public class StatisticsTests
+{
+	// Issue 22: the performance tab, picked by its button, shows the frame's processor times and
+	// what the render counted, and its save button the sizes of the save's sections, with nothing
+	// logged as an error over 300 frames.
+	[Fact]
+	public void PerformanceTabShowsTheGamesFigures()
+	{
+		Play.NewGame();
+		List<string> faults = new List<string>();
+		Application.LogCallback log = (condition, stack, type) =>
+		{
+			if ((type == LogType.Error || type == LogType.Exception) && faults.Count < 5)
+			{
+				faults.Add(condition + "\n" + stack);
+			}
+		};
+		PointerEventData click = new PointerEventData { button = PointerEventData.InputButton.Left };
+		UIStatisticsWindow window = UIRoot.instance.uiGame.statWindow;
+		UIPerformancePanel panel = window.performancePanelUI;
+		Application.logMessageReceived += log;
+		try
+		{
+			Engine.PressKey(KeyCode.P);
+			Play.Frames(1);
+			Engine.ReleaseKey(KeyCode.P);
+			Play.Frames(1);
+			window.horPrfUIBtn.OnPointerClick(click);
+			Play.Frames(300);
+			panel.dataActiveButton.OnPointerClick(click);
+			Play.Frames(2);
+		}
+		finally
+		{
+			Application.logMessageReceived -= log;
+		}
+		Assert.True(faults.Count == 0, string.Join("\n----\n", faults));
+		Assert.True(window.active && window.isPerformanceTab);
+		Assert.Contains(Localization.Translate(PerformanceMonitor.cpuWorkNames[(int)ECpuWorkEntry.Factory]), panel.cpuLabelText.text);
+		Assert.Contains(" ms", panel.cpuValueText1.text);
+		Assert.Contains(Localization.Translate(PerformanceMonitor.gpuWorkNames[(int)EGpuWorkEntry.Universe]), panel.gpuLabelText.text);
+		Assert.Contains(Localization.Translate(PerformanceMonitor.dataLenNames[(int)ESaveDataEntry.Player]), panel.dataLabelText.text);
+		Assert.Contains(PerformanceMonitor.dataLengths[(int)ESaveDataEntry.Total].ToString("#,##0"), panel.dataValueText1.text);
+		Engine.PressKey(KeyCode.P);
+		Play.Frames(1);
+		Engine.ReleaseKey(KeyCode.P);
+		Play.Frames(1);
+	}
+}
