@@ -1,5 +1,4 @@
 // A building's window opened as a click on the building opens it, and what it shows.
-using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -19,25 +18,11 @@ public class MachineWindowTests
 		Play.NewGame();
 		int turbine = Site.Build(2203, Site.Spot(10, 0));
 		Site.Build(2201, Site.Spot(14, 0));
-		List<string> faults = new List<string>();
-		Application.LogCallback log = (condition, stack, type) =>
-		{
-			if ((type == LogType.Error || type == LogType.Exception) && faults.Count < 10)
-			{
-				faults.Add(condition + "\n" + stack);
-			}
-		};
-		Application.logMessageReceived += log;
-		try
+		Play.WithoutFaults(() =>
 		{
 			GameMain.mainPlayer.controller.actionInspect.SetInspectee(EObjectType.Entity, turbine);
 			Play.Frames(300);
-		}
-		finally
-		{
-			Application.logMessageReceived -= log;
-		}
-		Assert.True(faults.Count == 0, string.Join("\n----\n", faults));
+		});
 		UIPowerGeneratorWindow window = UIRoot.instance.uiGame.generatorWindow;
 		Assert.True(window.active);
 		Assert.True(window.speedText.text.Any(c => c >= '1' && c <= '9'), "no output shown: " + window.speedText.text);

@@ -16,6 +16,33 @@ static class Play
 {
 	static bool booted;
 
+	// Runs the action with every error logged meanwhile collected, and fails on any.
+	public static void WithoutFaults(System.Action action)
+	{
+		List<string> faults = new List<string>();
+		Application.LogCallback log = (condition, stack, type) =>
+		{
+			if ((type == LogType.Error || type == LogType.Exception) && faults.Count < 10)
+			{
+				faults.Add(condition + "\n" + stack);
+			}
+		};
+		Application.logMessageReceived += log;
+		try
+		{
+			action();
+		}
+		catch (System.Exception e)
+		{
+			faults.Insert(0, e.Message + "\n" + e.StackTrace);
+		}
+		finally
+		{
+			Application.logMessageReceived -= log;
+		}
+		Assert.True(faults.Count == 0, string.Join("\n----\n", faults));
+	}
+
 	// Brings the scene up as host/Program does, with its first frames run (Awake, Start, the main menu).
 	public static void Boot()
 	{

@@ -1,5 +1,4 @@
 // The sandbox menu's tools used as the player uses them: its keys pick a tool, the mouse uses it.
-using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -23,16 +22,7 @@ public class SandboxTests
 	[Fact]
 	public void AVeinIsPlantedByKeysAndMouse()
 	{
-		List<string> faults = new List<string>();
-		Application.LogCallback log = (condition, stack, type) =>
-		{
-			if ((type == LogType.Error || type == LogType.Exception) && faults.Count < 10)
-			{
-				faults.Add(condition + "\n" + stack);
-			}
-		};
-		Application.logMessageReceived += log;
-		try
+		Play.WithoutFaults(() =>
 		{
 			Play.NewGame(sandbox: true);
 			Player player = GameMain.mainPlayer;
@@ -81,15 +71,6 @@ public class SandboxTests
 			Engine.ReleaseKey(KeyCode.Mouse0);
 			Assert.NotEqual(vein, factory.veinPool[vein].id);
 			Play.Frames(300);
-		}
-		catch (System.Exception e)
-		{
-			faults.Insert(0, e.Message + "\n" + e.StackTrace);
-		}
-		finally
-		{
-			Application.logMessageReceived -= log;
-		}
-		Assert.True(faults.Count == 0, string.Join("\n----\n", faults));
+		});
 	}
 }

@@ -1,5 +1,4 @@
 // The statistics window (P) as the player opens it and picks its tabs.
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -17,19 +16,10 @@ public class StatisticsTests
 	public void PerformanceTabShowsTheGamesFigures()
 	{
 		Play.NewGame();
-		List<string> faults = new List<string>();
-		Application.LogCallback log = (condition, stack, type) =>
-		{
-			if ((type == LogType.Error || type == LogType.Exception) && faults.Count < 5)
-			{
-				faults.Add(condition + "\n" + stack);
-			}
-		};
 		PointerEventData click = new PointerEventData { button = PointerEventData.InputButton.Left };
 		UIStatisticsWindow window = UIRoot.instance.uiGame.statWindow;
 		UIPerformancePanel panel = window.performancePanelUI;
-		Application.logMessageReceived += log;
-		try
+		Play.WithoutFaults(() =>
 		{
 			Engine.PressKey(KeyCode.P);
 			Play.Frames(1);
@@ -39,12 +29,7 @@ public class StatisticsTests
 			Play.Frames(300);
 			panel.dataActiveButton.OnPointerClick(click);
 			Play.Frames(2);
-		}
-		finally
-		{
-			Application.logMessageReceived -= log;
-		}
-		Assert.True(faults.Count == 0, string.Join("\n----\n", faults));
+		});
 		Assert.True(window.active && window.isPerformanceTab);
 		Assert.Contains(Localization.Translate(PerformanceMonitor.cpuWorkNames[(int)ECpuWorkEntry.Factory]), panel.cpuLabelText.text);
 		Assert.Contains(" ms", panel.cpuValueText1.text);

@@ -1,6 +1,5 @@
 // The game's windows opened as the player opens them, by their keys or a click on a building, and
 // what they show.
-using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -20,40 +19,13 @@ public class WindowTests
 		Play.Frames(1);
 	}
 
-	// Runs the action with every error logged meanwhile collected, and fails on any.
-	static void WithoutFaults(System.Action action)
-	{
-		List<string> faults = new List<string>();
-		Application.LogCallback log = (condition, stack, type) =>
-		{
-			if ((type == LogType.Error || type == LogType.Exception) && faults.Count < 10)
-			{
-				faults.Add(condition + "\n" + stack);
-			}
-		};
-		Application.logMessageReceived += log;
-		try
-		{
-			action();
-		}
-		catch (System.Exception e)
-		{
-			faults.Insert(0, e.Message + "\n" + e.StackTrace);
-		}
-		finally
-		{
-			Application.logMessageReceived -= log;
-		}
-		Assert.True(faults.Count == 0, string.Join("\n----\n", faults));
-	}
-
 	// Issue 22: in a sandbox game, each window opens from its key or from the building it shows,
 	// shows the game and runs 300 frames with nothing logged as an error.
 	[Fact]
 	public void EachWindowOpensAndRunsWithoutFaults()
 	{
 		Play.Boot();
-		WindowTests.WithoutFaults(() =>
+		Play.WithoutFaults(() =>
 		{
 			Play.NewGame(sandbox: true);
 			UIGame ui = UIRoot.instance.uiGame;
@@ -146,7 +118,7 @@ public class WindowTests
 	public void DestroyedBuildingLeavesRuin()
 	{
 		Play.Boot();
-		WindowTests.WithoutFaults(() =>
+		Play.WithoutFaults(() =>
 		{
 			Play.NewGame(combat: true);
 			PlanetFactory f = Site.factory;
@@ -169,7 +141,7 @@ public class WindowTests
 	public void TurretWindowShowsTheAmmoItHolds()
 	{
 		Play.Boot();
-		WindowTests.WithoutFaults(() =>
+		Play.WithoutFaults(() =>
 		{
 			Play.NewGame();
 			PlanetFactory f = Site.factory;
