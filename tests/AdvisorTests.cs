@@ -58,10 +58,7 @@ public class AdvisorTests
 		Play.NewGame();
 		Assert.True(Play.Until(() => GameMain.history.TutorialUnlocked(1)), "the first tutorial did not unlock");
 		UITutorialWindow window = UIRoot.instance.uiGame.tutorialWindow;
-		Engine.PressKey(KeyCode.G);
-		Play.Frames(1);
-		Engine.ReleaseKey(KeyCode.G);
-		Play.Frames(1);
+		Play.Key(KeyCode.G);
 		Assert.True(window.active);
 		Assert.True(window.entryList.ItemCount > 0);
 		window.entryList.OnSelect(window.entryList.GetItemNode(0));

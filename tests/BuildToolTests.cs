@@ -13,20 +13,12 @@ using Assert = Xunit.Assert;
 
 public class BuildToolTests
 {
-	static void Key(KeyCode key)
-	{
-		Engine.PressKey(key);
-		Play.Frames(1);
-		Engine.ReleaseKey(key);
-		Play.Frames(1);
-	}
-
 	// Points the mouse at a point in the world and clicks there.
 	static void Click(Vector3 world)
 	{
 		Engine.MoveMouse(Camera.main.WorldToScreenPoint(world));
 		Play.Frames(3);
-		BuildToolTests.Key(KeyCode.Mouse0);
+		Play.Key(KeyCode.Mouse0);
 	}
 
 	// A new game where the player has researched everything and carries the given items, and a
@@ -83,8 +75,8 @@ public class BuildToolTests
 		PlanetFactory f = Site.factory;
 		Player player = GameMain.mainPlayer;
 		Assert.True(Vector3.Distance(Camera.main.transform.position, player.position) < 60f, "the camera is not near the player");
-		BuildToolTests.Key(KeyCode.Alpha5);
-		BuildToolTests.Key(KeyCode.F1);
+		Play.Key(KeyCode.Alpha5);
+		Play.Key(KeyCode.F1);
 		Assert.Equal(2101, player.inhandItemId);
 		// The game reads the press on its next tick; a frame may pass without one, as in the engine.
 		for (int i = 0; i < 3 && f.prebuildCount == 0; i++)
@@ -104,7 +96,7 @@ public class BuildToolTests
 		Assert.True(box > 0);
 		Assert.True((f.entityPool[box].pos - spot).magnitude < 3f);
 
-		BuildToolTests.Key(KeyCode.Escape);
+		Play.Key(KeyCode.Escape);
 		Assert.Equal(0, player.inhandItemId);
 		BuildToolTests.Click(f.entityPool[box].pos + f.entityPool[box].pos.normalized);
 		Assert.True(UIRoot.instance.uiGame.storageWindow.active, "the box's window did not open");
@@ -125,8 +117,8 @@ public class BuildToolTests
 		int box = Site.Build(2101, spot);
 		Vector3 a = (spot - north * 3f - east * 2f).normalized * spot.magnitude;
 		Vector3 b = (spot - north * 3f).normalized * spot.magnitude;
-		BuildToolTests.Key(KeyCode.Alpha3);
-		BuildToolTests.Key(KeyCode.F1);
+		Play.Key(KeyCode.Alpha3);
+		Play.Key(KeyCode.F1);
 		BuildToolTests.Click(a);
 		for (int i = 0; i < 3 && f.prebuildCount == 0; i++)
 		{
@@ -144,9 +136,9 @@ public class BuildToolTests
 		}
 		Assert.True(belt > 0);
 
-		BuildToolTests.Key(KeyCode.Escape);
-		BuildToolTests.Key(KeyCode.Alpha4);
-		BuildToolTests.Key(KeyCode.F1);
+		Play.Key(KeyCode.Escape);
+		Play.Key(KeyCode.Alpha4);
+		Play.Key(KeyCode.F1);
 		BuildToolTests.Click(f.entityPool[belt].pos + f.entityPool[belt].pos.normalized * 0.3f);
 		for (int i = 0; i < 3 && f.prebuildCount == 0; i++)
 		{
@@ -168,8 +160,8 @@ public class BuildToolTests
 		Vector3 spot = BuildToolTests.NewGame(1, 2101);
 		PlanetFactory f = Site.factory;
 		Site.Build(2101, spot);
-		BuildToolTests.Key(KeyCode.Alpha5);
-		BuildToolTests.Key(KeyCode.F1);
+		Play.Key(KeyCode.Alpha5);
+		Play.Key(KeyCode.F1);
 		BuildToolTests.Click(spot + Vector3.Cross(spot.normalized, Vector3.up).normalized * 1.5f);
 		Assert.Equal(0, f.prebuildCount);
 		Assert.Equal(EBuildCondition.Collide, GameMain.mainPlayer.controller.actionBuild.clickTool.buildPreviews[0].condition);
@@ -186,7 +178,7 @@ public class BuildToolTests
 		Vector3 a = spot;
 		Vector3 b = (spot + east).normalized * spot.magnitude;
 		int[] belts = Site.Belts(new[] { a, b });
-		BuildToolTests.Key(KeyCode.U);
+		Play.Key(KeyCode.U);
 		Assert.True(UIRoot.instance.uiGame.buildMenu.isUpgradeMode);
 		for (int i = 0; i < 3 && f.entityPool[belts[0]].protoId == 2001; i++)
 		{

@@ -96,10 +96,7 @@ public class DysonSphereTests
 		Assert.Equal("布局太拥挤", toolbox.brushError);
 		Assert.Equal(1, ClickOnLayer(editor, Quaternion.Euler(-30f, 20f, 0f) * new Vector3(0f, 0f, r)));
 		Assert.Equal("超出应力系统", toolbox.brushError);
-		Engine.PressKey(KeyCode.Y);
-		Play.Frames(1);
-		Engine.ReleaseKey(KeyCode.Y);
-		Play.Frames(1);
+		Play.Key(KeyCode.Y);
 		Assert.False(editor.active);
 
 		PlanetFactory f = Site.factory;

@@ -1,6 +1,5 @@
 // The mecha editor, opened from the mecha window's customise button: a part's colours and its hiding, a bone
 // with a voxel filter, a design saved under a name and loaded back, applied to the player's mecha.
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -69,17 +68,8 @@ public class MechaEditorTests
 	[Fact]
 	public void ADesignWithABoneIsSavedLoadedAndApplied()
 	{
-		List<string> faults = new List<string>();
-		Application.LogCallback log = (condition, stack, type) =>
-		{
-			if ((type == LogType.Error || type == LogType.Exception) && faults.Count < 5)
-			{
-				faults.Add(condition + "\n" + string.Join("\n", stack.Split('\n').Take(6)));
-			}
-		};
 		UIMechaEditor editor = MechaEditorTests.OpenEditor();
-		Application.logMessageReceived += log;
-		try
+		Play.WithoutFaults(() =>
 		{
 			Mecha mecha = GameMain.mainPlayer.mecha;
 			MechaAppearance diy = mecha.diyAppearance;
@@ -164,12 +154,7 @@ public class MechaEditorTests
 			Assert.Equal(1, mecha.appearance.customArmor.boneArmors[1].filter_cnt);
 			Assert.True(GameMain.mainPlayer.mechaArmorModel.boneModels[1].hasArmorObject, "the player's mecha does not wear the bone");
 			MechaEditorTests.CloseEditor(editor);
-		}
-		finally
-		{
-			Application.logMessageReceived -= log;
-		}
-		Assert.True(faults.Count == 0, string.Join("\n----\n", faults));
+		});
 	}
 
 	// A hex code shorter than the field's six digits is not taken: the field shows the last code again and

@@ -1,6 +1,5 @@
 // A new game as the player starts one from the main menu: the galaxy-select screen's controls, the
 // opening flight to the birth planet, the Esc menu's pause, and the demo games shipped as saves.
-using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -149,17 +148,8 @@ public class NewGameTests
 	[Fact]
 	public void TheDemoButtonStartsTheDemoGame()
 	{
-		List<string> faults = new List<string>();
-		Application.LogCallback log = (condition, stack, type) =>
-		{
-			if ((type == LogType.Error || type == LogType.Exception) && faults.Count < 5)
-			{
-				faults.Add(condition + "\n" + stack);
-			}
-		};
 		Play.Boot();
-		Application.logMessageReceived += log;
-		try
+		Play.WithoutFaults(() =>
 		{
 			DSPGame.StartDemoGame(-1);
 			Assert.True(Play.Until(() => GameMain.isRunning, 600), "the menu demo did not start");
@@ -174,11 +164,6 @@ public class NewGameTests
 			long tick = GameMain.gameTick;
 			Play.Frames(30);
 			Assert.True(GameMain.gameTick > tick, "the demo game does not run");
-		}
-		finally
-		{
-			Application.logMessageReceived -= log;
-		}
-		Assert.True(faults.Count == 0, string.Join("\n----\n", faults));
+		});
 	}
 }

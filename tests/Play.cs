@@ -16,6 +16,15 @@ static class Play
 {
 	static bool booted;
 
+	// Presses a key for a frame and lets it go.
+	public static void Key(KeyCode key)
+	{
+		Engine.PressKey(key);
+		Play.Frames(1);
+		Engine.ReleaseKey(key);
+		Play.Frames(1);
+	}
+
 	// Runs the action with every error logged meanwhile collected, and fails on any.
 	public static void WithoutFaults(System.Action action)
 	{

@@ -8,14 +8,6 @@ using Assert = Xunit.Assert;
 
 public class SandboxTests
 {
-	static void Key(KeyCode key)
-	{
-		Engine.PressKey(key);
-		Play.Frames(1);
-		Engine.ReleaseKey(key);
-		Play.Frames(1);
-	}
-
 	// Issue 22: in a sandbox game, 1 opens the menu's veins, F1 puts an iron vein in the hand, and a left
 	// click on the ground plants it at the cursor, where a miner then mines it; X then removes it. Nothing
 	// is logged as an error meanwhile.
@@ -29,8 +21,8 @@ public class SandboxTests
 			PlanetFactory factory = GameMain.localPlanet.factory;
 			PlayerAction_Plant plant = player.controller.actionPlant;
 			Play.Frames(30);
-			SandboxTests.Key(KeyCode.Alpha1);
-			SandboxTests.Key(KeyCode.F1);
+			Play.Key(KeyCode.Alpha1);
+			Play.Key(KeyCode.F1);
 			Assert.Equal(1, plant.handVeinProtoId);
 			// The amount slider's step 28 is 200,000 ore.
 			UIRoot.instance.uiGame.sandboxMenu.veinAmountSlider.value = 28;
@@ -63,8 +55,8 @@ public class SandboxTests
 			Assert.True(Play.Until(() => factory.factorySystem.minerPool[factory.entityPool[miner].minerId].productCount > 0, 1200), "the planted vein was not mined");
 			Assert.True(factory.veinPool[vein].amount < amount);
 			// X is the removal tool, F2 its area cursor: a click there takes the vein away under the miner.
-			SandboxTests.Key(KeyCode.X);
-			SandboxTests.Key(KeyCode.F2);
+			Play.Key(KeyCode.X);
+			Play.Key(KeyCode.F2);
 			Play.Frames(10);
 			Engine.PressKey(KeyCode.Mouse0);
 			Play.Frames(2);

@@ -21,10 +21,7 @@ public class StatisticsTests
 		UIPerformancePanel panel = window.performancePanelUI;
 		Play.WithoutFaults(() =>
 		{
-			Engine.PressKey(KeyCode.P);
-			Play.Frames(1);
-			Engine.ReleaseKey(KeyCode.P);
-			Play.Frames(1);
+			Play.Key(KeyCode.P);
 			window.horPrfUIBtn.OnPointerClick(click);
 			Play.Frames(300);
 			panel.dataActiveButton.OnPointerClick(click);
@@ -36,9 +33,6 @@ public class StatisticsTests
 		Assert.Contains(Localization.Translate(PerformanceMonitor.gpuWorkNames[(int)EGpuWorkEntry.Universe]), panel.gpuLabelText.text);
 		Assert.Contains(Localization.Translate(PerformanceMonitor.dataLenNames[(int)ESaveDataEntry.Player]), panel.dataLabelText.text);
 		Assert.Contains(PerformanceMonitor.dataLengths[(int)ESaveDataEntry.Total].ToString("#,##0"), panel.dataValueText1.text);
-		Engine.PressKey(KeyCode.P);
-		Play.Frames(1);
-		Engine.ReleaseKey(KeyCode.P);
-		Play.Frames(1);
+		Play.Key(KeyCode.P);
 	}
 }

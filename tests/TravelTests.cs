@@ -1,7 +1,6 @@
 // Travel: the player goes to another planet of the birth star and back, and each planet's factory is the
 // local one while the player is there.
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -18,24 +17,7 @@ public class TravelTests
 	public void ThePlayerBuildsOnAnotherPlanetAndComesBack()
 	{
 		Play.NewGame(sandbox: true);
-		List<string> faults = new List<string>();
-		Application.LogCallback log = (condition, stack, type) =>
-		{
-			if ((type == LogType.Error || type == LogType.Exception) && faults.Count < 10)
-			{
-				faults.Add(condition + "\n" + stack);
-			}
-		};
-		Application.logMessageReceived += log;
-		try
-		{
-			TravelTests.GoAndComeBack();
-		}
-		finally
-		{
-			Application.logMessageReceived -= log;
-		}
-		Assert.True(faults.Count == 0, string.Join("\n----\n", faults));
+		Play.WithoutFaults(TravelTests.GoAndComeBack);
 	}
 
 	static void GoAndComeBack()

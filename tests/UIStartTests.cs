@@ -1,6 +1,5 @@
 // The game UI over a game's life: every window inits when a game starts, the HUD runs with it, and the
 // Esc menu's quit ends it, all without a fault in any frame.
-using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -15,17 +14,8 @@ public class UIStartTests
 	[Fact]
 	public void GamesStartRunAndEndFromTheEscMenuWithoutFaults()
 	{
-		List<string> faults = new List<string>();
-		Application.LogCallback log = (condition, stack, type) =>
-		{
-			if ((type == LogType.Error || type == LogType.Exception) && faults.Count < 10)
-			{
-				faults.Add(condition + "\n" + stack);
-			}
-		};
 		Play.Boot();
-		Application.logMessageReceived += log;
-		try
+		Play.WithoutFaults(() =>
 		{
 			foreach (bool combat in new[] { false, true })
 			{
@@ -41,11 +31,6 @@ public class UIStartTests
 				Assert.True(GameMain.isNull, "the Esc menu did not end the game");
 				Assert.False(uiGame.active);
 			}
-		}
-		finally
-		{
-			Application.logMessageReceived -= log;
-		}
-		Assert.True(faults.Count == 0, string.Join("\n----\n", faults));
+		});
 	}
 }

@@ -11,14 +11,6 @@ using Assert = Xunit.Assert;
 
 public class WindowTests
 {
-	static void Key(KeyCode key)
-	{
-		Engine.PressKey(key);
-		Play.Frames(1);
-		Engine.ReleaseKey(key);
-		Play.Frames(1);
-	}
-
 	// Issue 22: in a sandbox game, each window opens from its key or from the building it shows,
 	// shows the game and runs 300 frames with nothing logged as an error.
 	[Fact]
@@ -52,39 +44,39 @@ public class WindowTests
 			ui.assemblerWindow.alarmSwitchButton.onClick(0);
 			Play.Frames(300);
 			Assert.True(ui.warningWindow.active, "no warning for the unpowered machine");
-			WindowTests.Key(KeyCode.Escape);
+			Play.Key(KeyCode.Escape);
 
 			// P: the last minute's production of gears, picked in the time-range box.
-			WindowTests.Key(KeyCode.P);
+			Play.Key(KeyCode.P);
 			ui.statWindow.productTimeBox.itemIndex = 0;
 			Play.Frames(300);
 			Assert.Equal(0, ui.statWindow.timeLevel);
 			UIProductEntry gearRow = ui.statWindow.GetComponentsInChildren<UIProductEntry>().FirstOrDefault(e => e.entryData != null && e.entryData.itemId == 1201);
 			Assert.True(gearRow != null && gearRow.productText.text != "" && gearRow.productText.text != "0", "no gears in the statistics");
-			WindowTests.Key(KeyCode.P);
+			Play.Key(KeyCode.P);
 			// E, C, then Z and M, where the planet detail shows the local planet.
 			foreach (KeyCode key in new[] { KeyCode.E, KeyCode.C, KeyCode.Z, KeyCode.M })
 			{
-				WindowTests.Key(key);
+				Play.Key(key);
 				Play.Frames(300);
 				Assert.True(key == KeyCode.E || key == KeyCode.C || (ui.planetDetail.active && ui.planetDetail.planet == GameMain.localPlanet), "no planet detail");
-				WindowTests.Key(key);
+				Play.Key(key);
 				Play.Frames(30);
 			}
 
 			// The starmap: a double click on the local star shows its planets.
-			WindowTests.Key(KeyCode.V);
+			Play.Key(KeyCode.V);
 			UIStarmap starmap = ui.starmap;
 			UIStarmapStar local = starmap.starUIs.First(s => s.star == GameMain.localStar);
 			starmap.OnStarClick(local);
 			starmap.OnStarClick(local);
 			Play.Frames(300);
 			Assert.True(starmap.planetUIs != null && starmap.planetUIs.Length == GameMain.localStar.planetCount);
-			WindowTests.Key(KeyCode.V);
+			Play.Key(KeyCode.V);
 			Play.Frames(30);
 
 			// The sandbox menu: 1 opens the first vein category; the fast-build slider's step 3 is a batch of 10.
-			WindowTests.Key(KeyCode.Alpha1);
+			Play.Key(KeyCode.Alpha1);
 			Assert.Equal(1, ui.sandboxMenu.currentCategory);
 			ui.sandboxMenu.fastBuildBatchSizeSlider.value = 3;
 			Assert.Equal(10, GameMain.preferences.fastBuildBatchSize);
@@ -105,12 +97,12 @@ public class WindowTests
 		StorageComponent package = GameMain.mainPlayer.package;
 		package.AddItem(1101, 7, 0, out int _);
 		string count = package.grids[0].count.ToString();
-		WindowTests.Key(KeyCode.E);
+		Play.Key(KeyCode.E);
 		Play.Frames(10);
 		UIGame ui = UIRoot.instance.uiGame;
 		Assert.True(ui.inventoryWindow.active);
 		Assert.Contains(ui.inventoryWindow.GetComponentsInChildren<Text>(), t => t.text.Trim() == count);
-		WindowTests.Key(KeyCode.E);
+		Play.Key(KeyCode.E);
 	}
 
 	// Issue 22: a building destroyed in combat leaves a ruin where it stood.
@@ -150,7 +142,7 @@ public class WindowTests
 			Play.Frames(30);
 			Engine.MoveMouse(Camera.main.WorldToScreenPoint(f.entityPool[turret].pos + f.entityPool[turret].pos.normalized));
 			Play.Frames(3);
-			WindowTests.Key(KeyCode.Mouse0);
+			Play.Key(KeyCode.Mouse0);
 			UITurretWindow window = UIRoot.instance.uiGame.turretWindow;
 			Assert.True(window.active, "the turret's window did not open");
 
