@@ -364,6 +364,8 @@ public class UIAssemblerWindow : ManualBehaviour
 			this.DeterminePlayerPackageVisible(ptr.recipeId);
 			this.OnServingBoxChange();
 		}
+		this.playerInventory._Update();
+		this.servingBox._Update();
 		this.RefreshIncUIs(ref ptr, true);
 		bool flag = this.factory.entityPool[ptr.entityId].warningId > 0;
 		this.alarmSwitchButton.highlighted = flag;

@@ -316,6 +316,7 @@ public class UIEjectorWindow : ManualBehaviour
 
             servingBox.OnStorageContentChanged();
         }
+        servingBox._Update();
 
         int direction = ejector.direction;
         // Rate in shots per minute. chargeSpend and coldSpend are scaled by 600000 per tick, so

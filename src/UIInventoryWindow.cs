@@ -82,6 +82,7 @@ public class UIInventoryWindow : ManualBehaviour
 
     protected override void _OnUpdate()
     {
+        inventory._Update();
         deliveryPanel.DetermineVisible();
         deliveryPanel._Update();
     }

@@ -319,6 +319,11 @@ public class UIMechaWindow : ManualBehaviour
 	/// </summary>
 	protected override void _OnUpdate()
 	{
+		this.fuelGrid._Update();
+		this.warpGrid._Update();
+		this.ammoGrid._Update();
+		this.bombGrid._Update();
+		this.fighterGrid._Update();
 		this.RefreshWindowComplete();
 		this.frame++;
 	}

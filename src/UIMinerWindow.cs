@@ -232,6 +232,7 @@ public class UIMinerWindow : ManualBehaviour
 			_Close();
 			return;
 		}
+		playerInventory._Update();
 		// The window grows with the inventory grid, 50 units per row on top of a 220 base.
 		windowTrans.sizeDelta = new Vector2(windowTrans.sizeDelta.x, playerInventory.rowCount * 50 + 220);
 		bool highlighted = factory.entityPool[minerComponent.entityId].warningId > 0;

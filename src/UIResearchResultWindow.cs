@@ -141,6 +141,16 @@ public class UIResearchResultWindow : ManualBehaviour
 		history = null;
 	}
 
+	protected override void _OnRegEvent()
+	{
+		closeButton.onClick.AddListener(FadeOut);
+	}
+
+	protected override void _OnUnregEvent()
+	{
+		closeButton.onClick.RemoveListener(FadeOut);
+	}
+
 	public void FadeOut()
 	{
 		// Only once fully visible. 0.999 drops ready and makes _OnUpdate treat the window as

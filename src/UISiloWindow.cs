@@ -354,6 +354,7 @@ public class UISiloWindow : ManualBehaviour
 			this.servingStorage.grids[0].inc = siloComponent.bulletInc;
 			this.servingBox.OnStorageContentChanged();
 		}
+		this.servingBox._Update();
 		int direction = siloComponent.direction;
 		// The speed multiplier from the proliferator inc level: the table value plus 1.
 		float num3 = (float)(Cargo.accTableMilli[siloComponent.incLevel] + 1.0);

@@ -141,6 +141,7 @@ if (storageComponent == null || storageComponent.id != storageId)
 _Close();
 return;
 }
+storageUI._Update();
 // Window height follows the grid: 50 per row plus 130, so 4 rows give 330.
 windowTrans.sizeDelta = new Vector2(windowTrans.sizeDelta.x, storageUI.rowCount * 50 + 130);
 eventLock = true;

@@ -35,4 +35,42 @@ public class StatisticsTests
 		Assert.Contains(PerformanceMonitor.dataLengths[(int)ESaveDataEntry.Total].ToString("#,##0"), panel.dataValueText1.text);
 		Play.Key(KeyCode.P);
 	}
+
+	// Issue 31: on each tab with combo boxes, each box drops down and takes a pick, which the window
+	// follows; 300 frames run with the lists down and nothing logged as an error.
+	[Fact]
+	public void ComboBoxesDropDownAndTakeAPick()
+	{
+		Play.NewGame();
+		UIStatisticsWindow window = UIRoot.instance.uiGame.statWindow;
+		Play.WithoutFaults(() =>
+		{
+			Play.Key(KeyCode.P);
+			foreach ((int tab, UIComboBox[] boxes) in new[]
+			{
+				(1, new[] { window.productSortBox, window.productTimeBox, window.productAstroBox }),
+				(2, new[] { window.powerTimeBox, window.powerAstroBox }),
+				(3, new[] { window.researchTimeBox, window.researchAstroBox }),
+				(4, new[] { window.dysonTimeBox, window.dysonAstroBox }),
+				(8, new[] { window.killSortBox, window.killTimeBox, window.killAstroBox })
+			})
+			{
+				window.OnTabButtonClick(tab);
+				Play.Frames(2);
+				foreach (UIComboBox box in boxes)
+				{
+					box.OnPopButtonClick();
+					Play.Frames(2);
+					UIData[] items = box.m_DropDownContent.GetComponentsInChildren<UIData>();
+					Assert.Equal(box.Items.Count, items.Length);
+					box.OnSelect(items[items.Length - 1]);
+				}
+				Play.Frames(300);
+				Assert.All(boxes, b => Assert.True(b.isDroppedDown && b.itemIndex == b.Items.Count - 1));
+				Assert.Equal(boxes[boxes.Length - 2].itemIndex, window.timeLevel);
+				Assert.Equal(boxes[boxes.Length - 1].ItemsData[boxes[boxes.Length - 1].itemIndex], window.astroFilter);
+			}
+		});
+		Play.Key(KeyCode.P);
+	}
 }

@@ -105,6 +105,66 @@ public class WindowTests
 		Play.Key(KeyCode.E);
 	}
 
+	// Issue 31: copper ingots picked up while the inventory (E) is open show their count at once.
+	[Fact]
+	public void InventoryCountsFollowWhatIsPickedUpWhileOpen()
+	{
+		Play.NewGame();
+		UIGame ui = UIRoot.instance.uiGame;
+		Play.Key(KeyCode.E);
+		Assert.True(ui.inventoryWindow.active);
+		StorageComponent package = GameMain.mainPlayer.package;
+		Assert.DoesNotContain(ui.inventoryWindow.GetComponentsInChildren<Text>(), t => t.text.Trim() == "7");
+		package.AddItem(1104, 7, 0, out int _);
+		Play.Frames(1);
+		Assert.Contains(ui.inventoryWindow.GetComponentsInChildren<Text>(), t => t.text.Trim() == "7");
+		Play.Key(KeyCode.E);
+	}
+
+	// Issue 31: the research result window closes by its close button.
+	[Fact]
+	public void ResearchResultWindowClosesByItsButton()
+	{
+		Play.NewGame();
+		UIResearchResultWindow window = UIRoot.instance.uiGame.researchResultTip;
+		GameMain.history.UnlockTechUnlimited(1001, false);
+		Assert.True(Play.Until(() => window.active && window.ready), "the research result did not show");
+		window.closeButton.onClick.Invoke();
+		Assert.True(Play.Until(() => !window.active, 300), "the close button did not close the window");
+	}
+
+	// Issue 31: the player sails up to a Daedalus cosmic message, which shows its message and the
+	// touch of the fingers, with nothing logged as an error.
+	[Fact]
+	public void SailingUpToACosmicMessage()
+	{
+		Play.NewGame();
+		CosmicMessageManager manager = GameMain.gameScenario.cosmicMessageManager;
+		int index = System.Array.FindIndex(manager.messages, m => m.protoId != 0 && m.doodadProtoId == 1);
+		Assert.True(index > 0, "no Daedalus message");
+		CosmicMessageData message = manager.messages[index];
+		Player player = GameMain.mainPlayer;
+		Play.WithoutFaults(() =>
+		{
+			player.movementState = EMovementState.Sail;
+			player.uPosition = message.uPosition + new VectorLF3(0, 0, 300);
+			Assert.True(Play.Until(() => GameMain.localPlanet == null, 120), "the player did not leave the planet");
+			bool touched = false;
+			for (int d = 100; d >= 0; d--)
+			{
+				VectorLF3 forward = Maths.QRotateLF(player.uRotation, new VectorLF3(0, 0, 1));
+				player.uPosition = message.uPosition - forward * d;
+				player.uVelocity = forward * 30.0;
+				Play.Frames(1);
+				touched |= manager.messageSimulators[index].GetComponentsInChildren<MeshRenderer>().Any(r => r.name == "center");
+			}
+			Play.Frames(60);
+			Assert.True(message.isShowMessage, "the message did not show");
+			Assert.Contains(manager.messageSimulators[index].GetComponentsInChildren<MeshRenderer>(), r => r.name == "daedalus-message-effect(Clone)");
+			Assert.True(touched, "no touch effect");
+		});
+	}
+
 	// Issue 22: a building destroyed in combat leaves a ruin where it stood.
 	[Fact]
 	public void DestroyedBuildingLeavesRuin()
