@@ -158,7 +158,6 @@ public class WindowTests
 				Play.Frames(1);
 				touched |= manager.messageSimulators[index].GetComponentsInChildren<MeshRenderer>().Any(r => r.name == "center");
 			}
-			Play.Frames(60);
 			Assert.True(message.isShowMessage, "the message did not show");
 			Assert.Contains(manager.messageSimulators[index].GetComponentsInChildren<MeshRenderer>(), r => r.name == "daedalus-message-effect(Clone)");
 			Assert.True(touched, "no touch effect");
