@@ -133,8 +133,8 @@ public class WindowTests
 		Assert.True(Play.Until(() => !window.active, 300), "the close button did not close the window");
 	}
 
-	// Issue 31: the player sails up to a Daedalus cosmic message, which shows its message and the
-	// touch of the fingers, with nothing logged as an error.
+	// Issue 31: the player, sailing at a Daedalus cosmic message, comes up to it a metre a frame from
+	// 100 m: it shows its message and the touch of the fingers, with nothing logged as an error.
 	[Fact]
 	public void SailingUpToACosmicMessage()
 	{
