@@ -43,6 +43,38 @@ public class MechaEditorTests
 		return editor.partGroup.GetComponentsInChildren<UIMechaPartEntry>(true).First(e => e.partId == partId && e.inited);
 	}
 
+	// Bone 1: the Add button starts the bone brush; a click on the bone, once the camera has turned to it, creates it;
+	// its entry selects it and the inspector's second tab shows its filters.
+	static UIMechaBoneInspectorFilter BoneFilters(UIMechaEditor editor)
+	{
+		editor.boneGroup.addButton.onClick.Invoke();
+		Play.Frames(2);
+		Assert.Equal(UIMechaEditor.EBrushMode.CreateBone, editor.brushMode);
+		Play.Frames(60);
+		Camera camera = editor.cameraController.editorCamera;
+		Vector3 onBone = camera.WorldToScreenPoint(editor.mechaArmorModel.boneModels[1].transform.position);
+		Engine.MoveMouse(onBone);
+		Play.Frames(5);
+		Engine.PressKey(KeyCode.Mouse0);
+		Play.Frames(1);
+		Engine.ReleaseKey(KeyCode.Mouse0);
+		Play.Frames(3);
+		Assert.NotNull(GameMain.mainPlayer.mecha.diyAppearance.customArmor.boneArmors[1]);
+		MechaEditorTests.BoneEntry(editor).labelButton.OnPointerClick(MechaEditorTests.leftClick);
+		Play.Frames(3);
+		Assert.Equal(1, editor.selection.boneId);
+		editor.boneGroup.inspector.funcButton2.onClick.Invoke();
+		Play.Frames(3);
+		UIMechaBoneInspectorFilter filters = editor.boneGroup.inspector.filterPanel;
+		Assert.True(filters.active, "the filter tab did not open");
+		return filters;
+	}
+
+	static UIMechaBoneEntry BoneEntry(UIMechaEditor editor)
+	{
+		return editor.boneGroup.GetComponentsInChildren<UIMechaBoneEntry>(true).First(e => e.boneId == 1 && e.inited);
+	}
+
 	// Presses the second (confirming) button of the message box opened last.
 	static void Confirm()
 	{
@@ -93,28 +125,8 @@ public class MechaEditorTests
 			MechaEditorTests.PartEntry(editor, 1).labelButton.OnPointerClick(MechaEditorTests.leftClick);
 			Play.Frames(3);
 
-			// Bone 1: the Add button starts the bone brush; a click on the bone, once the camera has turned to it, creates it.
-			editor.boneGroup.addButton.onClick.Invoke();
-			Play.Frames(2);
-			Assert.Equal(UIMechaEditor.EBrushMode.CreateBone, editor.brushMode);
-			Play.Frames(60);
-			Camera camera = editor.cameraController.editorCamera;
-			Vector3 onBone = camera.WorldToScreenPoint(editor.mechaArmorModel.boneModels[1].transform.position);
-			Engine.MoveMouse(onBone);
-			Play.Frames(5);
-			Engine.PressKey(KeyCode.Mouse0);
-			Play.Frames(1);
-			Engine.ReleaseKey(KeyCode.Mouse0);
-			Play.Frames(3);
-			Assert.NotNull(diy.customArmor.boneArmors[1]);
-			UIMechaBoneEntry boneEntry = editor.boneGroup.GetComponentsInChildren<UIMechaBoneEntry>(true).First(e => e.boneId == 1 && e.inited);
-			boneEntry.labelButton.OnPointerClick(MechaEditorTests.leftClick);
-			Play.Frames(3);
-			Assert.Equal(1, editor.selection.boneId);
-			editor.boneGroup.inspector.funcButton2.onClick.Invoke();
-			Play.Frames(3);
-			UIMechaBoneInspectorFilter filters = editor.boneGroup.inspector.filterPanel;
-			Assert.True(filters.active, "the filter tab did not open");
+			UIMechaBoneInspectorFilter filters = MechaEditorTests.BoneFilters(editor);
+			UIMechaBoneEntry boneEntry = MechaEditorTests.BoneEntry(editor);
 			filters.filterProtoButtons[(int)FilterProtoType.Fan].OnPointerClick(MechaEditorTests.leftClick);
 			Play.Frames(3);
 			Assert.Equal(1, diy.customArmor.boneArmors[1].filter_cnt);
@@ -153,6 +165,23 @@ public class MechaEditorTests
 			Assert.NotEqual(0UL, mecha.appearance.partHideMask & (1UL << 1));
 			Assert.Equal(1, mecha.appearance.customArmor.boneArmors[1].filter_cnt);
 			Assert.True(GameMain.mainPlayer.mechaArmorModel.boneModels[1].hasArmorObject, "the player's mecha does not wear the bone");
+			MechaEditorTests.CloseEditor(editor);
+		});
+	}
+
+	// Issue 31: an extrude filter added to a bone from the filter tab shows its panel, which runs frame after
+	// frame with nothing logged.
+	[Fact]
+	public void AnExtrudeFilterRunsWithoutFaults()
+	{
+		UIMechaEditor editor = MechaEditorTests.OpenEditor();
+		Play.WithoutFaults(() =>
+		{
+			UIMechaBoneInspectorFilter filters = MechaEditorTests.BoneFilters(editor);
+			filters.filterProtoButtons[(int)FilterProtoType.Extrude].OnPointerClick(MechaEditorTests.leftClick);
+			Play.Frames(3);
+			Assert.True(filters.extrudePanel.active, "the extrude filter's panel did not open");
+			Play.Frames(300);
 			MechaEditorTests.CloseEditor(editor);
 		});
 	}

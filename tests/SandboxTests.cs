@@ -1,5 +1,7 @@
 // The sandbox menu's tools used as the player uses them: its keys pick a tool, the mouse uses it.
+using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Tests;
@@ -8,6 +10,29 @@ using Assert = Xunit.Assert;
 
 public class SandboxTests
 {
+	static readonly PointerEventData leftClick = new PointerEventData { button = PointerEventData.InputButton.Left, clickCount = 1 };
+
+	// The cursor goes round the player, 10 m away, to a spot where what is in hand can be planted.
+	static Vector3 FreeSpot(PlayerAction_Plant plant)
+	{
+		Player player = GameMain.mainPlayer;
+		Vector3 side = Vector3.Cross(player.position.normalized, Vector3.up).normalized;
+		Vector3 spot = Vector3.zero;
+		for (int k = 0; k < 8; k++)
+		{
+			spot = player.position + Quaternion.AngleAxis(45f * k, player.position.normalized) * side * 10f;
+			spot = spot.normalized * GameMain.localPlanet.data.QueryModifiedHeight(spot);
+			Engine.MoveMouse(Camera.main.WorldToScreenPoint(spot));
+			Play.Frames(5);
+			if (plant.handPlantPreview?.condition == EBuildCondition.Ok)
+			{
+				break;
+			}
+		}
+		Assert.True(plant.handPlantPreview?.condition == EBuildCondition.Ok, "nothing can be planted around the player");
+		return spot;
+	}
+
 	// Issue 22: in a sandbox game, 1 opens the menu's veins, F1 puts an iron vein in the hand, and a left
 	// click on the ground plants it at the cursor, where a miner then mines it; X then removes it. Nothing
 	// is logged as an error meanwhile.
@@ -26,21 +51,7 @@ public class SandboxTests
 			Assert.Equal(1, plant.handVeinProtoId);
 			// The amount slider's step 28 is 200,000 ore.
 			UIRoot.instance.uiGame.sandboxMenu.veinAmountSlider.value = 28;
-			// The cursor goes round the player, 10 m away, to a free spot.
-			Vector3 side = Vector3.Cross(player.position.normalized, Vector3.up).normalized;
-			Vector3 spot = Vector3.zero;
-			for (int k = 0; k < 8; k++)
-			{
-				spot = player.position + Quaternion.AngleAxis(45f * k, player.position.normalized) * side * 10f;
-				spot = spot.normalized * GameMain.localPlanet.data.QueryModifiedHeight(spot);
-				Engine.MoveMouse(Camera.main.WorldToScreenPoint(spot));
-				Play.Frames(5);
-				if (plant.handPlantPreview?.condition == EBuildCondition.Ok)
-				{
-					break;
-				}
-			}
-			Assert.True(plant.handPlantPreview?.condition == EBuildCondition.Ok, "the vein can be planted nowhere");
+			Vector3 spot = SandboxTests.FreeSpot(plant);
 			int vein = factory.veinCursor;
 			Engine.PressKey(KeyCode.Mouse0);
 			Play.Frames(2);
@@ -63,6 +74,35 @@ public class SandboxTests
 			Engine.ReleaseKey(KeyCode.Mouse0);
 			Assert.NotEqual(vein, factory.veinPool[vein].id);
 			Play.Frames(300);
+		});
+	}
+
+	// Issue 31: in a sandbox game, 3 opens the menu's plants of this planet, a click on the tree's button puts it
+	// in the hand, and a left click on the ground plants a tree at the cursor.
+	[Fact]
+	public void APlantIsPlantedByKeysAndMouse()
+	{
+		Play.WithoutFaults(() =>
+		{
+			Play.NewGame(sandbox: true);
+			PlanetFactory factory = GameMain.localPlanet.factory;
+			PlayerAction_Plant plant = GameMain.mainPlayer.controller.actionPlant;
+			UISandboxMenu menu = UIRoot.instance.uiGame.sandboxMenu;
+			Play.Frames(30);
+			Play.Key(KeyCode.Alpha3);
+			Play.Frames(30);
+			UIButton tree = menu.localVegeButtons.First(b => b.data == 1);
+			Assert.True(tree.gameObject.activeInHierarchy, "the plants of this planet are not shown");
+			tree.OnPointerClick(SandboxTests.leftClick);
+			Play.Frames(2);
+			Assert.Equal(1, plant.handVegeProtoId);
+			Vector3 spot = SandboxTests.FreeSpot(plant);
+			int trees = factory.vegePool.Count(v => v.id != 0 && v.protoId == 1 && (v.pos - spot).magnitude < 1.5f);
+			Engine.PressKey(KeyCode.Mouse0);
+			Play.Frames(2);
+			Engine.ReleaseKey(KeyCode.Mouse0);
+			Assert.Equal(trees + 1, factory.vegePool.Count(v => v.id != 0 && v.protoId == 1 && (v.pos - spot).magnitude < 1.5f));
+			Play.Frames(60);
 		});
 	}
 }

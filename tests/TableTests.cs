@@ -1,4 +1,6 @@
-// The tables hold what the code names by number: the last tech (1508) ends the mission.
+// The tables hold what the code names by number: the last tech (1508) ends the mission; the English table holds
+// the lines the code and the tables translate.
+using System.Linq;
 using Xunit;
 
 namespace Tests;
@@ -27,5 +29,19 @@ public class TableTests
 		Assert.True(Play.Until(() => history.TechUnlocked(1508), 20000), "the tech was not researched");
 		Assert.True(history.missionAccomplished);
 		Assert.Equal("Mission Complete", UIRoot.instance.uiGame.generalTips.researchCompleteText.text);
+	}
+
+	// Issue 31: the English game has a line for the save-patch hints, the Esc menu's button during the opening,
+	// the mecha editor's palette, apply button and file name tips, each tech's conclusion and the planets'
+	// singularity.
+	[Fact]
+	public void TheEnglishGameHasTheLinesOfTheEditorAndTheTables()
+	{
+		Play.Boot();
+		Assert.Equal(1033, Localization.CurrentLanguageLCID);
+		string[] keys = { "存档补丁提示1", "存档补丁提示2", "跳过序幕", "调色板", "应用机甲", "应用机甲材料不足", "空机甲文件名", "无效机甲文件名", "潮汐锁定永昼永夜" };
+		string[] conclusions = LDB.techs.dataArray.Select(t => t.Conclusion).Where(c => c != "").ToArray();
+		string[] missing = keys.Concat(conclusions).Distinct().Where(k => !Localization.CanTranslate(k)).ToArray();
+		Assert.True(missing.Length == 0, "no English line for " + string.Join(", ", missing));
 	}
 }
