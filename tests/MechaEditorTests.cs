@@ -169,10 +169,10 @@ public class MechaEditorTests
 		});
 	}
 
-	// Issue 31: an extrude filter added to a bone from the filter tab shows its panel, which runs frame after
-	// frame with nothing logged.
+	// Issue 31: an extrude filter and a curve filter added to a bone from the filter tab show their panels, which
+	// run frame after frame with nothing logged.
 	[Fact]
-	public void AnExtrudeFilterRunsWithoutFaults()
+	public void AnExtrudeAndACurveFilterRunWithoutFaults()
 	{
 		UIMechaEditor editor = MechaEditorTests.OpenEditor();
 		Play.WithoutFaults(() =>
@@ -181,6 +181,10 @@ public class MechaEditorTests
 			filters.filterProtoButtons[(int)FilterProtoType.Extrude].OnPointerClick(MechaEditorTests.leftClick);
 			Play.Frames(3);
 			Assert.True(filters.extrudePanel.active, "the extrude filter's panel did not open");
+			Play.Frames(300);
+			filters.filterProtoButtons[(int)FilterProtoType.CurveX].OnPointerClick(MechaEditorTests.leftClick);
+			Play.Frames(3);
+			Assert.True(filters.curvePanel.active, "the curve filter's panel did not open");
 			Play.Frames(300);
 			MechaEditorTests.CloseEditor(editor);
 		});
