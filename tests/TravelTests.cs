@@ -1,7 +1,8 @@
-// Travel: the player goes to another planet of the birth star and back, and each planet's factory is the
-// local one while the player is there.
+// Travel: the player sails to another planet of the birth star and lands, and goes there and back by
+// fast travel, each planet's factory being the local one while the player is there.
 using System;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Tests;
@@ -66,6 +67,65 @@ public class TravelTests
 		Play.Frames(10);
 		TravelTests.FastTravel(giant);
 		Assert.InRange((GameMain.mainPlayer.uPosition - giant.uPosition).magnitude - giant.realRadius, 15.0, 25.0);
+	}
+
+	// From the birth planet the player rises into sail by the keys, turns the view to the other rocky
+	// planet by dragging with the rotate button (the middle one), flies there with W and Shift (the
+	// mecha window's infinite energy pays the thrust), brakes with S near it and lands on it.
+	[Fact]
+	public void ThePlayerSailsToAnotherPlanetAndLands()
+	{
+		Play.NewGame(sandbox: true);
+		Play.WithoutFaults(TravelTests.SailAndLand);
+	}
+
+	static void SailAndLand()
+	{
+		Player player = GameMain.mainPlayer;
+		PlanetData home = GameMain.localPlanet;
+		PlanetData other = Array.Find(home.star.planets, p => p != home && p.type != EPlanetType.Gas);
+		GameMain.history.UnlockTechFunction(4, 2.0, 0);
+		UIRoot.instance.uiGame.mechaEnergy.infiniteEnergyButton.OnPointerClick(new PointerEventData { button = PointerEventData.InputButton.Left });
+		Play.Frames(30);
+		Play.Key(KeyCode.Space);
+		Assert.True(Play.Until(() => player.position.magnitude - home.realRadius > 2f, 30), "the player did not jump");
+		Play.Key(KeyCode.Space);
+		Assert.True(Play.Until(() => player.movementState == EMovementState.Fly, 30), "the second jump did not take off");
+		Engine.PressKey(KeyCode.Space);
+		Engine.PressKey(KeyCode.W);
+		Assert.True(Play.Until(() => player.movementState == EMovementState.Sail, 900), "the player did not go into sail");
+		Engine.ReleaseKey(KeyCode.W);
+		Engine.ReleaseKey(KeyCode.Space);
+
+		Engine.PressKey(KeyCode.Mouse2);
+		Func<double> aim = () => Vector3.Angle(player.controller.fwdRayUDir, other.uPosition - player.uPosition);
+		Assert.True(aim() > 90.0);
+		Assert.True(Play.Until(() => { TravelTests.Steer(other); return aim() < 3.0; }, 120), "the view did not turn to " + other.displayName);
+		Engine.PressKey(KeyCode.W);
+		Engine.PressKey(KeyCode.LeftShift);
+		Assert.True(Play.Until(() => { TravelTests.Steer(other); return (other.uPosition - player.uPosition).magnitude - other.realRadius < 2500.0; }, 4000), "the player did not come near " + other.displayName);
+		Assert.InRange(player.uVelocity.magnitude, 900.0, 1001.0);
+		Engine.ReleaseKey(KeyCode.LeftShift);
+		Engine.ReleaseKey(KeyCode.W);
+		Engine.PressKey(KeyCode.S);
+		Assert.True(Play.Until(() => { TravelTests.Steer(other); return player.movementState != EMovementState.Sail; }, 1500), "the player did not come down from sail");
+		Engine.ReleaseKey(KeyCode.S);
+		Engine.ReleaseKey(KeyCode.Mouse2);
+		Assert.True(Play.Until(() => player.movementState == EMovementState.Walk && player.controller.actionWalk.isGrounded, 300), "the player did not land");
+		Assert.Same(other, player.planetData);
+		Assert.Same(other, GameMain.localPlanet);
+	}
+
+	// Moves the mouse by as much as turns the view's aim to the planet this frame, as far as a hand
+	// moves in a frame (40 pixels); the rotate button turns the view half a degree a pixel.
+	static void Steer(PlanetData planet)
+	{
+		Quaternion view = GameCamera.instance.sailPoser.targetURotWanted;
+		Vector3 to = (planet.uPosition - GameMain.mainPlayer.uPosition).normalized;
+		float ahead = Vector3.Dot(to, view * Vector3.forward);
+		float yaw = Mathf.Atan2(Vector3.Dot(to, view * Vector3.right), ahead) * Mathf.Rad2Deg;
+		float pitch = Mathf.Atan2(Vector3.Dot(to, view * Vector3.up), ahead) * Mathf.Rad2Deg;
+		Engine.MoveMouse(Input.mousePosition + new Vector3(Mathf.Clamp(yaw * 2f, -40f, 40f), Mathf.Clamp(pitch * 2f, -40f, 40f), 0f));
 	}
 
 	// The starmap (V) opened, the planet fast-travelled to, the starmap closed once the player is there.
