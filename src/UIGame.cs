@@ -770,6 +770,7 @@ public class UIGame : ManualBehaviour
 		if (this.isAnyFunctionWindowActive)
 		{
 			this.ShutAllFunctionWindow();
+			this.ShutPlayerInventory();
 			return;
 		}
 		if (this.dysonEditor != null && this.dysonEditor.active)

@@ -169,4 +169,87 @@ public class PlayerMoveTests
 		Play.Frames(2);
 		Assert.True(mecha.coreEnergy < mecha.coreEnergyCap * 0.6);
 	}
+
+	// Issue 30: after the inventory was opened and closed by E, Delete throws the item in the hand
+	// (taken as a click on its grid takes it); the thrown item lands by the player and, marked for
+	// auto-pickup as the loot filter marks it, comes back into the package.
+	[Fact]
+	public void DeleteThrowsTheHandItemAfterTheInventoryWasOpenedAndClosed()
+	{
+		Play.NewGame();
+		Player player = GameMain.mainPlayer;
+		TrashContainer container = GameMain.data.trashSystem.container;
+		player.package.AddItem(1101, 5, 0, out int _);
+		int held = player.package.GetItemCount(1101);
+		Play.Frames(10);
+		Play.Key(KeyCode.E);
+		Assert.True(UIRoot.instance.uiGame.inventoryWindow.active, "E did not open the inventory");
+		Play.Key(KeyCode.E);
+		Assert.False(UIRoot.instance.uiGame.inventoryWindow.active, "E did not close the inventory");
+		int grid = System.Array.FindIndex(player.package.grids, g => g.itemId == 1101);
+		player.SetHandItems(1101, player.package.grids[grid].count, grid);
+		Play.Key(KeyCode.Delete);
+		Assert.Equal(0, player.inhandItemId);
+		Assert.True(player.package.GetItemCount(1101) < held, "nothing was thrown");
+		int t = container.trashCursor - 1;
+		Assert.Equal(1101, container.trashObjPool[t].item);
+		Assert.True(Play.Until(() => container.trashDataPool[t].landPlanetId == GameMain.localPlanet.id, 600), "the thrown item did not land");
+		player.controller.actionPick.pickFilters[1101] = 1;
+		Assert.True(Play.Until(() => player.package.GetItemCount(1101) == held, 300), "the thrown item was not picked up");
+	}
+
+	// Esc closes the open inventory first; only a second Esc opens the Esc menu.
+	[Fact]
+	public void EscClosesTheInventoryBeforeItOpensTheEscMenu()
+	{
+		Play.NewGame();
+		UIGame ui = UIRoot.instance.uiGame;
+		Play.Key(KeyCode.E);
+		Assert.True(ui.inventoryWindow.active, "E did not open the inventory");
+		Play.Key(KeyCode.Escape);
+		Play.Frames(2);
+		Assert.False(ui.inventoryWindow.active, "Esc did not close the inventory");
+		Assert.False(ui.escMenu.active);
+		Play.Key(KeyCode.Escape);
+		Play.Frames(2);
+		Assert.True(ui.escMenu.active, "the second Esc did not open the Esc menu");
+		Play.Key(KeyCode.Escape);
+		Play.Frames(2);
+		Assert.False(GameMain.isPaused);
+	}
+
+	// Issue 30: the player stands 17 m from a tree, on the side where the camera shows it; with the
+	// cursor on the tree a right click walks the player there and mines it.
+	[Fact]
+	public void ARightClickOnATree17MAwayWalksThereAndMinesIt()
+	{
+		Play.NewGame();
+		Player player = GameMain.mainPlayer;
+		PlanetFactory factory = GameMain.localPlanet.factory;
+		RaycastLogic raycast = GameMain.localPlanet.physics.raycastLogic;
+		Play.Frames(10);
+		int tree = PlayerMoveTests.Nearest(factory.vegeCursor, i => factory.vegePool[i].id == i && factory.vegePool[i].protoId == 1, i => factory.vegePool[i].pos, player.position);
+		Vector3 pos = factory.vegePool[tree].pos;
+		Vector3 aim = pos + pos.normalized * 2f;
+		Vector3 side = Vector3.Cross(pos.normalized, Vector3.up).normalized;
+		for (int k = 0; k < 8 && raycast.castVege.id != tree; k++)
+		{
+			player.position = (pos + Quaternion.AngleAxis(45f * k, pos.normalized) * side * 17f).normalized * pos.magnitude;
+			Play.Frames(5);
+			Vector3 screen = Camera.main.WorldToScreenPoint(aim);
+			if (screen.z > 0f && screen.x > 0f && screen.x < Screen.width && screen.y > 0f && screen.y < Screen.height)
+			{
+				Engine.MoveMouse(screen);
+				Play.Until(() => raycast.castVege.id == tree, 5);
+			}
+		}
+		Assert.True(raycast.castVege.id == tree && player.controller.cmd.type == ECommand.Mine, "the cursor did not find the tree");
+		int had = player.package.GetItemCount(1030);
+		Engine.PressKey(KeyCode.Mouse1);
+		Play.Frames(2);
+		Engine.ReleaseKey(KeyCode.Mouse1);
+		Assert.True(Play.Until(() => factory.vegePool[tree].id == 0, 900), "the tree was not mined");
+		Assert.True(player.package.GetItemCount(1030) > had, "no wood came into the package");
+		Assert.True((player.position - pos).magnitude < 12f, "the player did not walk to the tree");
+	}
 }
