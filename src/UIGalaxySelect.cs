@@ -288,7 +288,11 @@ public class UIGalaxySelect : ManualBehaviour
 	{
 		GameDesc desc = this.gameDesc;
 		this._Close();
-		if (UIGalaxySelect.isPlayCutScene)
+		if (UIGalaxySelect.isPlayCutScene && desc.isCombatMode)
+		{
+			UIRoot.instance.StartCombatCutscene(desc);
+		}
+		else if (UIGalaxySelect.isPlayCutScene)
 		{
 			DSPGame.StartGame(desc);
 		}

@@ -143,6 +143,38 @@ public class NewGameTests
 		Assert.True(GameMain.sandboxToolsEnabled, "the sandbox game has no sandbox tools");
 	}
 
+	// Issue 32: a combat game started from the galaxy screen with the opening on plays the combat
+	// cut-scene on the demo save -99; Escape skips it, and the game of the screen's settings starts.
+	[Fact]
+	public void TheCombatOpeningPlaysThenStartsTheGame()
+	{
+		UIGalaxySelect galaxySelect = NewGameTests.OpenGalaxySelect();
+		Play.WithoutFaults(() =>
+		{
+			UIGalaxySelect.isPlayCutScene = true;
+			galaxySelect.seedInput.onEndEdit.Invoke("2468");
+			galaxySelect.starCountSlider.value = 6f;
+			galaxySelect.combatToggle.isOn = true;
+			galaxySelect.combatSettingsButton.onClick.Invoke();
+			galaxySelect.combatSettings.aggresiveSlider.value = 4f;
+			galaxySelect.combatApplyButton.onClick.Invoke();
+			galaxySelect.startButton.onClick.Invoke();
+			UICombatCutscene cutscene = UIRoot.instance.combatCutscene;
+			Assert.True(cutscene.active, "the combat opening did not start");
+			Assert.True(Play.Until(() => cutscene.mainCutsceneStart, 600), "the combat opening's scene did not play");
+			Assert.True(DSPGame.IsCombatCutscene);
+			Play.Key(KeyCode.Escape);
+			Assert.True(Play.Until(() => GameMain.isRunning && !DSPGame.IsMenuDemo, 600), "the game did not start after the opening");
+			Assert.True(cutscene.skipped);
+			GameDesc desc = GameMain.data.gameDesc;
+			Assert.Equal(2468, desc.galaxySeed);
+			Assert.Equal(6, GameMain.galaxy.starCount);
+			Assert.True(desc.isCombatMode);
+			Assert.Equal(EAggressiveLevel.Sharp, desc.combatSettings.aggressiveLevel);
+			Assert.True(Play.Until(() => !cutscene.active, 60), "the combat opening stayed open");
+		});
+	}
+
 	// Issue 20: the launch splash ends by starting a menu demo behind the main menu; the menu's demo
 	// button then starts the demo game shipped as save 1, a game to play, whose UI is its own.
 	[Fact]
