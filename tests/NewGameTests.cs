@@ -91,8 +91,8 @@ public class NewGameTests
 	}
 
 	// Issue 20: the galaxy screen's controls start a combat game with the seed typed, the star count,
-	// resource multiplier and aggressiveness chosen; a seed that is no number and star counts out of
-	// the slider's range are refused; then a peaceful sandbox game.
+	// resource multiplier and aggressiveness chosen, at once with the opening off; a seed that is no
+	// number and star counts out of the slider's range are refused; then a peaceful sandbox game.
 	[Fact]
 	public void TheGalaxyScreenStartsTheGameItsControlsSet()
 	{
@@ -118,6 +118,7 @@ public class NewGameTests
 		galaxySelect.combatApplyButton.onClick.Invoke();
 		Assert.False(combatSettings.active);
 		galaxySelect.startButton.onClick.Invoke();
+		Assert.False(UIRoot.instance.combatCutscene.active, "the combat opening played with the opening off");
 		Assert.True(Play.Until(() => GameMain.isRunning, 600), "the galaxy screen did not start the game");
 		GameDesc desc = GameMain.data.gameDesc;
 		Assert.Equal(4321, desc.galaxySeed);
@@ -161,9 +162,9 @@ public class NewGameTests
 			galaxySelect.startButton.onClick.Invoke();
 			UICombatCutscene cutscene = UIRoot.instance.combatCutscene;
 			Assert.True(cutscene.active, "the combat opening did not start");
+			Play.Key(KeyCode.Escape);
 			Assert.True(Play.Until(() => cutscene.mainCutsceneStart, 600), "the combat opening's scene did not play");
 			Assert.True(DSPGame.IsCombatCutscene);
-			Play.Key(KeyCode.Escape);
 			Assert.True(Play.Until(() => GameMain.isRunning && !DSPGame.IsMenuDemo, 600), "the game did not start after the opening");
 			Assert.True(cutscene.skipped);
 			GameDesc desc = GameMain.data.gameDesc;
