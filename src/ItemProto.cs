@@ -313,6 +313,12 @@ public class ItemProto : Proto
 		}
 		ModelProto modelProto = (this.ModelIndex > 0) ? LDB.models.Select(this.ModelIndex) : null;
 		this.prefabDesc = (modelProto != null) ? modelProto.prefabDesc : PrefabDesc.none;
+		// The model carries the item's sub id, which a new generator, accumulator or exchanger copies
+		// (a loaded one takes it from the item).
+		if (modelProto != null)
+		{
+			this.prefabDesc.subId = this.SubID;
+		}
 		this.recipes = new List<RecipeProto>();
 		this.makes = new List<RecipeProto>();
 		this.maincraft = null;

@@ -80,6 +80,21 @@ public class PowerPlantTests
 		Assert.True(power.excPool[excId].currPoolEnergy < LDB.items.Select(2207).HeatValue);
 	}
 
+	// Issue 32: an artificial star built in the running game takes its item's sub id (11), and burning
+	// antimatter it counts in the capacity by sub id before any reload.
+	[Fact]
+	public void ArtificialStarCountsUnderItsSubId()
+	{
+		Play.NewGame();
+		PlanetFactory f = Site.factory;
+		int star = Site.Build(2210, Site.Spot(30, 30));
+		Assert.True(star > 0);
+		PowerSystem power = f.powerSystem;
+		Assert.Equal(11, power.genPool[f.entityPool[star].powerGenId].subId);
+		Assert.True(Play.Feed(f, star, 1803, 1));
+		Assert.True(Play.Until(() => power.currentGeneratorCapacities[11] > 0, 60), "the artificial star's capacity was not counted under its sub id");
+	}
+
 	// A solar panel under the sun gives its power scaled by the planet's light; one on the night side gives none.
 	[Fact]
 	public void SolarPanelFollowsTheSun()
