@@ -91,8 +91,8 @@ public class NewGameTests
 	}
 
 	// Issue 20: the galaxy screen's controls start a combat game with the seed typed, the star count,
-	// resource multiplier and aggressiveness chosen; a seed that is no number and star counts out of
-	// the slider's range are refused; then a peaceful sandbox game.
+	// resource multiplier and aggressiveness chosen, at once with the opening off; a seed that is no
+	// number and star counts out of the slider's range are refused; then a peaceful sandbox game.
 	[Fact]
 	public void TheGalaxyScreenStartsTheGameItsControlsSet()
 	{
@@ -118,6 +118,7 @@ public class NewGameTests
 		galaxySelect.combatApplyButton.onClick.Invoke();
 		Assert.False(combatSettings.active);
 		galaxySelect.startButton.onClick.Invoke();
+		Assert.False(UIRoot.instance.combatCutscene.active, "the combat opening played with the opening off");
 		Assert.True(Play.Until(() => GameMain.isRunning, 600), "the galaxy screen did not start the game");
 		GameDesc desc = GameMain.data.gameDesc;
 		Assert.Equal(4321, desc.galaxySeed);
@@ -141,6 +142,38 @@ public class NewGameTests
 		Assert.True(desc.isPeaceMode);
 		Assert.True(desc.isSandboxMode);
 		Assert.True(GameMain.sandboxToolsEnabled, "the sandbox game has no sandbox tools");
+	}
+
+	// Issue 32: a combat game started from the galaxy screen with the opening on plays the combat
+	// cut-scene on the demo save -99; Escape skips it, and the game of the screen's settings starts.
+	[Fact]
+	public void TheCombatOpeningPlaysThenStartsTheGame()
+	{
+		UIGalaxySelect galaxySelect = NewGameTests.OpenGalaxySelect();
+		Play.WithoutFaults(() =>
+		{
+			UIGalaxySelect.isPlayCutScene = true;
+			galaxySelect.seedInput.onEndEdit.Invoke("2468");
+			galaxySelect.starCountSlider.value = 6f;
+			galaxySelect.combatToggle.isOn = true;
+			galaxySelect.combatSettingsButton.onClick.Invoke();
+			galaxySelect.combatSettings.aggresiveSlider.value = 4f;
+			galaxySelect.combatApplyButton.onClick.Invoke();
+			galaxySelect.startButton.onClick.Invoke();
+			UICombatCutscene cutscene = UIRoot.instance.combatCutscene;
+			Assert.True(cutscene.active, "the combat opening did not start");
+			Play.Key(KeyCode.Escape);
+			Assert.True(Play.Until(() => cutscene.mainCutsceneStart, 600), "the combat opening's scene did not play");
+			Assert.True(DSPGame.IsCombatCutscene);
+			Assert.True(Play.Until(() => GameMain.isRunning && !DSPGame.IsMenuDemo, 600), "the game did not start after the opening");
+			Assert.True(cutscene.skipped);
+			GameDesc desc = GameMain.data.gameDesc;
+			Assert.Equal(2468, desc.galaxySeed);
+			Assert.Equal(6, GameMain.galaxy.starCount);
+			Assert.True(desc.isCombatMode);
+			Assert.Equal(EAggressiveLevel.Sharp, desc.combatSettings.aggressiveLevel);
+			Assert.True(Play.Until(() => !cutscene.active, 60), "the combat opening stayed open");
+		});
 	}
 
 	// Issue 20: the launch splash ends by starting a menu demo behind the main menu; the menu's demo
