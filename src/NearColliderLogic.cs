@@ -19,6 +19,9 @@ public class NearColliderLogic
 
 	public void Free()
 	{
+		// The colliders held go back to the pool, which outlives the planet's physics.
+		this.RefreshCollidersLive();
+		this.DeleteDeadColliders();
 		this.activeColHashes = null;
 		this.activeColHashCount = 0;
 		this.colliderObjs.Clear();
