@@ -1,6 +1,6 @@
 // The player copies buildings into a blueprint and pastes it elsewhere: the copy tool gathers the
-// selection into a blueprint, its string round-trips, and the paste tool places it as prebuilds that
-// are built into the same buildings with the same links.
+// selection into a blueprint, its string round-trips, and the paste tool places it where the player
+// clicks as prebuilds that are built into the same buildings with the same links.
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
@@ -11,8 +11,8 @@ using Assert = Xunit.Assert;
 
 public class BlueprintPasteTests
 {
-	// A belt feeding an assembler (gears) through a sorter, copied with the copy tool and pasted 50 m
-	// further east from its string, is built again by the drones: the assembler set to gears, the
+	// A belt feeding an assembler (gears) through a sorter, copied with the copy tool and pasted from
+	// its string by a click elsewhere, is built again by the drones: the assembler set to gears, the
 	// sorter reaching from the pasted belt into its slot, the belts in one line; and it makes gears.
 	[Fact]
 	public void CopiedBuildingsArePastedElsewhere()
@@ -65,8 +65,8 @@ public class BlueprintPasteTests
 		Assert.True(back.isValid);
 		Assert.Equal(7, back.buildings.Length);
 
-		// The paste tool, as the copy tool hands its blueprint on, released at a spot 50 m east (the
-		// stage-0 release of OperatingPrestage, at the point its ground raycast would have hit).
+		// The paste tool, as the copy tool hands its blueprint on, and a click on the ground 10 m west
+		// and 10 m north, once the camera has drawn back to its build view.
 		HashSet<int> before = new HashSet<int>();
 		for (int e = 1; e < f.entityCursor; e++)
 		{
@@ -81,22 +81,11 @@ public class BlueprintPasteTests
 		controller.OpenBlueprintPasteMode(back, "");
 		BuildTool_BlueprintPaste paste = controller.actionBuild.blueprintPasteTool;
 		Assert.True(Play.Until(() => paste.active, 10), "the paste tool did not open");
-		paste.castGroundPosSnapped = controller.actionBuild.planetAux.Snap(Site.Spot(50, 0), true);
-		paste.cursorTarget = paste.castGroundPosSnapped;
-		paste.cursorValid = true;
-		paste.dotsSnapped[0] = BlueprintUtils.RecalculateCursorPos(paste.castGroundPosSnapped, paste.yaw, paste.blueprint, paste.anchorType, paste.segment);
-		paste.dotsCursor = 1;
-		BlueprintUtils.SnapTropic(controller.actionBuild, paste.blueprint, paste.dotsSnapped, paste.dotsCursor, paste.yaw, paste.segment);
-		controller.cmd.stage = 1;
-		paste.GenerateBlueprintGratBoxes();
-		paste.DeterminePreviewsPrestage(true);
-		paste.ActiveColliders(controller.actionBuild.model);
-		bool ok = paste.CheckBuildConditions();
-		paste.DeterminePreviews();
-		paste.DeactiveColliders(controller.actionBuild.model);
-		Assert.True(ok, "the paste was refused");
-		paste.CreatePrebuilds(false);
-		paste.ResetStates();
+		Play.Frames(120);
+		Engine.MoveMouse(Camera.main.WorldToScreenPoint(Site.Spot(-10, 10)));
+		Play.Frames(3);
+		Play.Key(KeyCode.Mouse0);
+		Assert.True(Play.Until(() => f.prebuildCount > 0, 10), "the click pasted nothing");
 		Play.Frames(10);
 		controller.actionBuild.Close();
 		Application.logMessageReceived -= log;
@@ -128,7 +117,7 @@ public class BlueprintPasteTests
 		Assert.True((f.entityPool[newSorter].pos - f.entityPool[arm.pickTarget].pos).magnitude < 0.5f);
 
 		// Powered, it makes gears of the ingots put on the pasted belt's first piece.
-		Site.Build(2203, Site.Spot(50, 6));
+		Site.Build(2203, Site.Spot(-10, 16));
 		int head = f.entityPool[belts2.Find(e => f.cargoTraffic.beltPool[f.entityPool[e].beltId].backInputId == 0)].beltId;
 		int put = 0;
 		Assert.True(Play.Until(() =>
@@ -139,6 +128,27 @@ public class BlueprintPasteTests
 			}
 			return f.factorySystem.assemblerPool[f.entityPool[newAssembler].assemblerId].produced[0] > 0;
 		}, 3000), "the pasted assembler made no gears");
+	}
+
+	// Issue 29: a box placed by a click (5, F1) in a new game, and again at the same spot in a second
+	// new game of the same seed, where the first game's colliders are gone with it.
+	[Fact]
+	public void ASecondGameOfTheSameSeedBuildsWhereTheFirstDid()
+	{
+		for (int game = 1; game <= 2; game++)
+		{
+			Play.NewGame();
+			GameMain.history.UnlockRecipe(13);
+			GameMain.mainPlayer.TryAddItemToPackage(2101, 1, 0, false);
+			Play.Frames(30);
+			Play.Key(KeyCode.Alpha5);
+			Play.Key(KeyCode.F1);
+			Engine.MoveMouse(Camera.main.WorldToScreenPoint(Site.Spot(6, 6)));
+			Play.Frames(3);
+			Play.Key(KeyCode.Mouse0);
+			Assert.True(Play.Until(() => Site.factory.prebuildCount == 1, 10), "no box was placed in game " + game);
+			Play.Frames(30);
+		}
 	}
 
 	// A sorter from a belt into a building, placed as BuildTool_Inserter places one.

@@ -27,4 +27,20 @@ public class MachineWindowTests
 		Assert.True(window.active);
 		Assert.True(window.speedText.text.Any(c => c >= '1' && c <= '9'), "no output shown: " + window.speedText.text);
 	}
+
+	// Issue 29: a click on a built vertical launching silo opens the silo window.
+	[Fact]
+	public void ASiloOpensFromAClick()
+	{
+		Play.NewGame();
+		PlanetFactory f = Site.factory;
+		int silo = Site.Build(2312, Site.Spot(10, 10));
+		Play.Frames(30);
+		Engine.MoveMouse(Camera.main.WorldToScreenPoint(f.entityPool[silo].pos + f.entityPool[silo].pos.normalized * 4f));
+		Play.Frames(3);
+		Play.Key(KeyCode.Mouse0);
+		UISiloWindow window = UIRoot.instance.uiGame.siloWindow;
+		Assert.True(Play.Until(() => window.active, 10), "the silo's window did not open");
+		Assert.Equal(f.entityPool[silo].siloId, window.siloId);
+	}
 }
