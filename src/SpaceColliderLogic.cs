@@ -49,6 +49,9 @@ public class SpaceColliderLogic
     /// </summary>
     public void Free()
     {
+        // The colliders held go back to the pool, which outlives the game's physics.
+        this.RefreshCollidersLive();
+        this.DeleteDeadColliders();
         this.activeColHashes = null;
         this.activeColHashCount = 0;
         this.colliderObjs.Clear();
