@@ -111,6 +111,8 @@ public class TravelTests
 		Assert.True(Play.Until(() => { TravelTests.Steer(other); return player.movementState != EMovementState.Sail; }, 1500), "the player did not come down from sail");
 		Engine.ReleaseKey(KeyCode.S);
 		Engine.ReleaseKey(KeyCode.Mouse2);
+		// The drag took the cursor off the screen; it comes back to the middle, as the tests after this one expect.
+		Engine.MoveMouse(new Vector3(Screen.width / 2f, Screen.height / 2f, 0f));
 		Assert.True(Play.Until(() => player.movementState == EMovementState.Walk && player.controller.actionWalk.isGrounded, 300), "the player did not land");
 		Assert.Same(other, player.planetData);
 		Assert.Same(other, GameMain.localPlanet);
