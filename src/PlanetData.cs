@@ -481,8 +481,8 @@ public class PlanetData
 		}
 	}
 
-	// Clears the chunk flags; true when any chunk had changed. The surface has no mesh of its own
-	// here, so nothing else is rebuilt.
+	// Clears the chunk flags; true when any chunk had changed. The ground tiles over a changed
+	// chunk (a band of rows of the surface grid) are laid anew at its heights.
 	public bool UpdateDirtyMeshes()
 	{
 		bool any = false;
@@ -494,6 +494,7 @@ public class PlanetData
 				{
 					this.dirtyFlags[i] = false;
 					any = true;
+					PlanetModelingManager.UpdateGround(this, i * this.data.dataLength / kDirtyChunkCount / this.data.stride, (i + 1) * this.data.dataLength / kDirtyChunkCount / this.data.stride);
 				}
 			}
 		}

@@ -192,8 +192,8 @@ public class PlanetModelingManager : MonoBehaviour
 			surface.AddComponent<MeshFilter>().sharedMesh = new Mesh();
 			MeshRenderer surfaceRenderer = surface.AddComponent<MeshRenderer>();
 			surfaceRenderer.sharedMaterial = planet.terrainMaterial;
-			// The ground that rays meet where the player sees it: the surface at its heights, sampled
-			// every 8 cells, in tiles of 128 x 128 cells, each a mesh collider facing outward.
+			// The ground that rays meet where the player sees it: the surface at its heights, a vertex
+			// each cell, in tiles of 128 x 128 cells, each a mesh collider facing outward.
 			bool simulated = GameMain.universeSimulator != null && planet.star == GameMain.localStar;
 			List<Collider> surfaceColliders = new List<Collider>();
 			PlanetRawData raw = planet.data;
@@ -201,15 +201,9 @@ public class PlanetModelingManager : MonoBehaviour
 			{
 				for (int x0 = 0; x0 + 1 < raw.stride; x0 += 128)
 				{
-					int w = Mathf.Min(17, (raw.stride - x0 + 6) / 8 + 1);
-					int h = Mathf.Min(17, (raw.stride - y0 + 6) / 8 + 1);
-					Vector3[] verts = new Vector3[w * h];
-					for (int k = 0; k < verts.Length; k++)
-					{
-						Vector3 dir = raw.vertices[Mathf.Min(y0 + k / w * 8, raw.stride - 1) * raw.stride + Mathf.Min(x0 + k % w * 8, raw.stride - 1)];
-						verts[k] = dir * raw.QueryModifiedHeight(dir);
-					}
-					int[] tris = new int[(w - 1) * (h - 1) * 6];
+					int w = Mathf.Min(129, raw.stride - x0);
+					Vector3[] verts = PlanetModelingManager.GroundVertices(raw, x0, y0);
+					int[] tris = new int[(w - 1) * (verts.Length / w - 1) * 6];
 					int t = 0;
 					for (int k = 0; k < verts.Length - w; k++)
 					{
@@ -264,6 +258,42 @@ public class PlanetModelingManager : MonoBehaviour
 			}
 		}
 		planet.NotifyLoaded();
+	}
+
+	// The vertices of the ground tile whose first cell is (x0, y0): each cell's direction at its
+	// height as changed by the factory.
+	private static Vector3[] GroundVertices(PlanetRawData raw, int x0, int y0)
+	{
+		int w = Mathf.Min(129, raw.stride - x0);
+		int h = Mathf.Min(129, raw.stride - y0);
+		Vector3[] verts = new Vector3[w * h];
+		for (int k = 0; k < verts.Length; k++)
+		{
+			Vector3 dir = raw.vertices[(y0 + k / w) * raw.stride + x0 + k % w];
+			verts[k] = dir * raw.QueryModifiedHeight(dir);
+		}
+		return verts;
+	}
+
+	// Lays the ground tiles over the rows row0 to row1 anew, at the surface's present heights.
+	public static void UpdateGround(PlanetData planet, int row0, int row1)
+	{
+		PlanetSimulator simulator = (planet.gameObject != null) ? planet.gameObject.GetComponent<PlanetSimulator>() : null;
+		if (simulator == null || simulator.surfaceCollider == null)
+		{
+			return;
+		}
+		PlanetRawData raw = planet.data;
+		int columns = (raw.stride + 126) / 128;
+		for (int i = 0; i < simulator.surfaceCollider.Length; i++)
+		{
+			int x0 = i % columns * 128;
+			int y0 = i / columns * 128;
+			if (y0 <= row1 && y0 + 128 >= row0)
+			{
+				(simulator.surfaceCollider[i] as MeshCollider).sharedMesh.vertices = PlanetModelingManager.GroundVertices(raw, x0, y0);
+			}
+		}
 	}
 
 	private static void LoadingFactory(PlanetData planet)

@@ -1,5 +1,6 @@
 // Stands in for Unity's colliders: each shape in world space, as Physics' queries and moving bodies meet it.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -212,6 +213,66 @@ namespace UnityEngine
 		public Mesh sharedMesh;
 		public bool convex;
 
+		// The local box of each run of 64 triangles of each sub-mesh (its low and high corners), made
+		// anew when the mesh's arrays change, so that a query skips the runs away from it.
+		const int kRun = 192;
+		Vector3[] runsOfVertices;
+		readonly List<int[]> runsOfTriangles = new List<int[]>();
+		readonly List<Vector3[]> runs = new List<Vector3[]>();
+
+		List<Vector3[]> Runs()
+		{
+			Vector3[] v = this.sharedMesh.vertexArray;
+			List<int[]> subMeshes = this.sharedMesh.subMeshes;
+			bool same = this.runsOfVertices == v && this.runsOfTriangles.Count == subMeshes.Count;
+			for (int s = 0; same && s < subMeshes.Count; s++)
+				same = this.runsOfTriangles[s] == subMeshes[s];
+			if (same)
+				return this.runs;
+			this.runsOfVertices = v;
+			this.runsOfTriangles.Clear();
+			this.runs.Clear();
+			foreach (int[] tris in subMeshes)
+			{
+				Vector3[] boxes = new Vector3[(tris.Length + kRun - 1) / kRun * 2];
+				for (int i = 0; i + 2 < tris.Length; i += 3)
+				{
+					int r = i / kRun * 2;
+					Vector3 lo = Physics.Min(v[tris[i]], Physics.Min(v[tris[i + 1]], v[tris[i + 2]]));
+					Vector3 hi = Physics.Max(v[tris[i]], Physics.Max(v[tris[i + 1]], v[tris[i + 2]]));
+					boxes[r] = i % kRun == 0 ? lo : Physics.Min(boxes[r], lo);
+					boxes[r + 1] = i % kRun == 0 ? hi : Physics.Max(boxes[r + 1], hi);
+				}
+				this.runsOfTriangles.Add(tris);
+				this.runs.Add(boxes);
+			}
+			return this.runs;
+		}
+
+		// How many triangles to pass over at index i: those of its run when the run is away from the
+		// box, or, for a ray (a direction given), from the ray's part within the box.
+		static int Skip(int[] tris, Vector3[] boxes, int i, Vector3 lo, Vector3 hi, Vector3 o, Vector3 d)
+		{
+			if (i % kRun != 0)
+				return 0;
+			Vector3 a = boxes[i / kRun * 2];
+			Vector3 b = boxes[i / kRun * 2 + 1];
+			bool meets = a.x <= hi.x && b.x >= lo.x && a.y <= hi.y && b.y >= lo.y && a.z <= hi.z && b.z >= lo.z;
+			float t0 = float.MinValue;
+			float t1 = float.MaxValue;
+			for (int k = 0; meets && d != Vector3.zero && k < 3; k++)
+			{
+				if (Math.Abs(d[k]) < 1e-9f)
+					continue;
+				float ta = (a[k] - 1e-3f - o[k]) / d[k];
+				float tb = (b[k] + 1e-3f - o[k]) / d[k];
+				t0 = Math.Max(t0, Math.Min(ta, tb));
+				t1 = Math.Min(t1, Math.Max(ta, tb));
+				meets = t0 <= t1;
+			}
+			return meets ? 0 : Math.Min(kRun, tris.Length - i) / 3;
+		}
+
 		internal override bool WorldBounds(out Vector3 min, out Vector3 max)
 		{
 			min = max = Vector3.zero;
@@ -232,18 +293,46 @@ namespace UnityEngine
 			Vector3 o = toLocal.MultiplyPoint3x4(origin);
 			Vector3 d = toLocal.MultiplyVector(direction);
 			Vector3 lo, hi;
-			Vector3 end = origin + direction * maxDistance;
-			Vector3 e = new Vector3(radius, radius, radius);
-			Physics.Transformed(toLocal, Physics.Min(origin, end) - e, Physics.Max(origin, end) + e, out lo, out hi);
+			// A ray is tried only against the triangles near its part within the mesh's box.
+			float t0 = 0f;
+			float t1 = maxDistance;
+			for (int k = 0; radius <= 0f && k < 3; k++)
+			{
+				if (Math.Abs(d[k]) < 1e-9f)
+				{
+					if (o[k] < this.sharedMesh.bounds.min[k] || o[k] > this.sharedMesh.bounds.max[k])
+						return false;
+					continue;
+				}
+				float a = (this.sharedMesh.bounds.min[k] - o[k]) / d[k];
+				float b = (this.sharedMesh.bounds.max[k] - o[k]) / d[k];
+				t0 = Math.Max(t0, Math.Min(a, b));
+				t1 = Math.Min(t1, Math.Max(a, b));
+				if (t0 > t1)
+					return false;
+			}
+			Vector3 start = origin + direction * t0;
+			Vector3 end = origin + direction * t1;
+			Vector3 e = new Vector3(radius, radius, radius) + Vector3.one * 1e-3f;
+			Physics.Transformed(toLocal, Physics.Min(start, end) - e, Physics.Max(start, end) + e, out lo, out hi);
 			float best = maxDistance;
 			int bestTriangle = -1;
 			Vector3 bestUvw = Vector3.zero;
 			Vector3 wa = Vector3.zero, wb = Vector3.zero, wc = Vector3.zero;
 			int index = 0;
-			foreach (int[] tris in this.sharedMesh.subMeshes)
+			List<Vector3[]> runs = this.Runs();
+			for (int s = 0; s < runs.Count; s++)
 			{
+				int[] tris = this.sharedMesh.subMeshes[s];
 				for (int i = 0; i + 2 < tris.Length; i += 3, index++)
 				{
+					int skip = MeshCollider.Skip(tris, runs[s], i, lo, hi, o, radius > 0f ? Vector3.zero : d);
+					if (skip > 0)
+					{
+						i += skip * 3 - 3;
+						index += skip - 1;
+						continue;
+					}
 					Vector3 a = v[tris[i]], b = v[tris[i + 1]], c = v[tris[i + 2]];
 					if (!Physics.TriangleInBox(a, b, c, lo, hi))
 						continue;
@@ -326,11 +415,23 @@ namespace UnityEngine
 			Vector3 lo, hi;
 			Physics.Transformed(toWorld.inverse, min, max, out lo, out hi);
 			Vector3[] v = this.sharedMesh.vertexArray;
-			foreach (int[] tris in this.sharedMesh.subMeshes)
+			List<Vector3[]> runs = this.Runs();
+			for (int s = 0; s < runs.Count; s++)
+			{
+				int[] tris = this.sharedMesh.subMeshes[s];
 				for (int i = 0; i + 2 < tris.Length; i += 3)
+				{
+					int skip = MeshCollider.Skip(tris, runs[s], i, lo, hi, Vector3.zero, Vector3.zero);
+					if (skip > 0)
+					{
+						i += skip * 3 - 3;
+						continue;
+					}
 					if (Physics.TriangleInBox(v[tris[i]], v[tris[i + 1]], v[tris[i + 2]], lo, hi)
 						&& test(toWorld.MultiplyPoint3x4(v[tris[i]]), toWorld.MultiplyPoint3x4(v[tris[i + 1]]), toWorld.MultiplyPoint3x4(v[tris[i + 2]])))
 						return true;
+				}
+			}
 			return false;
 		}
 	}

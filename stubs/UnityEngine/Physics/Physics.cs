@@ -79,27 +79,63 @@ namespace UnityEngine
 			return c.WorldBounds(out lo, out hi) && lo.x <= max.x && hi.x >= min.x && lo.y <= max.y && hi.y >= min.y && lo.z <= max.z && hi.z >= min.z;
 		}
 
+		// Whether the ray, grown by the radius, passes through the collider's world box within the
+		// distance, and where it enters the box.
+		static bool OnRay(Collider c, Vector3 origin, Vector3 direction, float radius, float distance, out float enter)
+		{
+			enter = 0f;
+			Vector3 lo, hi;
+			if (!c.WorldBounds(out lo, out hi))
+				return false;
+			float t0 = 0f;
+			float t1 = distance;
+			for (int i = 0; i < 3; i++)
+			{
+				float l = lo[i] - radius;
+				float h = hi[i] + radius;
+				if (Math.Abs(direction[i]) < 1e-9f)
+				{
+					if (origin[i] < l || origin[i] > h)
+						return false;
+					continue;
+				}
+				float a = (l - origin[i]) / direction[i];
+				float b = (h - origin[i]) / direction[i];
+				t0 = Math.Max(t0, Math.Min(a, b));
+				t1 = Math.Min(t1, Math.Max(a, b));
+				if (t0 > t1)
+					return false;
+			}
+			enter = t0;
+			return true;
+		}
+
 		// The nearest collider a moving sphere (a ray when the radius is 0) meets; for a body, only the
 		// solid colliders that no body carries.
 		internal static bool Cast(Vector3 origin, Vector3 direction, float radius, float maxDistance, int mask, QueryTriggerInteraction rule, Rigidbody body, out RaycastHit hit)
 		{
 			hit = default(RaycastHit);
 			direction = direction.normalized;
-			Vector3 end = origin + direction * Math.Min(maxDistance, 1e7f);
-			Vector3 e = new Vector3(radius, radius, radius);
-			Vector3 min = Physics.Min(origin, end) - e;
-			Vector3 max = Physics.Max(origin, end) + e;
 			bool found = false;
-			float best = maxDistance;
+			float best = Math.Min(maxDistance, 1e7f);
+			// The colliders whose boxes the ray enters, in the order it enters them: none beyond the
+			// nearest hit is tried.
+			List<KeyValuePair<float, Collider>> met = new List<KeyValuePair<float, Collider>>();
 			for (int i = 0; i < Physics.colliders.Count; i++)
 			{
 				Collider c = Physics.colliders[i];
-				RaycastHit h;
-				if (!Physics.Counts(c, mask, rule) || !Physics.InBox(c, min, max))
+				float enter;
+				if (!Physics.Counts(c, mask, rule) || !Physics.OnRay(c, origin, direction, radius, best, out enter))
 					continue;
 				if (body != null && (c.isTrigger || c.GetComponentInParent<Rigidbody>() != null))
 					continue;
-				if (c.Cast(origin, direction, radius, best, out h) && h.distance <= best)
+				met.Add(new KeyValuePair<float, Collider>(enter, c));
+			}
+			met.Sort((a, b) => a.Key.CompareTo(b.Key));
+			for (int i = 0; i < met.Count && met[i].Key <= best; i++)
+			{
+				RaycastHit h;
+				if (met[i].Value.Cast(origin, direction, radius, best, out h) && h.distance <= best)
 				{
 					best = h.distance;
 					hit = h;
