@@ -1,7 +1,7 @@
 // The build tools driven as the player drives them: the build bar's number keys pick a building, the
 // cursor over the ground places it, a click on a building opens its window, the upgrade key and a click
-// upgrade a belt; clicks lay a belt line and a sorter from it into a box; a building over another is
-// refused; a damaged blueprint file reads as corrupt.
+// upgrade a belt; clicks lay a belt line and a sorter from it into a box, and a mining line that fills
+// a box with ingots; a building over another is refused; a damaged blueprint file reads as corrupt.
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
@@ -19,6 +19,22 @@ public class BuildToolTests
 		Engine.MoveMouse(Camera.main.WorldToScreenPoint(world));
 		Play.Frames(3);
 		Play.Key(KeyCode.Mouse0);
+	}
+
+	// Picks an item from the build bar by its keys, the hand emptied of another first with Escape; a group
+	// key that closes the bar's open group is pressed again.
+	static void Pick(KeyCode bar, KeyCode key, int item)
+	{
+		if (GameMain.mainPlayer.inhandItemId != 0 && GameMain.mainPlayer.inhandItemId != item)
+		{
+			Play.Key(KeyCode.Escape);
+		}
+		for (int i = 0; i < 2 && GameMain.mainPlayer.inhandItemId != item; i++)
+		{
+			Play.Key(bar);
+			Play.Key(key);
+		}
+		Assert.Equal(item, GameMain.mainPlayer.inhandItemId);
 	}
 
 	// A new game where the player has researched everything and carries the given items, and a
@@ -151,6 +167,172 @@ public class BuildToolTests
 		InserterComponent inserter = f.factorySystem.inserterPool[f.entityPool[sorter].inserterId];
 		Assert.Equal(belt, inserter.pickTarget);
 		Assert.Equal(box, inserter.insertTarget);
+	}
+
+	// A mining line laid by the keys and the mouse: a miner (1, F1) beside an iron vein with the
+	// vein behind it, a belt from its front past an arc smelter (1, F2), sorters (4, F1) from the
+	// belt into the smelter and from it onto a second belt, a box 2.4 m beside that belt and a
+	// sorter into it, a wind turbine (2, F2) and a tesla tower (2, F1) for power, and the smelter's
+	// recipe from its window. The drones build all, and iron ingots arrive in the box within 60 s.
+	[Fact]
+	public void AMiningLineLaidByTheMouseFillsABoxWithIngots()
+	{
+		BuildToolTests.NewGame(0, 2301, 2302, 2011, 2101, 2203, 2201);
+		GameMain.mainPlayer.TryAddItemToPackage(2001, 20, 0, false);
+		PlanetFactory f = Site.factory;
+		PlanetData planet = GameMain.localPlanet;
+		Player player = GameMain.mainPlayer;
+		BuildTool_Click tool = player.controller.actionBuild.clickTool;
+		// An iron vein and a grid direction away from its group, with the line's ground before it in
+		// view, clear of the other veins and of the place the player came down at.
+		float[][] layout = { new[] { 0f, 0f }, new[] { 10f, 0f }, new[] { 8f, 3f }, new[] { 2f, 6.2f }, new[] { 10f, 6.2f }, new[] { 3.5f, 8.6f }, new[] { 12.5f, 0f }, new[] { 4f, 3f } };
+		Vector3 v = Vector3.zero;
+		Vector3 up = Vector3.zero;
+		Vector3 fwd = Vector3.zero;
+		Vector3 side = Vector3.zero;
+		for (int i = 1; i < f.veinCursor; i++)
+		{
+			if (f.veinPool[i].id != i || f.veinPool[i].type != EVeinType.Iron || (f.veinPool[i].pos - player.position).magnitude > 30f)
+			{
+				continue;
+			}
+			Vector3 centre = Vector3.zero;
+			int count = 0;
+			for (int k = 1; k < f.veinCursor; k++)
+			{
+				if (f.veinPool[k].id == k && f.veinPool[k].groupIndex == f.veinPool[i].groupIndex)
+				{
+					centre += f.veinPool[k].pos;
+					count++;
+				}
+			}
+			centre /= count;
+			up = f.veinPool[i].pos.normalized;
+			Vector3 east = Vector3.Cross(Vector3.up, up).normalized;
+			Vector3 north = Vector3.Cross(up, east);
+			foreach (Vector3 dir in new[] { east, -east, north, -north })
+			{
+				foreach (Vector3 across in new[] { Vector3.Cross(up, dir), -Vector3.Cross(up, dir) })
+				{
+					bool clear = Vector3.Dot(dir, f.veinPool[i].pos - centre) > 0.5f * (f.veinPool[i].pos - centre).magnitude;
+					foreach (float[] ab in layout)
+					{
+						Vector3 p = f.veinPool[i].pos + dir * (2.5f + ab[0]) + across * ab[1];
+						Vector3 screen = Camera.main.WorldToScreenPoint(p);
+						bool seen = screen.z > 0f && screen.x > 100f && screen.x < Screen.width - 100 && screen.y > 100f && screen.y < Screen.height - 100;
+						bool room = (p - planet.birthPoint).magnitude > 5f && (p - player.position).magnitude > 3f;
+						clear &= seen && room;
+						for (int k = 1; k < f.veinCursor; k++)
+						{
+							clear &= k == i || f.veinPool[k].id != k || (f.veinPool[k].pos - p).magnitude > 2.5f;
+						}
+					}
+					// The line most toward the camera, so that none of its buildings hides another.
+					if (clear && (fwd == Vector3.zero || Vector3.Dot(dir, Camera.main.transform.forward) < Vector3.Dot(fwd, Camera.main.transform.forward)))
+					{
+						v = f.veinPool[i].pos;
+						fwd = dir;
+						side = across;
+					}
+				}
+			}
+		}
+		Assert.True(fwd != Vector3.zero, "no iron vein with room for the line in view");
+		// A point on the ground, forward and to the side of the miner's place 2.5 m before the vein.
+		System.Func<float, float, Vector3> at = (a, b) =>
+		{
+			Vector3 dir = (v + fwd * (2.5f + a) + side * b).normalized;
+			return dir * planet.data.QueryModifiedHeight(dir);
+		};
+		// Picks a building from the build bar and places it with a click where the preview says Ok.
+		System.Action<KeyCode, KeyCode, int, Vector3> place = (bar, key, item, pos) =>
+		{
+			BuildToolTests.Pick(bar, key, item);
+			Engine.MoveMouse(Camera.main.WorldToScreenPoint(pos));
+			Play.Frames(3);
+			Assert.True(tool.buildPreviews.Count > 0 && tool.buildPreviews[0].condition == EBuildCondition.Ok, item + ": " + (tool.buildPreviews.Count > 0 ? tool.buildPreviews[0].condition.ToString() : "no preview"));
+			int before = f.prebuildCount;
+			for (int i = 0; i < 3 && f.prebuildCount == before; i++)
+			{
+				BuildToolTests.Click(pos);
+			}
+			Assert.True(f.prebuildCount > before, item + " was not placed");
+			Assert.True(Play.Until(() => f.prebuildCount == 0, 3600), "the drones did not build " + item);
+		};
+		// A belt or a sorter, from a click at its start to a click at its end; Escape first leaves
+		// the tool's last line.
+		System.Action<KeyCode, int, Vector3, Vector3> lay = (bar, item, a, b) =>
+		{
+			Play.Key(KeyCode.Escape);
+			BuildToolTests.Pick(bar, KeyCode.F1, item);
+			BuildToolTests.Click(a);
+			for (int i = 0; i < 3 && f.prebuildCount == 0; i++)
+			{
+				BuildToolTests.Click(b);
+			}
+			Assert.True(f.prebuildCount > 0, item + " was not placed");
+			Assert.True(Play.Until(() => f.prebuildCount == 0, 3600), "the drones did not build " + item);
+		};
+
+		// The top of the belt nearest a point.
+		System.Func<Vector3, Vector3> belt = (pos) =>
+		{
+			int near = 0;
+			for (int i = 1; i < f.entityCursor; i++)
+			{
+				if (f.entityPool[i].id == i && f.entityPool[i].beltId > 0 && (near == 0 || (f.entityPool[i].pos - pos).magnitude < (f.entityPool[near].pos - pos).magnitude))
+				{
+					near = i;
+				}
+			}
+			return f.entityPool[near].pos + up * 0.3f;
+		};
+
+		// The miner, turned with R until its back is to the vein.
+		BuildToolTests.Pick(KeyCode.Alpha1, KeyCode.F1, 2301);
+		Engine.MoveMouse(Camera.main.WorldToScreenPoint(at(0f, 0f)));
+		Play.Frames(3);
+		for (int i = 0; i < 4 && Vector3.Dot(tool.buildPreviews[0].lrot * Vector3.forward, fwd) < 0.9f; i++)
+		{
+			Play.Key(KeyCode.R);
+			Play.Frames(2);
+		}
+		place(KeyCode.Alpha1, KeyCode.F1, 2301, at(0f, 0f));
+		int miner = f.entityCursor - 1;
+		Assert.Equal(2301, f.entityPool[miner].protoId);
+		Assert.True(f.factorySystem.minerPool[f.entityPool[miner].minerId].veinCount > 0, "the miner has no vein");
+
+		lay(KeyCode.Alpha3, 2001, at(1.5f, 0f), at(10f, 0f));
+		lay(KeyCode.Alpha3, 2001, at(10f, 6.2f), at(2f, 6.2f));
+		place(KeyCode.Alpha1, KeyCode.F2, 2302, at(8f, 3f));
+		int smelter = f.entityCursor - 1;
+		Vector3 beside = belt(at(3.5f, 6.2f)) - up * 0.3f + side * 2.4f;
+		place(KeyCode.Alpha5, KeyCode.F1, 2101, beside.normalized * planet.data.QueryModifiedHeight(beside.normalized));
+		int box = f.entityCursor - 1;
+		lay(KeyCode.Alpha4, 2011, belt(at(8f, 0f)), f.entityPool[smelter].pos + up * 0.5f);
+		lay(KeyCode.Alpha4, 2011, f.entityPool[smelter].pos + up * 0.5f, belt(at(8f, 6.2f)));
+		lay(KeyCode.Alpha4, 2011, belt(at(3.5f, 6.2f)), f.entityPool[box].pos + up * 0.5f);
+		place(KeyCode.Alpha2, KeyCode.F2, 2203, at(12.5f, 0f));
+		place(KeyCode.Alpha2, KeyCode.F1, 2201, at(4f, 3f));
+
+		// The smelter's window from a click on it, and the iron ingot's recipe from its picker.
+		Play.Key(KeyCode.Escape);
+		BuildToolTests.Click(f.entityPool[smelter].pos + up);
+		UIAssemblerWindow window = UIRoot.instance.uiGame.assemblerWindow;
+		Assert.True(window.active, "the smelter's window did not open");
+		window.recipeButton.button.onClick.Invoke();
+		UIRecipePicker picker = UIRoot.instance.uiGame.recipePicker;
+		Assert.True(picker.active, "the recipe picker did not open");
+		// The overlay canvas places no cell under a screen point here, so the picked recipe is
+		// handed back as a click on its cell does.
+		picker.onReturn(LDB.recipes.Select(1));
+		UIRecipePicker.Close();
+		Play.Frames(2);
+		Assert.Equal(1, f.factorySystem.assemblerPool[f.entityPool[smelter].assemblerId].recipeId);
+		Play.Key(KeyCode.Escape);
+
+		StorageComponent storage = f.factoryStorage.storagePool[f.entityPool[box].storageId];
+		Assert.True(Play.Until(() => storage.GetItemCount(1101) > 0, 3600), "no iron ingot arrived in the box within 60 s");
 	}
 
 	// A box placed by the mouse half over a built box is refused.
