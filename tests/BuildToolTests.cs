@@ -13,12 +13,16 @@ using Assert = Xunit.Assert;
 
 public class BuildToolTests
 {
-	// Points the mouse at a point in the world and clicks there.
+	// Points the mouse at a point in the world and clicks there: the button is held and let go over
+	// two frames each, as the game reads it on its ticks and the click and paste tools act on the release.
 	static void Click(Vector3 world)
 	{
 		Engine.MoveMouse(Camera.main.WorldToScreenPoint(world));
 		Play.Frames(3);
-		Play.Key(KeyCode.Mouse0);
+		Engine.PressKey(KeyCode.Mouse0);
+		Play.Frames(2);
+		Engine.ReleaseKey(KeyCode.Mouse0);
+		Play.Frames(2);
 	}
 
 	// Picks an item from the build bar by its keys, the hand emptied of another first with Escape; a group
@@ -94,11 +98,7 @@ public class BuildToolTests
 		Play.Key(KeyCode.Alpha5);
 		Play.Key(KeyCode.F1);
 		Assert.Equal(2101, player.inhandItemId);
-		// The game reads the press on its next tick; a frame may pass without one, as in the engine.
-		for (int i = 0; i < 3 && f.prebuildCount == 0; i++)
-		{
-			BuildToolTests.Click(spot);
-		}
+		BuildToolTests.Click(spot);
 		Assert.Equal(1, f.prebuildCount);
 		Assert.True(Play.Until(() => f.prebuildCount == 0, 3600), "the drones did not build it");
 		int box = 0;
@@ -136,10 +136,7 @@ public class BuildToolTests
 		Play.Key(KeyCode.Alpha3);
 		Play.Key(KeyCode.F1);
 		BuildToolTests.Click(a);
-		for (int i = 0; i < 3 && f.prebuildCount == 0; i++)
-		{
-			BuildToolTests.Click(b);
-		}
+		BuildToolTests.Click(b);
 		Assert.True(f.prebuildCount > 1, "no belt line was placed");
 		Assert.True(Play.Until(() => f.prebuildCount == 0, 3600), "the drones did not build the belts");
 		int belt = 0;
@@ -156,10 +153,7 @@ public class BuildToolTests
 		Play.Key(KeyCode.Alpha4);
 		Play.Key(KeyCode.F1);
 		BuildToolTests.Click(f.entityPool[belt].pos + f.entityPool[belt].pos.normalized * 0.3f);
-		for (int i = 0; i < 3 && f.prebuildCount == 0; i++)
-		{
-			BuildToolTests.Click(f.entityPool[box].pos + f.entityPool[box].pos.normalized * 0.5f);
-		}
+		BuildToolTests.Click(f.entityPool[box].pos + f.entityPool[box].pos.normalized * 0.5f);
 		Assert.Equal(1, f.prebuildCount);
 		Assert.True(Play.Until(() => f.prebuildCount == 0, 3600), "the drones did not build the sorter");
 		int sorter = f.entityCursor - 1;
@@ -252,10 +246,7 @@ public class BuildToolTests
 			Play.Frames(3);
 			Assert.True(tool.buildPreviews.Count > 0 && tool.buildPreviews[0].condition == EBuildCondition.Ok, item + ": " + (tool.buildPreviews.Count > 0 ? tool.buildPreviews[0].condition.ToString() : "no preview"));
 			int before = f.prebuildCount;
-			for (int i = 0; i < 3 && f.prebuildCount == before; i++)
-			{
-				BuildToolTests.Click(pos);
-			}
+			BuildToolTests.Click(pos);
 			Assert.True(f.prebuildCount > before, item + " was not placed");
 			Assert.True(Play.Until(() => f.prebuildCount == 0, 3600), "the drones did not build " + item);
 		};
@@ -266,10 +257,7 @@ public class BuildToolTests
 			Play.Key(KeyCode.Escape);
 			BuildToolTests.Pick(bar, KeyCode.F1, item);
 			BuildToolTests.Click(a);
-			for (int i = 0; i < 3 && f.prebuildCount == 0; i++)
-			{
-				BuildToolTests.Click(b);
-			}
+			BuildToolTests.Click(b);
 			Assert.True(f.prebuildCount > 0, item + " was not placed");
 			Assert.True(Play.Until(() => f.prebuildCount == 0, 3600), "the drones did not build " + item);
 		};
@@ -362,10 +350,7 @@ public class BuildToolTests
 		int[] belts = Site.Belts(new[] { a, b });
 		Play.Key(KeyCode.U);
 		Assert.True(UIRoot.instance.uiGame.buildMenu.isUpgradeMode);
-		for (int i = 0; i < 3 && f.entityPool[belts[0]].protoId == 2001; i++)
-		{
-			BuildToolTests.Click(a + a.normalized * 0.45f);
-		}
+		BuildToolTests.Click(a + a.normalized * 0.45f);
 		Assert.Equal(2002, f.entityPool[belts[0]].protoId);
 		Assert.Equal(2001, f.entityPool[belts[1]].protoId);
 		Assert.Equal(9, GameMain.mainPlayer.package.GetItemCount(2002));
