@@ -260,16 +260,9 @@ namespace UnityEngine
 			bool meets = a.x <= hi.x && b.x >= lo.x && a.y <= hi.y && b.y >= lo.y && a.z <= hi.z && b.z >= lo.z;
 			float t0 = float.MinValue;
 			float t1 = float.MaxValue;
-			for (int k = 0; meets && d != Vector3.zero && k < 3; k++)
-			{
-				if (Math.Abs(d[k]) < 1e-9f)
-					continue;
-				float ta = (a[k] - 1e-3f - o[k]) / d[k];
-				float tb = (b[k] + 1e-3f - o[k]) / d[k];
-				t0 = Math.Max(t0, Math.Min(ta, tb));
-				t1 = Math.Min(t1, Math.Max(ta, tb));
-				meets = t0 <= t1;
-			}
+			Vector3 e = Vector3.one * 1e-3f;
+			if (meets && d != Vector3.zero)
+				meets = Physics.RayThroughBox(o, d, a - e, b + e, ref t0, ref t1);
 			return meets ? 0 : Math.Min(kRun, tris.Length - i) / 3;
 		}
 
@@ -296,21 +289,8 @@ namespace UnityEngine
 			// A ray is tried only against the triangles near its part within the mesh's box.
 			float t0 = 0f;
 			float t1 = maxDistance;
-			for (int k = 0; radius <= 0f && k < 3; k++)
-			{
-				if (Math.Abs(d[k]) < 1e-9f)
-				{
-					if (o[k] < this.sharedMesh.bounds.min[k] || o[k] > this.sharedMesh.bounds.max[k])
-						return false;
-					continue;
-				}
-				float a = (this.sharedMesh.bounds.min[k] - o[k]) / d[k];
-				float b = (this.sharedMesh.bounds.max[k] - o[k]) / d[k];
-				t0 = Math.Max(t0, Math.Min(a, b));
-				t1 = Math.Min(t1, Math.Max(a, b));
-				if (t0 > t1)
-					return false;
-			}
+			if (radius <= 0f && !Physics.RayThroughBox(o, d, this.sharedMesh.bounds.min, this.sharedMesh.bounds.max, ref t0, ref t1))
+				return false;
 			Vector3 start = origin + direction * t0;
 			Vector3 end = origin + direction * t1;
 			Vector3 e = new Vector3(radius, radius, radius) + Vector3.one * 1e-3f;

@@ -79,6 +79,28 @@ namespace UnityEngine
 			return c.WorldBounds(out lo, out hi) && lo.x <= max.x && hi.x >= min.x && lo.y <= max.y && hi.y >= min.y && lo.z <= max.z && hi.z >= min.z;
 		}
 
+		// Whether the ray passes through the box between t0 and t1 along it; t0 and t1 are narrowed
+		// to where it enters and leaves the box.
+		internal static bool RayThroughBox(Vector3 origin, Vector3 direction, Vector3 lo, Vector3 hi, ref float t0, ref float t1)
+		{
+			for (int i = 0; i < 3; i++)
+			{
+				if (Math.Abs(direction[i]) < 1e-9f)
+				{
+					if (origin[i] < lo[i] || origin[i] > hi[i])
+						return false;
+					continue;
+				}
+				float a = (lo[i] - origin[i]) / direction[i];
+				float b = (hi[i] - origin[i]) / direction[i];
+				t0 = Math.Max(t0, Math.Min(a, b));
+				t1 = Math.Min(t1, Math.Max(a, b));
+				if (t0 > t1)
+					return false;
+			}
+			return true;
+		}
+
 		// Whether the ray, grown by the radius, passes through the collider's world box within the
 		// distance, and where it enters the box.
 		static bool OnRay(Collider c, Vector3 origin, Vector3 direction, float radius, float distance, out float enter)
@@ -87,27 +109,9 @@ namespace UnityEngine
 			Vector3 lo, hi;
 			if (!c.WorldBounds(out lo, out hi))
 				return false;
-			float t0 = 0f;
+			Vector3 e = new Vector3(radius, radius, radius);
 			float t1 = distance;
-			for (int i = 0; i < 3; i++)
-			{
-				float l = lo[i] - radius;
-				float h = hi[i] + radius;
-				if (Math.Abs(direction[i]) < 1e-9f)
-				{
-					if (origin[i] < l || origin[i] > h)
-						return false;
-					continue;
-				}
-				float a = (l - origin[i]) / direction[i];
-				float b = (h - origin[i]) / direction[i];
-				t0 = Math.Max(t0, Math.Min(a, b));
-				t1 = Math.Min(t1, Math.Max(a, b));
-				if (t0 > t1)
-					return false;
-			}
-			enter = t0;
-			return true;
+			return Physics.RayThroughBox(origin, direction, lo - e, hi + e, ref enter, ref t1);
 		}
 
 		// The nearest collider a moving sphere (a ray when the radius is 0) meets; for a body, only the
