@@ -293,6 +293,10 @@ public class Mecha
 		this.ammoStorage = new StorageComponent(3);
 		this.bombStorage = new StorageComponent(1);
 		this.fighterStorage = new StorageComponent(5);
+		this.reactorStorage.type = EStorageType.Fuel;
+		this.ammoStorage.type = EStorageType.Ammo;
+		this.bombStorage.type = EStorageType.Bomb;
+		this.fighterStorage.type = EStorageType.Fighter;
 		this.constructionModule = new ConstructionModuleComponent();
 		this.groundCombatModule = new CombatModuleComponent();
 		this.groundCombatModule.Init(_gameData);

@@ -226,10 +226,20 @@ public class StorageComponent
 		return (itemId > 0 && itemId < itemStackCount.Length && itemStackCount[itemId] > 0) ? itemStackCount[itemId] : 1;
 	}
 
+	/// <summary>
+	/// A grid takes what its filter lets in; a fuel, ammo, bomb or fighter storage only items of that kind.
+	/// </summary>
 	private bool GridAccepts(int gridIndex, int itemId)
 	{
 		int filter = this.grids[gridIndex].filter;
-		return filter == 0 || filter == itemId;
+		return (filter == 0 || filter == itemId) && this.type switch
+		{
+			EStorageType.Fuel => LDB.items.Select(itemId)?.HeatValue > 0L,
+			EStorageType.Ammo => LDB.items.Select(itemId)?.isAmmo == true,
+			EStorageType.Bomb => LDB.items.Select(itemId)?.isBomb == true,
+			EStorageType.Fighter => LDB.items.Select(itemId)?.isFighter == true,
+			_ => true
+		};
 	}
 
 	/// <summary>
