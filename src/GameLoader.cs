@@ -98,6 +98,7 @@ public class GameLoader : MonoBehaviour
             }
             GameMain.data.SetReady();
             GameCamera.instance.SetReady();
+            GameMain.preferences.Restore();
             GameMain.preferences.LateRestore();
         }
         if (frame == 10)

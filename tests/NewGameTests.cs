@@ -145,7 +145,8 @@ public class NewGameTests
 	}
 
 	// Issue 32: a combat game started from the galaxy screen with the opening on plays the combat
-	// cut-scene on the demo save -99; Escape skips it, and the game of the screen's settings starts.
+	// cut-scene on the demo save -99; Escape skips it, and the game of the screen's settings starts,
+	// with the entity signs and icons the opening hid shown again (issue 36).
 	[Fact]
 	public void TheCombatOpeningPlaysThenStartsTheGame()
 	{
@@ -173,6 +174,8 @@ public class NewGameTests
 			Assert.True(desc.isCombatMode);
 			Assert.Equal(EAggressiveLevel.Sharp, desc.combatSettings.aggressiveLevel);
 			Assert.True(Play.Until(() => !cutscene.active, 60), "the combat opening stayed open");
+			Assert.True(EntitySignRenderer.showSign, "the new game shows no entity signs after the combat opening");
+			Assert.True(EntitySignRenderer.showIcon, "the new game shows no entity icons after the combat opening");
 		});
 	}
 
