@@ -149,7 +149,8 @@ namespace UnityEngine
 		}
 
 		// Runs one frame: Start for new scripts, FixedUpdate and the bodies' moves at the fixed step, Update, Invoke and coroutines,
-		// LateUpdate, OnGUI, then the end of the frame with pending destroys; a requested quit then ends the scene.
+		// LateUpdate, the canvases placed before the cameras render, OnGUI, then the end of the frame with pending destroys; a
+		// requested quit then ends the scene.
 		public static void RunFrame()
 		{
 			double now = Engine.clock.Elapsed.TotalSeconds;
@@ -182,6 +183,7 @@ namespace UnityEngine
 			for (int i = 0, n = Engine.Snapshot(); i < n; i++)
 				if (Engine.round[i].live && Engine.round[i].started)
 					Engine.round[i].Send(Engine.round[i].messages.lateUpdate);
+			Canvas.PlaceAll();
 			// Each enabled camera renders (drawing nothing), and the scripts on it hear that it has.
 			for (int i = 0, n = Engine.Snapshot(); i < n; i++)
 			{
@@ -235,6 +237,7 @@ namespace UnityEngine
 			Engine.pendingDestroys.Clear();
 			Physics.colliders.Clear();
 			Physics.bodies.Clear();
+			Canvas.all.Clear();
 			Engine.fixedTimeDebt = 0f;
 			Engine.quitRequested = false;
 			Engine.quitDone = false;
