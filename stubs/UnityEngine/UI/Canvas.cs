@@ -1,5 +1,5 @@
-// Stands in for Unity's canvas parts: settings are kept, nothing is drawn; a root canvas with a camera stands in
-// front of it as the engine's screen space - camera canvas; RectTransformUtility does the point conversions as
+// Stands in for Unity's canvas parts: settings are kept, nothing is drawn; a root canvas with a camera fills that
+// camera's view, as the engine's screen space - camera canvas; RectTransformUtility does the point conversions as
 // plain math on the rectangles.
 using System;
 using System.Collections.Generic;
@@ -9,9 +9,6 @@ namespace UnityEngine
 {
 	public class Canvas : Behaviour
 	{
-		// The engine's default distance of a screen space - camera canvas from its camera.
-		const float planeDistance = 100f;
-
 		internal static readonly List<Canvas> all = new List<Canvas>();
 
 		float? scale;
@@ -23,9 +20,10 @@ namespace UnityEngine
 			Canvas.all.Add(this);
 		}
 
-		// Before the cameras render, each root canvas with a camera takes its place in front of it: the screen's size over
-		// the scale factor, at the plane distance along the camera's forward axis, turned as the camera and scaled so that
-		// its rectangle fills the camera's view there. A canvas within another follows that one.
+		// Before the cameras render, each root canvas with a camera stands in front of it, as a screen space - camera canvas:
+		// its rectangle is the screen's size over the scale factor and fills the camera's view. The engine moves the canvas
+		// before the camera; here the camera, turned as the canvas, stands back along the canvas's forward axis, so that the
+		// canvas and what sits under it keep their place. A canvas within another follows that one.
 		internal static void PlaceAll()
 		{
 			Canvas.all.RemoveAll(c => c.isDestroyed);
@@ -34,15 +32,14 @@ namespace UnityEngine
 				RectTransform rt = c.transform as RectTransform;
 				if (c.worldCamera == null || rt == null || (rt.parentTransform != null && rt.parentTransform.GetComponentInParent<Canvas>() != null))
 					continue;
-				Transform cam = c.worldCamera.transform;
 				Vector2 size = new Vector2(Screen.width, Screen.height) / c.scaleFactor;
-				float height = 2f * Canvas.planeDistance * (float)Math.Tan(c.worldCamera.fieldOfView * 0.5 * Math.PI / 180.0);
 				rt.anchorMin = rt.anchorMax = Vector2.zero;
 				rt.pivot = new Vector2(0.5f, 0.5f);
 				rt.sizeDelta = size;
-				rt.localScale = Vector3.one * (height / size.y);
-				rt.rotation = cam.rotation;
-				rt.position = cam.position + cam.forward * Canvas.planeDistance;
+				float distance = size.y * rt.lossyScale.y * 0.5f / (float)Math.Tan(c.worldCamera.fieldOfView * 0.5 * Math.PI / 180.0);
+				Transform cam = c.worldCamera.transform;
+				cam.rotation = rt.rotation;
+				cam.position = rt.position - rt.forward * distance;
 			}
 		}
 
