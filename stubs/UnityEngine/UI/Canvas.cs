@@ -1,14 +1,47 @@
-// Stands in for Unity's canvas parts: settings are kept, nothing is drawn; RectTransformUtility does the point
-// conversions as plain math on the rectangles.
+// Stands in for Unity's canvas parts: settings are kept, nothing is drawn; a root canvas with a camera fills that
+// camera's view, as the engine's screen space - camera canvas; RectTransformUtility does the point conversions as
+// plain math on the rectangles.
+using System;
+using System.Collections.Generic;
 using UnityEngine.UI;
 
 namespace UnityEngine
 {
 	public class Canvas : Behaviour
 	{
+		internal static readonly List<Canvas> all = new List<Canvas>();
+
 		float? scale;
 
 		public Camera worldCamera;
+
+		internal Canvas()
+		{
+			Canvas.all.Add(this);
+		}
+
+		// Before the cameras render, each root canvas with a camera stands in front of it, as a screen space - camera canvas:
+		// its rectangle is the screen's size over the scale factor and fills the camera's view. The engine moves the canvas
+		// before the camera; here the camera, turned as the canvas, stands back along the canvas's forward axis, so that the
+		// canvas and what sits under it keep their place. A canvas within another follows that one.
+		internal static void PlaceAll()
+		{
+			Canvas.all.RemoveAll(c => c.isDestroyed);
+			foreach (Canvas c in Canvas.all)
+			{
+				RectTransform rt = c.transform as RectTransform;
+				if (c.worldCamera == null || rt == null || (rt.parentTransform != null && rt.parentTransform.GetComponentInParent<Canvas>() != null))
+					continue;
+				Vector2 size = new Vector2(Screen.width, Screen.height) / c.scaleFactor;
+				rt.anchorMin = rt.anchorMax = Vector2.zero;
+				rt.pivot = new Vector2(0.5f, 0.5f);
+				rt.sizeDelta = size;
+				float distance = size.y * rt.lossyScale.y * 0.5f / (float)Math.Tan(c.worldCamera.fieldOfView * 0.5 * Math.PI / 180.0);
+				Transform cam = c.worldCamera.transform;
+				cam.rotation = rt.rotation;
+				cam.position = rt.position - rt.forward * distance;
+			}
+		}
 
 		public Rect pixelRect
 		{
