@@ -1,0 +1,66 @@
+// The mouse over the game's own pickers and screens: the cursor moved to a cell's screen point, worked out
+// through UIRoot's conversion, and the pointer events that a click sends, as the EventTrigger entries the code
+// wires receive them.
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests;
+
+using Assert = Xunit.Assert;
+
+public class ScreenPointTests
+{
+	static readonly PointerEventData leftClick = new PointerEventData { button = PointerEventData.InputButton.Left, clickCount = 1 };
+
+	// Issue 35: the signal picker, opened by a belt window's tag button, tags the belt with the gear by a click
+	// on the gear's cell; the Z screen's aiming cursor stands under the mouse, and its loot filter, opened by the
+	// tool panel's filter button, marks the gear for pick-up by a click on its cell.
+	[Fact]
+	public void ThePickersAndTheCombatScreenFindTheMouse()
+	{
+		Play.NewGame();
+		UIGame uiGame = UIRoot.instance.uiGame;
+		Player player = GameMain.mainPlayer;
+		int belt = Site.Belts(new[] { Site.Spot(6f, 0f), Site.Spot(7f, 0f) })[0];
+		player.controller.actionInspect.SetInspectee(EObjectType.Entity, belt);
+		Play.Frames(2);
+		Assert.True(uiGame.beltWindow.active, "the belt's window did not open");
+		uiGame.beltWindow.iconTagButton.OnPointerClick(ScreenPointTests.leftClick);
+		Assert.True(uiGame.signalPicker.active, "the signal picker did not open");
+		// The gear's cell on the items' page (grid index 1204: row 2, column 4).
+		ScreenPointTests.ClickCell(uiGame.signalPicker.iconImage, 3, 1);
+		Assert.False(uiGame.signalPicker.active, "the signal picker did not close on the pick");
+		Assert.Equal(1201u, Site.factory.entitySignPool[belt].iconId0);
+		uiGame.beltWindow._Close();
+
+		Vector3 aim = new Vector3(700f, 300f, 0f);
+		Engine.MoveMouse(aim);
+		Play.Key(KeyCode.Z);
+		Assert.True(uiGame.zScreen.active, "Z did not open the combat screen");
+		Vector2 cursor = UIRoot.WorldToScreenPoint(uiGame.zScreen.cursorTrans.position);
+		Assert.True((cursor - (Vector2)aim).magnitude < 0.5f, "the aiming cursor stands at " + cursor + ", not under the mouse");
+		uiGame.zScreen.toolPanel.filterButton.OnPointerClick(ScreenPointTests.leftClick);
+		Assert.True(uiGame.lootFilter.active, "the loot filter did not open");
+		ScreenPointTests.ClickCell(uiGame.lootFilter.iconImage, 3, 1);
+		UILootFilter.Close();
+		Assert.True(player.controller.actionPick.pickFilters.TryGetValue(1201, out int pick) && pick == 1, "the gear was not marked for pick-up");
+		Play.Key(KeyCode.Z);
+		Assert.False(uiGame.zScreen.active, "Z did not close the combat screen");
+		Engine.MoveMouse(new Vector3(Screen.width / 2f, Screen.height / 2f, 0f));
+	}
+
+	// The mouse moved to the centre of a cell of a picker's grid (cells 46 units square from its corner, rows
+	// downward), the pointer entering the grid, then a press.
+	static void ClickCell(RawImage grid, int column, int row)
+	{
+		RectTransform rect = grid.rectTransform;
+		Engine.MoveMouse(UIRoot.WorldToScreenPoint(rect.TransformPoint(new Vector3((column + 0.5f) * 46f, -(row + 0.5f) * 46f, 0f))));
+		EventTrigger trigger = rect.GetComponent<EventTrigger>();
+		trigger.OnPointerEnter(new PointerEventData());
+		Play.Frames(1);
+		trigger.OnPointerDown(ScreenPointTests.leftClick);
+		Play.Frames(1);
+	}
+}
