@@ -311,11 +311,9 @@ public class BuildToolTests
 		window.recipeButton.button.onClick.Invoke();
 		UIRecipePicker picker = UIRoot.instance.uiGame.recipePicker;
 		Assert.True(picker.active, "the recipe picker did not open");
-		// The overlay canvas places no cell under a screen point here, so the picked recipe is
-		// handed back as a click on its cell does.
-		picker.onReturn(LDB.recipes.Select(1));
-		UIRecipePicker.Close();
-		Play.Frames(2);
+		Play.ClickIconCell(picker.iconImage, LDB.recipes.Select(1).GridIndex);
+		Assert.False(picker.active, "the recipe picker did not close on the pick");
+		Play.Frames(1);
 		Assert.Equal(1, f.factorySystem.assemblerPool[f.entityPool[smelter].assemblerId].recipeId);
 		Play.Key(KeyCode.Escape);
 

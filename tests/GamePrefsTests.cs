@@ -1,7 +1,6 @@
 // The game's preferences that a save keeps: the loot filter, the game menu's detail toggles and the
 // replicator's multipliers come back when the save is loaded from the main menu.
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -12,16 +11,6 @@ using Assert = Xunit.Assert;
 
 public class GamePrefsTests
 {
-	// Clicks the item's cell on the loot filter's pick page. The stand-in's overlay canvas has no layout
-	// to find the cell under the mouse, so the grid's hover is given the cell, as over it, before the press.
-	static void ClickLootFilterCell(UILootFilter filter, int itemId)
-	{
-		int grid = LDB.items.Select(itemId).GridIndex;
-		int cell = (grid / 100 % 10 - 1) * 14 + grid % 100 - 1;
-		typeof(UILootFilter).GetField("hoveredIndex", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(filter, cell);
-		filter.iconImage.GetComponent<EventTrigger>().OnPointerDown(new PointerEventData());
-	}
-
 	// Issue 36: the loot filter set for an item, entity signs turned off and the power graph on from
 	// the game menu, a replicator multiplier changed; the game saved, changed again, ended to the main
 	// menu and loaded from its load window: each is as it was saved.
@@ -36,8 +25,9 @@ public class GamePrefsTests
 			Assert.True(ui.zScreen.active, "Z did not open the combat screen");
 			ui.zScreen.toolPanel.filterButton.onClick(0);
 			Assert.True(UILootFilter.isOpened, "the loot button did not open the loot filter");
-			GamePrefsTests.ClickLootFilterCell(ui.lootFilter, 1101);
+			Play.ClickIconCell(ui.lootFilter.iconImage, LDB.items.Select(1101).GridIndex);
 			ui.zScreen.toolPanel.filterButton.onClick(0);
+			Engine.MoveMouse(new Vector3(Screen.width / 2f, Screen.height / 2f, 0f));
 			Play.Key(KeyCode.Z);
 			Assert.Equal(1, GameMain.mainPlayer.controller.actionPick.pickFilters[1101]);
 			Play.Key(KeyCode.H);

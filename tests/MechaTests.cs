@@ -1,6 +1,5 @@
 // The mecha: its core, drained by use, is refilled by burning the fuel in its reactor; its slots take
 // only what they are for.
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -48,7 +47,7 @@ public class MechaTests
 		Assert.True(MechaTests.PutInSlot(ui.mechaWindow.fuelGrid, player.mecha.reactorStorage, 1030) > 0, "the fuel slot refused logs");
 		int logs = player.mecha.reactorStorage.GetItemCount(1030);
 		player.package.AddItem(1030, 10, 0, out int _);
-		MechaTests.Click(inventory, System.Array.FindIndex(player.package.grids, g => g.itemId == 1030), true);
+		Play.ClickStorageCell(inventory, System.Array.FindIndex(player.package.grids, g => g.itemId == 1030), true);
 		Assert.Equal(0, player.package.GetItemCount(1030));
 		Assert.Equal(logs + 10, player.mecha.reactorStorage.GetItemCount(1030));
 		Assert.True(MechaTests.PutInSlot(ui.mechaWindow.ammoGrid, player.mecha.ammoStorage, 1601) > 0, "the ammo slot refused magazines");
@@ -56,6 +55,7 @@ public class MechaTests
 		Play.Key(KeyCode.E);
 		Play.Key(KeyCode.C);
 		Assert.False(ui.mechaWindow.active || ui.inventoryWindow.active, "the windows did not close");
+		Engine.MoveMouse(new Vector3(Screen.width / 2f, Screen.height / 2f, 0f));
 	}
 
 	// Takes 10 of an item into the hand from the inventory, clicks an empty grid of the slot with it
@@ -67,22 +67,16 @@ public class MechaTests
 		player.package.AddItem(itemId, 10, 0, out int _);
 		int from = System.Array.FindIndex(player.package.grids, g => g.itemId == itemId);
 		int held = player.package.grids[from].count;
-		MechaTests.Click(inventory, from, false);
+		Play.ClickStorageCell(inventory, from);
 		Assert.Equal(itemId, player.inhandItemId);
-		MechaTests.Click(slot, System.Array.FindIndex(storage.grids, g => g.count == 0), false);
+		Play.ClickStorageCell(slot, System.Array.FindIndex(storage.grids, g => g.count == 0));
 		int taken = held - player.inhandItemCount;
 		if (player.inhandItemCount > 0)
 		{
 			Assert.Equal(itemId, player.inhandItemId);
-			MechaTests.Click(inventory, from, false);
+			Play.ClickStorageCell(inventory, from);
 		}
 		Assert.Equal(0, player.inhandItemCount);
 		return taken;
-	}
-
-	// A left click on a grid cell, as the grid's pointer handler passes it on with the cell's index.
-	static void Click(UIStorageGrid grid, int index, bool shift)
-	{
-		typeof(UIStorageGrid).GetMethod("OnGridMouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, new object[] { index, 0, shift, false, GameMain.mainPlayer });
 	}
 }

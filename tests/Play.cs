@@ -5,6 +5,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 using Xunit.Abstractions;
 
@@ -22,6 +24,42 @@ static class Play
 		Engine.PressKey(key);
 		Play.Frames(1);
 		Engine.ReleaseKey(key);
+		Play.Frames(1);
+	}
+
+	static readonly PointerEventData leftClick = new PointerEventData { button = PointerEventData.InputButton.Left, clickCount = 1 };
+
+	// Left-clicks a storage grid's cell by the mouse (50-unit cells from its top left), LeftShift held if shift.
+	public static void ClickStorageCell(UIStorageGrid grid, int index, bool shift = false)
+	{
+		if (shift)
+		{
+			Engine.PressKey(KeyCode.LeftShift);
+		}
+		Vector3 cell = new Vector3((index % grid.colCount + 0.5f) * 50f, -(index / grid.colCount + 0.5f) * 50f, 0f);
+		Engine.MoveMouse(UIRoot.WorldToScreenPoint(grid.contentRect.TransformPoint(cell)));
+		grid.OnContentMouseEnter(Play.leftClick);
+		Play.Frames(1);
+		grid.OnContentMouseDown(Play.leftClick);
+		grid.OnContentMouseUp(Play.leftClick);
+		grid.OnContentMouseExit(Play.leftClick);
+		if (shift)
+		{
+			Engine.ReleaseKey(KeyCode.LeftShift);
+		}
+		Play.Frames(1);
+	}
+
+	// Left-clicks a picker's icon cell by the mouse (46-unit cells) for a grid index page*1000 + row*100 + column.
+	public static void ClickIconCell(RawImage grid, int gridIndex)
+	{
+		RectTransform rect = grid.rectTransform;
+		Vector3 cell = new Vector3((gridIndex % 100 - 0.5f) * 46f, -(gridIndex / 100 % 10 - 0.5f) * 46f, 0f);
+		Engine.MoveMouse(UIRoot.WorldToScreenPoint(rect.TransformPoint(cell)));
+		EventTrigger trigger = rect.GetComponent<EventTrigger>();
+		trigger.OnPointerEnter(Play.leftClick);
+		Play.Frames(1);
+		trigger.OnPointerDown(Play.leftClick);
 		Play.Frames(1);
 	}
 

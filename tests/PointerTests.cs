@@ -2,7 +2,6 @@
 // overlay canvas's camera, and the pointer events that a click sends, as the EventTrigger entries the code
 // wires receive them.
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Tests;
@@ -30,14 +29,9 @@ public class PointerTests
 		Assert.True(picker.active, "the recipe picker did not open");
 		Play.Frames(1);
 
-		// The gear's cell (grid index 1204: page 1, row 2, column 4), at its centre on the icon grid.
-		RectTransform grid = picker.iconImage.rectTransform;
-		Engine.MoveMouse(UIRoot.WorldToScreenPoint(grid.TransformPoint(new Vector3(3.5f * 46f, -1.5f * 46f, 0f))));
-		EventTrigger trigger = grid.GetComponent<EventTrigger>();
-		trigger.OnPointerEnter(new PointerEventData());
+		// The gear's cell (grid index 1204: page 1, row 2, column 4).
+		Play.ClickIconCell(picker.iconImage, LDB.recipes.Select(5).GridIndex);
 		Play.Frames(1);
-		trigger.OnPointerDown(new PointerEventData());
-		Play.Frames(2);
 		Assert.False(picker.active, "the picker did not close on the pick");
 		int assemblerId = f.entityPool[assembler].assemblerId;
 		Assert.Equal(5, f.factorySystem.assemblerPool[assemblerId].recipeId);

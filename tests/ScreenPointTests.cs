@@ -3,7 +3,6 @@
 // wires receive them.
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Tests;
@@ -30,7 +29,7 @@ public class ScreenPointTests
 		uiGame.beltWindow.iconTagButton.OnPointerClick(ScreenPointTests.leftClick);
 		Assert.True(uiGame.signalPicker.active, "the signal picker did not open");
 		// The gear's cell on the items' page (grid index 1204: row 2, column 4).
-		ScreenPointTests.ClickCell(uiGame.signalPicker.iconImage, 3, 1);
+		Play.ClickIconCell(uiGame.signalPicker.iconImage, LDB.items.Select(1201).GridIndex);
 		Assert.False(uiGame.signalPicker.active, "the signal picker did not close on the pick");
 		Assert.Equal(1201u, Site.factory.entitySignPool[belt].iconId0);
 		uiGame.beltWindow._Close();
@@ -43,24 +42,11 @@ public class ScreenPointTests
 		Assert.True((cursor - (Vector2)aim).magnitude < 0.5f, "the aiming cursor stands at " + cursor + ", not under the mouse");
 		uiGame.zScreen.toolPanel.filterButton.OnPointerClick(ScreenPointTests.leftClick);
 		Assert.True(uiGame.lootFilter.active, "the loot filter did not open");
-		ScreenPointTests.ClickCell(uiGame.lootFilter.iconImage, 3, 1);
+		Play.ClickIconCell(uiGame.lootFilter.iconImage, LDB.items.Select(1201).GridIndex);
 		UILootFilter.Close();
 		Assert.True(player.controller.actionPick.pickFilters.TryGetValue(1201, out int pick) && pick == 1, "the gear was not marked for pick-up");
 		Play.Key(KeyCode.Z);
 		Assert.False(uiGame.zScreen.active, "Z did not close the combat screen");
 		Engine.MoveMouse(new Vector3(Screen.width / 2f, Screen.height / 2f, 0f));
-	}
-
-	// The mouse moved to the centre of a cell of a picker's grid (cells 46 units square from its corner, rows
-	// downward), the pointer entering the grid, then a press.
-	static void ClickCell(RawImage grid, int column, int row)
-	{
-		RectTransform rect = grid.rectTransform;
-		Engine.MoveMouse(UIRoot.WorldToScreenPoint(rect.TransformPoint(new Vector3((column + 0.5f) * 46f, -(row + 0.5f) * 46f, 0f))));
-		EventTrigger trigger = rect.GetComponent<EventTrigger>();
-		trigger.OnPointerEnter(new PointerEventData());
-		Play.Frames(1);
-		trigger.OnPointerDown(ScreenPointTests.leftClick);
-		Play.Frames(1);
 	}
 }

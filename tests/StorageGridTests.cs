@@ -14,25 +14,6 @@ public class StorageGridTests
 {
 	static readonly PointerEventData leftClick = new PointerEventData { button = PointerEventData.InputButton.Left };
 
-	// The screen point of the middle of a cell of a grid laid from the rect's top left corner down.
-	static Vector3 CellPoint(RectTransform rect, int index, int cols, float size)
-	{
-		Vector3 local = new Vector3((index % cols + 0.5f) * size, -(index / cols + 0.5f) * size, 0f);
-		return UIRoot.WorldToScreenPoint(rect.TransformPoint(local));
-	}
-
-	// A left click on a cell of a storage grid: the mouse moved there, then the content's pointer events.
-	static void ClickCell(UIStorageGrid grid, int index)
-	{
-		Engine.MoveMouse(StorageGridTests.CellPoint(grid.contentRect, index, grid.colCount, 50f));
-		grid.OnContentMouseEnter(StorageGridTests.leftClick);
-		Play.Frames(1);
-		grid.OnContentMouseDown(StorageGridTests.leftClick);
-		grid.OnContentMouseUp(StorageGridTests.leftClick);
-		grid.OnContentMouseExit(StorageGridTests.leftClick);
-		Play.Frames(1);
-	}
-
 	// The inventory opened by E, and a box built beside the player and opened by a click on it with empty
 	// hands.
 	static UIStorageWindow OpenInventoryAndBox(out StorageComponent box)
@@ -75,11 +56,11 @@ public class StorageGridTests
 		player.package.AddItem(1104, 7, 0, out int _);
 		int cell = System.Array.FindIndex(player.package.grids, g => g.itemId == 1104);
 		UIStorageWindow window = StorageGridTests.OpenInventoryAndBox(out StorageComponent box);
-		StorageGridTests.ClickCell(UIRoot.instance.uiGame.inventoryWindow.inventory, cell);
+		Play.ClickStorageCell(UIRoot.instance.uiGame.inventoryWindow.inventory, cell);
 		Assert.Equal(1104, player.inhandItemId);
 		Assert.Equal(7, player.inhandItemCount);
 		Assert.Equal(0, player.package.grids[cell].count);
-		StorageGridTests.ClickCell(window.storageUI, 0);
+		Play.ClickStorageCell(window.storageUI, 0);
 		Assert.Equal(0, player.inhandItemId);
 		Assert.Equal(1104, box.grids[0].itemId);
 		Assert.Equal(7, box.grids[0].count);
@@ -97,14 +78,7 @@ public class StorageGridTests
 		window.filterButton1.OnPointerClick(StorageGridTests.leftClick);
 		UIItemPicker picker = UIRoot.instance.uiGame.itemPicker;
 		Assert.True(picker.active, "the item picker did not open");
-		ItemProto ingot = LDB.items.Select(1101);
-		int cell = (ingot.GridIndex / 100 % 10 - 1) * 14 + ingot.GridIndex % 100 - 1;
-		EventTrigger trigger = picker.iconImage.GetComponent<EventTrigger>();
-		Engine.MoveMouse(StorageGridTests.CellPoint(picker.iconImage.rectTransform, cell, 14, 46f));
-		trigger.OnPointerEnter(StorageGridTests.leftClick);
-		Play.Frames(1);
-		trigger.OnPointerDown(StorageGridTests.leftClick);
-		trigger.OnPointerUp(StorageGridTests.leftClick);
+		Play.ClickIconCell(picker.iconImage, LDB.items.Select(1101).GridIndex);
 		Assert.False(picker.active, "the item picker did not close on the pick");
 		Assert.Equal(1101, box.grids[0].filter);
 		StorageGridTests.CloseAll(window);
