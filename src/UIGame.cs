@@ -598,6 +598,18 @@ public class UIGame : ManualBehaviour
 		{
 			this.warningWindow.Determine();
 		}
+		// The resource tip stays open only while its callers show it each tick.
+		if (this.resourceTip != null && this.resourceTip.willShow != this.resourceTip.active)
+		{
+			if (this.resourceTip.willShow)
+			{
+				this.resourceTip._Open();
+			}
+			else
+			{
+				this.resourceTip._Close();
+			}
+		}
 		if (this.planetDetail != null)
 		{
 			// The starmap details the planet picked on it; the globe view and the Z screen the local planet.
