@@ -252,7 +252,7 @@ public class PlayerMoveTests
 		UIResourceTip tip = UIRoot.instance.uiGame.resourceTip;
 		Assert.True(Play.Until(() => player.controller.actionMine.miningId == tree, 900), "the player did not begin to mine the tree");
 		Engine.MoveMouse(Camera.main.WorldToScreenPoint(aim));
-		Assert.True(Play.Until(() => player.controller.actionMine.miningId == tree && tip.active && ((Vector2)GameCamera.main.WorldToScreenPoint(pos.normalized + pos) - UIRoot.WorldToScreenPoint(tip.rectTrans.position)).magnitude < 3f, 900), "the resource tip did not stand at the tree");
+		Assert.True(Play.Until(() => player.controller.actionMine.miningId == tree && tip.contentGroup.gameObject.activeInHierarchy && ((Vector2)GameCamera.main.WorldToScreenPoint(pos.normalized + pos) - UIRoot.WorldToScreenPoint(tip.contentGroup.position)).magnitude < 3f, 900), "the resource tip did not stand at the tree");
 		Assert.True(Play.Until(() => factory.vegePool[tree].id == 0, 900), "the tree was not mined");
 		Assert.True(player.package.GetItemCount(1030) > had, "no wood came into the package");
 		Assert.True((player.position - pos).magnitude < 12f, "the player did not walk to the tree");
