@@ -397,6 +397,7 @@ public class UIGame : ManualBehaviour
 		this.OpenHud(this.sailPanel);
 		this.OpenHud(this.zoomWatcher);
 		this.OpenHud(this.autoSave);
+		this.OpenHud(this.removeBasePitBtn);
 		this.OpenHud(this.dfMonitor);
 		this.OpenHud(this.dfAssaultTip);
 		this.OpenHud(this.communicatorIndicator);
@@ -465,6 +466,11 @@ public class UIGame : ManualBehaviour
 		this.HandleKeys();
 		this.DetermineViewMode();
 		this.DetermineVisibles();
+		if (this.removeBasePitBtn != null)
+		{
+			// The base pit button looks for pits in the factory of the planet the player is on.
+			this.removeBasePitBtn.SetLocalFactory(this.player.factory);
+		}
 		foreach (ManualBehaviour child in this.children)
 		{
 			child._Update();

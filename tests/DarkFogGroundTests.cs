@@ -150,6 +150,24 @@ public class DarkFogGroundTests
 		Assert.Equal(2, f.enemySystem.CheckBaseCanRemoved(dfBase.id) & 3);
 	}
 
+	// With the cursor on a pit, its remove button stands over the pit, at the pit's screen point.
+	[Fact]
+	public void TheCursorOnAPitShowsItsRemoveButtonThere()
+	{
+		Play.NewGame(true);
+		PlanetFactory f = Site.factory;
+		DFGBaseComponent dfBase = Land(80f, 600);
+		f.KillEnemyFinally(GameMain.mainPlayer, dfBase.enemyId, ref CombatStat.empty);
+		GameMain.mainPlayer.position = Site.Spot(60f, 0f);
+		Play.Frames(60);
+		Vector3 pit = f.ruinPool[dfBase.ruinId].pos;
+		Engine.MoveMouse(GameCamera.main.WorldToScreenPoint(pit));
+		UIRemoveBasePitButton button = UIRoot.instance.uiGame.removeBasePitBtn;
+		Vector2 over = GameCamera.main.WorldToScreenPoint(pit.normalized * (f.planet.realRadius + 1f));
+		Assert.True(Play.Until(() => button.btn.gameObject.activeSelf && (over - UIRoot.WorldToScreenPoint(button.btn.transform.position)).magnitude < 3f, 60), "the pit's remove button did not stand over it");
+		Engine.MoveMouse(new Vector3(Screen.width / 2, Screen.height / 2, 0f));
+	}
+
 	// Whether the hash holds the enemy near its place, read as the player's and turrets' searches read it.
 	static bool Hashed(HashSystem hash, int enemyId, Vector3 pos)
 	{
