@@ -397,6 +397,7 @@ public class UIGame : ManualBehaviour
 		this.OpenHud(this.sailPanel);
 		this.OpenHud(this.zoomWatcher);
 		this.OpenHud(this.autoSave);
+		this.OpenHud(this.removeBasePitBtn);
 		this.OpenHud(this.dfMonitor);
 		this.OpenHud(this.dfAssaultTip);
 		this.OpenHud(this.communicatorIndicator);
@@ -465,6 +466,11 @@ public class UIGame : ManualBehaviour
 		this.HandleKeys();
 		this.DetermineViewMode();
 		this.DetermineVisibles();
+		if (this.removeBasePitBtn != null)
+		{
+			// The base pit button looks for pits in the factory of the planet the player is on.
+			this.removeBasePitBtn.SetLocalFactory(this.player.factory);
+		}
 		foreach (ManualBehaviour child in this.children)
 		{
 			child._Update();
@@ -597,6 +603,18 @@ public class UIGame : ManualBehaviour
 		if (this.warningWindow != null)
 		{
 			this.warningWindow.Determine();
+		}
+		// The resource tip stays open only while its callers show it each tick.
+		if (this.resourceTip != null && this.resourceTip.willShow != this.resourceTip.active)
+		{
+			if (this.resourceTip.willShow)
+			{
+				this.resourceTip._Open();
+			}
+			else
+			{
+				this.resourceTip._Close();
+			}
 		}
 		if (this.planetDetail != null)
 		{
