@@ -49,4 +49,28 @@ public class ScreenPointTests
 		Assert.False(uiGame.zScreen.active, "Z did not close the combat screen");
 		Engine.MoveMouse(new Vector3(Screen.width / 2f, Screen.height / 2f, 0f));
 	}
+
+	// Issue 35: in a combat game, with the player sailing within 500 units of the Dark Fog communicator (seen
+	// off the screen's centre), the communicator indicator's hint stands at the communicator's screen point.
+	[Fact]
+	public void TheCommunicatorIndicatorStandsAtTheCommunicator()
+	{
+		Play.NewGame(true);
+		CosmicMessageManager manager = GameMain.gameScenario.cosmicMessageManager;
+		int index = System.Array.FindIndex(manager.messages, m => m.protoId != 0 && m.doodadProtoId == DoodadProto.kDFCommunicatorID);
+		Player player = GameMain.mainPlayer;
+		player.movementState = EMovementState.Sail;
+		player.uPosition = manager.messages[index].uPosition + new VectorLF3(0, 0, 300);
+		Assert.True(Play.Until(() => GameMain.localPlanet == null, 120), "the player did not leave the planet");
+		Vector3 forward = Camera.main.transform.forward;
+		Vector3 right = Camera.main.transform.right;
+		player.uPosition = manager.messages[index].uPosition - new VectorLF3(forward.x, forward.y, forward.z) * 300.0 - new VectorLF3(right.x, right.y, right.z) * 80.0;
+		Play.Frames(3);
+		RectTransform hint = (RectTransform)UIRoot.instance.uiGame.communicatorIndicator.transform.Find("hint");
+		Assert.True(hint != null && hint.gameObject.activeSelf, "the communicator's hint does not show");
+		// The hint marks the upper-right edge of the communicator's 40-unit box, some 300 units away.
+		Vector2 message = Camera.main.WorldToScreenPoint(manager.messageSimulators[index].transform.position);
+		Vector2 shown = UIRoot.WorldToScreenPoint(hint.position);
+		Assert.True(shown.x >= message.x && shown.y >= message.y && (shown - message).magnitude < 150f, "the hint stands at " + shown + ", not at the communicator's screen point " + message);
+	}
 }
