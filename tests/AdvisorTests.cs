@@ -112,14 +112,7 @@ public class AdvisorTests
 	{
 		Play.NewGame(true);
 		CosmicMessageManager manager = GameMain.gameScenario.cosmicMessageManager;
-		int index = System.Array.FindIndex(manager.messages, m => m.protoId != 0 && m.doodadProtoId == DoodadProto.kDFCommunicatorID);
-		Player player = GameMain.mainPlayer;
-		player.movementState = EMovementState.Sail;
-		player.uPosition = manager.messages[index].uPosition + new VectorLF3(0, 0, 300);
-		Assert.True(Play.Until(() => GameMain.localPlanet == null, 120), "the player did not leave the planet");
-		Vector3 forward = Camera.main.transform.forward;
-		player.uPosition = manager.messages[index].uPosition - new VectorLF3(forward.x, forward.y, forward.z) * 300.0;
-		Play.Frames(3);
+		int index = Play.SailBeforeTheCommunicator(0.0);
 		Engine.MoveMouse(Camera.main.WorldToScreenPoint(manager.messageSimulators[index].transform.position));
 		Play.Frames(3);
 		Engine.PressKey(KeyCode.Mouse0);

@@ -253,6 +253,23 @@ static class Play
 		}, 600);
 	}
 
+	// In a combat game just started, the player sails 300 units before the Dark Fog communicator along the
+	// camera's view, moved aside to the left by the given distance; returns the communicator's message index.
+	public static int SailBeforeTheCommunicator(double aside)
+	{
+		CosmicMessageManager manager = GameMain.gameScenario.cosmicMessageManager;
+		int index = System.Array.FindIndex(manager.messages, m => m.protoId != 0 && m.doodadProtoId == DoodadProto.kDFCommunicatorID);
+		Player player = GameMain.mainPlayer;
+		player.movementState = EMovementState.Sail;
+		player.uPosition = manager.messages[index].uPosition + new VectorLF3(0, 0, 300);
+		Assert.True(Play.Until(() => GameMain.localPlanet == null, 120), "the player did not leave the planet");
+		Vector3 forward = Camera.main.transform.forward;
+		Vector3 right = Camera.main.transform.right;
+		player.uPosition = manager.messages[index].uPosition - new VectorLF3(forward.x, forward.y, forward.z) * 300.0 - new VectorLF3(right.x, right.y, right.z) * aside;
+		Play.Frames(3);
+		return index;
+	}
+
 	// A new game started as the galaxy-select screen starts one with the opening cut-scene off
 	// (the player stands on the birth planet), run until it plays.
 	public static void NewGame(bool combat = false, bool sandbox = false)

@@ -57,15 +57,7 @@ public class ScreenPointTests
 	{
 		Play.NewGame(true);
 		CosmicMessageManager manager = GameMain.gameScenario.cosmicMessageManager;
-		int index = System.Array.FindIndex(manager.messages, m => m.protoId != 0 && m.doodadProtoId == DoodadProto.kDFCommunicatorID);
-		Player player = GameMain.mainPlayer;
-		player.movementState = EMovementState.Sail;
-		player.uPosition = manager.messages[index].uPosition + new VectorLF3(0, 0, 300);
-		Assert.True(Play.Until(() => GameMain.localPlanet == null, 120), "the player did not leave the planet");
-		Vector3 forward = Camera.main.transform.forward;
-		Vector3 right = Camera.main.transform.right;
-		player.uPosition = manager.messages[index].uPosition - new VectorLF3(forward.x, forward.y, forward.z) * 300.0 - new VectorLF3(right.x, right.y, right.z) * 80.0;
-		Play.Frames(3);
+		int index = Play.SailBeforeTheCommunicator(80.0);
 		RectTransform hint = (RectTransform)UIRoot.instance.uiGame.communicatorIndicator.transform.Find("hint");
 		Assert.True(hint != null && hint.gameObject.activeSelf, "the communicator's hint does not show");
 		// The hint marks the upper-right edge of the communicator's 40-unit box, some 300 units away.
