@@ -113,12 +113,7 @@ public class AdvisorTests
 		Play.NewGame(true);
 		CosmicMessageManager manager = GameMain.gameScenario.cosmicMessageManager;
 		int index = Play.SailBeforeTheCommunicator(0.0);
-		Engine.MoveMouse(Camera.main.WorldToScreenPoint(manager.messageSimulators[index].transform.position));
-		Play.Frames(3);
-		Engine.PressKey(KeyCode.Mouse0);
-		Play.Frames(1);
-		Engine.ReleaseKey(KeyCode.Mouse0);
-		Play.Frames(2);
+		Play.ClickInWorld(manager.messageSimulators[index].transform.position);
 		Assert.True(UIRoot.instance.uiGame.dfCommunicatorWindow.active, "the communicator window did not open");
 	}
 }

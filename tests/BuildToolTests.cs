@@ -13,18 +13,6 @@ using Assert = Xunit.Assert;
 
 public class BuildToolTests
 {
-	// Points the mouse at a point in the world and clicks there: the button is held and let go over
-	// two frames each, as the game reads it on its ticks and the click and paste tools act on the release.
-	static void Click(Vector3 world)
-	{
-		Engine.MoveMouse(Camera.main.WorldToScreenPoint(world));
-		Play.Frames(3);
-		Engine.PressKey(KeyCode.Mouse0);
-		Play.Frames(2);
-		Engine.ReleaseKey(KeyCode.Mouse0);
-		Play.Frames(2);
-	}
-
 	// Picks an item from the build bar by its keys, the hand emptied of another first with Escape; a group
 	// key that closes the bar's open group is pressed again.
 	static void Pick(KeyCode bar, KeyCode key, int item)
@@ -98,7 +86,7 @@ public class BuildToolTests
 		Play.Key(KeyCode.Alpha5);
 		Play.Key(KeyCode.F1);
 		Assert.Equal(2101, player.inhandItemId);
-		BuildToolTests.Click(spot);
+		Play.ClickInWorld(spot);
 		Assert.Equal(1, f.prebuildCount);
 		Assert.True(Play.Until(() => f.prebuildCount == 0, 3600), "the drones did not build it");
 		int box = 0;
@@ -114,7 +102,7 @@ public class BuildToolTests
 
 		Play.Key(KeyCode.Escape);
 		Assert.Equal(0, player.inhandItemId);
-		BuildToolTests.Click(f.entityPool[box].pos + f.entityPool[box].pos.normalized);
+		Play.ClickInWorld(f.entityPool[box].pos + f.entityPool[box].pos.normalized);
 		Assert.True(UIRoot.instance.uiGame.storageWindow.active, "the box's window did not open");
 		Assert.Equal(f.entityPool[box].storageId, UIRoot.instance.uiGame.storageWindow.storageId);
 	}
@@ -135,8 +123,8 @@ public class BuildToolTests
 		Vector3 b = (spot - north * 3f).normalized * spot.magnitude;
 		Play.Key(KeyCode.Alpha3);
 		Play.Key(KeyCode.F1);
-		BuildToolTests.Click(a);
-		BuildToolTests.Click(b);
+		Play.ClickInWorld(a);
+		Play.ClickInWorld(b);
 		Assert.True(f.prebuildCount > 1, "no belt line was placed");
 		Assert.True(Play.Until(() => f.prebuildCount == 0, 3600), "the drones did not build the belts");
 		int belt = 0;
@@ -152,8 +140,8 @@ public class BuildToolTests
 		Play.Key(KeyCode.Escape);
 		Play.Key(KeyCode.Alpha4);
 		Play.Key(KeyCode.F1);
-		BuildToolTests.Click(f.entityPool[belt].pos + f.entityPool[belt].pos.normalized * 0.3f);
-		BuildToolTests.Click(f.entityPool[box].pos + f.entityPool[box].pos.normalized * 0.5f);
+		Play.ClickInWorld(f.entityPool[belt].pos + f.entityPool[belt].pos.normalized * 0.3f);
+		Play.ClickInWorld(f.entityPool[box].pos + f.entityPool[box].pos.normalized * 0.5f);
 		Assert.Equal(1, f.prebuildCount);
 		Assert.True(Play.Until(() => f.prebuildCount == 0, 3600), "the drones did not build the sorter");
 		int sorter = f.entityCursor - 1;
@@ -246,7 +234,7 @@ public class BuildToolTests
 			Play.Frames(3);
 			Assert.True(tool.buildPreviews.Count > 0 && tool.buildPreviews[0].condition == EBuildCondition.Ok, item + ": " + (tool.buildPreviews.Count > 0 ? tool.buildPreviews[0].condition.ToString() : "no preview"));
 			int before = f.prebuildCount;
-			BuildToolTests.Click(pos);
+			Play.ClickInWorld(pos);
 			Assert.True(f.prebuildCount > before, item + " was not placed");
 			Assert.True(Play.Until(() => f.prebuildCount == 0, 3600), "the drones did not build " + item);
 		};
@@ -256,8 +244,8 @@ public class BuildToolTests
 		{
 			Play.Key(KeyCode.Escape);
 			BuildToolTests.Pick(bar, KeyCode.F1, item);
-			BuildToolTests.Click(a);
-			BuildToolTests.Click(b);
+			Play.ClickInWorld(a);
+			Play.ClickInWorld(b);
 			Assert.True(f.prebuildCount > 0, item + " was not placed");
 			Assert.True(Play.Until(() => f.prebuildCount == 0, 3600), "the drones did not build " + item);
 		};
@@ -305,7 +293,7 @@ public class BuildToolTests
 
 		// The smelter's window from a click on it, and the iron ingot's recipe from its picker.
 		Play.Key(KeyCode.Escape);
-		BuildToolTests.Click(f.entityPool[smelter].pos + up);
+		Play.ClickInWorld(f.entityPool[smelter].pos + up);
 		UIAssemblerWindow window = UIRoot.instance.uiGame.assemblerWindow;
 		Assert.True(window.active, "the smelter's window did not open");
 		window.recipeButton.button.onClick.Invoke();
@@ -330,7 +318,7 @@ public class BuildToolTests
 		Site.Build(2101, spot);
 		Play.Key(KeyCode.Alpha5);
 		Play.Key(KeyCode.F1);
-		BuildToolTests.Click(spot + Vector3.Cross(spot.normalized, Vector3.up).normalized * 1.5f);
+		Play.ClickInWorld(spot + Vector3.Cross(spot.normalized, Vector3.up).normalized * 1.5f);
 		Assert.Equal(0, f.prebuildCount);
 		Assert.Equal(EBuildCondition.Collide, GameMain.mainPlayer.controller.actionBuild.clickTool.buildPreviews[0].condition);
 	}
@@ -348,7 +336,7 @@ public class BuildToolTests
 		int[] belts = Site.Belts(new[] { a, b });
 		Play.Key(KeyCode.U);
 		Assert.True(UIRoot.instance.uiGame.buildMenu.isUpgradeMode);
-		BuildToolTests.Click(a + a.normalized * 0.45f);
+		Play.ClickInWorld(a + a.normalized * 0.45f);
 		Assert.Equal(2002, f.entityPool[belts[0]].protoId);
 		Assert.Equal(2001, f.entityPool[belts[1]].protoId);
 		Assert.Equal(9, GameMain.mainPlayer.package.GetItemCount(2002));

@@ -36,9 +36,7 @@ public class MachineWindowTests
 		PlanetFactory f = Site.factory;
 		int silo = Site.Build(2312, Site.Spot(10, 10));
 		Play.Frames(30);
-		Engine.MoveMouse(Camera.main.WorldToScreenPoint(f.entityPool[silo].pos + f.entityPool[silo].pos.normalized * 4f));
-		Play.Frames(3);
-		Play.Key(KeyCode.Mouse0);
+		Play.ClickInWorld(f.entityPool[silo].pos + f.entityPool[silo].pos.normalized * 4f);
 		UISiloWindow window = UIRoot.instance.uiGame.siloWindow;
 		Assert.True(Play.Until(() => window.active, 10), "the silo's window did not open");
 		Assert.Equal(f.entityPool[silo].siloId, window.siloId);

@@ -3,7 +3,6 @@
 using System.IO;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -13,8 +12,6 @@ using Assert = Xunit.Assert;
 
 public class MechaEditorTests
 {
-	static readonly PointerEventData leftClick = new PointerEventData { button = PointerEventData.InputButton.Left, clickCount = 1 };
-
 	// A new game, the mecha window opened with C and its customise button clicked.
 	static UIMechaEditor OpenEditor()
 	{
@@ -24,7 +21,7 @@ public class MechaEditorTests
 		Play.Frames(1);
 		Engine.ReleaseKey(KeyCode.C);
 		Assert.True(Play.Until(() => uiGame.mechaWindow.active, 10), "C did not open the mecha window");
-		uiGame.mechaWindow.armorCustomizeButton.OnPointerClick(MechaEditorTests.leftClick);
+		uiGame.mechaWindow.armorCustomizeButton.OnPointerClick(Play.leftClick);
 		UIMechaEditor editor = UIRoot.instance.uiMechaEditor;
 		Assert.True(Play.Until(() => editor.active, 10), "the customise button did not open the editor");
 		Play.Frames(30);
@@ -60,7 +57,7 @@ public class MechaEditorTests
 		Engine.ReleaseKey(KeyCode.Mouse0);
 		Play.Frames(3);
 		Assert.NotNull(GameMain.mainPlayer.mecha.diyAppearance.customArmor.boneArmors[1]);
-		MechaEditorTests.BoneEntry(editor).labelButton.OnPointerClick(MechaEditorTests.leftClick);
+		MechaEditorTests.BoneEntry(editor).labelButton.OnPointerClick(Play.leftClick);
 		Play.Frames(3);
 		Assert.Equal(1, editor.selection.boneId);
 		editor.boneGroup.inspector.funcButton2.onClick.Invoke();
@@ -106,7 +103,7 @@ public class MechaEditorTests
 			Mecha mecha = GameMain.mainPlayer.mecha;
 			MechaAppearance diy = mecha.diyAppearance;
 			// Part 1: chosen from its entry, coloured from its first card's picker, then hidden.
-			MechaEditorTests.PartEntry(editor, 1).labelButton.OnPointerClick(MechaEditorTests.leftClick);
+			MechaEditorTests.PartEntry(editor, 1).labelButton.OnPointerClick(Play.leftClick);
 			Play.Frames(3);
 			Assert.Equal(1, editor.selection.partId);
 			editor.partGroup.inspector.colorCards.OnCardButtonClick(0);
@@ -119,18 +116,18 @@ public class MechaEditorTests
 			UIMechaEditorColorPicker.CloseCurrent();
 			MechaEditorTests.TypeHex(editor, "3366CC");
 			Assert.Equal(new Color32(0x33, 0x66, 0xCC, 255), diy.partColors[1, 0]);
-			MechaEditorTests.PartEntry(editor, 1).toggleButton.OnPointerClick(MechaEditorTests.leftClick);
+			MechaEditorTests.PartEntry(editor, 1).toggleButton.OnPointerClick(Play.leftClick);
 			Play.Frames(2);
 			Assert.NotEqual(0UL, diy.partHideMask & (1UL << 1));
-			MechaEditorTests.PartEntry(editor, 1).labelButton.OnPointerClick(MechaEditorTests.leftClick);
+			MechaEditorTests.PartEntry(editor, 1).labelButton.OnPointerClick(Play.leftClick);
 			Play.Frames(3);
 
 			UIMechaBoneInspectorFilter filters = MechaEditorTests.BoneFilters(editor);
 			UIMechaBoneEntry boneEntry = MechaEditorTests.BoneEntry(editor);
-			filters.filterProtoButtons[(int)FilterProtoType.Fan].OnPointerClick(MechaEditorTests.leftClick);
+			filters.filterProtoButtons[(int)FilterProtoType.Fan].OnPointerClick(Play.leftClick);
 			Play.Frames(3);
 			Assert.Equal(1, diy.customArmor.boneArmors[1].filter_cnt);
-			boneEntry.labelButton.OnPointerClick(MechaEditorTests.leftClick);
+			boneEntry.labelButton.OnPointerClick(Play.leftClick);
 			Play.Frames(3);
 
 			// Saved under a name, changed, and loaded back from its entry in the load list.
@@ -178,11 +175,11 @@ public class MechaEditorTests
 		Play.WithoutFaults(() =>
 		{
 			UIMechaBoneInspectorFilter filters = MechaEditorTests.BoneFilters(editor);
-			filters.filterProtoButtons[(int)FilterProtoType.Extrude].OnPointerClick(MechaEditorTests.leftClick);
+			filters.filterProtoButtons[(int)FilterProtoType.Extrude].OnPointerClick(Play.leftClick);
 			Play.Frames(3);
 			Assert.True(filters.extrudePanel.active, "the extrude filter's panel did not open");
 			Play.Frames(300);
-			filters.filterProtoButtons[(int)FilterProtoType.CurveX].OnPointerClick(MechaEditorTests.leftClick);
+			filters.filterProtoButtons[(int)FilterProtoType.CurveX].OnPointerClick(Play.leftClick);
 			Play.Frames(3);
 			Assert.True(filters.curvePanel.active, "the curve filter's panel did not open");
 			Play.Frames(300);
@@ -196,7 +193,7 @@ public class MechaEditorTests
 	public void AShortHexCodeIsNotTaken()
 	{
 		UIMechaEditor editor = MechaEditorTests.OpenEditor();
-		MechaEditorTests.PartEntry(editor, 2).labelButton.OnPointerClick(MechaEditorTests.leftClick);
+		MechaEditorTests.PartEntry(editor, 2).labelButton.OnPointerClick(Play.leftClick);
 		Play.Frames(3);
 		MechaEditorTests.TypeHex(editor, "CC3366");
 		Assert.Equal(new Color32(0xCC, 0x33, 0x66, 255), GameMain.mainPlayer.mecha.diyAppearance.partColors[2, 0]);

@@ -4,7 +4,6 @@ using System;
 using System.Reflection;
 using System.Text;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Tests;
@@ -13,8 +12,6 @@ using Assert = Xunit.Assert;
 
 public class OptionsTests
 {
-	static readonly PointerEventData leftClick = new PointerEventData { button = PointerEventData.InputButton.Left, clickCount = 1 };
-
 	// The main menu's options button opens the window; its first frames show the settings in its controls.
 	// A game left running by another test is ended first from its Esc menu, back to the main menu.
 	static UIOptionWindow Open()
@@ -29,7 +26,7 @@ public class OptionsTests
 
 	static void Apply(UIOptionWindow window)
 	{
-		window.applyButton.OnPointerClick(OptionsTests.leftClick);
+		window.applyButton.OnPointerClick(Play.leftClick);
 		Play.Frames(2);
 		Assert.False(window.active, "Apply did not close the options window");
 	}
@@ -87,7 +84,7 @@ public class OptionsTests
 	// The player clicks the entry's key button, then presses and lets go of a key.
 	static void Rebind(UIKeyEntry entry, KeyCode key)
 	{
-		entry.inputUIButton.OnPointerClick(OptionsTests.leftClick);
+		entry.inputUIButton.OnPointerClick(Play.leftClick);
 		Play.Frames(1);
 		Engine.PressKey(key);
 		Play.Frames(1);

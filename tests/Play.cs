@@ -27,7 +27,20 @@ static class Play
 		Play.Frames(1);
 	}
 
-	static readonly PointerEventData leftClick = new PointerEventData { button = PointerEventData.InputButton.Left, clickCount = 1 };
+	// The pointer data of a single left click, as a UI element's pointer handlers receive it.
+	public static readonly PointerEventData leftClick = new PointerEventData { button = PointerEventData.InputButton.Left, clickCount = 1 };
+
+	// Points the mouse at a point in the world and clicks there: the button is held and let go over
+	// two frames each, as the game reads it on its ticks and the click and paste tools act on the release.
+	public static void ClickInWorld(Vector3 world)
+	{
+		Engine.MoveMouse(Camera.main.WorldToScreenPoint(world));
+		Play.Frames(3);
+		Engine.PressKey(KeyCode.Mouse0);
+		Play.Frames(2);
+		Engine.ReleaseKey(KeyCode.Mouse0);
+		Play.Frames(2);
+	}
 
 	// Left-clicks a storage grid's cell by the mouse (50-unit cells from its top left), LeftShift held if shift.
 	public static void ClickStorageCell(UIStorageGrid grid, int index, bool shift = false)

@@ -1,7 +1,6 @@
 // The player moves and acts: walks by the keys, mines, dies and is redeployed from the death panel,
 // and in sandbox keeps a full core with infinite energy.
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Tests;
@@ -10,8 +9,6 @@ using Assert = Xunit.Assert;
 
 public class PlayerMoveTests
 {
-	static readonly PointerEventData leftClick = new PointerEventData { button = PointerEventData.InputButton.Left };
-
 	// Held W walks the player 20 m over the ground; Space jumps, a second Space in the air takes off
 	// (with the thrusters of the first drive tech); held Space and W climb to the flight ceiling,
 	// where the player goes into sail.
@@ -146,8 +143,8 @@ public class PlayerMoveTests
 		Assert.True(Play.Until(() => panel.active, 300), "the death panel did not open");
 		UIButton[] options = panel.respawnRect.GetComponentsInChildren<UIButton>();
 		Assert.Equal(2, options.Length);
-		options[0].OnPointerClick(PlayerMoveTests.leftClick);
-		panel.respawnConfirmButton.OnPointerClick(PlayerMoveTests.leftClick);
+		options[0].OnPointerClick(Play.leftClick);
+		panel.respawnConfirmButton.OnPointerClick(Play.leftClick);
 		Assert.True(Play.Until(() => player.isAlive, 1200), "the player was not redeployed");
 		Assert.Equal(GameMain.galaxy.birthPlanetId, player.planetId);
 		Assert.Equal(0, DSPGame.propertySystem.GetItemAvaliablePropertyForRespawn(seedKey, 6001));
@@ -160,11 +157,11 @@ public class PlayerMoveTests
 	{
 		Play.NewGame(sandbox: true);
 		Mecha mecha = GameMain.mainPlayer.mecha;
-		UIRoot.instance.uiGame.mechaEnergy.infiniteEnergyButton.OnPointerClick(PlayerMoveTests.leftClick);
+		UIRoot.instance.uiGame.mechaEnergy.infiniteEnergyButton.OnPointerClick(Play.leftClick);
 		mecha.UseEnergy(mecha.coreEnergyCap * 0.5);
 		Play.Frames(2);
 		Assert.Equal(mecha.coreEnergyCap, mecha.coreEnergy);
-		UIRoot.instance.uiGame.mechaEnergy.infiniteEnergyButton.OnPointerClick(PlayerMoveTests.leftClick);
+		UIRoot.instance.uiGame.mechaEnergy.infiniteEnergyButton.OnPointerClick(Play.leftClick);
 		mecha.UseEnergy(mecha.coreEnergyCap * 0.5);
 		Play.Frames(2);
 		Assert.True(mecha.coreEnergy < mecha.coreEnergyCap * 0.6);

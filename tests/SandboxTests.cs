@@ -1,7 +1,6 @@
 // The sandbox menu's tools used as the player uses them: its keys pick a tool, the mouse uses it.
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Tests;
@@ -10,8 +9,6 @@ using Assert = Xunit.Assert;
 
 public class SandboxTests
 {
-	static readonly PointerEventData leftClick = new PointerEventData { button = PointerEventData.InputButton.Left, clickCount = 1 };
-
 	// The cursor goes round the player, 10 m away, to a spot where what is in hand can be planted.
 	static Vector3 FreeSpot(PlayerAction_Plant plant)
 	{
@@ -93,7 +90,7 @@ public class SandboxTests
 			Play.Frames(30);
 			UIButton tree = menu.localVegeButtons.First(b => b.data == 1);
 			Assert.True(tree.gameObject.activeInHierarchy, "the plants of this planet are not shown");
-			tree.OnPointerClick(SandboxTests.leftClick);
+			tree.OnPointerClick(Play.leftClick);
 			Play.Frames(2);
 			Assert.Equal(1, plant.handVegeProtoId);
 			Vector3 spot = SandboxTests.FreeSpot(plant);

@@ -2,7 +2,6 @@
 // through UIRoot's conversion, and the pointer events that a click sends, as the EventTrigger entries the code
 // wires receive them.
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Tests;
@@ -11,8 +10,6 @@ using Assert = Xunit.Assert;
 
 public class ScreenPointTests
 {
-	static readonly PointerEventData leftClick = new PointerEventData { button = PointerEventData.InputButton.Left, clickCount = 1 };
-
 	// Issue 35: the signal picker, opened by a belt window's tag button, tags the belt with the gear by a click
 	// on the gear's cell; the Z screen's aiming cursor stands under the mouse, and its loot filter, opened by the
 	// tool panel's filter button, marks the gear for pick-up by a click on its cell.
@@ -26,7 +23,7 @@ public class ScreenPointTests
 		player.controller.actionInspect.SetInspectee(EObjectType.Entity, belt);
 		Play.Frames(2);
 		Assert.True(uiGame.beltWindow.active, "the belt's window did not open");
-		uiGame.beltWindow.iconTagButton.OnPointerClick(ScreenPointTests.leftClick);
+		uiGame.beltWindow.iconTagButton.OnPointerClick(Play.leftClick);
 		Assert.True(uiGame.signalPicker.active, "the signal picker did not open");
 		// The gear's cell on the items' page (grid index 1204: row 2, column 4).
 		Play.ClickIconCell(uiGame.signalPicker.iconImage, LDB.items.Select(1201).GridIndex);
@@ -40,7 +37,7 @@ public class ScreenPointTests
 		Assert.True(uiGame.zScreen.active, "Z did not open the combat screen");
 		Vector2 cursor = UIRoot.WorldToScreenPoint(uiGame.zScreen.cursorTrans.position);
 		Assert.True((cursor - (Vector2)aim).magnitude < 0.5f, "the aiming cursor stands at " + cursor + ", not under the mouse");
-		uiGame.zScreen.toolPanel.filterButton.OnPointerClick(ScreenPointTests.leftClick);
+		uiGame.zScreen.toolPanel.filterButton.OnPointerClick(Play.leftClick);
 		Assert.True(uiGame.lootFilter.active, "the loot filter did not open");
 		Play.ClickIconCell(uiGame.lootFilter.iconImage, LDB.items.Select(1201).GridIndex);
 		UILootFilter.Close();

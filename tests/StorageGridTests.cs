@@ -3,7 +3,6 @@
 // cell takes its item into the hand, a box's cell takes it from the hand, and the item picker's cell picks
 // its item.
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Tests;
@@ -12,8 +11,6 @@ using Assert = Xunit.Assert;
 
 public class StorageGridTests
 {
-	static readonly PointerEventData leftClick = new PointerEventData { button = PointerEventData.InputButton.Left };
-
 	// The inventory opened by E, and a box built beside the player and opened by a click on it with empty
 	// hands.
 	static UIStorageWindow OpenInventoryAndBox(out StorageComponent box)
@@ -23,12 +20,7 @@ public class StorageGridTests
 		Play.Frames(30);
 		Play.Key(KeyCode.E);
 		Assert.True(UIRoot.instance.uiGame.inventoryWindow.active, "E did not open the inventory");
-		Engine.MoveMouse(Camera.main.WorldToScreenPoint(f.entityPool[entity].pos + f.entityPool[entity].pos.normalized));
-		Play.Frames(3);
-		Engine.PressKey(KeyCode.Mouse0);
-		Play.Frames(2);
-		Engine.ReleaseKey(KeyCode.Mouse0);
-		Play.Frames(2);
+		Play.ClickInWorld(f.entityPool[entity].pos + f.entityPool[entity].pos.normalized);
 		UIStorageWindow window = UIRoot.instance.uiGame.storageWindow;
 		Assert.True(window.active, "the box's window did not open");
 		Assert.True(UIRoot.instance.uiGame.inventoryWindow.active, "the inventory did not stay open");
@@ -74,8 +66,8 @@ public class StorageGridTests
 	{
 		Play.NewGame();
 		UIStorageWindow window = StorageGridTests.OpenInventoryAndBox(out StorageComponent box);
-		window.filterButton0.OnPointerClick(StorageGridTests.leftClick);
-		window.filterButton1.OnPointerClick(StorageGridTests.leftClick);
+		window.filterButton0.OnPointerClick(Play.leftClick);
+		window.filterButton1.OnPointerClick(Play.leftClick);
 		UIItemPicker picker = UIRoot.instance.uiGame.itemPicker;
 		Assert.True(picker.active, "the item picker did not open");
 		Play.ClickIconCell(picker.iconImage, LDB.items.Select(1101).GridIndex);
