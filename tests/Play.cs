@@ -49,10 +49,7 @@ static class Play
 		{
 			Engine.PressKey(KeyCode.LeftShift);
 		}
-		Vector3 cell = new Vector3((index % grid.colCount + 0.5f) * 50f, -(index / grid.colCount + 0.5f) * 50f, 0f);
-		Engine.MoveMouse(UIRoot.WorldToScreenPoint(grid.contentRect.TransformPoint(cell)));
-		grid.OnContentMouseEnter(Play.leftClick);
-		Play.Frames(1);
+		Play.PointAtStorageCell(grid, index);
 		grid.OnContentMouseDown(Play.leftClick);
 		grid.OnContentMouseUp(Play.leftClick);
 		grid.OnContentMouseExit(Play.leftClick);
@@ -63,16 +60,30 @@ static class Play
 		Play.Frames(1);
 	}
 
+	// Moves the mouse onto a storage grid's cell (50-unit cells from its top left), into the grid, for a frame.
+	public static void PointAtStorageCell(UIStorageGrid grid, int index)
+	{
+		Vector3 cell = new Vector3((index % grid.colCount + 0.5f) * 50f, -(index / grid.colCount + 0.5f) * 50f, 0f);
+		Engine.MoveMouse(UIRoot.WorldToScreenPoint(grid.contentRect.TransformPoint(cell)));
+		grid.OnContentMouseEnter(Play.leftClick);
+		Play.Frames(1);
+	}
+
 	// Left-clicks a picker's icon cell by the mouse (46-unit cells) for a grid index page*1000 + row*100 + column.
 	public static void ClickIconCell(RawImage grid, int gridIndex)
+	{
+		Play.PointAtIconCell(grid, gridIndex);
+		grid.rectTransform.GetComponent<EventTrigger>().OnPointerDown(Play.leftClick);
+		Play.Frames(1);
+	}
+
+	// Moves the mouse onto that icon cell, into the grid, for a frame.
+	public static void PointAtIconCell(RawImage grid, int gridIndex)
 	{
 		RectTransform rect = grid.rectTransform;
 		Vector3 cell = new Vector3((gridIndex % 100 - 0.5f) * 46f, -(gridIndex / 100 % 10 - 0.5f) * 46f, 0f);
 		Engine.MoveMouse(UIRoot.WorldToScreenPoint(rect.TransformPoint(cell)));
-		EventTrigger trigger = rect.GetComponent<EventTrigger>();
-		trigger.OnPointerEnter(Play.leftClick);
-		Play.Frames(1);
-		trigger.OnPointerDown(Play.leftClick);
+		rect.GetComponent<EventTrigger>().OnPointerEnter(Play.leftClick);
 		Play.Frames(1);
 	}
 
