@@ -10,8 +10,8 @@ public class ACH_CompleteWithRestrictions : AchievementDeterminator
             // The first parameter is read as a percent; for example 50 gives a limit of 0.5. A
             // zero parameter disables the resource check.
             resorceMulti = parameters[0] / 100d;
-            // This reads parameters[1], yet only one element is required above.
-            tickRestriction = parameters[1];
+            // A missing second parameter disables the time limit.
+            tickRestriction = parameters.Length > 1 ? parameters[1] : 0;
             return true;
         }
         return false;
