@@ -68,6 +68,9 @@ public class ACH_SpecialStarDysonPower: AchievementDeterminator
 
 	private void Check(long gameTick)
 	{
+		if (gameData == null) {
+			return;
+		}
 		DysonSphere[] dysons = gameData.dysonSpheres;
 		for(int i = 0;i<dysons.Length;i++){
 			if(dysons[i]!=null) {
