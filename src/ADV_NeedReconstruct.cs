@@ -81,30 +81,34 @@ public class ADV_NeedReconstruct : AdvisorCombatWaitDeterminator
                     if(this.threshold >= 0)
                     {
                         ref DataPool<EnemyUnitComponent> units = ref planetFactory.enemySystem.units;
-                        int count = planetFactory.enemySystem.units.count;
-                        // The loop returns after min(count, threshold) live units. With a
-                        // threshold of 0 it returns on the first live unit. Any unit evacuating or
-                        // beyond also blocks the tip.
-                        int testCount = count < this.threshold ? count : this.threshold;
-
+                        // The loop returns once more than threshold live units are within range.
+                        // With a threshold of 0 it returns on the first nearby live unit. Any unit
+                        // evacuating or beyond also blocks the tip.
                         int testedCount = 0;
                         for(int i = 1; i < units.cursor; i ++)
                         {
                             EnemyUnitComponent testedTarget = units.buffer[i];
                             if(testedTarget.id != 0 && testedTarget.id == i)
                             {
-                                testedCount++;
-                                if(testedCount >= testCount)
-                                {
-                                    return;
-                                }
                                 if( testedTarget.behavior >= EEnemyBehavior.Evacuating )
                                 {
                                     return;
                                 }
+                                VectorLF3 enemyPos = planetFactory.enemyPool[testedTarget.enemyId].pos;
+                                double dx = enemyPos.x - x;
+                                double dy = enemyPos.y - y;
+                                double dz = enemyPos.z - z;
+                                if(dx * dx + dy * dy + dz * dz <= range_2)
+                                {
+                                    testedCount++;
+                                    if(testedCount > this.threshold)
+                                    {
+                                        return;
+                                    }
+                                }
                             }
                         }
-                        // Reached only when fewer live units were seen than the test count.
+                        // Reached only when no more than threshold live units were seen within range.
                         detected2 = true;
 
                     }
