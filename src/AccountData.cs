@@ -51,7 +51,7 @@ public struct AccountData
 	// Token: 0x06000E24 RID: 3620 RVA: 0x000B8918 File Offset: 0x000B6B18
 	public static bool operator !=(AccountData l, AccountData r)
 	{
-		return l.platform != r.platform || l.userId != r.userId;
+		return !(l == r);
 	}
 
 	// Token: 0x06000E25 RID: 3621 RVA: 0x000B8949 File Offset: 0x000B6B49
