@@ -193,6 +193,8 @@ public class ArmorWreckage : MonoBehaviour
         }
         else
         {
+        	uVel += uAcc * (0.016666666666666666 * damping);
+        	uVel *= damping;
         	VectorLF3 startPos = uPos;
         	// Space motion uses a fixed 1/60 s step, independent of Time.fixedDeltaTime.
         	VectorLF3 nextPos = startPos + uVel * 0.016666666666666666;
