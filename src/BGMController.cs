@@ -1335,7 +1335,7 @@ public class BGMController : MonoBehaviour
 				// playback has passed 7 s. The cross-fade is capped at 0.2 s and shrinks to the
 				// time left in the clip.
 				if (t2 > 7f)
-					Playback(MAIN_THEME_BODY, fad, fad, EPlaybackOrigin.Begin, time + t2);
+					Playback(MAIN_THEME_BODY, fad, fad, EPlaybackOrigin.Begin, t2 - 7f);
 			}
 		}
 		else
