@@ -183,7 +183,7 @@ public class BPGPUInstancingManager
 		// Removals are queued under a lock and applied in LateUpdate, so this may be called from
 		// other threads.
 		int[] array = this.bpRendererRefreshPool;
-		lock (array)
+		lock (this.bpRendererRefreshLock)
 		{
 			int num2 = this.bpRendererRefreshCursor++;
 			// The queue doubles when full, e.g. capacity 32 becomes 64 on the 33rd entry.
@@ -316,6 +316,8 @@ public class BPGPUInstancingManager
 	public int bpRendererRefreshCursor;
 
 	public int bpRendererRefreshCapacity = 32;
+
+	private readonly object bpRendererRefreshLock = new object();
 
 	public PlanetData specifyPlanet;
 }
