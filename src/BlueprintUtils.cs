@@ -234,7 +234,7 @@ public static class BlueprintUtils
     {
         // Lines N and -N share a count. Index 0 and indices 1..5 map to band 0 because of the
         // decrement and the division by 5. Index 6 is the first line in band 1.
-        int gridIdx = GetSnappedLatitudeGridIdx(_latitudeRad);
+        int gridIdx = GetSnappedLatitudeGridIdx(_latitudeRad, _segmentCnt);
         // 南北半球对称，第N条和第-N条纬度线经度分段数相同
         if (gridIdx < 0) gridIdx = -gridIdx;
         // 0号特殊对待
@@ -258,7 +258,7 @@ public static class BlueprintUtils
     {
         // This snaps to the nearest latitude line before choosing the band. A point just below a
         // band change can therefore take the count of the band above it.
-        int gridIdx = GetSnappedLatitudeGridIdx(GetLatitudeRad(_npos));
+        int gridIdx = GetSnappedLatitudeGridIdx(GetLatitudeRad(_npos), _segmentCnt);
         // 南北半球对称，第N条和第-N条纬度线经度分段数相同
         if (gridIdx < 0) gridIdx = -gridIdx;
         // 0号特殊对待
