@@ -398,8 +398,7 @@ public class BoneArmor : BinaryData {
 		return newFilter;
 	}
 	/// <summary>
-	/// Removes the newest filter. An empty array left by an earlier pop is kept, so popping once
-	/// more fails on index -1.
+	/// Removes the newest filter; when nothing remains the array becomes null rather than empty.
 	/// </summary>
 	public void PopFilter() {
 		if (filters == null)
@@ -410,6 +409,8 @@ public class BoneArmor : BinaryData {
 		var lastItem = filters[len];
 		filters = new VoxelFilter[len];
 		Array.Copy(last, filters, len);
+		if (len == 0)
+			filters = null;
         lastItem.Free();
         onDataChanged?.Invoke(boneId);
     }
