@@ -96,12 +96,12 @@ public class Bucket
 
 	public void Import(BinaryReader r)
 	{
-		objectCapacity = r.ReadInt32();
+		int capacity = r.ReadInt32();
 		objectCursor = r.ReadInt32();
 		objectRecycleCursor = r.ReadInt32();
 		// Allocates from the saved capacity before the arrays are filled. SetObjectCapacity reuses
 		// the old arrays only for its copy.
-		SetObjectCapacity(objectCapacity);
+		SetObjectCapacity(capacity);
 		for (int i = 0; i < objectCursor; i++)
 		{
 			objectIdTypes[i] = r.ReadInt32();
