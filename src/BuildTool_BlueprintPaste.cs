@@ -3047,6 +3047,7 @@ public class BuildTool_BlueprintPaste : BuildTool
 								if (BuildTool._tmp_ids[num132] != 0 && ruinPool[BuildTool._tmp_ids[num132]].id == BuildTool._tmp_ids[num132] && ruinPool[BuildTool._tmp_ids[num132]].modelIndex == 406)
 								{
 									int id2 = ruinPool[BuildTool._tmp_ids[num132]].id;
+									flag24 = false;
 									Vector3 pos2 = ruinPool[id2].pos;
 									PowerGeneratorComponent[] genPool2 = this.factory.powerSystem.genPool;
 									int genCursor = this.factory.powerSystem.genCursor;
