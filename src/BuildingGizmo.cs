@@ -108,8 +108,8 @@ public class BuildingGizmo : GizmoBase
 		}
 		else if (isInserter && _desc.desc.hasObject && _desc.desc.lodCount > 0 && _desc.desc.lodMeshes[0] != null)
 		{
-			base.transform.localPosition = Vector3.zero;
-			base.transform.localRotation = Quaternion.identity;
+			base.transform.localPosition = _desc.wpos;
+			base.transform.localRotation = _desc.wrot;
 			this.mf.sharedMesh = _desc.desc.lodMeshes[0];
 			if (material == null)
 			{
