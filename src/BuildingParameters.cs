@@ -175,7 +175,7 @@ public struct BuildingParameters
 				_parameters[1] = mode1;
 				if (parameters != null)
 				{
-					for (int i = 10; i < parameters.Length; i++)
+					for (int i = 10; i < parameters.Length && i < _parameters.Length; i++)
 					{
 						_parameters[i] = parameters[i];
 					}
@@ -196,7 +196,7 @@ public struct BuildingParameters
 				if (parameters != null)
 				{
 					_parameters[2] = parameters[0];
-					for (int i = 10; i < parameters.Length; i++)
+					for (int i = 10; i < parameters.Length && i < _parameters.Length; i++)
 					{
 						_parameters[i] = parameters[i];
 					}
@@ -1273,9 +1273,9 @@ public struct BuildingParameters
 			}
 
 			int num4 = entityPool[num].monitorId;
-			// The monitor branch does not check this.type. Any snapshot carrying a full
-			// addon-length parameters array is applied to a monitor.
-			if (num4 != 0 && this.parameters != null && this.parameters.Length >= kAddonParamsLength)
+			// The monitor branch applies only a monitor snapshot carrying a full
+			// addon-length parameters array.
+			if (num4 != 0 && this.type == BuildingType.Monitor && this.parameters != null && this.parameters.Length >= kAddonParamsLength)
 			{
 				// The spawn operator is pasted only with sandbox tools on. Otherwise it is forced
 				// to 0.
