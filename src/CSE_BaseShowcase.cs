@@ -61,9 +61,9 @@ public class CSE_BaseShowcase : CutsceneExecutor
         var reps = factory.enemySystem.replicators.buffer;
         for(int i = 1; i < cursor; i++)
         {
-            // If base 12 is missing, bgs is null and bgs.id throws here, since this loop runs
-            // outside the null check.
-            if(reps[i].id == i && reps[i].baseId == bgs.id)
+            // This loop runs outside the null check, so base 12 is checked again here before
+            // bgs.id is read.
+            if(reps[i].id == i && bgs != null && bgs.id == 12 && reps[i].baseId == bgs.id)
             {
                 // Max production costs with zero progress keep replicators from producing on their
                 // own; units are added only through the form curves.
