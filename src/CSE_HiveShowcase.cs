@@ -147,7 +147,7 @@ public class CSE_HiveShowcase : CutsceneExecutor
         sector.InverseTransformToAstro(this.planet.astroId, starGlobalPos, out var starAstroPos);
         var simulator = GameMain.universeSimulator.LocalStarSimulator();
         UpdateUniversalPosition(simulator, starAstroPos, camPose.position, camPose.rotation);
-        simulator.transform.rotation *= Quaternion.Euler(starRot);
+        simulator.transform.rotation = Quaternion.LookRotation((Vector3)starAstroPos.normalized) * Quaternion.Euler(starRot);
         
         
         base._OnUpdate();
@@ -159,7 +159,7 @@ public class CSE_HiveShowcase : CutsceneExecutor
         sector.InverseTransformToAstro(this.planet.astroId, starGlobalPos, out var starAstroPos);
         var simulator = GameMain.universeSimulator.LocalStarSimulator();
         UpdateUniversalPosition(simulator, starAstroPos, camPose.position, camPose.rotation);
-        simulator.transform.rotation *= Quaternion.Euler(starRot);
+        simulator.transform.rotation = Quaternion.LookRotation((Vector3)starAstroPos.normalized) * Quaternion.Euler(starRot);
         
         base._OnLateUpdate();
     }
