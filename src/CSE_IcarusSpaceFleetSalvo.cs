@@ -86,6 +86,7 @@ public class CSE_IcarusSpaceFleetSalvo : CutsceneExecutor
         base._OnClose();
         sector.model.gpuiManager.disableRelays = false;
         sector.model.disableCarriers = false;
+        director.SetRenderShipTrash(true, false);
         shooted = false;
         RemoveFleet();
     }
