@@ -140,7 +140,7 @@ public class CargoPath
         {
             throw new InvalidDataException("Invalid cargo path list count");
         }
-        r.BaseStream.Read(buffer, 0, bufferLength);
+        r.BaseStream.ReadExactly(buffer, 0, bufferLength);
         for (var i = 0; i < chunkCount; i++)
         {
             chunks[i * 3] = r.ReadInt32();
