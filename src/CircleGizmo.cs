@@ -187,7 +187,7 @@ public class CircleGizmo : GizmoBase
 		{
 			base.transform.localScale = new Vector3(this.radius * 2f, this.radius * 2f, this.radius * 2f);
 		}
-		float fade = Mathf.Pow(Mathf.Clamp01((this.fadeOutTime - this.destroyTime) / this.fadeOutTime) * Mathf.Clamp01(this.time / this.fadeInTime), 2f);
+		float fade = Mathf.Pow(Mathf.Clamp01((this.fadeOutTime > 0f) ? ((this.fadeOutTime - this.destroyTime) / this.fadeOutTime) : 1f) * Mathf.Clamp01((this.fadeInTime > 0f) ? (this.time / this.fadeInTime) : 1f), 2f);
 		if (this.closed)
 		{
 			if (this.fadeOutScale != 1f)
