@@ -892,8 +892,7 @@ public class CombatModuleComponent : IPoolElement
 	}
 
 	/// <summary>
-	/// Only fleets with a launched craft are killed; the loop stops at the first slot that has
-	/// none.
+	/// Only fleets with a launched craft are killed; slots that have none are skipped.
 	/// </summary>
 	public void KillAllCraftsDirectly()
 	{
@@ -906,7 +905,7 @@ public class CombatModuleComponent : IPoolElement
 			ref ModuleFleet ptr = ref this.moduleFleets[i];
 			if (ptr.fleetId == 0)
 			{
-				return;
+				continue;
 			}
 			PlanetFactory planetFactory = this.sector.galaxy.astrosFactory[ptr.fleetAstroId];
 			if (planetFactory == null)
