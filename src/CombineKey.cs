@@ -353,7 +353,10 @@ public struct CombineKey
 		if (keyCode == 0)
 		{
 			// Drops the trailing " + " after the last modifier when there is no main key.
-			prefix = prefix.Substring(0, prefix.Length - 3);
+			if (modifier > 0)
+			{
+				prefix = prefix.Substring(0, prefix.Length - 3);
+			}
 			return prefix + suffix;
 		}
 		if (keyCode == 1001)
