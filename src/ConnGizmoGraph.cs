@@ -46,9 +46,8 @@ public class ConnGizmoGraph
 		this.pointCount++;
 		if (this.currentPointCount < this.pointCount)
 		{
-			// Writes the current value at the new count, which is the slot after the point just
-			// added.
-			this.pointsCurrent[this.pointCount] = point;
+			// Writes the current value into the slot of the point just added.
+			this.pointsCurrent[this.pointCount - 1] = point;
 			this.currentPointCount = this.pointCount;
 		}
 	}
