@@ -677,6 +677,7 @@ public class ConstructionSystem
 									}
 									else
 									{
+										storage = storageComponent.topStorage;
 										hasItems = ((int)prebuild.itemRequired <= storage.GetItemCount((int)prebuild.protoId));
 										while (!hasItems && storage.previousStorage != null)
 										{
