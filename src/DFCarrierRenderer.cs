@@ -155,7 +155,7 @@ public class DFCarrierRenderer
     {
         if(carrierCount <= 0) return;
 
-        for (int i = 0; i < carrierMats.Length; i++)
+        for (int i = 0; i < carrierMats.Length && i < carrierMesh.subMeshCount; i++)
         {
             argArr[i * 5] = carrierMesh.GetIndexCount(i);
             // Every submesh draws the same carrierCount instances.
@@ -166,7 +166,7 @@ public class DFCarrierRenderer
         }
         
         argBuffer.SetData(argArr);
-        for (int i = 0; i < carrierMats.Length; i++)
+        for (int i = 0; i < carrierMats.Length && i < carrierMesh.subMeshCount; i++)
         {
             carrierMats[i].SetBuffer("_CarrierBuffer", carriersBuffer);
             Graphics.DrawMeshInstancedIndirect(
