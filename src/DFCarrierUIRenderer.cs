@@ -163,7 +163,7 @@ public class DFCarrierUIRenderer
         // Drawing is skipped while the view switches to the galaxy view.
         if (uiStarmap == null || uiStarmap.active == false || UIStarmap.isChangingToMilkyWay) return;
 
-        for (int i = 0; i < carrierMats.Length; i++)
+        for (int i = 0; i < carrierMats.Length && i < carrierMesh.subMeshCount; i++)
         {
             argArr[i * 5] = carrierMesh.GetIndexCount(i);
             argArr[1 + i * 5] = (uint)(carrierCount);
@@ -173,7 +173,7 @@ public class DFCarrierUIRenderer
         }
 
         argBuffer.SetData(argArr);
-        for (int i = 0; i < carrierMats.Length; i++)
+        for (int i = 0; i < carrierMats.Length && i < carrierMesh.subMeshCount; i++)
         {
             carrierMats[i].SetBuffer("_CarrierBuffer", carriersBuffer);
             Graphics.DrawMeshInstancedIndirect(
