@@ -639,7 +639,7 @@ public class DFRelayComponent : IPoolElement
                 {
                     int astroId = planetData.astroId;
                     int entityCount = (planetData.factory != null) ? planetData.factory.entityCount : 0;
-                    float entityShare = (entityCount == 0) ? 0 : (entityCount / totalEntities);
+                    float entityShare = (entityCount == 0) ? 0 : ((float)entityCount / totalEntities);
                     float density = (entityCount == 0) ? 0f : (1f - 1f / Mathf.Pow((float)(entityCount + 1), 0.3f));
                     float chance = 0.381966f * (1f - entityShare * density);
                     if ((float)RandomTable.Integer(ref hive.rtseed, 1000001) / 1000000f < chance)
