@@ -613,7 +613,7 @@ public struct DFSTurretComponent : IPoolElement
 			{
 				ref CraftData craftDataPointer = ref sector.craftPool[this.target.id];
 				sector.TransformFromAstro_ref(craftDataPointer.astroId, out vLF, ref craftDataPointer.pos);
-				zero = Maths.QInvRotate(sector.galaxyAstros[craftDataPointer.astroId].uRot, craftDataPointer.vel);
+				zero = Maths.QRotate(sector.galaxyAstros[craftDataPointer.astroId].uRot, craftDataPointer.vel);
 				num = craftDataPointer.astroId;
 			}
 			else
