@@ -159,16 +159,12 @@ public static class DGUI
         Camera camera = Camera.main;
         if (camera == null)
         {
-            // This opens a group placed off screen rather than drawing anything. This overload
-            // draws nothing itself, and on these two paths it leaves a group open.
-            GUI.BeginGroup(new Rect(-500f, -500f, 0, 0));
             return;
         }
 
         var p3 = camera.WorldToScreenPoint(pos);
         if (p3.z < 0.1f) //the the pit behind the camera
         {
-            GUI.BeginGroup(new Rect(-500f, -500f, 0, 0));
             return;
         }
 
