@@ -24,6 +24,7 @@ public class DebugMonitor : MonoBehaviour
     public bool bSwitchMonitorMode23;
     [Header("Monitor 小于流量响")]
     public bool bSwitchMonitorMode25;
+    private PlanetFactory lastFactory;
     public void Update()
     {
         if (GameMain.localPlanet == null)
@@ -35,6 +36,9 @@ public class DebugMonitor : MonoBehaviour
         if (controller.cmd.raycast == null)
             return;
         PlanetFactory factory = GameMain.localPlanet.factory;
+        if (this.lastFactory != null && this.lastFactory != factory)
+            this.targetMonitorEntityId = 0;
+        this.lastFactory = factory;
         MonitorComponent[] monitorPool = factory.cargoTraffic.monitorPool;
         SpeakerComponent[] speakerPool = factory.digitalSystem.speakerPool;
         // A raycast is only read when the cursor hits an entity; id stays 0 or less when nothing
