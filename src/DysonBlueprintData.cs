@@ -559,8 +559,8 @@ public class DysonBlueprintData
 			{
 				this.SetSingleLayer(singleLayer);
 			}
-			// Returns true when encoding failed and gave an empty string, not when it succeeded.
-			result = string.IsNullOrEmpty(this.ToBase64String());
+			// Returns true when encoding succeeded and gave a non-empty string.
+			result = !string.IsNullOrEmpty(this.ToBase64String());
 		}
 		return result;
 	}
