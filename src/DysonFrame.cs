@@ -28,10 +28,7 @@ public class DysonFrame
 		this.spMax = 0;
 		this.modelIdx = 0;
 		this.modelCount = 0;
-		if (this.segPoints != null)
-		{
-			this.segPoints.Clear();
-		}
+		this.segPoints = null;
 		this.color = new Color32(0, 0, 0, 0);
 	}
 
