@@ -234,6 +234,7 @@ public class DysonMapCamera : ManualBehaviour
 			}
 			screenRT = new RenderTexture(Screen.width, Screen.height, 24, RenderTextureFormat.ARGBHalf);
 			screenRT.antiAliasing = 4;
+			screenRT.Create();
 			editorCamera.targetTexture = screenRT;
 			if ((Object)(object)dysonEditor.screenImage != (Object)null)
 			{

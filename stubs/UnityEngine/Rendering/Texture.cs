@@ -348,6 +348,12 @@ namespace UnityEngine
 			this.height = height;
 		}
 
+		public bool Create()
+		{
+			this.created = true;
+			return true;
+		}
+
 		public bool IsCreated()
 		{
 			return this.created;
