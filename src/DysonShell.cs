@@ -1467,7 +1467,7 @@ public class DysonShell
 		}
 		if (this.nodecps.Length <= 768)
 		{
-			this.nodeProgressArr[num] = (float)((double)this.nodecps[num] / (double)this.vertsqOffset[num]);
+			this.nodeProgressArr[num] = (float)((double)this.nodecps[num] / (double)(this.vertsqOffset[num] * this.cpPerVertex));
 		}
 		this.material.SetFloat("_State", this.state);
 		int value = (int)this.color.a << 24 | (int)this.color.b << 16 | (int)this.color.g << 8 | (int)this.color.r;
