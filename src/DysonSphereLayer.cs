@@ -601,12 +601,13 @@ public class DysonSphereLayer
 
 	/// <summary>
 	/// Rejects cursor &lt; 1, because slot 0 is reserved, and any cursor or recycle count above
-	/// capacity. On seekable streams, at least 4 bytes must remain for each slot id and each
+	/// capacity. Capacity may not exceed the starting size of 64 or twice the cursor, since pools
+	/// only double when the cursor reaches capacity. On seekable streams, at least 4 bytes must remain for each slot id and each
 	/// recycle entry. For example, cursor 5 and recycle 2 need (4 + 2) * 4 = 24 bytes.
 	/// </summary>
 	private static void CheckPoolHeader(BinaryReader r, int capacity, int cursor, int recycleCursor)
 	{
-		if (cursor < 1 || cursor > capacity || recycleCursor < 0 || recycleCursor > capacity)
+		if (cursor < 1 || cursor > capacity || recycleCursor < 0 || recycleCursor > capacity || (long)capacity > Math.Max(64L, (long)cursor * 2L))
 		{
 			throw new Exception("pool header out of range!");
 		}
