@@ -162,7 +162,7 @@ public class EnemyBriefInfo
 			{
 				// Cluster ids are 1-based; hive arrays are 0-based.
 				int hiveOrder = enemyClusterId - 1;
-				EnemyDFHiveSystem enemyDFHiveSystem = _sector.dfHivesByAstro[hiveOrder];
+				EnemyDFHiveSystem enemyDFHiveSystem = _sector.GetHiveByAstroId(astroId);
 				// A missing hive, or one now bound to a different astro, means the selection is
 				// stale.
 				if (enemyDFHiveSystem == null || enemyDFHiveSystem.hiveAstroId != astroId)
