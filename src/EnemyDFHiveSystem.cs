@@ -2510,10 +2510,10 @@ public class EnemyDFHiveSystem
                         case EDFTurretState.Searching:
                             if (turret.DetermineSearchTarget(gameTick))
                             {
-                                // When a target already exists, this returns out of GameTickLogic
-                                // itself, which skips the remaining turrets this tick.
+                                // When a target already exists, this leaves the switch, so only
+                                // this turret skips the search this tick.
                                 if (turret.target.id > 0)
-                                    return;
+                                    break;
                                 turret.SearchTarget(this, agg);
                             }
                             break;
