@@ -260,11 +260,11 @@ public class EnemyFormationRenderer
         DetermineInstanceArray?.Invoke();
 
         // check compute buffer
-        if (this.groupArr != f2)
+        if (this.groupArr != f2 || (this.groupBuffer == null && this.groupArr != null && this.groupCursor > 0))
         {
             RecreateGroupComputeBuffer();
         }
-        if (this.stateArr != f1)
+        if (this.stateArr != f1 || (this.stateBuffer == null && this.stateArr != null && this.stateCursor > 0))
         {
             RecreateInstComputeBuffer();
         }
