@@ -139,7 +139,7 @@ public class EnemyFormationUIRenderer
             this.instBuffer.Release();
             this.instBuffer = null;
         }
-        if (this.stateArr != null && this.stateCursor > 0)
+        if (this.stateArr != null && this.stateArr.Length > 0)
         {
             stateBuffer = new ComputeBuffer(capacity, stateStride, ComputeBufferType.Structured);
             instBuffer = new ComputeBuffer(capacity, instStride, ComputeBufferType.Append);
@@ -153,7 +153,7 @@ public class EnemyFormationUIRenderer
             this.groupBuffer.Release();
             this.groupBuffer = null;
         }
-        if (this.groupArr != null && this.groupCursor > 0)
+        if (this.groupArr != null && this.groupArr.Length > 0)
         {
             groupBuffer = new ComputeBuffer(groupArr.Length, groupStride, ComputeBufferType.Structured);
         }
