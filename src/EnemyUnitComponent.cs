@@ -979,7 +979,7 @@ public struct EnemyUnitComponent : IPoolElement
 		{
 			dfgbaseComponent = bases[(int)enemy.owner];
 			// A base slot whose id differs from owner has been freed or reused and is ignored.
-			if (dfgbaseComponent.id != enemy.owner)
+			if (dfgbaseComponent != null && dfgbaseComponent.id != enemy.owner)
 			{
 				dfgbaseComponent = null;
 			}
