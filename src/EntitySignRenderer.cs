@@ -18,8 +18,8 @@ public class EntitySignRenderer
 
     public static void RevertStaticSettings()
     {
-        showSign = false;
-        showIcon = false;
+        showSign = true;
+        showIcon = true;
     }
 
     public void Init()
