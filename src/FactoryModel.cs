@@ -208,7 +208,10 @@ public class FactoryModel : MonoBehaviour
 
 	public void SetFactoryRenderState()
 	{
-		Shader.SetGlobalFloat("_Global_Ion_Height", planet.ionHeight);
+		if (planet != null)
+		{
+			Shader.SetGlobalFloat("_Global_Ion_Height", planet.ionHeight);
+		}
 	}
 
 	public void DrawInstancedBatches(Camera cam, bool forceRender = false)
@@ -217,10 +220,8 @@ public class FactoryModel : MonoBehaviour
 		{
 			return;
 		}
-		PlanetFactory factory = planet.factory;
-		// Note that planet.factory is read on the line above, so a null planet throws before this
-		// check is reached.
-		if (planet == null || factory == null)
+		PlanetFactory factory = planet?.factory;
+		if (factory == null)
 		{
 			return;
 		}
@@ -437,6 +438,11 @@ public class FactoryModel : MonoBehaviour
 		FreeCraftAnimBuffer();
 		FreeVeinAnimBuffer();
 		FreeEnemyAnimBuffer();
+		entityAnimBufferLen = 0;
+		entitySignBufferLen = 0;
+		craftAnimBufferLen = 0;
+		veinAnimBufferLen = 0;
+		enemyAnimBufferLen = 0;
 		MainCamera.onPostRender -= OnCameraPostRender;
 		// Resets the static flag and the shader global, so that white mode does not carry over
 		// into another scene.
