@@ -318,8 +318,7 @@ public class GPUInstancingManager
 
 	public void RemoveModel(int modelIndex, int modelId, bool setBuffer = true)
 	{
-		int[] array = this.objRendererRefreshPool;
-		lock (array)
+		lock (this.objRendererRefreshLock)
 		{
 			int num2 = this.objRendererRefreshCursor++;
 			if (num2 == this.objRendererRefreshCapacity)
@@ -336,8 +335,7 @@ public class GPUInstancingManager
 
 	public void RemovePrebuildModel(int modelIndex, int modelId, bool setBuffer = true)
 	{
-		int[] array = this.objRendererRefreshPool;
-		lock (array)
+		lock (this.objRendererRefreshLock)
 		{
 			int num2 = this.objRendererRefreshCursor++;
 			if (num2 == this.objRendererRefreshCapacity)
@@ -525,6 +523,8 @@ public class GPUInstancingManager
 	public ObjectRenderer[] prebuildRenderers;
 
 	public int[] objRendererRefreshPool;
+
+	private readonly object objRendererRefreshLock = new object();
 
 	public int objRendererRefreshCursor;
 
