@@ -2317,7 +2317,7 @@ public class GameHistoryData
 			this.featureKeys.Add(num6);
 			// Keys in this range are per-planet Show pins. From version 3 on they rebuild
 			// pinnedPlanets (key 1020007 pins planet 7). Below version 3 such keys are dropped.
-			if (num6 > 1020000 && num6 < 1520000 && num6 < 1510000)
+			if (num6 > 1020000 && num6 < 1030000)
 			{
 				if (num < 3)
 				{
