@@ -684,9 +684,9 @@ public class GrowthPattern_DFGround : GrowthPattern
             builders[i].instBuilderId = 0;
             builders[i].matterProvided = 0;
         }
-        // The reset above runs even for an empty array. Anything past this check still indexes
-        // builders[1], so fewer than two entries throws.
-        if (bLen < 1) return;
+        // The reset above runs even for an empty array. Anything past this check indexes
+        // builders[1], so fewer than two entries returns here.
+        if (bLen < 2) return;
 
         // The first baseMatter ticks go only to builder 1, the first node. With matterSpeedScale
         // 2, baseMatter is 30. matterSpeedScale of 0 throws on this division.
