@@ -369,6 +369,8 @@ public class GrowthTool_Node_DFGround : MonoBehaviour
         if (this.outputs.Count != this.outputsSize.Count)
         {
             Debug.LogError(string.Format("[{0}] (sblIdx = {1}) 的输出数组长度不匹配", this.gameObject.name, this.transform.GetSiblingIndex()));
+            while (this.outputsSize.Count < this.outputs.Count)
+                this.outputsSize.Add(1.0f);
         }
         EnemyProto matterEnergy = LDB.enemies.Select(8127);
         var maskModelProto = LDB.models.Select(matterEnergy.ModelIndex);
