@@ -270,7 +270,7 @@ public class HashSystem
         int num = (int)(dist / (int)cellSize);
         for (int i = 0; i < num; i++)
         {
-            if (ActivateBucketAroundPoint(center - direction * (int)cellSize, bucketIdxAtPoint, dirx, diry, dirz)) 
+            if (ActivateBucketAroundPoint(center - direction * ((int)cellSize * (i + 1)), bucketIdxAtPoint, dirx, diry, dirz)) 
                 break;
         }
         // Buckets come out in ascending index order, not in order along the ray.
@@ -296,13 +296,13 @@ public class HashSystem
             {
                 for (int k = 0; k < 2; k++)
                 {
-                    num += (dirx ? i : (-i));
-                    num2 += (diry ? j : (-j));
-                    num3 += (dirz ? k : (-k));
-                    num = ((num < 99) ? ((num < 0) ? 0 : num) : 99);
-                    num2 = ((num2 < 99) ? ((num2 < 0) ? 0 : num2) : 99);
-                    num3 = ((num3 < 99) ? ((num3 < 0) ? 0 : num3) : 99);
-                    int num4 = num3 * 100 * 100 + num2 * 100 + num;
+                    int cx = num + (dirx ? i : (-i));
+                    int cy = num2 + (diry ? j : (-j));
+                    int cz = num3 + (dirz ? k : (-k));
+                    cx = ((cx < 99) ? ((cx < 0) ? 0 : cx) : 99);
+                    cy = ((cy < 99) ? ((cy < 0) ? 0 : cy) : 99);
+                    cz = ((cz < 99) ? ((cz < 0) ? 0 : cz) : 99);
+                    int num4 = cz * 100 * 100 + cy * 100 + cx;
                     if (bucketMap[num4 * areaBucketsCount].bucketIndex == originBucketIdx)
                         return true;
                     testBuckets[bucketMap[num4 * areaBucketsCount].bucketIndex] = 1;
