@@ -64,8 +64,8 @@ public class ItemBundleInc
 
   /// <summary>
   /// Packs count and id into one int so a single integer sort orders by count, highest first, with
-  /// ties ordered by id. Each key is id - (count+1)*12000, and since C# % keeps the sign, %12000 +
-  /// 12000 recovers the id. For example id 1001 with count 3 gives -46999, and -46999 % 12000 +
+  /// ties ordered by id. Each key is id - (count+1)*12000, and since C# % keeps the sign, (%12000 +
+  /// 12000) %12000 recovers the id. For example id 1001 with count 3 gives -46999, and -46999 % 12000 +
   /// 12000 = 1001. This assumes 0 &lt; id &lt; 12000 and no overflow from large counts.
   /// </summary>
   public void SortIdByCount(List<int> out_sorted_itemids)
@@ -77,6 +77,6 @@ public class ItemBundleInc
       out_sorted_itemids.Add(keyValuePair.Key - (keyValuePair.Value.count + 1) * 12000);
     out_sorted_itemids.Sort();
     for (int index = 0; index < out_sorted_itemids.Count; ++index)
-      out_sorted_itemids[index] = out_sorted_itemids[index] % 12000 + 12000;
+      out_sorted_itemids[index] = (out_sorted_itemids[index] % 12000 + 12000) % 12000;
   }
 }
