@@ -82,9 +82,9 @@ public class LeaderboardDownload : MonoBehaviour
         else
         {
             // An empty result is treated as an oversized request and the same range is asked for
-            // again, using the same onceDownloadCount. If the range is genuinely empty, this
-            // repeats with no end.
-            if (callback.m_cEntryCount == 0)
+            // again, using the same onceDownloadCount. A range starting past the last entry is
+            // passed on as empty so the download can finish.
+            if (callback.m_cEntryCount == 0 && this.downloadingIndex < this.entriesCount)
             {
                 Debug.Log((object)"单次下载数量可能超过最大值，正在重新请求!");
                 this.DownloadLeaderboardRange(this.downloadingIndex, this.onceDownloadCount);
@@ -142,9 +142,13 @@ public class LeaderboardDownload : MonoBehaviour
             this.leaderboard = callback.m_hSteamLeaderboard;
         }
         else
+        {
             Debug.LogError((object)"leaderboard not found!");
-        // This runs even when the leaderboard was not found, in which case the previously stored
-        // handle is used.
+            this.finding = false;
+            this.findCR = (CallResult<LeaderboardFindResult_t>)null;
+            return;
+        }
+        // This runs only when the leaderboard was found.
         this.entriesCount = SteamUserStats.GetLeaderboardEntryCount(this.leaderboard);
         this.finding = false;
         this.DownloadLeaderboardRange(this.downloadingIndex, this.onceDownloadCount);
@@ -165,7 +169,7 @@ public class LeaderboardDownload : MonoBehaviour
     {
         for (int index = 0; index < entries.Length; ++index)
         {
-            if (entries[index].score >= 0)
+            if (entries[index] != null && entries[index].score >= 0)
             {
                 switch (this.downloadingType)
                 {
@@ -203,9 +207,9 @@ public class LeaderboardDownload : MonoBehaviour
             }
         }
         this.downloadingIndex += this.onceDownloadCount;
-        // The download finishes once the next start index reaches the last entry index. Clearing
+        // The download finishes once the next start index reaches the entry count. Clearing
         // findCR lets the button start a new search.
-        if (this.downloadingIndex >= this.entriesCount - 1)
+        if (this.downloadingIndex >= this.entriesCount)
         {
             Debug.Log((object)("排行榜下载完毕! " + this.downloadingName + "排行榜总分 : " + this.totalScoreString));
             this.downloadingIndex = 0;
