@@ -132,8 +132,7 @@ public class MechaArmor : BinaryData
 	}
 
 	/// <summary>
-	/// Re-subscribes a bone that is already in the array; calling it twice on one bone adds its
-	/// handlers twice.
+	/// Re-subscribes a bone that is already in the array; its handlers are held at most once.
 	/// </summary>
 	public void ReattachBone(int boneId)
 	{
@@ -145,6 +144,7 @@ public class MechaArmor : BinaryData
 		{
 			this.onBoneArmorChange(boneId);
 		}
+		UnregisterBoneEvent(boneId);
 		RegisterBoneEvent(boneId);
 	}
 
