@@ -276,9 +276,9 @@ public class MechaEditorCamera : ManualBehaviour
 				Object.Destroy(screenRT);
 			}
 			screenRT = new RenderTexture(Screen.width, Screen.height, 24, RenderTextureFormat.ARGBHalf);
-			// Setting anti-aliasing on a new texture takes effect when the camera first renders
-			// into it.
+			// Anti-aliasing is set before the texture is created on the GPU.
 			screenRT.antiAliasing = 4;
+			screenRT.Create();
 			editorCamera.targetTexture = screenRT;
 			if (mechaEditor.screenImage != null)
 			{
