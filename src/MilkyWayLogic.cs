@@ -310,6 +310,7 @@ public class MilkyWayLogic
 				return;
 			}
 			readyLoad = true;
+			OnEndLoading();
 		}
 	}
 
