@@ -9,6 +9,8 @@ public class NeutronStarHandler : MonoBehaviour
 
     public Material streamMaterial;
 
+    private Material originalMaterial;
+
     public StarData starData;
 
     public GalaxyData galaxyData;
@@ -21,7 +23,11 @@ public class NeutronStarHandler : MonoBehaviour
         // shared mesh, so every user of it gets these bounds.
         streamMeshFilter.sharedMesh.bounds = new Bounds(Vector3.zero, new Vector3(2000000f, 2000000f, 2000000f));
         // Copy so that parameter writes affect only this star.
-        streamMaterial = GameObject.Instantiate(streamRenderer.sharedMaterial);
+        if (originalMaterial == null)
+        {
+            originalMaterial = streamRenderer.sharedMaterial;
+        }
+        streamMaterial = GameObject.Instantiate(originalMaterial);
         streamRenderer.sharedMaterial = streamMaterial;
     }
 
@@ -31,7 +37,7 @@ public class NeutronStarHandler : MonoBehaviour
         {
             Destroy(streamMaterial);
             streamMaterial = null;
-            streamRenderer.sharedMaterial = null;
+            streamRenderer.sharedMaterial = originalMaterial;
         }
     }
 
