@@ -712,8 +712,8 @@ public static class Phys
         rch.point = origin + dir * tNear;
         if (tNear == 0f)
         {
-            // origin is already relative to center here, so this subtracts center a second time.
-            rch.normal = (origin - center).normalized;
+            // origin is already relative to center here.
+            rch.normal = origin.normalized;
         }
         else if (tLowX == tNear)
         {
