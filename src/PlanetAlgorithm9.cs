@@ -38,7 +38,7 @@ public class PlanetAlgorithm9 : PlanetAlgorithm
 			num11 = ((!(num11 > -1.0)) ? (num11 * 4.0) : (num11 * 1.5));
 			double num12 = simplexNoise2.Noise3DFBM(num * num13 * 2.5, num2 * num14 * 8.0, num3 * num15 * 2.5, 2, 0.5, 2.0) * 0.6 - 0.3;
 			double num26 = num10 * num20 + num12 + num21;
-			double x = Maths.Levelize(num10 + 0.7, 1.0, 0.0);
+			double x = Maths.Levelize(num26 + 0.7, 1.0, 0.0);
 			double num23 = simplexNoise.Noise3DFBM(num * num13 * modX, num2 * num14 * modX, num3 * num15 * modX, 6, 0.5, 2.0) * num16 + num17;
 			double num24 = simplexNoise2.Noise3DFBM(num * 0.0025, num2 * 0.0025, num3 * 0.0025, 3, 0.5, 2.0) * num16 * num18 + num19;
 			double num25 = ((!(num24 > 0.0)) ? num24 : (num24 * 0.5));
