@@ -756,7 +756,7 @@ public partial class PlanetFactory
         {
             int veinId = this.tmp_ids[m];
             point = (this.veinPool[veinId]).pos;
-            if (removeVein && bound.Contains(point))
+            if (removeVein && bound.Contains(invRot * (point - pos)))
             {
                 this.RemoveVeinWithComponents(veinId);
                 veinRemoved = true;
@@ -819,6 +819,7 @@ public partial class PlanetFactory
         {
             this.tmp_levelChanges = new Dictionary<int, int>();
         }
+        this.tmp_levelChanges.Clear();
         bound.extents = new Vector3(bound.extents.x, bound.extents.y + 0.5f, bound.extents.z);
         Quaternion invRot = rot;
         invRot.w = -invRot.w;
@@ -987,7 +988,7 @@ public partial class PlanetFactory
         {
             int veinId = this.tmp_ids[i];
             point = this.veinPool[veinId].pos;
-            if (removeVein && bound.Contains(point))
+            if (removeVein && bound.Contains(invRot * (point - pos)))
             {
                 this.RemoveVeinWithComponents(veinId);
                 veinRemoved = true;
