@@ -212,8 +212,8 @@ public partial class PlanetFactory
 			{
 				if (!entity.localized)
 				{
-					// Terrain editing is opened lazily, on the first unlocalized entity. This
-					// method never calls EndFlattenTerrain itself.
+					// Terrain editing is opened lazily, on the first unlocalized entity, and
+					// is committed once after the loop.
 					if (flattenCount == 0)
 					{
 						this.BeginFlattenTerrain();
@@ -230,6 +230,10 @@ public partial class PlanetFactory
 					entity.localized = true;
 				}
 			}
+		}
+		if (flattenCount > 0)
+		{
+			this.EndFlattenTerrain(true);
 		}
 	}
 
