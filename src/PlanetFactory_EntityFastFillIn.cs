@@ -237,7 +237,7 @@ public partial class PlanetFactory
 				{
 					int inc;
 					player.UseHandItems(fillCount, out inc);
-					if (tankPool[tankId].fluidId == 0)
+					if (tankPool[tankId].fluidId == 0 || tankPool[tankId].fluidCount == 0)
 					{
 						tankPool[tankId].fluidId = inhandItemId;
 					}
