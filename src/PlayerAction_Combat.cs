@@ -200,7 +200,7 @@ public class PlayerAction_Combat : PlayerAction
             {
                 // The ray-cast enemy's owner is used as the base index. A base under the cursor
                 // with no unit hit passes its form id.
-                this.localPlanet.factory.enemySystem.bases.buffer[raycastLogic.castEnemy.owner].UnderAttack();
+                this.localPlanet.factory.enemySystem.bases.buffer[raycastLogic.castEnemy.owner]?.UnderAttack();
                 return;
             }
             if (raycastLogic.castEnemyBaseId > 0)
@@ -218,9 +218,8 @@ public class PlayerAction_Combat : PlayerAction
             ref EnemyData enemy = ref this.spaceSector.enemyPool[colliderLogic.cursorCastAll[0].objId];
             VectorLF3 enemyUPos;
             this.spaceSector.TransformFromAstro_ref(enemy.astroId, out enemyUPos, ref enemy.pos);
-            // Hive-origin astro ids are offset by 1000000. Subtracting gives the dfHivesByAstro
-            // index.
-            this.spaceSector.dfHivesByAstro[enemy.originAstroId - 1000000].UnderAttack(ref enemyUPos, 5000f);
+            // Hive-origin astro ids are offset by 1000000; an enemy of no live hive has none.
+            this.spaceSector.GetHiveByAstroId(enemy.originAstroId)?.UnderAttack(ref enemyUPos, 5000f);
             return;
         }
         if (colliderLogic.castEnemyhiveIndex > 0)
