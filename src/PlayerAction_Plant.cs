@@ -845,9 +845,9 @@ public class PlayerAction_Plant : PlayerAction
 				{
 					this.GetOverlappedVegesNonAlloc(this.castGroundPos, 1.5f * (float)this.removalCursorSize, 1.5f * (float)this.removalCursorSize);
 				}
-				// The counts come from the last call. If a filter is off, the previous count is
-				// still read, but ids from that call have already been taken this tick.
-				for (int i = 0; i < PlayerAction_Plant._overlappedVeinCount; i++)
+				// The counts come from the last call. A list is read only when its filter is on,
+				// so its count and ids were filled this tick.
+				for (int i = 0; this.veinRemovalFilter && i < PlayerAction_Plant._overlappedVeinCount; i++)
 				{
 					int num = PlayerAction_Plant.overlap_vein_ids[i];
 					if (num > 0)
@@ -871,7 +871,7 @@ public class PlayerAction_Plant : PlayerAction
 						}
 					}
 				}
-				for (int j = 0; j < PlayerAction_Plant._overlappedVegeCount; j++)
+				for (int j = 0; this.vegeRemovalFilter && j < PlayerAction_Plant._overlappedVegeCount; j++)
 				{
 					int num2 = PlayerAction_Plant.overlap_vege_ids[j];
 					if (num2 > 0)
