@@ -431,7 +431,7 @@ public class PlayerAnimator : MonoBehaviour
 					// A variation needs at least 3 idle seconds and a 30% roll each second. After
 					// the first one, each later variation needs more than 6 seconds since the
 					// previous one.
-					if (this.idleSeconds >= 3 && (this.idleSeconds - this.lastIdleAnimSecond > 6 || this.lastIdleAnimSecond == 0) && UnityEngine.Random.value < 0.3)
+					if (this.idles.Length > 1 && this.idleSeconds >= 3 && (this.idleSeconds - this.lastIdleAnimSecond > 6 || this.lastIdleAnimSecond == 0) && UnityEngine.Random.value < 0.3)
 					{
 						// Longer idling unlocks later variations: one new slot per 10 seconds,
 						// capped at the last index. For example, at 25 s with 4 idles, num = 2, so
