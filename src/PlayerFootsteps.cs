@@ -27,9 +27,9 @@ public class PlayerFootsteps : MonoBehaviour
 		this.rFootEffect.transform.position = this.rFootDummy.transform.position;
 		AnimationState run_fast = this.animator.run_fast;
 		AnimationState run_slow = this.animator.run_slow;
-		// The summed weights are squared, then floored at 1. So this value is never below 1, and
-		// the 0.15 and 0.5 thresholds below always pass.
-		float runWeight = Mathf.Max(1f, Mathf.Pow(run_slow.weight + run_fast.weight, 2f));
+		// The summed weights are squared, then capped at 1. So this value never exceeds 1, and
+		// small blends fall under the 0.15 and 0.5 thresholds below.
+		float runWeight = Mathf.Min(1f, Mathf.Pow(run_slow.weight + run_fast.weight, 2f));
 		if ((run_fast.enabled || run_slow.enabled) && runWeight > 0.15f && this.player.movementState == EMovementState.Walk && GameMain.gameTick > 10L && this.player.controller.actionWalk.isGrounded)
 		{
 			// Two steps per run_fast cycle. The 0.02 offset moves each step boundary slightly
