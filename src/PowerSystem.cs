@@ -2153,7 +2153,7 @@ public class PowerSystem
 				#endregion
 				energyCapTotal                  += accOutputTotal;
 				requiredEnergyNet               += realAcuOutput;
-				powerEngMultiplyOnStat          += ((energyCapTotal >= requiredEnergyNet) ? (powerConRegister + exportedEnergy) : energyCapTotal);
+				powerEngMultiplyOnStat          += ((energyCapTotal >= requiredEnergyNet) ? (net.energyRequired + exportedEnergy) : energyCapTotal);
                 //--------------------------------------//
                 #region 第四步 发电机出力分配
                 long excOutputSurplus            = ((exchangeOutputTotal - requiredEnergyNet > 0L) ? (exchangeOutputTotal - requiredEnergyNet) : 0L);
