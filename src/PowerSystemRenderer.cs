@@ -133,6 +133,7 @@ public class PowerSystemRenderer
         this.genMaterial = null;
         this.excMaterial = null;
         this.networkPowers = null;
+        this.networkCapacity = 0;
         if(this.networkBuffer != null)
         {
             this.networkBuffer.Release();
