@@ -165,32 +165,34 @@ public class SSGPUInstancingManager
     /// </summary>
     public void RemoveObjectModelUpdate()
     {
-        if (this.objRendererRefreshCursor > 0)
+        lock (this.objRendererRefreshLock)
         {
-            for (int i = 0; i < this.objRendererRefreshCursor; i++)
+            if (this.objRendererRefreshCursor > 0)
             {
-                int num = this.objRendererRefreshPool[i * 3];
-                int modelId = this.objRendererRefreshPool[i * 3 + 1];
-                int num2 = this.objRendererRefreshPool[i * 3 + 2];
-                SpaceObjectRenderer objectRenderer = this.GetObjectRenderer(num);
-                if (objectRenderer != null)
+                for (int i = 0; i < this.objRendererRefreshCursor; i++)
                 {
-                    objectRenderer.RemoveInst(modelId, (num2 & 2) > 0);
+                    int num = this.objRendererRefreshPool[i * 3];
+                    int modelId = this.objRendererRefreshPool[i * 3 + 1];
+                    int num2 = this.objRendererRefreshPool[i * 3 + 2];
+                    SpaceObjectRenderer objectRenderer = this.GetObjectRenderer(num);
+                    if (objectRenderer != null)
+                    {
+                        objectRenderer.RemoveInst(modelId, (num2 & 2) > 0);
+                    }
                 }
             }
+            // The processing and this reset run under the same lock that queuing takes.
+            this.objRendererRefreshCursor = 0;
         }
-        // This reset is not locked, so a removal queued from another thread while this runs can be
-        // lost.
-        this.objRendererRefreshCursor = 0;
     }
 
 	/// <summary>
 	/// Removal is deferred to LateUpdate so that it can be queued from several threads. The lock is
-	/// taken on the pool array itself.
+	/// taken on a dedicated object that is never replaced.
 	/// </summary>
 	public void RemoveModel(int modelIndex, int modelId, bool setBuffer = true)
 	{
-        lock (this.objRendererRefreshPool)
+        lock (this.objRendererRefreshLock)
         {
             int num = this.objRendererRefreshCursor++;
             // The cursor has already moved past num, so the pool is doubled exactly when the slot
@@ -210,7 +212,7 @@ public class SSGPUInstancingManager
 
 	public void RemovePrebuildModel(int modelIndex, int modelId, bool setBuffer = true)
 	{
-		lock (this.objRendererRefreshPool)
+		lock (this.objRendererRefreshLock)
 		{
 			int num = this.objRendererRefreshCursor++;
 			if (num == this.objRendererRefreshCapacity)
@@ -226,8 +228,7 @@ public class SSGPUInstancingManager
 	}
 
 	/// <summary>
-	/// Copies as many old triples as fit in the new size. The array is replaced during the copy, so
-	/// any code still locked on the old array no longer excludes threads that lock the new one.
+	/// Copies as many old triples as fit in the new size.
 	/// </summary>
 	public void SetObjRefreshCapacity(int newCapacity)
 	{
@@ -330,6 +331,8 @@ public class SSGPUInstancingManager
     public int objRendererRefreshCursor;
 
     public int objRendererRefreshCapacity = 32;
+
+    private readonly object objRendererRefreshLock = new object();
 
 	public bool renderEnemy = true;
 
