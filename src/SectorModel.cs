@@ -571,8 +571,11 @@ public class SectorModel : MonoBehaviour
 			sysPtr = dfSys;
 			for (int i = 0; i < hiveRenderers.Length; i++)
 			{
-				// Traversal stops at the first unrealized hive, so every later slot is unbound
-				// even if later hives are realized.
+				// Unrealized hives are skipped, and slots beyond the realized hives are unbound.
+				while (sysPtr != null && !sysPtr.realized)
+				{
+					sysPtr = sysPtr.nextSibling;
+				}
 				if (sysPtr != null && sysPtr.realized)
 				{
 					if (hiveRenderers[i].hive != sysPtr)
