@@ -75,7 +75,6 @@ public struct SkillSFXHolder : IPoolElement
 			{
 				distRatio = 0f;
 			}
-			return;
 		}
 		else if (radius0 < radius1)
 		{
