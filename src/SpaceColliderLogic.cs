@@ -208,7 +208,15 @@ public class SpaceColliderLogic
             {
                 if (dist < this.customCastAll[i].rch.dist)
                 {
-                    this.customCastAll[i].rch = rch;
+                    RaycastData moved = this.customCastAll[i];
+                    moved.rch = rch;
+                    int m = i;
+                    while (m > 0 && this.customCastAll[m - 1].rch.dist > dist)
+                    {
+                        this.customCastAll[m] = this.customCastAll[m - 1];
+                        m--;
+                    }
+                    this.customCastAll[m] = moved;
                 }
                 return;
             }
