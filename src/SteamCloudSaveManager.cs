@@ -31,10 +31,10 @@ public class SteamCloudSaveManager : MonoBehaviour
     public void DeleteAllCloudFiles()
     {
         if (!PARTNER.STEAMWORKS) return;
-        // Deletes by index while the file count shrinks, so later indices shift down and files
-        // past the shrinking count are not reached in this pass.
+        // Deletes by index from the last file down, so the remaining indices stay valid while
+        // the file count shrinks.
         int val = SteamRemoteStorage.GetFileCount();
-        for (int i = 0; i < val; i++)
+        for (int i = val - 1; i >= 0; i--)
         {
             int size = 0;
             SteamRemoteStorage.FileDelete(SteamRemoteStorage.GetFileNameAndSize(i, out size));
