@@ -101,10 +101,10 @@ public static class StringBuilderUtility
 			if (value > 0)
 			{
 				++c;
-				if (c == 3)
+				if (c == 3 && i > index)
 				{
-					// The extra decrement skips the comma slot. When the comma falls before index,
-					// str[index-1] is written.
+					// The extra decrement skips the comma slot. When the comma would fall before index,
+					// it is dropped.
 					--i;
 					str[i] = ',';
 					c = 0;
