@@ -480,7 +480,7 @@ public class TechProto : Proto
             {
                 // Items needed = hash × ItemPoints / 3600. Example: hash 1200 and ItemPoints 3600
                 // give 1200 items; with ItemPoints 1800, 600.
-                int num = (int)(proto.GetHashNeeded(proto.Level) * (long)proto.ItemPoints[index]) / 3600;
+                int num = (int)(proto.GetHashNeeded(proto.Level) * (long)proto.ItemPoints[index] / 3600);
                 // itemDic is indexed by item ID, so matrix IDs must be below 12000.
                 itemDic[proto.Items[index]] += num;
             }
