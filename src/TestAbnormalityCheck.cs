@@ -43,14 +43,17 @@ public class TestAbnormalityCheck : MonoBehaviour
 				DysonSphere dysonSphere = null;
 				for (int i = 0; i < GameMain.data.dysonSpheres.Length; i++)
 				{
-					if (GameMain.data.dysonSpheres[i].starData == GameMain.localStar)
+					if (GameMain.data.dysonSpheres[i]?.starData == GameMain.localStar)
 					{
 						dysonSphere = GameMain.data.dysonSpheres[i];
 						break;
 					}
 				}
 				// totalPower multiplies the per-tick energy by 60 to give a per-second figure.
-				Debug.Log(string.Format("totalSp:{0}  totalCp:{1}  totalPower:{2}", dysonSphere.totalConstructedStructurePoint, dysonSphere.totalConstructedCellPoint, dysonSphere.totalConstructedCellPoint * Configs.freeMode.solarSailEnergyPerTick * 60L + dysonSphere.totalConstructedStructurePoint * Configs.freeMode.dysonFrameEnergyPerTick * 60L));
+				if (dysonSphere != null)
+				{
+					Debug.Log(string.Format("totalSp:{0}  totalCp:{1}  totalPower:{2}", dysonSphere.totalConstructedStructurePoint, dysonSphere.totalConstructedCellPoint, dysonSphere.totalConstructedCellPoint * Configs.freeMode.solarSailEnergyPerTick * 60L + dysonSphere.totalConstructedStructurePoint * Configs.freeMode.dysonFrameEnergyPerTick * 60L));
+				}
 			}
 		}
 		if ((UIGame.uiPanelActiveMask & EUIPanel.Assembler) == EUIPanel.Assembler)
@@ -269,9 +272,12 @@ public class TestAbnormalityCheck : MonoBehaviour
 		if (this.getCurValue)
 		{
 			this.getCurValue = false;
-			// Reads localStar without a null check, unlike modStarValue above.
-			this.starMass = data.localStar.mass;
-			this.starLumino = data.localStar.luminosity;
+			// Reads localStar only when there is one, like modStarValue above.
+			if (data.localStar != null)
+			{
+				this.starMass = data.localStar.mass;
+				this.starLumino = data.localStar.luminosity;
+			}
 		}
 		if (this.modAccountInfo)
 		{
