@@ -63,7 +63,7 @@ public class TestCombatMusic : MonoBehaviour
         {
             // Once the transition clip has played 5 s past cuePoint1, combat music has handed back
             // and the fade-out to normal music begins.
-            if (audios[j].time > cuePoint1 + 5)
+            if (audios[j].time > cuePoint1 + 5 || !audios[i].isPlaying)
             {
                 combatCoef -= Time.deltaTime / 5;
                 if (combatCoef < combatTarget)
