@@ -121,7 +121,7 @@ public class TestCraft : MonoBehaviour
                 createUnit = false;
                 int fleetId = ss.combatSpaceSystem.fleets.buffer[this.connFleetId].craftId;
                 ss.InverseTransformToAstro(localStar.astroId, mp.uPosition, mp.uRotation, out VectorLF3 localPos, out Quaternion rot);
-                ss.CreateCraftFinally(this.createProtoId, localStar.astroId, fleetId, port, EPrototype.Item, localPos, rot, Vector3.zero);
+                ss.CreateCraftFinally(this.createProtoId, localStar.astroId, fleetId, port, EPrototype.Unit, localPos, rot, Vector3.zero);
             }
             if (createFleet)
             {
