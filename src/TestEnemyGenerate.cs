@@ -78,11 +78,15 @@ public class TestEnemyGenerate : MonoBehaviour
                     VectorLF3 newPos = this.newPos;
                     if (!proto.IsBuilding)
                     {
-                        // Non-building ground enemies are raised 10 along the surface normal; this
-                        // local copy is not passed to the create call.
+                        // Non-building ground enemies are raised 10 along the surface normal.
                         newPos += this.newPos.normalized * 10.0;
                     }
-                    pf.CreateEnemyFinal(this.newProtoId, 0, 0, 0);
+                    // Made with no base, then placed at the marked point and rehashed there.
+                    int enemyId = pf.CreateEnemyFinal(this.newProtoId, 0, 0, 0);
+                    ref EnemyData enemy = ref pf.enemyPool[enemyId];
+                    enemy.pos = newPos;
+                    enemy.rot = newRot;
+                    enemy.hashAddress = (enemy.dynamic ? pf.hashSystemDynamic : pf.hashSystemStatic).UpdateObjectHashAddress(enemy.hashAddress, enemyId, (Vector3)newPos, EObjectType.Enemy);
                 }
             }
         }
