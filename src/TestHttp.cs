@@ -203,8 +203,8 @@ public class TestHttp : MonoBehaviour
         string jsonObj = JsonUtility.ToJson(reqSaveUserData);
 
         DSPWeb.HttpConnectParam httpConnectParam = new DSPWeb.HttpConnectParam();
-        // The save payload is posted to the downLoadUri endpoint here.
-        httpConnectParam.url = "http://" + address + ":" + port + "/" + downLoadUri;
+        // The save payload is posted to the saveUri endpoint here.
+        httpConnectParam.url = "http://" + address + ":" + port + "/" + saveUri;
         httpConnectParam.SetTextData(jsonObj);
         httpConnectParam.successDelegate = new DSPWeb.HttpRequestSuccessDelegate(SuccessCallBack);
         httpConnectParam.errorDelegate = new DSPWeb.HttpRequestErrorDelegate(this.ErrorCallBack);
