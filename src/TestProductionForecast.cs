@@ -91,6 +91,9 @@ public class TestProductionForecast : MonoBehaviour
 
     Dictionary<int, int> pathToObjTable;
 
+    HashSet<int> visitingPaths = new HashSet<int>();
+    HashSet<int> visitingStorages = new HashSet<int>();
+
     // Start is called before the first frame update
     private void Start()
     {
@@ -133,6 +136,8 @@ public class TestProductionForecast : MonoBehaviour
         prebuildPool = factory.prebuildPool;
 
         itemsResult.Clear();
+        visitingPaths.Clear();
+        visitingStorages.Clear();
 
 
 
@@ -216,6 +221,13 @@ public class TestProductionForecast : MonoBehaviour
         Dictionary<int, PathItemWeight> resultData = result.data;
 
         int beltId = entityPool[objId].beltId;
+        int selfPathId = beltId > 0 ? beltPool[beltId].segPathId : 0;
+        // A path already being read further up the recursion is counted there, so a loop of
+        // paths, splitters or pilers ends here.
+        if (selfPathId > 0 && !visitingPaths.Add(selfPathId))
+        {
+            return result;
+        }
         if (beltId > 0)
         {
             CargoPath cargoPath = factory.cargoTraffic.GetCargoPath(beltPool[beltId].segPathId);
@@ -297,6 +309,8 @@ public class TestProductionForecast : MonoBehaviour
             for (int k = 0, kn = inputPath.Count; k < kn; k++)
             {
                 List<int> inputPathBelts = factory.cargoTraffic.GetCargoPath(inputPath[k]).belts;
+                int bestConnObjId = 0;
+                int bestSegIndex = -1;
                 for (int l = inputPathBelts.Count, m = 0; m < l; m++)
                 {
                     int beltEntityId = beltPool[inputPathBelts[m]].entityId;
@@ -304,14 +318,19 @@ public class TestProductionForecast : MonoBehaviour
                     if (connObjId != 0 && isOutput)
                     {
                         int beltId1 = entityPool[connObjId].beltId;
-                        if (beltId1 > 0 && beltPool[beltId1].segPathId == inputPath[k])
+                        if (beltId1 > 0 && beltPool[beltId1].segPathId == inputPath[k] && beltPool[beltId1].segIndex > bestSegIndex)
                         {
-                            // This recursion follows only connections whose belt lies on the same
-                            // input path, so an input path is expanded through belts that feed it.
-                            var result1 = GuessBeltItem(connObjId);
-                            result.Add(result1);
+                            bestConnObjId = connObjId;
+                            bestSegIndex = beltPool[beltId1].segIndex;
                         }
                     }
+                }
+                if (bestConnObjId != 0)
+                {
+                    // This recursion follows only a connection whose belt lies on the same input
+                    // path, and expands each input path once, through its belt furthest along.
+                    var result1 = GuessBeltItem(bestConnObjId);
+                    result.Add(result1);
                 }
             }
         }
@@ -740,6 +759,7 @@ public class TestProductionForecast : MonoBehaviour
             factory.ReadObjectConn(oobId, 1, out var _, out var outputObjOfNextBelt, out var _);
         } while (oobId != objId);
 
+        visitingPaths.Remove(selfPathId);
         return result;
     }
 
@@ -749,8 +769,13 @@ public class TestProductionForecast : MonoBehaviour
         Dictionary<int, PathItemWeight> resultData = result.data;
         // Storages stacked through next are read one by one until next is 0, so the whole stack
         // counts as one source.
+        List<int> addedStorages = new List<int>();
         do
         {
+            if (visitingStorages.Add(storageId))
+            {
+                addedStorages.Add(storageId);
+            }
             StorageComponent storageComponent = factory.factoryStorage.storagePool[storageId];
             StorageComponent.GRID[] grids = storageComponent.grids;
             for (int i = storageComponent.size, j = 0; j < i; j++)
@@ -859,10 +884,10 @@ public class TestProductionForecast : MonoBehaviour
                                 }
                             }
                         }
-                        if (outputToInteractStorageId > 0)
+                        if (outputToInteractStorageId > 0 && !visitingStorages.Contains(outputToInteractStorageId))
                         {
-                            // A storage fed by another storage recurses into it, so two storages
-                            // feeding each other never end.
+                            // A storage fed by another storage recurses into it unless that
+                            // storage is already being read.
                             ItemResult result1 = CaculateStorage(outputToInteractStorageId);
                             result.Add(result1);
                         }
@@ -872,6 +897,10 @@ public class TestProductionForecast : MonoBehaviour
 
             storageId = storageComponent.next;
         } while (storageId > 0);
+        foreach (int addedStorage in addedStorages)
+        {
+            visitingStorages.Remove(addedStorage);
+        }
         return result;
     }
 
