@@ -34,7 +34,7 @@ public class TestProperty : MonoBehaviour
     void Start()
     {
         // The structs are value types, so the array needs no per-element allocation.
-        states = new PropertyStateDisplay[DSPGame.propertySystem.propertyDatas.Count];
+        states = new PropertyStateDisplay[DSPGame.propertySystem == null ? 0 : DSPGame.propertySystem.propertyDatas.Count];
         ignoreGameAbnormal = true;
         ignoreNotSelfGame = true;
         clearGameSaveProperty = false;
