@@ -27,6 +27,15 @@ public class TestShipPath : MonoBehaviour
 
     private void Start()
     {
+        VectorLF3 posA = planetA.position;
+        VectorLF3 posB = planetB.position;
+        VectorLF3 nA = ((VectorLF3)dockA.position - posA).normalized;
+        VectorLF3 nB = ((VectorLF3)dockB.position - posB).normalized;
+        VectorLF3 nAB = (posB - posA).normalized;
+        VectorLF3 wTan0N = VectorLF3.Cross(nAB, nA).normalized;
+        VectorLF3 wTanNN = VectorLF3.Cross(nB, nAB).normalized;
+        outWOfsAN = VectorLF3.Cross(nAB, wTan0N);
+        outWOfsBN = VectorLF3.Cross(wTanNN, nAB);
         
     }
 
@@ -62,7 +71,7 @@ public class TestShipPath : MonoBehaviour
             outWOfsBN = VectorLF3.Cross(wTanNN, nAB);
         }
         // Same recomputation for the other end, so the offsets are refreshed whichever direction
-        // the leg starts from. Until t first leaves [0, 1] both offsets are zero vectors.
+        // the leg starts from. Until t first leaves [0, 1] both offsets hold the values set in Start.
         if (t < 0.0)
         {
             t = 0.0;
