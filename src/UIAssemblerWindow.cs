@@ -82,9 +82,9 @@ public class UIAssemblerWindow : ManualBehaviour
 			// Base window height without the inventory grid. ClosePlayerPackage and _OnClose use
 			// the same 270.
 			this.windowTrans.sizeDelta = new Vector2(this.windowTrans.sizeDelta.x, 270f);
-			this.player.SetHandItems(0, 0, 0);
 			if (this.player != null)
 			{
+				this.player.SetHandItems(0, 0, 0);
 				this.player.controller.actionInspect.onFastFillIn += this.OnPlayerInspectFastFillIn;
 			}
 			// Binds to the machine only after factory, systems and player are set. The assemblerId
