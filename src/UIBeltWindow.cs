@@ -437,7 +437,8 @@ public class UIBeltWindow : ManualBehaviour
     }
 
     /// <summary>
-    /// A right click applies any held item and then always clears the tag.
+    /// A right click applies any held item as the tag, as a left click does; otherwise it clears
+    /// the tag.
     /// </summary>
     public void OnTagSelectButtonRightClick(int obj)
     {
@@ -445,6 +446,7 @@ public class UIBeltWindow : ManualBehaviour
         {
             this.OnTagItemPickerReturn(this.player.inhandItemId);
             this.player.SetHandItems(0, 0, 0);
+            return;
         }
         this.OnTagItemPickerReturn(0);
     }
