@@ -555,7 +555,7 @@ public class UIBlueprintBookInspector : ManualBehaviour
         var rct8 = thumbIconImage4.rectTransform;
         SetIconRect(rct4, -18, -21, 40);
         SetIconRect(rct5, 22, -21, 40);
-        SetIconRect(rct6, 2, -21, 40);
+        SetIconRect(rct6, 2, 19, 40);
         SetIconRect(rct7, 0, 0, 0);
         SetIconRect(rct8, 0, 0, 0);
     }
