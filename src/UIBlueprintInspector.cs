@@ -1138,8 +1138,8 @@ public class UIBlueprintInspector : ManualBehaviour
             }
             string originalDir = GameConfig.blueprintFolder + originalPath + ".txt";
             string targetDir = GameConfig.blueprintFolder + newPath + ".txt";
-            // The blueprint is written to its old file first and then moved. Any existing file at
-            // the target is deleted before the move, so it is overwritten.
+            // The blueprint is written to its old file first and then moved. The move overwrites
+            // any existing file at the target; a change of case alone renames the same file.
             if (!string.IsNullOrEmpty(originalPath))
             {
                 blueprint.SaveBlueprintData(originalDir);
@@ -1150,11 +1150,7 @@ public class UIBlueprintInspector : ManualBehaviour
                     {
                         Directory.CreateDirectory(fileInfo.Directory.FullName);
                     }
-                    if (File.Exists(targetDir))
-                    {
-                        File.Delete(targetDir);
-                    }
-                    File.Move(originalDir, targetDir);
+                    File.Move(originalDir, targetDir, true);
                 }
                 originalPath = newPath;
                 // The panel is closed and reopened on the file just moved, so the browser and the
