@@ -58,8 +58,11 @@ public class UICreditsPage : MonoBehaviour
 		float num2 = Mathf.Round(rect.width / num * 0.5f) * 2f;
 		rawImage.rectTransform.sizeDelta = new Vector2(rawImage.rectTransform.sizeDelta.x, num2);
 		rawImage.color = new Color(1f, 1f, 1f, 0f);
-		mat.SetFloat("_AnimFade", -1f);
-		mat.SetFloat("_Multiplier", 0f);
+		if (mat != null)
+		{
+			mat.SetFloat("_AnimFade", -1f);
+			mat.SetFloat("_Multiplier", 0f);
+		}
 	}
 
 	private void OnDisable()
@@ -79,8 +82,11 @@ public class UICreditsPage : MonoBehaviour
 		float num = Mathf.Min((time - 0.8f) * 1f, (showTime - time) * 2f);
 		rawImage.color = new Color(1f, 1f, 1f, Mathf.Clamp01(num));
 		// The fade is quantized into 15 steps.
-		mat.SetFloat("_AnimFade", Mathf.Round((num * fadeTarget - 1f) * 15f) / 15f);
-		mat.SetFloat("_Multiplier", glowDuringShowTime.Evaluate(time / showTime));
+		if (mat != null)
+		{
+			mat.SetFloat("_AnimFade", Mathf.Round((num * fadeTarget - 1f) * 15f) / 15f);
+			mat.SetFloat("_Multiplier", glowDuringShowTime.Evaluate(time / showTime));
+		}
 		if (time > showTime)
 		{
 			base.gameObject.SetActive(value: false);
