@@ -73,7 +73,10 @@ public class UIDEFrameInfo : ManualBehaviour
 		frames = data as List<DysonFrame>;
 		graph._Init(null);
 		graph.uiCamera = editor.uiCamera;
-		SetTitleText();
+		if (frames != null)
+		{
+			SetTitleText();
+		}
 		// A falsy result when data is not a frame list makes the panel refuse to init.
 		return frames != null;
 	}
