@@ -116,6 +116,10 @@ public class UIDEHierarchy : ManualBehaviour
         // Before the unlock, the layer panel appears only once some layer has at least one node.
         if (!GameMain.history.dysonSphereLayerPanelUnlocked)
         {
+            if (this.editor.selection.viewDysonSphere == null)
+            {
+                return false;
+            }
             foreach (DysonSphereLayer dysonSphereLayer in this.editor.selection.viewDysonSphere.layersSorted)
             {
                 if (dysonSphereLayer != null && dysonSphereLayer.nodeCount > 0)
