@@ -110,7 +110,7 @@ public class UIDEOverview : ManualBehaviour
     }
 
     /// <summary>
-    /// Paste stays usable when more than one orbit exists or any node is built.
+    /// Copy stays usable when more than one orbit exists or any node is built.
     /// </summary>
     public void UpdateBlueprintGroup()
     {
@@ -123,7 +123,7 @@ public class UIDEOverview : ManualBehaviour
             }
         }
         // One orbit alone, with no nodes, does not count as content.
-        this.bpPasteButton.button.interactable = (num > 1 || this.dysonSphere.totalNodeCount > 0);
+        this.bpCopyButton.button.interactable = (num > 1 || this.dysonSphere.totalNodeCount > 0);
     }
 
     public void OnCopyClick(int obj)
