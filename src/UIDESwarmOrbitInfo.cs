@@ -224,7 +224,7 @@ public class UIDESwarmOrbitInfo : ManualBehaviour
         histoRefreshCd = histoRefreshInterval;
 
         // With no sails the histogram and bar are hidden until sails appear.
-        if (swarm.sailCount > 0)
+        if (swarm != null && swarm.sailCount > 0)
         {
             sailHistogram._Open();
             RefreshSailHistogram();
