@@ -347,7 +347,7 @@ public class UIDESwarmPanel : ManualBehaviour
 			{
 				// Button i stands for orbit i + 1, which counts as valid only below the cursor and
 				// while its slot holds that same id.
-				bool orbitValid = i < orbitCursor && orbits != null && orbits[i + 1].id == i + 1;
+				bool orbitValid = i + 1 < orbitCursor && orbits != null && orbits[i + 1].id == i + 1;
 				orbitButtons[i].button.interactable = orbitValid;
 				orbitButtons[i].highlighted = editor.selection.IsSwarmOrbitSelected(i + 1);
 				orbitButtonsImg[i].sprite = (editor.IsRender(i + 1, true, true) ? buttonDefaultSprite : buttonHollowSprite);
