@@ -370,6 +370,7 @@ public class UIDarkFogMonitor : ManualBehaviour
                 {
                     entry._Free();
                     entry._Init(targets[i]);
+                    entry.index = newIndex;
                     entry._Open();
                 }
                 else
@@ -430,6 +431,7 @@ public class UIDarkFogMonitor : ManualBehaviour
                 {
                     entry._Free();
                     entry._Init(targets[i]);
+                    entry.index = newIndex;
                     entry._Open();
                 }
                 else
