@@ -169,11 +169,12 @@ public class UIDefenseGizmo : ManualBehaviour
     {
         if (this.areaCount >= this.areas.Count)
         {
-            // The prefab is chosen only when a new pooled object is created. A reused slot keeps
-            // whichever prefab it was first made from, whatever trsl is now.
+            // The prefab is chosen when a new pooled object is created. A reused slot takes the
+            // material of the prefab that matches trsl now.
             MeshRenderer meshRenderer = UnityEngine.Object.Instantiate<MeshRenderer>(trsl ? this.areaGizmoPrefab2 : this.areaGizmoPrefab, this.areaGizmoPrefab.transform.parent);
             this.areas.Add(meshRenderer);
         }
+        this.areas[this.areaCount].sharedMaterial = (trsl ? this.areaGizmoPrefab2 : this.areaGizmoPrefab).sharedMaterial;
         // Diameter, slightly inset. A radius of 10 gives (10 - 0.3) * 2.008 = 19.4776. Radii of
         // 0.3 or less give 0.
         float num = Mathf.Max(0f, radius - 0.3f) * 2.008f;
