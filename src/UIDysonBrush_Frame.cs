@@ -474,10 +474,10 @@ public class UIDysonBrush_Frame : UIDysonBrush
 		Vector3 checkPoint = beginn;
 		this.GetSegments(beginn, endn);
 		int count = this._tmp_vector_list.Count;
-		// (int)(count - 0.25) picks the last vertex; for example, count 3 gives index 2.
+		// count / 2 picks the middle vertex; for example, count 3 gives index 1.
 		if (count >= 3)
 		{
-			checkPoint = this._tmp_vector_list[(int)((float)count - 0.25f)];
+			checkPoint = this._tmp_vector_list[count / 2];
 		}
 		for (int i = 1; i < this.layer.nodeCursor; i++)
 		{
