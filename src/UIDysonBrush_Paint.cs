@@ -99,7 +99,7 @@ public class UIDysonBrush_Paint : UIDysonBrush
     this.size = this.size > this.maxPainterBrushSize ? this.maxPainterBrushSize : this.size;
     UIDysonDrawingGrid[] drawingGrids = this.editor.drawingGrids;
     Camera screenCamera = this.editor.screenCamera;
-    UIDysonPaintingGrid dysonPaintingGrid = this.editor.paintingGrids[this.layer.paintingGridMode];
+    UIDysonPaintingGrid dysonPaintingGrid = this.layer != null ? this.editor.paintingGrids[this.layer.paintingGridMode] : (UIDysonPaintingGrid) null;
     // Cursor icon is only changed while the mouse is outside the inspector and hierarchy panels.
     if (!RectTransformUtility.RectangleContainsScreenPoint(this.editor.controlPanel.inspector.selfRect, (Vector2) Input.mousePosition, this.editor.uiCamera) && !RectTransformUtility.RectangleContainsScreenPoint(this.editor.controlPanel.hierarchy.selfRect, (Vector2) Input.mousePosition, this.editor.uiCamera))
     {
@@ -297,7 +297,7 @@ public class UIDysonBrush_Paint : UIDysonBrush
         this.castFrameGizmo = (DysonFrame) null;
         this.castShellGizmo = (DysonShell) null;
       }
-      if (this.isGridMode)
+      if (this.isGridMode && dysonPaintingGrid != null)
       {
         if (this.pickColorMode)
         {
@@ -344,7 +344,8 @@ public class UIDysonBrush_Paint : UIDysonBrush
       this.castNodeGizmo = (DysonNode) null;
       this.castFrameGizmo = (DysonFrame) null;
       this.castShellGizmo = (DysonShell) null;
-      dysonPaintingGrid.ClearCursorCells();
+      if (dysonPaintingGrid != null)
+        dysonPaintingGrid.ClearCursorCells();
     }
   }
 
