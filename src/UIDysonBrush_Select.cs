@@ -69,6 +69,8 @@ public class UIDysonBrush_Select : UIDysonBrush
 
 		// Set to -1 at the start of each frame so that the info step at the end of this method
 		// touches no panel unless a click in this frame assigns the ids.
+		int lastLayerId = this.selectedLayerId;
+		int lastNodeId = this.selectedNodeId;
 		this.selectedNodeId = -1;
 		this.selectedLayerId = -1;
 
@@ -442,6 +444,11 @@ public class UIDysonBrush_Select : UIDysonBrush
 			{
 				this.editor.OnShellClick(null);
 			}
+		}
+		if (this.selectedLayerId == -1)
+		{
+			this.selectedLayerId = lastLayerId;
+			this.selectedNodeId = lastNodeId;
 		}
 	}
 
