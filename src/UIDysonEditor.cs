@@ -488,8 +488,8 @@ public class UIDysonEditor : ManualBehaviour
         }
 
         // Paint mode assumes a single selected layer; UpdateBrushes forces Select whenever there
-        // is none, so this read is reached only after that reset.
-        Shader.SetGlobalInt("_Global_DS_PaintingLayerId", brushMode == EBrushMode.Paint ? selection.singleSelectedLayer.id : 0);
+        // is none, and until that reset a missing layer reads as id 0.
+        Shader.SetGlobalInt("_Global_DS_PaintingLayerId", brushMode == EBrushMode.Paint && selection.singleSelectedLayer != null ? selection.singleSelectedLayer.id : 0);
         Shader.SetGlobalInt("_Global_DS_PaintingGridMode", brushMode == EBrushMode.Paint && (brush_paint.targetFilter & 0x8) > 0 ? 1 : 0);
         Shader.SetGlobalInt("_Global_DS_SwarmOrbitSelectionMask", selection.swarmOrbitSelection);
         // A factor of 0.5 per frame eases the background toward the target colour over a few
