@@ -127,7 +127,7 @@ public class UIEjectorWindow : ManualBehaviour
 
         // Ends the world inspection only when it still points at this ejector, so closing this
         // window does not cancel an inspection of another entity.
-        if (ejectorId != 0)
+        if (ejectorId != 0 && player != null && factory != null)
         {
             PlayerAction_Inspect inspect = player.controller.actionInspect;
             if (inspect.inspectId > 0 && inspect.inspectType == EObjectType.Entity && factory.entityPool[inspect.inspectId].ejectorId == ejectorId)
