@@ -152,6 +152,8 @@ public class UIFractionatorWindow : ManualBehaviour
             this._Close();
             return;
         }
+        productButton.data = fractionator.productId;
+        oriProductButton.data = fractionator.fluidId;
         PowerConsumerComponent consumer = powerSystem.consumerPool[fractionator.pcId];
         
         int networkId = consumer.networkId;
