@@ -368,9 +368,9 @@ public class UIGlobemap : ManualBehaviour
 		// that is 4 units up.
 		Vector3 vector = pos + normalized * 2f;
 		mainPlayer.position = vector + h * normalized;
-		// uPosition is advanced by the new local position turned by the planet's runtime rotation.
-		// This is an increment on the existing uPosition, not a fresh assignment.
-		mainPlayer.uPosition += mainPlayer.planetData.runtimeRotation * mainPlayer.position;
+		// uPosition is set to the planet's uPosition plus the new local position turned by the
+		// planet's runtime rotation.
+		mainPlayer.uPosition = mainPlayer.planetData.uPosition + mainPlayer.planetData.runtimeRotation * mainPlayer.position;
 		if (mainPlayer.planetData.type != EPlanetType.Gas)
 		{
 			mainPlayer.movementState = EMovementState.Walk;
