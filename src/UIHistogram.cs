@@ -195,8 +195,8 @@ public class UIHistogram : ManualBehaviour
             }
         }
         float num2 = num / (float)data.Length;
-        // When the length differs from division the buffer is recreated, but still with division
-        // elements. The upload below requires data.Length to be no more than division.
+        // When the length differs from division the buffer is recreated with room for at least
+        // division elements and for the whole data array.
         bool flag3 = data.Length != this.division;
         if (flag3)
         {
@@ -204,7 +204,7 @@ public class UIHistogram : ManualBehaviour
             {
                 this.dataBuffer.Release();
             }
-            this.dataBuffer = new ComputeBuffer(this.division, 4);
+            this.dataBuffer = new ComputeBuffer(Mathf.Max(data.Length, this.division), 4);
         }
         this.dataArr = data;
         this.xMaxVal = xMax;
