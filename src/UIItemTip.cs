@@ -283,7 +283,7 @@ public class UIItemTip : MonoBehaviour
             break;
         case 7:
             anchorMin = new Vector2(0f, 1f);
-            pivot = new Vector2(0f, 1f);
+            pivot = new Vector2(1f, 0f);
             break;
         case 8:
             anchorMin = new Vector2(0.5f, 1f);
