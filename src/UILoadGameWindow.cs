@@ -323,7 +323,6 @@ public class UILoadGameWindow : ManualBehaviour
                 num++;
                 UIGameSaveEntry item5 = CreateEntry(num, -4, files[i]);
                 entries.Add(item5);
-                break;
             }
         }
         for (int i = 0; i < files.Length; i++)
