@@ -267,7 +267,7 @@ public class UIMechaBoneInspectorCurveGraph : UIMechaBoneInspectorBase, IPointer
                     }
                     else
                     {
-                        delta = accPointDragDelta;
+                        delta = deltaAcc;
                         accPointDragDelta = Vector2.zero;
                     }
                 }
