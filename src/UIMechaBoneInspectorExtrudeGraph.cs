@@ -236,7 +236,7 @@ public class UIMechaBoneInspectorExtrudeGraph : UIMechaBoneInspectorBase, IPoint
                     }
                     else
                     {
-                        realMoveDelta = this.accPointDragDelta;
+                        realMoveDelta += this.accPointDragDelta;
                         this.accPointDragDelta = Vector2.zero;
                     }
                 }
@@ -372,7 +372,9 @@ public class UIMechaBoneInspectorExtrudeGraph : UIMechaBoneInspectorBase, IPoint
 
     public void RefreshPoint(int index)
     {
-        this.points[index].position = this.filter.pointSet[index] * this._pixelStep;
+        Vector2 pos = this.filter.pointSet[index] * this._pixelStep;
+        pos.y *= 10;
+        this.points[index].position = pos;
         this.points[index].SetPointState(this.filter.axis, this.filter.stateSet[index]);
     }
     public void RefreshLine(int index)
