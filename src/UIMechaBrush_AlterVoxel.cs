@@ -521,12 +521,12 @@ public class UIMechaBrush_AlterVoxel : UIMechaBrush
                 ulong[,] table = VoxelShape.MatchTable;
                 // Each bit records whether the neighbour on that side of the write cell matches a
                 // cube on that side. The bits form the case index that selects a ranking.
-                if ((table[1, 0] & (ulong)(1 << cube_px)) > 0) casecube |= 1;
-                if ((table[1, 1] & (ulong)(1 << cube_nx)) > 0) casecube |= 2;
-                if ((table[1, 2] & (ulong)(1 << cube_py)) > 0) casecube |= 4;
-                if ((table[1, 3] & (ulong)(1 << cube_ny)) > 0) casecube |= 8;
-                if ((table[1, 4] & (ulong)(1 << cube_pz)) > 0) casecube |= 16;
-                if ((table[1, 5] & (ulong)(1 << cube_nz)) > 0) casecube |= 32;
+                if ((table[1, 0] & (1UL << cube_px)) > 0) casecube |= 1;
+                if ((table[1, 1] & (1UL << cube_nx)) > 0) casecube |= 2;
+                if ((table[1, 2] & (1UL << cube_py)) > 0) casecube |= 4;
+                if ((table[1, 3] & (1UL << cube_ny)) > 0) casecube |= 8;
+                if ((table[1, 4] & (1UL << cube_pz)) > 0) casecube |= 16;
+                if ((table[1, 5] & (1UL << cube_nz)) > 0) casecube |= 32;
                 int[] orders = this.brushOrders[this.brushShapeType][casecube];
                 if (input.alt == false)
                 {
