@@ -370,9 +370,24 @@ public class UIMechaFighterEntry : ManualBehaviour
                 int itemId = 0;
                 int itemCount = 0;
                 moduleFleet.TakeFighterFromPort(this.fighterIndex, ref itemId, ref itemCount);
-                this.HandPutOne(this.fighterIndex);
-                this.HandTakeOne(this.fighterIndex);
-                moduleFleet.AddFighterToPort(this.fighterIndex, itemId);
+                if (!this.HandPutOne(this.fighterIndex))
+                {
+                    moduleFleet.AddFighterToPort(this.fighterIndex, itemId);
+                    return;
+                }
+                if (itemId > 0 && itemCount > 0)
+                {
+                    int num, num2;
+                    num = this.fighterStorage.AddItemStacked(itemId, itemCount, 0, out num2);
+                    for (int j = 0; j < this.fighterStorage.size; j++)
+                    {
+                        this.fighterStorage.SetFilter(j, this.fighterStorage.grids[j].itemId);
+                    }
+                    if (itemCount - num > 0)
+                    {
+                        this.player.TryAddItemToPackage(itemId, itemCount - num, 0, true, 0, false);
+                    }
+                }
                 return;
             }
         }
