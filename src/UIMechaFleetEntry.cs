@@ -75,7 +75,8 @@ public class UIMechaFleetEntry : ManualBehaviour
             UIMechaFighterEntry uimechaFighterEntry = UnityEngine.Object.Instantiate<UIMechaFighterEntry>(this.fighterEntry, this.fighterEntry.transform.parent);
             uimechaFighterEntry._Create();
             // fleetIndex and fighterIndex must be set before _Init, which looks up the fighter
-            // from them. isSpace is left at its default, so these entries read the ground fleet.
+            // from them. isSpace selects whether these entries read the space or ground fleet.
+            uimechaFighterEntry.isSpace = this.isSpace;
             uimechaFighterEntry.fleetIndex = this.fleetIndex;
             uimechaFighterEntry.fighterIndex = i;
             uimechaFighterEntry._Init(this.gameData);
