@@ -95,7 +95,7 @@ public class UIMechaMaterialBall : ManualBehaviour
     protected override void _OnOpen()
     {
         RefreshBallImage();
-        if (colorCard != null)
+        if (colorCard != null && colors != null)
         {
             // The colour cards edit the very array held by the material, so colour changes appear
             // on the next RefreshBallImage without copying back.
