@@ -203,7 +203,7 @@ public class UIMechaMaterialLibrary : ManualBehaviour
         UIMechaBrush_AlterVoxel altVox = mechaEditor.brush_AlterVoxel;
         // Clicks do nothing unless the voxel brush is active, since there is no target slot
         // otherwise.
-        if (altVox.active)
+        if (altVox.active && altVox.targetBoneArmor != null)
         {
             BoneArmor boneArmor = mechaEditor.brush_AlterVoxel.targetBoneArmor;
             int brushStyle = altVox.brushStyle;
