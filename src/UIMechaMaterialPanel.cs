@@ -173,7 +173,7 @@ public class UIMechaMaterialPanel : ManualBehaviour
         UIMechaBrush_AlterVoxel altVox = mechaEditor.brush_AlterVoxel;
         // The double-click check below runs even when the brush is inactive, so a quick double
         // click still toggles the library.
-        if (altVox.active)
+        if (altVox.active && altVox.targetBoneArmor != null)
         {
             BoneArmor boneArmor = mechaEditor.brush_AlterVoxel.targetBoneArmor;
             int brushStyle = altVox.brushStyle;
