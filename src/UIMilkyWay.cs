@@ -9,7 +9,7 @@ public class UIMilkyWay : ManualBehaviour
     public Camera screenCamera;
     [SerializeField]
     public RawImage screenImage;
-    [SerializeField]
+    [field: SerializeField]
     public RenderTexture milkyWayRT { get; private set; }
     [SerializeField]
     public CanvasGroup screenCanvas;
@@ -562,6 +562,7 @@ public class UIMilkyWay : ManualBehaviour
             }
             milkyWayRT = new RenderTexture(Screen.width, Screen.height, 24, RenderTextureFormat.ARGBHalf);
             milkyWayRT.antiAliasing = 4;
+            milkyWayRT.Create();
             this.screenCamera.targetTexture = milkyWayRT;
             if (this.screenImage != null)
             {
@@ -1085,11 +1086,11 @@ public class UIMilkyWay : ManualBehaviour
                 Ray mouseRay = this.screenCamera.ScreenPointToRay(Input.mousePosition);
                 Vector3 origin = mouseRay.origin;
                 Vector3 normalized = mouseRay.direction.normalized;
-                // Intersects the mouse ray with the plane z = 0. The camera pans there only if the
+                // Intersects the mouse ray with the plane y = 0. The camera pans there only if the
                 // point is within 6000 of the origin, because 36000000 is 6000 squared.
-                if (origin.z != 0.0 && normalized.z != 0.0)
+                if (origin.y != 0.0 && normalized.y != 0.0)
                 {
-                    float distance = -origin.z / normalized.z;
+                    float distance = -origin.y / normalized.y;
                     if (distance > 0.0)
                     {
                         Vector3 vector3 = origin + normalized * distance;
