@@ -26,9 +26,9 @@ public class UIMilkyWayClusterEntry : MonoBehaviour
 		if (_index > 0)
 		{
 			Vector2 entryPos = entryRt.anchoredPosition;
-			// Shifts clone n by (n-1) row heights from the template's position, so index 1 sits
-			// where the template is.
-			entryRt.anchoredPosition = new Vector2(entryPos.x, entryPos.y - ((_index - 1) * entryRt.rect.height));
+			// Shifts clone n by n row heights from the template's position, so index 1 sits
+			// one row below the template.
+			entryRt.anchoredPosition = new Vector2(entryPos.x, entryPos.y - (_index * entryRt.rect.height));
 			int rank = _index + 1;
 			string rankTextString = "#" + rank.ToString("D2");
 			ranking = rank;
