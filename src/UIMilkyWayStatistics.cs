@@ -162,9 +162,9 @@ public class UIMilkyWayStatistics : ManualBehaviour
 		double num = 0.0;
 		if (Localization.isKMG)
 		{
-			// In KMG locales the count is shown in millions, and 0.5 is subtracted before
-			// formatting so the display does not round up.
-			num = (double)count / 1000000.0 - 0.5;
+			// In KMG locales the count is shown in millions, rounded down before formatting so the
+			// display does not round up.
+			num = Math.Floor((double)count / 1000000.0);
 			text = num.ToString("#,##0");
 		}
 		else
