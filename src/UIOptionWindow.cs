@@ -482,10 +482,17 @@ public class UIOptionWindow : ManualBehaviour
             recTempOptUiHeight /= 2;
         }
         if (recTempOptUiHeight < uiLayoutHeights[0]) recTempOptUiHeight = uiLayoutHeights[0];
+        int recNewOptUiHeight = tempOption.resolution.height;
+        for (int i = 0; i < 2; i++)
+        {
+            if (recNewOptUiHeight <= uiLayoutHeights[uiLayoutHeights.Length - 1]) break;
+            recNewOptUiHeight /= 2;
+        }
+        if (recNewOptUiHeight < uiLayoutHeights[0]) recNewOptUiHeight = uiLayoutHeights[0];
         // Only when the player left the UI height untouched does the UI height follow a changed
         // resolution. In that case it is clamped to 900..1080. Example: 4320 -> 2160 -> 1080, and
         // 1440 -> 1080.
-        if (recTempOptUiHeight != tempOption.resolution.height && tempOption.uiLayoutHeight == DSPGame.globalOption.uiLayoutHeight)
+        if (recTempOptUiHeight != recNewOptUiHeight && tempOption.uiLayoutHeight == DSPGame.globalOption.uiLayoutHeight)
         {
             int tbUiHeight = tempOption.resolution.height;
             for (int i = 0; i < 2; i++)
