@@ -193,10 +193,16 @@ public class UISandUpTip : ManualBehaviour
 			this.displayCount = this.displayCount * 0.899999976158142 + (double)((float)this.totalCount * 0.1f);
 		}
 		// Redraw only while the shown value is more than 0.01 away from the total; once it
-		// converges the text is left as is.
+		// converges it snaps to the total, is drawn once more, and the text is then left as is.
 		if (this.totalCount - this.displayCount > 0.00999999977648258 || this.totalCount - this.displayCount < -0.00999999977648258)
 		{
 			StringBuilderUtility.WriteKMG(this.sb1, 8, (long)(this.displayCount + 0.99), true);
+			this.totalNumText.text = this.sb1.ToString();
+		}
+		else if (this.displayCount != (double)this.totalCount)
+		{
+			this.displayCount = (double)this.totalCount;
+			StringBuilderUtility.WriteKMG(this.sb1, 8, this.totalCount, true);
 			this.totalNumText.text = this.sb1.ToString();
 		}
 		if (this.time > 5f)
