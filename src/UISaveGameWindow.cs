@@ -457,10 +457,10 @@ public class UISaveGameWindow : ManualBehaviour
 			nameInput.text = CommonUtils.ValidFileName(text);
 			nameInput.text = nameInput.text.Trim();
 			inputEventLock = false;
-			// Looks up the raw text, not the sanitised version just written back.
-			UIGameSaveEntry uIGameSaveEntry = FindEntry(text);
+			// Looks up the sanitised version just written back.
+			UIGameSaveEntry uIGameSaveEntry = FindEntry(nameInput.text);
 			selected = uIGameSaveEntry;
-			if (uIGameSaveEntry != null && !GameMain.gameName.Equals(text))
+			if (uIGameSaveEntry != null && !GameMain.gameName.Equals(nameInput.text))
 			{
 				saveButtonText.text = "覆盖存档".Translate();
 			}
