@@ -289,7 +289,7 @@ public class UISpaceGuide : ManualBehaviour
 								}
 							}
 						}
-						showHive = hive.hasAnyStructureOrUnit;
+						showHive = showHive && hive.hasAnyStructureOrUnit;
 						if (showHive)
 						{
 							hiveRPos = Maths.QInvRotateLF(this.relRot, this.sector.astros[hiveAstroIndex].uPos - this.relPos);
