@@ -298,7 +298,7 @@ public class UISplitterWindow : ManualBehaviour
 
     protected override void _OnClose()
     {
-        if (splitterId != 0)
+        if (splitterId != 0 && player != null && factory != null)
         {
             PlayerAction_Inspect actionInspect = player.controller.actionInspect;
             // Stops inspecting the splitter only if the inspected entity is this splitter, so
@@ -315,8 +315,11 @@ public class UISplitterWindow : ManualBehaviour
         traffic = null;
         player = null;
         // splitterGo is only assigned in OnSplitterIdChange, so closing before any splitter was
-        // shown would reach this line with it unset.
-        splitterGo.SetActive(false);
+        // shown would reach this line with it unset; it is checked first.
+        if (splitterGo != null)
+        {
+            splitterGo.SetActive(false);
+        }
         splitterShot.SetActive(false);
 
         beltACircle.onClick -= OnCircleClick;
