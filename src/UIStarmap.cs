@@ -1085,6 +1085,7 @@ public class UIStarmap : ManualBehaviour
 			// set next.
 			starmapRT = new RenderTexture(Screen.width, Screen.height, 24, RenderTextureFormat.ARGBHalf);
 			starmapRT.antiAliasing = 4;
+			starmapRT.Create();
 			screenCamera.targetTexture = starmapRT;
 			if (screenImage != null)
 			{
