@@ -1526,7 +1526,7 @@ public class UIStatisticsWindow : ManualBehaviour
 		int entryCount = (!this.isKillTab) ? this.productEntryList.entryDatasCursor : this.killEntryList.entryDatasCursor;
 		// The production and kill tabs walk their pooled rows, and the Dyson tab walks its list
 		// entries. Power and research skip the item loop.
-		int computeCount = hasList ? (this.isDysonTab ? entryCount : this.productEntriesLen) : 0;
+		int computeCount = hasList ? (this.isDysonTab ? entryCount : (this.isKillTab ? this.killEntriesLen : this.productEntriesLen)) : 0;
 		if (this.isProductionTab)
 		{
 			for (int i = 0; i < this.productEntriesLen; i++)
