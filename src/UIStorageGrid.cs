@@ -247,7 +247,7 @@ public class UIStorageGrid : ManualBehaviour {
         int i2 = 0;
         int inc2 = 0;
         int count2 = 0;
-        if (mouseOnX >= 0 && mouseOnY >= 0)
+        if (mouseOnX >= 0 && mouseOnY >= 0 && mouseOnX + mouseOnY * colCount < storage.size)
         {
             int index = mouseOnX + mouseOnY * colCount;
             i2 = storage.grids[index].itemId;
@@ -1337,6 +1337,8 @@ public class UIStorageGrid : ManualBehaviour {
                 // If the grid that opened the split has since been emptied, there is no item to
                 // match and nothing is taken.
                 if (itemId == 0) {
+                    splitGrid = -1;
+                    multiSplit = false;
                     return;
                 }
                 for (; grid >= 0 && num > 0; grid--) {
