@@ -108,7 +108,7 @@ base.transform.SetAsLastSibling();
 // Raised before storageId is reset so the id change and slider callbacks fired during teardown do
 // nothing.
 eventLock = true;
-if (storageId != 0)
+if (storageId != 0 && factory != null)
 {
 PlayerAction_Inspect actionInspect = player.controller.actionInspect;
 // Stops inspecting only if the inspected entity is this box, so closing does not clear an
