@@ -188,7 +188,7 @@ if (num > 0)
 int item;
 player.UseHandItems(num, out item);
 // Reads the pool directly because tankComponent is a copy taken before this frame's change.
-if (storage.tankPool[tankId].fluidId == 0)
+if (storage.tankPool[tankId].fluidId == 0 || storage.tankPool[tankId].fluidCount == 0)
 {
 storage.tankPool[tankId].fluidId = player.inhandItemId;
 }
@@ -291,9 +291,8 @@ circle3.color = color;
 }
 productIcon.enabled = true;
 productIcon.sprite = itemProto.iconSprite;
-// Average points per unit, in integer division; fluidId is nonzero here, so a count above zero is
-// expected.
-productIncArrow.incLevel = tankComponent.fluidInc / tankComponent.fluidCount;
+// Average points per unit, in integer division; a tank holding no units shows no points.
+productIncArrow.incLevel = ((tankComponent.fluidCount > 0) ? (tankComponent.fluidInc / tankComponent.fluidCount) : 0);
 }
 else
 {
