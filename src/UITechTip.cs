@@ -100,9 +100,13 @@ public class UITechTip : ManualBehaviour
     private System.Text.StringBuilder tmpsb;
     private System.Text.StringBuilder tmpsb2;
     private System.Text.StringBuilder tmpsb3;
+    private Color titleText2Color;
+    private Color techIconColor;
 
     protected override void _OnCreate()
     {
+        this.titleText2Color = this.titleText2.color;
+        this.techIconColor = this.techIcon.color;
         // These are reusable buffers for the KMG writers, which take a width of 8, so the
         // per-frame text is built without new builders.
         this.tmpsb = new System.Text.StringBuilder("         ", 12);
@@ -392,9 +396,14 @@ public class UITechTip : ManualBehaviour
             if (!string.IsNullOrEmpty(this.techProto.description))
             {
                 this.techDescText.text = this.techProto.description;
-                // descHeight is only refreshed when a description exists. Otherwise it keeps its
-                // earlier value.
+                // descHeight is refreshed when a description exists. Otherwise it is cleared
+                // below.
                 this.descHeight = (int)techDescText.preferredHeight;
+            }
+            else
+            {
+                this.techDescText.text = "";
+                this.descHeight = 0;
             }
 
             // For unpublished techs, the icon is replaced and the title and icon are drawn almost
@@ -405,6 +414,11 @@ public class UITechTip : ManualBehaviour
                 this.titleText2.text += Localization.Translate("努力制作");
                 this.titleText2.color = new Color(1f, 1f, 1f, 0.04f);
                 this.techIcon.color = new Color(1f, 1f, 1f, 0.02f);
+            }
+            else
+            {
+                this.titleText2.color = this.titleText2Color;
+                this.techIcon.color = this.techIconColor;
             }
 
             // The icon box fits at most three cells. Example: three or more recipes give 2 + 46*3
