@@ -13,7 +13,7 @@ public class UITutorialManager : ManualBehaviour
 	{
 		get
 		{
-			if (this.currentIndex < 0 || this.currentIndex >= this.tutorials.Length)
+			if (this.currentIndex <= 0 || this.currentIndex >= this.tutorials.Length)
 			{
 				return null;
 			}
@@ -25,7 +25,7 @@ public class UITutorialManager : ManualBehaviour
 	{
 		get
 		{
-			if (this.suggestIndex < 0 || this.suggestIndex >= this.tutorials.Length)
+			if (this.suggestIndex <= 0 || this.suggestIndex >= this.tutorials.Length)
 			{
 				return null;
 			}
