@@ -286,9 +286,8 @@ public class UIZS_FleetPanel : ManualBehaviour
 			}
 			int groundFleetCount = this.mecha.groundCombatModule.fleetCount;
 			int spaceFleetCount = this.mecha.spaceCombatModule.fleetCount;
-			// The shown count follows the local planet, not fleetTypeIndex: with no local planet
-			// the space fleet count sizes the panel even when ground fleets are shown.
-			int shownFleetCount = noLocalPlanet ? spaceFleetCount : groundFleetCount;
+			// The shown count follows fleetTypeIndex, so it matches the entries displayed.
+			int shownFleetCount = (this.fleetTypeIndex == 1) ? spaceFleetCount : groundFleetCount;
 			// Each row is 56 units high; two extra rows hold the header and hangar, so 3 fleets
 			// give 56 * 5 = 280.
 			this.fleetGroupRectTrans.sizeDelta = new Vector2(this.fleetGroupRectTrans.sizeDelta.x, (float)(56 * (shownFleetCount + 2)));
