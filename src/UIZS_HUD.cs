@@ -678,9 +678,6 @@ public class UIZS_HUD : ManualBehaviour
                     }
                 }
             }
-            // Adds one to the fighter count beyond the craft found, so the text never shows zero
-            // and is always blue.
-            fighterCount++;
             enemyUnitCountText.color = ((enemyCount > 0) ? countTextOrangeColor : countTextGrayColor);
             fighterCountText.color = ((fighterCount > 0) ? countTextBlueColor : countTextGrayColor);
             enemyUnitCountText.text = enemyCount.ToString();
