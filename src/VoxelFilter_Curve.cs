@@ -50,11 +50,11 @@ public class VoxelFilter_Curve : VoxelFilter
         keySet = new Vector4[MAX_ARR_LEN];
         keyCount = 0;
 
-        vert_map = new Vector3[MAX_ARR_LEN];
-        norm_l_map = new Vector3[MAX_ARR_LEN];
-        norm_r_map = new Vector3[MAX_ARR_LEN];
-        norm_map = new Vector3[MAX_ARR_LEN];
-        tgnt_map = new Vector3[MAX_ARR_LEN];
+        vert_map = new Vector3[MAX_ARR_LEN + 2];
+        norm_l_map = new Vector3[MAX_ARR_LEN + 2];
+        norm_r_map = new Vector3[MAX_ARR_LEN + 2];
+        norm_map = new Vector3[MAX_ARR_LEN + 2];
+        tgnt_map = new Vector3[MAX_ARR_LEN + 2];
     }
 
     public override void Free()
@@ -274,6 +274,7 @@ public class VoxelFilter_Curve : VoxelFilter
         {
             vert_map[i].x = pointSet[i].x;
             vert_map[i].y = pointSet[i].y;
+            vert_map[i].z = 0;
         }
 
         Vector3 dvertex = vert_map[0] - vert_map[size];
