@@ -82,15 +82,12 @@ public class VoxelFilter_Extrude : VoxelFilter
             Array.Clear(this.stateSet, this.size + 1, _newsize0 - this.size);
             Array.Clear(this.pointSet, this.size + 1, _newsize0 - this.size);
         }
-        else
+        else if (this.size > _newsize0)
         {
-            if (this.size <= _newsize0)
-            {
-                return;
-            }
             Array.Clear(this.stateSet, _newsize0 + 1, this.size - _newsize0);
             Array.Clear(this.pointSet, _newsize0 + 1, this.size - _newsize0);
         }
+        this.size = _newsize0;
         this.length = _newsize1;
         this.half_length = 0.5f * (float)this.length;
         this.Normalize();
@@ -102,7 +99,7 @@ public class VoxelFilter_Extrude : VoxelFilter
     /// </summary>
     public override void OnExpand(int _head, int _tail, int _left, int _right)
     {
-        if (_head == 0 && _tail == 0)
+        if (_head == 0 && _tail == 0 && _left == 0 && _right == 0)
         {
             return;
         }
@@ -270,7 +267,7 @@ public class VoxelFilter_Extrude : VoxelFilter
             }
             Vector4 keyStart = this.keySet[segment];
             Vector4 keyDelta = this.keySet[segment + 1] - keyStart;
-            float t = ((float)l - keyStart.w) / keyDelta.w;
+            float t = keyDelta.w > 0f ? ((float)l - keyStart.w) / keyDelta.w : 0f;
             this.pointSet[l].x = keyStart.x + keyDelta.x * t;
             this.pointSet[l].y = keyStart.y + keyDelta.y * t;
         }
