@@ -495,10 +495,10 @@ public class BoneArmor : BinaryData {
 		// On a size mismatch the voxel bytes are still consumed so the stream stays aligned for
 		// the filter section.
 		if(voxels.Length == cnt)
-            r.BaseStream.Read(voxels, 0, cnt);
+            r.BaseStream.ReadExactly(voxels, 0, cnt);
         else {
 			var voxelsOther = new byte[cnt];
-            r.BaseStream.Read(voxelsOther, 0, cnt);
+            r.BaseStream.ReadExactly(voxelsOther, 0, cnt);
         }
 
         int filtercnt = r.ReadInt32();
@@ -563,10 +563,10 @@ public class BoneArmor : BinaryData {
         int cnt = r.ReadInt32();
         Assert.True(voxels.Length == cnt);
         if (voxels.Length == cnt)
-            r.BaseStream.Read(voxels, 0, cnt);
+            r.BaseStream.ReadExactly(voxels, 0, cnt);
         else {
             var voxelsOther = new byte[cnt];
-            r.BaseStream.Read(voxelsOther, 0, cnt);
+            r.BaseStream.ReadExactly(voxelsOther, 0, cnt);
         }
 
         int filtercnt = r.ReadInt32();
