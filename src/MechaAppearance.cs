@@ -339,9 +339,9 @@ public class MechaAppearance : BinaryData
 			else
 			{
 				thumbnail = new byte[num2];
-				// Stream.Read may return fewer bytes than asked; CheckThumbnailLength only rejects
-				// lengths beyond the remaining data on seekable streams.
-				r.BaseStream.Read(thumbnail, 0, num2);
+				// CheckThumbnailLength only rejects lengths beyond the remaining data on seekable
+				// streams.
+				r.BaseStream.ReadExactly(thumbnail, 0, num2);
 			}
 		}
 		int num3 = r.ReadInt32();
@@ -551,7 +551,7 @@ public class MechaAppearance : BinaryData
 					else
 					{
 						thumbnail = new byte[num];
-						r.BaseStream.Read(thumbnail, 0, num);
+						r.BaseStream.ReadExactly(thumbnail, 0, num);
 					}
 				}
 			}
