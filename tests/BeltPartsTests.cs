@@ -131,6 +131,23 @@ public class BeltPartsTests
 		Assert.True(Play.Until(() => f.digitalSystem.speakerPool[speaker].playing, 300), "the speaker stayed silent");
 	}
 
+	// A station's copied settings are not pasted onto a monitor, which keeps its own.
+	[Fact]
+	public void AStationsSettingsAreNotPastedOntoAMonitor()
+	{
+		Play.NewGame();
+		PlanetFactory f = Site.factory;
+		int station = Site.Build(2103, Site.Spot(-30, 0));
+		int[] parameters = new int[BuildingParameters.kAddonParamsLength];
+		parameters[2] = 6000;
+		parameters[3] = 60;
+		int monitor = Site.Build(2030, Site.Spot(0, 28), 0, parameters);
+		BuildingParameters copied = default;
+		Assert.True(copied.CopyFromFactoryObject(station, f));
+		Assert.False(copied.PasteToFactoryObject(monitor, f));
+		Assert.Equal(6000, f.cargoTraffic.monitorPool[f.entityPool[monitor].monitorId].targetCargoBytes);
+	}
+
 	// A row of four belts going away from a building in steps of (east, north) metres, joined to its slot:
 	// the first belt is fed from the slot, or (toward the building) the last belt feeds it, as
 	// BuildTool_Path writes a path's ends. The ids run in the cargo's direction.
