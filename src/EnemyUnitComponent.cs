@@ -2360,7 +2360,7 @@ public struct EnemyUnitComponent : IPoolElement
 			else if (targetType == ETargetType.Craft)
 			{
 				ref CraftData ptr7 = ref sector.craftPool[this.hatred.max.objectId];
-				zero = Maths.QInvRotate(sector.galaxyAstros[ptr7.astroId].uRot, ptr7.vel);
+				zero = Maths.QRotate(sector.galaxyAstros[ptr7.astroId].uRot, ptr7.vel);
 				astroId2 = ptr7.astroId;
 			}
 			else
@@ -2755,7 +2755,7 @@ public struct EnemyUnitComponent : IPoolElement
 					else if (targetType == ETargetType.Craft)
 					{
 						ref CraftData ptr7 = ref sector.craftPool[this.hatred.max.objectId];
-						vector4 = Maths.QInvRotate(sector.galaxyAstros[ptr7.astroId].uRot, ptr7.vel);
+						vector4 = Maths.QRotate(sector.galaxyAstros[ptr7.astroId].uRot, ptr7.vel);
 						astroId2 = ptr7.astroId;
 					}
 					else
