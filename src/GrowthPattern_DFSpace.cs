@@ -723,7 +723,7 @@ public class GrowthPattern_DFSpace : GrowthPattern
 			builders[i].instBuilderId = 0;
 			builders[i].matterProvided = 0;
 		}
-		if (num < 1)
+		if (num < 2)
 		{
 			return;
 		}
