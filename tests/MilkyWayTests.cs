@@ -55,6 +55,25 @@ public class MilkyWayTests
 			AccountData.me = AccountData.NULL;
 		}
 	}
+
+	// A galaxy download that cannot be read ends the loading: the splash closes.
+	[Fact]
+	public void UnreadableGalaxyEndsTheLoading()
+	{
+		Play.Boot();
+		DSPGame.UnloadMilkyWay();
+		DSPGame.milkyWayWebClient.milkyWayfullData = new byte[] { 1, 2, 3, 4 };
+		try
+		{
+			Assert.True(DSPGame.milkyWayLogic.Start());
+			Assert.True(UIRoot.instance.milkyWayLoadingSplash.gameObject.activeSelf);
+			Assert.True(Play.Until(() => !UIRoot.instance.milkyWayLoadingSplash.gameObject.activeSelf, 300), "the loading splash stayed up");
+		}
+		finally
+		{
+			DSPGame.UnloadMilkyWay();
+		}
+	}
 }
 
 // The stand-in Milky Way server, started once in this process on 127.0.0.1 at the port MILKYWAY_SERVER names.
