@@ -286,34 +286,37 @@ public class GPUInstancingManager
 
 	private void RemoveObjectModelUpdate()
 	{
-		if (this.objRendererRefreshCursor > 0)
+		lock (this.objRendererRefreshLock)
 		{
-			for (int i = 0; i < this.objRendererRefreshCursor; i++)
+			if (this.objRendererRefreshCursor > 0)
 			{
-				int num = this.objRendererRefreshPool[i * 3];
-				int num2 = this.objRendererRefreshPool[i * 3 + 1];
-				int num3 = this.objRendererRefreshPool[i * 3 + 2];
-				// Flag bit 0 routes to the prebuild renderer; bit 1 says whether to upload the
-				// change now.
-				if ((num3 & 1) > 0)
+				for (int i = 0; i < this.objRendererRefreshCursor; i++)
 				{
-					ObjectRenderer prebuildRenderer = this.GetPrebuildRenderer(num);
-					if (prebuildRenderer != null)
+					int num = this.objRendererRefreshPool[i * 3];
+					int num2 = this.objRendererRefreshPool[i * 3 + 1];
+					int num3 = this.objRendererRefreshPool[i * 3 + 2];
+					// Flag bit 0 routes to the prebuild renderer; bit 1 says whether to upload the
+					// change now.
+					if ((num3 & 1) > 0)
 					{
-						prebuildRenderer.RemoveInst(num2, (num3 & 2) > 0);
+						ObjectRenderer prebuildRenderer = this.GetPrebuildRenderer(num);
+						if (prebuildRenderer != null)
+						{
+							prebuildRenderer.RemoveInst(num2, (num3 & 2) > 0);
+						}
 					}
-				}
-				else
-				{
-					ObjectRenderer objectRenderer = this.GetObjectRenderer(num);
-					if (objectRenderer != null)
+					else
 					{
-						objectRenderer.RemoveInst(num2, (num3 & 2) > 0);
+						ObjectRenderer objectRenderer = this.GetObjectRenderer(num);
+						if (objectRenderer != null)
+						{
+							objectRenderer.RemoveInst(num2, (num3 & 2) > 0);
+						}
 					}
 				}
 			}
+			this.objRendererRefreshCursor = 0;
 		}
-		this.objRendererRefreshCursor = 0;
 	}
 
 	public void RemoveModel(int modelIndex, int modelId, bool setBuffer = true)
