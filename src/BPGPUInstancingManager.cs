@@ -198,23 +198,26 @@ public class BPGPUInstancingManager
 
 	public void RemoveObjectModelUpdate()
 	{
-		if (this.bpRendererRefreshCursor > 0)
+		lock (this.bpRendererRefreshLock)
 		{
-			for (int i = 0; i < this.bpRendererRefreshCursor; i++)
+			if (this.bpRendererRefreshCursor > 0)
 			{
-				int num = this.bpRendererRefreshPool[i * 2];
-				int num2 = this.bpRendererRefreshPool[i * 2 + 1];
-				ObjectRenderer buildPreviewRenderer = this.GetBuildPreviewRenderer(num);
-				if (buildPreviewRenderer != null)
+				for (int i = 0; i < this.bpRendererRefreshCursor; i++)
 				{
-					// Removals are applied without per-item uploads; one full buffer sync follows
-					// the batch.
-					buildPreviewRenderer.RemoveInst(num2, false);
+					int num = this.bpRendererRefreshPool[i * 2];
+					int num2 = this.bpRendererRefreshPool[i * 2 + 1];
+					ObjectRenderer buildPreviewRenderer = this.GetBuildPreviewRenderer(num);
+					if (buildPreviewRenderer != null)
+					{
+						// Removals are applied without per-item uploads; one full buffer sync follows
+						// the batch.
+						buildPreviewRenderer.RemoveInst(num2, false);
+					}
 				}
+				this.SyncAllGPUBuffer();
 			}
-			this.SyncAllGPUBuffer();
+			this.bpRendererRefreshCursor = 0;
 		}
-		this.bpRendererRefreshCursor = 0;
 	}
 
 	public void SetObjRefreshCapacity(int newCapacity)
