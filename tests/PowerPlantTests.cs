@@ -60,6 +60,33 @@ public class PowerPlantTests
 		Assert.Equal(1f, power.networkServes[net]);
 	}
 
+	// Two separate networks, each served by its own plant, add only their own draw to the energy consumed.
+	[Fact]
+	public void EnergyConsumedCountsEachNetworkOnce()
+	{
+		Play.NewGame();
+		PlanetFactory f = Site.factory;
+		PowerSystem power = f.powerSystem;
+		int[] assemblers = new int[2];
+		for (int i = 0; i < 2; i++)
+		{
+			int plant = Site.Build(2204, Site.Spot(30, 30 + 40 * i));
+			Site.Build(2201, Site.Spot(34, 30 + 40 * i));
+			assemblers[i] = Site.Build(2303, Site.Spot(39, 30 + 40 * i), 5);
+			Assert.True(Play.Feed(f, plant, 1006, 2));
+		}
+		int[] cons = { f.entityPool[assemblers[0]].powerConId, f.entityPool[assemblers[1]].powerConId };
+		Assert.NotEqual(power.consumerPool[cons[0]].networkId, power.consumerPool[cons[1]].networkId);
+		Play.Frames(10);
+		FactoryProductionStat stat = GameMain.statistics.production.factoryStatPool[f.index];
+		long tick0 = GameMain.gameTick;
+		long used0 = stat.energyConsumption;
+		Play.Frames(30);
+		long perTick = power.consumerPool[cons[0]].requiredEnergy + power.consumerPool[cons[1]].requiredEnergy;
+		Assert.True(perTick > 0);
+		Assert.Equal((GameMain.gameTick - tick0) * perTick, stat.energyConsumption - used0);
+	}
+
 	// An exchanger set to discharge opens a full accumulator into the network and powers a machine with no generator.
 	[Fact]
 	public void ExchangerDischargesFullAccumulators()
