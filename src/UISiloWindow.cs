@@ -131,10 +131,10 @@ public class UISiloWindow : ManualBehaviour
 			this.powerSystem = this.factory.powerSystem;
 			this.player = GameMain.mainPlayer;
 			this.dysonSphere = this.factory.dysonSphere;
-			// Any held item is cleared before the serving box can be used.
-			this.player.SetHandItems(0, 0, 0);
 			if (this.player != null)
 			{
+				// Any held item is cleared before the serving box can be used.
+				this.player.SetHandItems(0, 0, 0);
 				// The fast fill-in action changes the real silo, so the proxy grid is resynced
 				// from the silo after it runs.
 				this.player.controller.actionInspect.onFastFillIn += this.SyncServingStorage;
