@@ -97,14 +97,11 @@ public class UIEjectorWindow : ManualBehaviour
             this.powerSystem = this.factory.powerSystem;
             this.player = GameMain.mainPlayer;
             this.dysonSwarm = factory.dysonSphere == null ? null : factory.dysonSphere.swarm;
-            // Clears the held item so opening the window does not leave an item on the cursor over
-            // the ammo slot.
-            this.player.SetHandItems(0, 0, 0);
-
-            // This check comes after SetHandItems has already used player, so it only guards the
-            // event subscription.
             if (player != null)
             {
+                // Clears the held item so opening the window does not leave an item on the cursor
+                // over the ammo slot.
+                this.player.SetHandItems(0, 0, 0);
                 player.controller.actionInspect.onFastFillIn += SyncServingStorage;
             }
 
