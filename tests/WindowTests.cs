@@ -218,4 +218,29 @@ public class WindowTests
 			Assert.Equal((float)t.bulletCount / t.itemBulletCount, window.magazineFillAmount.fillAmount);
 		});
 	}
+
+	// A right click on a belt's tag button with an item in hand tags the belt with that item, as a
+	// left click does, and puts the item back into the inventory.
+	[Fact]
+	public void BeltTaggedByARightClickWithAnItemInHand()
+	{
+		Play.Boot();
+		Play.WithoutFaults(() =>
+		{
+			Play.NewGame();
+			PlanetFactory f = Site.factory;
+			Player player = GameMain.mainPlayer;
+			int belt = Site.Belts(new[] { Site.Spot(0, 8), Site.Spot(1, 8) })[0];
+			player.controller.actionInspect.SetInspectee(EObjectType.Entity, belt);
+			Play.Frames(10);
+			UIBeltWindow window = UIRoot.instance.uiGame.beltWindow;
+			Assert.True(window.active, "the belt's window did not open");
+
+			player.package.AddItem(1101, 5, 0, out int _);
+			player.SetHandItems(1101, 5, System.Array.FindIndex(player.package.grids, g => g.itemId == 1101));
+			window.iconTagButton.onRightClick(0);
+			Assert.Equal(1101, (int)f.entitySignPool[belt].iconId0);
+			Assert.Equal(0, player.inhandItemId);
+		});
+	}
 }
