@@ -119,7 +119,7 @@ public class UIFractionatorWindow : ManualBehaviour
     protected override void _OnClose()
     {
         // Clears the inspection only when it still points at this fractionator's entity.
-        if (fractionatorId != 0)
+        if (fractionatorId != 0 && player != null && factory != null)
         {
             PlayerAction_Inspect action = player.controller.actionInspect;
             if (action.inspectId > 0 && action.inspectType == EObjectType.Entity &&
