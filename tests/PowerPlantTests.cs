@@ -202,4 +202,33 @@ public class PowerPlantTests
 		Assert.Equal(1120, c.fluidId);
 		Assert.True(c.fluidOutputTotal > c.productOutputTotal);
 	}
+
+	// A fractionator window opened before any fluid came puts hydrogen from the hand into the fluid
+	// slot once hydrogen has reached the machine.
+	[Fact]
+	public void FractionatorWindowTakesTheFluidThatCameAfterItOpened()
+	{
+		Play.NewGame();
+		PlanetFactory f = Site.factory;
+		Player player = GameMain.mainPlayer;
+		Vector3 at = Site.Spot(8, 0);
+		Vector3 beltAt = Site.Spot(8, -2);
+		int fracPre = Site.Prebuild(2314, at);
+		int beltPre = Site.Prebuild(2001, beltAt);
+		f.WriteObjectConn(-beltPre, 0, true, -fracPre, 0);
+		int frac = Site.Finish(fracPre, at);
+		int belt = Site.Finish(beltPre, beltAt);
+		int fracId = f.entityPool[frac].fractionatorId;
+		UIFractionatorWindow window = UIRoot.instance.uiGame.fractionatorWindow;
+		player.controller.actionInspect.SetInspectee(EObjectType.Entity, frac);
+		Assert.True(Play.Until(() => window.active, 60), "the window did not open");
+		Assert.True(f.cargoTraffic.TryInsertItemAtHead(f.entityPool[belt].beltId, 1120, 4, 0));
+		Assert.True(Play.Until(() => f.factorySystem.fractionatorPool[fracId].fluidId == 1120, 600), "no hydrogen reached the fractionator");
+		player.package.AddItem(1120, 5, 0, out int _);
+		player.SetHandItems(1120, 5, System.Array.FindIndex(player.package.grids, g => g.itemId == 1120));
+		Play.Frames(1);
+		window.oriProductButton.OnPointerClick(Play.leftClick);
+		Assert.Equal(5, f.factorySystem.fractionatorPool[fracId].fluidOutputCount);
+		Assert.Equal(0, player.inhandItemCount);
+	}
 }
