@@ -258,7 +258,7 @@ public class VoxelFilter_Curve : VoxelFilter
             Vector4 p1 = keySet[num];
             Vector4 span = keySet[num + 1] - p1;
 
-            float t = (i - p1.w) / span.w;
+            float t = span.w > 0 ? (i - p1.w) / span.w : 0;
             pointSet[i].x = p1.x + span.x * t;
             pointSet[i].y = p1.y + span.y * t;
         }
