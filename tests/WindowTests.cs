@@ -243,4 +243,22 @@ public class WindowTests
 			Assert.Equal(0, player.inhandItemId);
 		});
 	}
+
+	// The save window, opened from the Esc menu, takes a typed name that ends in a space as the save
+	// of that name, so that saving asks before overwriting it.
+	[Fact]
+	public void TheSaveWindowTakesATypedNameThatEndsInASpaceAsThatSave()
+	{
+		Play.NewGame();
+		Assert.True(GameSave.SaveCurrentGame("window-test"));
+		Play.Key(KeyCode.Escape);
+		UIRoot.instance.uiGame.escMenu.button2.onClick.Invoke();
+		UISaveGameWindow window = UIRoot.instance.saveGameWindow;
+		Assert.True(window.active, "the Esc menu's save button did not open the save window");
+		window.nameInput.text = "window-test ";
+		window.nameInput.onEndEdit.Invoke(window.nameInput.text);
+		Assert.Equal("window-test", window.selected?.saveName);
+		window.OnCancelClick(0);
+		Play.Frames(2);
+	}
 }
