@@ -59,7 +59,7 @@ public class UIAccumulatorWindow : ManualBehaviour
 	{
 		// Clears the player's inspect target only if it still points at this accumulator's entity,
 		// so other inspections survive the close.
-		if (this.accId != 0)
+		if (this.accId != 0 && this.factory != null)
 		{
 			PlayerAction_Inspect actionInspect = this.player.controller.actionInspect;
 			if (actionInspect.inspectId > 0 && actionInspect.inspectType == EObjectType.Entity && this.factory.entityPool[actionInspect.inspectId].powerAccId == this.accId)
