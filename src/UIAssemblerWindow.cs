@@ -107,7 +107,7 @@ public class UIAssemblerWindow : ManualBehaviour
 		}
 		// Stops inspecting the entity only when the inspected entity is this machine, so closing
 		// does not clear an inspection of something else.
-		if (this.assemblerId != 0)
+		if (this.assemblerId != 0 && this.factory != null)
 		{
 			PlayerAction_Inspect actionInspect = this.player.controller.actionInspect;
 			if (actionInspect.inspectId > 0 && actionInspect.inspectType == EObjectType.Entity && this.factory.entityPool[actionInspect.inspectId].assemblerId == this.assemblerId)
