@@ -77,7 +77,7 @@ public class UIBeltWindow : ManualBehaviour
 
     protected override void _OnClose()
     {
-        if (this.beltId != 0)
+        if (this.beltId != 0 && this.factory != null)
         {
             PlayerAction_Inspect actionInspect = this.player.controller.actionInspect;
             if (actionInspect.inspectId > 0 && actionInspect.inspectType == EObjectType.Entity && this.factory.entityPool[actionInspect.inspectId].beltId == this.beltId)
