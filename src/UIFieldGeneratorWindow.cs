@@ -194,7 +194,7 @@ public class UIFieldGeneratorWindow : ManualBehaviour
 	}
 	protected override void _OnClose()
 	{
-		if (this.fGenId != 0)
+		if (this.fGenId != 0 && this.factory != null)
 		{
 			PlayerAction_Inspect actionInspect = this.player.controller.actionInspect;
 			if (actionInspect.inspectId > 0 && actionInspect.inspectType == EObjectType.Entity && this.factory.entityPool[actionInspect.inspectId].fieldGenId == this.fGenId)
