@@ -280,7 +280,7 @@ public class UILabWindow : ManualBehaviour
 		{
 			this.player.onIntendToTransferItems -= this.OnPlayerIntendToTransferItems;
 		}
-		if (this.labId != 0)
+		if (this.labId != 0 && this.factory != null)
 		{
 			PlayerAction_Inspect actionInspect = this.player.controller.actionInspect;
 			// Stops inspecting the entity only when it is this lab, so inspection of other objects
