@@ -176,7 +176,7 @@ public class UIMinerWindow : ManualBehaviour
 
 	protected override void _OnClose()
 	{
-		if (minerId != 0)
+		if (minerId != 0 && factory != null)
 		{
 			PlayerAction_Inspect actionInspect = player.controller.actionInspect;
 			// Stops inspecting the entity only when it is this miner, so closing does not clear an
