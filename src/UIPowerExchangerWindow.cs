@@ -206,7 +206,7 @@ public class UIPowerExchangerWindow : ManualBehaviour
 		powerNetworkDesc._Close();
 		// Stops inspecting the entity only if it is this exchanger, so any other inspection is
 		// left alone.
-		if (exchangerId != 0)
+		if (exchangerId != 0 && factory != null)
 		{
 			PlayerAction_Inspect actionInspect = player.controller.actionInspect;
 			if (actionInspect.inspectId > 0 && actionInspect.inspectType == EObjectType.Entity && factory.entityPool[actionInspect.inspectId].powerExcId == exchangerId)
