@@ -208,7 +208,7 @@ public class UIPowerGeneratorWindow : ManualBehaviour
             player.onIntendToTransferItems -= OnPlayerIntendToTransferItems;
         }
         powerNetworkDesc._Close();
-        if (generatorId != 0)
+        if (generatorId != 0 && factory != null)
         {
             PlayerAction_Inspect actionInspect = player.controller.actionInspect;
             if (actionInspect.inspectId > 0
