@@ -104,7 +104,7 @@ public class UIPowerNodeWindow : ManualBehaviour
 
         // Clears the inspect target only if it is still this node's entity, so another selection
         // is kept.
-        if (this.nodeId != 0)
+        if (this.nodeId != 0 && this.factory != null)
         {
             PlayerAction_Inspect actionInspect = this.player.controller.actionInspect;
             if (actionInspect.inspectId > 0 && actionInspect.inspectType == 0
