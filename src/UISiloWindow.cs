@@ -155,7 +155,7 @@ public class UISiloWindow : ManualBehaviour
 		}
 		// Clears the world inspect target only when that target is still this silo. Inspection of
 		// any other entity is left alone.
-		if (this.siloId != 0)
+		if (this.siloId != 0 && this.factory != null)
 		{
 			PlayerAction_Inspect actionInspect = this.player.controller.actionInspect;
 			if (actionInspect.inspectId > 0 && actionInspect.inspectType == 0 && this.factory.entityPool[actionInspect.inspectId].siloId == this.siloId)
