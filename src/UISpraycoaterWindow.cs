@@ -89,7 +89,7 @@ public class UISpraycoaterWindow : ManualBehaviour
 	}
 	protected override void _OnClose()
 	{
-		if (this.spraycoaterId != 0)
+		if (this.spraycoaterId != 0 && this.factory != null)
 		{
 			PlayerAction_Inspect actionInspect = this.player.controller.actionInspect;
 			// Stops the inspect only when it still points at this same sprayer, so a newer
