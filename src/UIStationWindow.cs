@@ -361,7 +361,7 @@ public class UIStationWindow: ManualBehaviour
         {
             UIItemPicker.Close();
         }
-        if (this.stationId != 0)
+        if (this.stationId != 0 && this.factory != null)
         {
             PlayerAction_Inspect actionInspect = this.player.controller.actionInspect;
             if (actionInspect.inspectId > 0 && actionInspect.inspectType == EObjectType.Entity && this.factory.entityPool[actionInspect.inspectId].stationId == this.stationId)
