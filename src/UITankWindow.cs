@@ -138,7 +138,7 @@ base.transform.SetAsLastSibling();
 }
 	protected override void _OnClose()
 	{
-if (tankId != 0)
+if (tankId != 0 && factory != null)
 {
 PlayerAction_Inspect actionInspect = player.controller.actionInspect;
 if (actionInspect.inspectId > 0 && actionInspect.inspectType == EObjectType.Entity && factory.entityPool[actionInspect.inspectId].tankId == tankId)
