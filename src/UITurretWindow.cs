@@ -372,7 +372,7 @@ public class UITurretWindow : ManualBehaviour
 		}
 		// The inspect state is cleared only if it still points at this turret, so inspecting
 		// another entity isn't dropped.
-		if (turretId != 0)
+		if (turretId != 0 && factory != null)
 		{
 			PlayerAction_Inspect actionInspect = player.controller.actionInspect;
 			if (actionInspect.inspectId > 0 && actionInspect.inspectType == 0 && factory.entityPool[actionInspect.inspectId].turretId == turretId)
