@@ -130,7 +130,7 @@ public class BlueprintPasteTests
 		}, 3000), "the pasted assembler made no gears");
 	}
 
-	// Issue 29: a box placed by a click (5, F1) in a new game, and again at the same spot in a second
+	// A box placed by a click (5, F1) in a new game, and again at the same spot in a second
 	// new game of the same seed, where the first game's colliders are gone with it.
 	[Fact]
 	public void ASecondGameOfTheSameSeedBuildsWhereTheFirstDid()

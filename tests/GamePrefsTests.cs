@@ -11,7 +11,7 @@ using Assert = Xunit.Assert;
 
 public class GamePrefsTests
 {
-	// Issue 36: the loot filter set for an item, entity signs turned off and the power graph on from
+	// The loot filter set for an item, entity signs turned off and the power graph on from
 	// the game menu, a replicator multiplier changed; the game saved, changed again, ended to the main
 	// menu and loaded from its load window: each is as it was saved.
 	[Fact]

@@ -9,7 +9,7 @@ using Assert = Xunit.Assert;
 
 public class MachineWindowTests
 {
-	// Issue 22: a click on a wind turbine on a grid opens the generator window, which shows its output
+	// A click on a wind turbine on a grid opens the generator window, which shows its output
 	// and runs 300 frames with nothing logged as an error.
 	[Fact]
 	public void PowerGeneratorWindowShowsOutputWithoutFaults()
@@ -28,7 +28,7 @@ public class MachineWindowTests
 		Assert.True(window.speedText.text.Any(c => c >= '1' && c <= '9'), "no output shown: " + window.speedText.text);
 	}
 
-	// Issue 29: a click on a built vertical launching silo opens the silo window.
+	// A click on a built vertical launching silo opens the silo window.
 	[Fact]
 	public void ASiloOpensFromAClick()
 	{

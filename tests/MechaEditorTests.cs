@@ -166,7 +166,7 @@ public class MechaEditorTests
 		});
 	}
 
-	// Issue 31: an extrude filter and a curve filter added to a bone from the filter tab show their panels, which
+	// An extrude filter and a curve filter added to a bone from the filter tab show their panels, which
 	// run frame after frame with nothing logged.
 	[Fact]
 	public void AnExtrudeAndACurveFilterRunWithoutFaults()

@@ -21,7 +21,7 @@ public class MechaTests
 		Assert.True(mecha.reactorStorage.GetItemCount(1006) < 10);
 	}
 
-	// Issue 37: with the mecha window (C) and the inventory (E) open, the fuel slot refuses iron
+	// With the mecha window (C) and the inventory (E) open, the fuel slot refuses iron
 	// plates, which stay in the hand, and takes logs from the hand or by a shift-click in the
 	// inventory; the ammo slot takes magazines and refuses iron plates; after a save and a load too.
 	[Fact]

@@ -9,7 +9,7 @@ using Assert = Xunit.Assert;
 
 public class NewGameTests
 {
-	// Issue 20: a new game started from the galaxy screen with the opening on (the options' default):
+	// A new game started from the galaxy screen with the opening on (the options' default):
 	// the capsule flies its path past the star, drives in, lands, and the player stands on the
 	// birth planet when the guide ends.
 	[Fact]
@@ -42,7 +42,7 @@ public class NewGameTests
 		Play.Frames(3);
 	}
 
-	// Issue 20: Esc opens the menu and pauses the game; Esc again closes it and the game goes on, and
+	// Esc opens the menu and pauses the game; Esc again closes it and the game goes on, and
 	// so does the menu's continue button.
 	[Fact]
 	public void EscPausesAndContinueResumes()
@@ -90,7 +90,7 @@ public class NewGameTests
 		return galaxySelect;
 	}
 
-	// Issue 20: the galaxy screen's controls start a combat game with the seed typed, the star count,
+	// The galaxy screen's controls start a combat game with the seed typed, the star count,
 	// resource multiplier and aggressiveness chosen, at once with the opening off; a seed that is no
 	// number and star counts out of the slider's range are refused; then a peaceful sandbox game.
 	[Fact]
@@ -144,9 +144,9 @@ public class NewGameTests
 		Assert.True(GameMain.sandboxToolsEnabled, "the sandbox game has no sandbox tools");
 	}
 
-	// Issue 32: a combat game started from the galaxy screen with the opening on plays the combat
+	// A combat game started from the galaxy screen with the opening on plays the combat
 	// cut-scene on the demo save -99; Escape skips it, and the game of the screen's settings starts,
-	// with the entity signs and icons the opening hid shown again (issue 36).
+	// with the entity signs and icons the opening hid shown again.
 	[Fact]
 	public void TheCombatOpeningPlaysThenStartsTheGame()
 	{
@@ -179,7 +179,7 @@ public class NewGameTests
 		});
 	}
 
-	// Issue 20: the launch splash ends by starting a menu demo behind the main menu; the menu's demo
+	// The launch splash ends by starting a menu demo behind the main menu; the menu's demo
 	// button then starts the demo game shipped as save 1, a game to play, whose UI is its own.
 	[Fact]
 	public void TheDemoButtonStartsTheDemoGame()

@@ -39,7 +39,7 @@ public class OptionsTests
 		return next;
 	}
 
-	// Issue 21: opening the options and applying changes nothing (the language the player chose included); volumes
+	// Opening the options and applying changes nothing (the language the player chose included); volumes
 	// set to 70 and 30 are kept and read back.
 	[Fact]
 	public void ApplyKeepsWhatThePlayerDidNotTouchAndTheVolumesSet()
@@ -92,7 +92,7 @@ public class OptionsTests
 		Play.Frames(2);
 	}
 
-	// Issue 21: the star map's key rebound to a free key (K) is kept and read back on the next start; rebound to
+	// The star map's key rebound to a free key (K) is kept and read back on the next start; rebound to
 	// the mecha light's key (L) it is refused as a conflict.
 	[Fact]
 	public void AKeyReboundToAFreeKeyIsKeptAndToAKeyInUseRefused()

@@ -167,7 +167,7 @@ public class PlayerMoveTests
 		Assert.True(mecha.coreEnergy < mecha.coreEnergyCap * 0.6);
 	}
 
-	// Issue 30: after the inventory was opened and closed by E, Delete throws the item in the hand
+	// After the inventory was opened and closed by E, Delete throws the item in the hand
 	// (taken as a click on its grid takes it); the thrown item lands by the player and, marked for
 	// auto-pickup as the loot filter marks it, comes back into the package.
 	[Fact]
@@ -215,7 +215,7 @@ public class PlayerMoveTests
 		Assert.False(GameMain.isPaused);
 	}
 
-	// Issue 30: the player stands 17 m from a tree, on the side where the camera shows it; with the
+	// The player stands 17 m from a tree, on the side where the camera shows it; with the
 	// cursor on the tree a right click walks the player there and mines it.
 	[Fact]
 	public void ARightClickOnATree17MAwayWalksThereAndMinesIt()

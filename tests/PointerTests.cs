@@ -10,7 +10,7 @@ using Assert = Xunit.Assert;
 
 public class PointerTests
 {
-	// Issue 35: the recipe picker opened from an assembler's window picks the gear recipe by a click on
+	// The recipe picker opened from an assembler's window picks the gear recipe by a click on
 	// its cell, and the assembler, powered and fed iron ingots, makes gears.
 	[Fact]
 	public void TheRecipePickerPicksTheGearByItsCell()

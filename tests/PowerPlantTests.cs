@@ -107,7 +107,7 @@ public class PowerPlantTests
 		Assert.True(power.excPool[excId].currPoolEnergy < LDB.items.Select(2207).HeatValue);
 	}
 
-	// Issue 32: an artificial star built in the running game takes its item's sub id (11), and burning
+	// An artificial star built in the running game takes its item's sub id (11), and burning
 	// antimatter it counts in the capacity by sub id before any reload.
 	[Fact]
 	public void ArtificialStarCountsUnderItsSubId()

@@ -30,7 +30,7 @@ public class SandboxTests
 		return spot;
 	}
 
-	// Issue 22: in a sandbox game, 1 opens the menu's veins, F1 puts an iron vein in the hand, and a left
+	// In a sandbox game, 1 opens the menu's veins, F1 puts an iron vein in the hand, and a left
 	// click on the ground plants it at the cursor, where a miner then mines it; X then removes it. Nothing
 	// is logged as an error meanwhile.
 	[Fact]
@@ -74,7 +74,7 @@ public class SandboxTests
 		});
 	}
 
-	// Issue 31: in a sandbox game, 3 opens the menu's plants of this planet, a click on the tree's button puts it
+	// In a sandbox game, 3 opens the menu's plants of this planet, a click on the tree's button puts it
 	// in the hand, and a left click on the ground plants a tree at the cursor.
 	[Fact]
 	public void APlantIsPlantedByKeysAndMouse()

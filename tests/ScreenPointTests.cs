@@ -10,7 +10,7 @@ using Assert = Xunit.Assert;
 
 public class ScreenPointTests
 {
-	// Issue 35: the signal picker, opened by a belt window's tag button, tags the belt with the gear by a click
+	// The signal picker, opened by a belt window's tag button, tags the belt with the gear by a click
 	// on the gear's cell; the Z screen's aiming cursor stands under the mouse, and its loot filter, opened by the
 	// tool panel's filter button, marks the gear for pick-up by a click on its cell.
 	[Fact]
@@ -47,7 +47,7 @@ public class ScreenPointTests
 		Engine.MoveMouse(new Vector3(Screen.width / 2f, Screen.height / 2f, 0f));
 	}
 
-	// Issue 35: in a combat game, with the player sailing within 500 units of the Dark Fog communicator (seen
+	// In a combat game, with the player sailing within 500 units of the Dark Fog communicator (seen
 	// off the screen's centre), the communicator indicator's hint stands at the communicator's screen point.
 	[Fact]
 	public void TheCommunicatorIndicatorStandsAtTheCommunicator()

@@ -8,7 +8,7 @@ using Assert = Xunit.Assert;
 
 public class StartTests
 {
-	// Issue 12: the scene comes up, a new game started as the galaxy-select screen starts one
+	// The scene comes up, a new game started as the galaxy-select screen starts one
 	// loads through GameLoader, and its ticks run with the frames (the game's clock waits for the
 	// opening to land).
 	[Fact]

@@ -9,7 +9,7 @@ using Assert = Xunit.Assert;
 
 public class StatisticsTests
 {
-	// Issue 22: the performance tab, picked by its button, shows the frame's processor times and
+	// The performance tab, picked by its button, shows the frame's processor times and
 	// what the render counted, and its save button the sizes of the save's sections, with nothing
 	// logged as an error over 300 frames.
 	[Fact]
@@ -36,7 +36,7 @@ public class StatisticsTests
 		Play.Key(KeyCode.P);
 	}
 
-	// Issue 31: on each tab with combo boxes, each box drops down and takes a pick, which the window
+	// On each tab with combo boxes, each box drops down and takes a pick, which the window
 	// follows; 300 frames run with the lists down and nothing logged as an error.
 	[Fact]
 	public void ComboBoxesDropDownAndTakeAPick()

@@ -39,7 +39,7 @@ public class StorageGridTests
 		Engine.MoveMouse(new Vector3(Screen.width / 2, Screen.height / 2, 0f));
 	}
 
-	// Issue 35: seven copper ingots in the inventory are taken into the hand by a click on their cell, and
+	// Seven copper ingots in the inventory are taken into the hand by a click on their cell, and
 	// put into a box by a click on the box's first cell.
 	[Fact]
 	public void AnItemGoesFromTheInventoryByItsCellIntoTheHandAndByABoxCellIntoTheBox()
@@ -75,7 +75,7 @@ public class StorageGridTests
 		return picker.selImage.gameObject.activeSelf;
 	}
 
-	// Issues 35 and 40: in a new game the raw items count as unlocked. Iron ore's tip in the inventory has
+	// In a new game the raw items count as unlocked. Iron ore's tip in the inventory has
 	// no "not in this version" line, and an iron ingot's tip lists its recipe. The box window's filter
 	// buttons (its settings, then the pick of an item) open the item picker on the ores, the log and water,
 	// but not on the magnetic coil of a locked recipe, and a click on iron ore's cell sets the box's cells to

@@ -31,7 +31,7 @@ public class TableTests
 		Assert.Equal("Mission Complete", UIRoot.instance.uiGame.generalTips.researchCompleteText.text);
 	}
 
-	// Issue 31: the English game has a line for the save-patch hints, the Esc menu's button during the opening,
+	// The English game has a line for the save-patch hints, the Esc menu's button during the opening,
 	// the mecha editor's palette, apply button and file name tips, each tech's conclusion and the planets'
 	// singularity.
 	[Fact]

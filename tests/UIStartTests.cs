@@ -9,7 +9,7 @@ using Assert = Xunit.Assert;
 
 public class UIStartTests
 {
-	// Issue 10: a new game and a combat game each start, run and are ended by the Esc menu's
+	// A new game and a combat game each start, run and are ended by the Esc menu's
 	// return to the menu, and the stand-in logs nothing thrown in the frames' messages on the way.
 	[Fact]
 	public void GamesStartRunAndEndFromTheEscMenuWithoutFaults()

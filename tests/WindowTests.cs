@@ -11,7 +11,7 @@ using Assert = Xunit.Assert;
 
 public class WindowTests
 {
-	// Issue 22: in a sandbox game, each window opens from its key or from the building it shows,
+	// In a sandbox game, each window opens from its key or from the building it shows,
 	// shows the game and runs 300 frames with nothing logged as an error.
 	[Fact]
 	public void EachWindowOpensAndRunsWithoutFaults()
@@ -89,7 +89,7 @@ public class WindowTests
 		});
 	}
 
-	// Issue 22: the inventory (E) shows how many items each grid holds.
+	// The inventory (E) shows how many items each grid holds.
 	[Fact]
 	public void InventoryShowsCounts()
 	{
@@ -105,7 +105,7 @@ public class WindowTests
 		Play.Key(KeyCode.E);
 	}
 
-	// Issue 31: copper ingots picked up while the inventory (E) is open show their count at once.
+	// Copper ingots picked up while the inventory (E) is open show their count at once.
 	[Fact]
 	public void InventoryCountsFollowWhatIsPickedUpWhileOpen()
 	{
@@ -121,7 +121,7 @@ public class WindowTests
 		Play.Key(KeyCode.E);
 	}
 
-	// Issue 31: the research result window closes by its close button.
+	// The research result window closes by its close button.
 	[Fact]
 	public void ResearchResultWindowClosesByItsButton()
 	{
@@ -133,7 +133,7 @@ public class WindowTests
 		Assert.True(Play.Until(() => !window.active, 300), "the close button did not close the window");
 	}
 
-	// Issue 31: the player, sailing at a Daedalus cosmic message, comes up to it a metre a frame from
+	// The player, sailing at a Daedalus cosmic message, comes up to it a metre a frame from
 	// 100 m: it shows its message and the touch of the fingers, with nothing logged as an error.
 	[Fact]
 	public void SailingUpToACosmicMessage()
@@ -164,7 +164,7 @@ public class WindowTests
 		});
 	}
 
-	// Issue 22: a building destroyed in combat leaves a ruin where it stood.
+	// A building destroyed in combat leaves a ruin where it stood.
 	[Fact]
 	public void DestroyedBuildingLeavesRuin()
 	{
@@ -186,7 +186,7 @@ public class WindowTests
 		});
 	}
 
-	// Issue 22: magazines taken into the hand from the inventory and put into a gauss turret by a
+	// Magazines taken into the hand from the inventory and put into a gauss turret by a
 	// click on its window's ammo slot show there as the turret holds them.
 	[Fact]
 	public void TurretWindowShowsTheAmmoItHolds()
