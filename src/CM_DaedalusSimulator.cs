@@ -53,7 +53,7 @@ public class CM_DaedalusSimulator : CosmicMessageSimulator
 			if (msgEffectTrans == null)
 			{
 				var obj = UnityEngine.Object.Instantiate(msgEffectPrefab, rootTrans);
-				if ((UnityEngine.Object)obj != null)
+				if (obj != null)
 				{
 					msgEffectTrans = obj.transform;
 					msgEffectTrans.localPosition = Vector3.zero;
@@ -111,7 +111,7 @@ public class CM_DaedalusSimulator : CosmicMessageSimulator
 					if (touchEffectTrans == null)
 					{
 						var obj = UnityEngine.Object.Instantiate(touchEffectPrefab, rootTrans);
-						if ((UnityEngine.Object)obj != null)
+						if (obj != null)
 						{
 							touchEffectTrans = obj.transform;
 							touchEffectTrans.localPosition = Vector3.zero;

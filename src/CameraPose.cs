@@ -106,8 +106,8 @@ public struct CameraPose
 	/// </summary>
 	public CameraPose(Camera cam)
 	{
-		pose.position = ((Component)cam).transform.position;
-		pose.rotation = ((Component)cam).transform.rotation;
+		pose.position = cam.transform.position;
+		pose.rotation = cam.transform.rotation;
 		fov = cam.fieldOfView;
 		this.near = cam.nearClipPlane;
 		this.far = cam.farClipPlane;
@@ -200,7 +200,7 @@ public struct CameraPose
 	/// </summary>
 	public void ApplyToCamera(Camera cam)
 	{
-		Transform transform = ((Component)cam).transform;
+		Transform transform = cam.transform;
 		transform.position = pose.position;
 		transform.rotation = pose.rotation;
 		if (fov > 0f)

@@ -18,7 +18,7 @@ public abstract class CameraPoser : MonoBehaviour
 	{
 		get
 		{
-			if ((Object)(object)_trans == (Object)null)
+			if (_trans == null)
 			{
 				_trans = ((Component)this).transform;
 			}

@@ -87,7 +87,7 @@ public class GenericRenderer<T> where T : struct
         if (instMats != null)
         {
             for (int index = 0; index < instMats.Length; ++index)
-                UnityEngine.Object.Destroy((UnityEngine.Object)instMats[index]);
+                UnityEngine.Object.Destroy(instMats[index]);
             instMats = null;
         }
         castShadow = null;

@@ -49,7 +49,7 @@ public class LogisticDroneRenderer
         if (droneMats != null)
         {
             for (int index = 0; index < droneMats.Length; ++index)
-                UnityEngine.Object.Destroy((UnityEngine.Object)droneMats[index]);
+                UnityEngine.Object.Destroy(droneMats[index]);
             droneMats = null;
         }
     }

@@ -48,7 +48,7 @@ public class LogisticShipRenderer
         if (shipMats != null)
         {
             for (int index = 0; index < shipMats.Length; ++index)
-                UnityEngine.Object.Destroy((UnityEngine.Object)shipMats[index]);
+                UnityEngine.Object.Destroy(shipMats[index]);
             shipMats = null;
         }
     }

@@ -108,8 +108,8 @@ public class UIDeliveryItem : ManualBehaviour
 	protected override void _OnFree()
 	{
 		deliveryPackage = null;
-		((Component)settingButton).gameObject.SetActive(false);
-		((Component)stateIconImage).gameObject.SetActive(false);
+		settingButton.gameObject.SetActive(false);
+		stateIconImage.gameObject.SetActive(false);
 	}
 
 	protected override void _OnRegEvent()
@@ -125,15 +125,15 @@ public class UIDeliveryItem : ManualBehaviour
 	protected override void _OnOpen()
 	{
 		Refresh();
-		((Component)settingButton).gameObject.SetActive(true);
-		((Component)stateIconImage).gameObject.SetActive(true);
+		settingButton.gameObject.SetActive(true);
+		stateIconImage.gameObject.SetActive(true);
 		UpdateDeliveringState();
 	}
 
 	protected override void _OnClose()
 	{
-		((Component)settingButton).gameObject.SetActive(false);
-		((Component)stateIconImage).gameObject.SetActive(false);
+		settingButton.gameObject.SetActive(false);
+		stateIconImage.gameObject.SetActive(false);
 	}
 
 	protected override void _OnUpdate()
@@ -150,25 +150,25 @@ public class UIDeliveryItem : ManualBehaviour
 		// Slots sit on a 50-unit grid that grows left and down from (-7, -2). Cell (2, 1) lands at
 		// (-107, -52).
 		rectTrans.anchoredPosition = new Vector2(-7f + (float)xYByIndex.x * -50f, -2f + (float)xYByIndex.y * -50f);
-		RectTransform rectTransform = ((Component)settingButton).transform as RectTransform;
-		((Transform)rectTransform).SetParent(((Component)this).transform, true);
+		RectTransform rectTransform = settingButton.transform as RectTransform;
+		rectTransform.SetParent(transform, true);
 		rectTransform.anchoredPosition = new Vector2(-46f, -34f);
-		((Transform)rectTransform).SetParent(((Component)this).transform.parent, true);
-		((Transform)rectTransform).localScale = Vector3.one;
-		((Transform)rectTransform).SetAsLastSibling();
-		((Transform)((Graphic)stateIconImage).rectTransform).SetParent(((Component)this).transform, true);
-		((Graphic)stateIconImage).rectTransform.anchoredPosition = new Vector2(-46f, -5f);
-		((Transform)((Graphic)stateIconImage).rectTransform).SetParent(((Component)this).transform.parent, true);
-		((Transform)((Graphic)stateIconImage).rectTransform).localScale = Vector3.one;
-		((Transform)((Graphic)stateIconImage).rectTransform).SetAsLastSibling();
+		rectTransform.SetParent(transform.parent, true);
+		rectTransform.localScale = Vector3.one;
+		rectTransform.SetAsLastSibling();
+		stateIconImage.rectTransform.SetParent(transform, true);
+		stateIconImage.rectTransform.anchoredPosition = new Vector2(-46f, -5f);
+		stateIconImage.rectTransform.SetParent(transform.parent, true);
+		stateIconImage.rectTransform.localScale = Vector3.one;
+		stateIconImage.rectTransform.SetAsLastSibling();
 	}
 
 	private void Refresh()
 	{
 		int itemId = deliveryPackage.grids[index].itemId;
-		Color color = ((Graphic)bgImage).color;
+		Color color = bgImage.color;
 		color.a = ((itemId > 0) ? 0.49f : 0.13f);
-		((Graphic)bgImage).color = color;
+		bgImage.color = color;
 	}
 
 	private void Operate()
@@ -179,14 +179,14 @@ public class UIDeliveryItem : ManualBehaviour
 		bool flag = hover && (Input.GetMouseButton(0) || Input.GetMouseButton(1) || Input.GetMouseButton(2));
 		if (selected)
 		{
-			((Graphic)maskImage).color = (hoverAbsolute ? (flag ? maskSelectedPressColor : maskSelectedHoverColor) : maskSelectedColor);
+			maskImage.color = (hoverAbsolute ? (flag ? maskSelectedPressColor : maskSelectedHoverColor) : maskSelectedColor);
 		}
 		else
 		{
-			((Graphic)maskImage).color = (hoverAbsolute ? (flag ? maskPressColor : maskHoverColor) : maskNormalColor);
+			maskImage.color = (hoverAbsolute ? (flag ? maskPressColor : maskHoverColor) : maskNormalColor);
 		}
 		((Selectable)settingButton.button).interactable = hoverAbsolute && itemId > 0 && grids[index].count > 0 && deliveryPanel.player.inhandItemId == 0;
-		((Graphic)settingButtonCollider).raycastTarget = ((Selectable)settingButton.button).interactable;
+		settingButtonCollider.raycastTarget = ((Selectable)settingButton.button).interactable;
 	}
 
 	private void UpdateDeliveringState()
@@ -317,35 +317,35 @@ public class UIDeliveryItem : ManualBehaviour
 		if (providing && recycling)
 		{
 			stateIconImage.sprite = supplyingAndRecyclingIcon;
-			((Graphic)stateIconImage).color = supplyingAndRecyclingColor;
+			stateIconImage.color = supplyingAndRecyclingColor;
 			flag = false;
 		}
 		else if (providing)
 		{
 			stateIconImage.sprite = supplyingIcon;
-			((Graphic)stateIconImage).color = supplyingColor;
+			stateIconImage.color = supplyingColor;
 			flag = false;
 		}
 		else if (recycling)
 		{
 			stateIconImage.sprite = recyclingIcon;
-			((Graphic)stateIconImage).color = recyclingColor;
+			stateIconImage.color = recyclingColor;
 			flag = false;
 		}
 		else if (wantProvide)
 		{
 			stateIconImage.sprite = supplyingIcon;
-			((Graphic)stateIconImage).color = failureArrowColor;
+			stateIconImage.color = failureArrowColor;
 		}
 		else if (wantRecycle)
 		{
 			stateIconImage.sprite = recyclingIcon;
-			((Graphic)stateIconImage).color = failureArrowColor;
+			stateIconImage.color = failureArrowColor;
 		}
 		else
 		{
 			stateIconImage.sprite = fullyTransparentIcon;
-			((Graphic)stateIconImage).color = failureArrowColor;
+			stateIconImage.color = failureArrowColor;
 			flag = false;
 		}
 		failureState = EDeliveryFailureState.None;

@@ -324,7 +324,7 @@ public class UIPlayerDeliveryPanel : ManualBehaviour
 					deliveryItemPool[i] = Instantiate(deliveryItemPrefab, base.transform);
 					deliveryItemPool[i]._Create();
 					deliveryItemPool[i].SetIndex(i);
-					((Component)deliveryItemPool[i]).transform.SetAsFirstSibling();
+					deliveryItemPool[i].transform.SetAsFirstSibling();
 				}
 				if (!deliveryItemPool[i].inited)
 				{
@@ -695,16 +695,16 @@ public class UIPlayerDeliveryPanel : ManualBehaviour
 				// Each slot is 50 pixels: the panel moves left by column and down by row, with a
 				// 27-pixel drop.
 				settingPanelGroup.anchoredPosition = new Vector2(xYByIndex.x * -50, -27 - xYByIndex.y * 50);
-				((Component)settingPanelGroup).transform.SetAsLastSibling();
+				settingPanelGroup.transform.SetAsLastSibling();
 				countSliderState = ECountSliderState.None;
-				if (!((Component)settingPanelGroup).gameObject.activeSelf)
+				if (!settingPanelGroup.gameObject.activeSelf)
 				{
-					((Component)settingPanelGroup).gameObject.SetActive(value: true);
+					settingPanelGroup.gameObject.SetActive(value: true);
 				}
 			}
 			else
 			{
-				UIItemPicker.Popup((((Component)uiGame.inventoryWindow).transform as RectTransform).anchoredPosition + new Vector2(50 + 50 * deliveryPackage.colCount, -84f), OnItemPickerReturn);
+				UIItemPicker.Popup((uiGame.inventoryWindow.transform as RectTransform).anchoredPosition + new Vector2(50 + 50 * deliveryPackage.colCount, -84f), OnItemPickerReturn);
 			}
 		}
 	}
@@ -721,9 +721,9 @@ public class UIPlayerDeliveryPanel : ManualBehaviour
 			}
 		}
 		countSliderState = ECountSliderState.None;
-		if (((Component)settingPanelGroup).gameObject.activeSelf)
+		if (settingPanelGroup.gameObject.activeSelf)
 		{
-			((Component)settingPanelGroup).gameObject.SetActive(value: false);
+			settingPanelGroup.gameObject.SetActive(value: false);
 		}
 		setting_requirecnt = 0;
 		setting_recyclecnt = 0;
@@ -735,9 +735,9 @@ public class UIPlayerDeliveryPanel : ManualBehaviour
 		// edits are discarded.
 		_selectIndex = -1;
 		countSliderState = ECountSliderState.None;
-		if (((Component)settingPanelGroup).gameObject.activeSelf)
+		if (settingPanelGroup.gameObject.activeSelf)
 		{
-			((Component)settingPanelGroup).gameObject.SetActive(value: false);
+			settingPanelGroup.gameObject.SetActive(value: false);
 		}
 		setting_requirecnt = 0;
 		setting_recyclecnt = 0;
@@ -781,18 +781,18 @@ public class UIPlayerDeliveryPanel : ManualBehaviour
 			if (itemProto != null)
 			{
 				itemImage.sprite = itemProto.iconSprite;
-				((Component)itemButton).gameObject.SetActive(value: true);
+				itemButton.gameObject.SetActive(value: true);
 			}
 			else
 			{
 				itemImage.sprite = null;
-				((Component)itemButton).gameObject.SetActive(value: true);
+				itemButton.gameObject.SetActive(value: true);
 			}
 		}
 		else
 		{
 			itemImage.sprite = null;
-			((Component)itemButton).gameObject.SetActive(value: false);
+			itemButton.gameObject.SetActive(value: false);
 		}
 		RefreshCountSlider();
 	}
@@ -877,8 +877,8 @@ public class UIPlayerDeliveryPanel : ManualBehaviour
 
 	private void CalculateNearestBar()
 	{
-		float num = UIRoot.WorldToScreenPoint(((Transform)requireBarRt).TransformPoint(requireBarRt.rect.max)).x;
-		float num2 = UIRoot.WorldToScreenPoint(((Transform)recycleBarRt).TransformPoint(recycleBarRt.rect.min)).x;
+		float num = UIRoot.WorldToScreenPoint(requireBarRt.TransformPoint(requireBarRt.rect.max)).x;
+		float num2 = UIRoot.WorldToScreenPoint(recycleBarRt.TransformPoint(recycleBarRt.rect.min)).x;
 		float x = Input.mousePosition.x;
 		float num3 = Mathf.Abs(x - num);
 		float num4 = Mathf.Abs(x - num2);
@@ -1301,7 +1301,7 @@ public class UIPlayerDeliveryPanel : ManualBehaviour
 		{
 			num24 = stateTipMinWidth;
 		}
-		(((Component)stateTipPanel).transform as RectTransform).sizeDelta = new Vector2(num24, num19);
+		(stateTipPanel.transform as RectTransform).sizeDelta = new Vector2(num24, num19);
 	}
 
 	public void UpdateStateTip()
@@ -1349,19 +1349,19 @@ public class UIPlayerDeliveryPanel : ManualBehaviour
 			{
 				itemTip = UIItemTip.Create(reference.itemId, 7, offsetOfIndex + new Vector2(50f, -52f), base.transform, reference.count, reference.inc, UIButton.ItemTipType.Item, false, false, false, false);
 			}
-			if (!((Component)itemTip).gameObject.activeSelf)
+			if (!itemTip.gameObject.activeSelf)
 			{
-				((Component)itemTip).gameObject.SetActive(value: true);
+				itemTip.gameObject.SetActive(value: true);
 				itemTip.SetTip(reference.itemId, 7, offsetOfIndex + new Vector2(50f, -52f), base.transform, reference.count, reference.inc, UIButton.ItemTipType.Item, false, false, false, false);
 			}
 			else if (itemTip.showingItemId != reference.itemId)
 			{
 				itemTip.SetTip(reference.itemId, 7, offsetOfIndex + new Vector2(50f, -52f), base.transform, reference.count, reference.inc, UIButton.ItemTipType.Item, false, false, false, false);
 			}
-			if (!((Component)stateTipPanel).gameObject.activeSelf)
+			if (!stateTipPanel.gameObject.activeSelf)
 			{
-				((Component)stateTipPanel).gameObject.SetActive(value: true);
-				((Transform)stateTipPanel).SetAsLastSibling();
+				stateTipPanel.gameObject.SetActive(value: true);
+				stateTipPanel.SetAsLastSibling();
 			}
 			StateTipValueToUI(hoverIndexAbsolute, deliveryItemPool[hoverIndexAbsolute].failureState);
 			stateTipPanel.anchoredPosition = offsetOfIndex + new Vector2(50f, -52f) + itemTip.posAdjustOffset;
@@ -1371,11 +1371,11 @@ public class UIPlayerDeliveryPanel : ManualBehaviour
 			if (itemTip != null)
 			{
 				itemTip.showingItemId = 0;
-				((Component)itemTip).gameObject.SetActive(value: false);
+				itemTip.gameObject.SetActive(value: false);
 			}
-			if (((Component)stateTipPanel).gameObject.activeSelf)
+			if (stateTipPanel.gameObject.activeSelf)
 			{
-				((Component)stateTipPanel).gameObject.SetActive(value: false);
+				stateTipPanel.gameObject.SetActive(value: false);
 			}
 		}
 	}
@@ -1386,11 +1386,11 @@ public class UIPlayerDeliveryPanel : ManualBehaviour
 		if (itemTip != null)
 		{
 			itemTip.showingItemId = 0;
-			((Component)itemTip).gameObject.SetActive(value: false);
+			itemTip.gameObject.SetActive(value: false);
 		}
-		if (((Component)stateTipPanel).gameObject.activeSelf)
+		if (stateTipPanel.gameObject.activeSelf)
 		{
-			((Component)stateTipPanel).gameObject.SetActive(value: false);
+			stateTipPanel.gameObject.SetActive(value: false);
 		}
 	}
 

@@ -92,7 +92,7 @@ public class UIRemoveBasePitButton : ManualBehaviour
 		// active, or while in blueprint mode.
 		if (gameData == null || !gameData.gameDesc.isCombatMode || factory == null || (cmd.type == ECommand.Build && cmd.mode > 0) || master.actionBuild.blueprintMode != EBlueprintMode.None)
 		{
-			((Component)btn).gameObject.SetActive(false);
+			btn.gameObject.SetActive(false);
 			return;
 		}
 		if (VFInput.inScreen)
@@ -100,7 +100,7 @@ public class UIRemoveBasePitButton : ManualBehaviour
 			EnemyDFGroundSystem enemySystem = factory.enemySystem;
 			if (enemySystem == null)
 			{
-				((Component)btn).gameObject.SetActive(false);
+				btn.gameObject.SetActive(false);
 				return;
 			}
 			RuinData[] ruinPool = factory.ruinPool;
@@ -217,7 +217,7 @@ public class UIRemoveBasePitButton : ManualBehaviour
 						int removeState = ((baseId > 0) ? enemySystem.CheckBaseCanRemoved(baseId) : 0);
 						if ((removeState & 1) > 0)
 						{
-							((Component)btn).gameObject.SetActive(false);
+							btn.gameObject.SetActive(false);
 							return;
 						}
 						bool tipChanged = false;
@@ -313,7 +313,7 @@ public class UIRemoveBasePitButton : ManualBehaviour
 							btn.UpdateTip();
 						}
 						((Selectable)btn.button).interactable = canRemove;
-						((Component)btn).gameObject.SetActive(true);
+						btn.gameObject.SetActive(true);
 						return;
 					}
 				}
@@ -323,7 +323,7 @@ public class UIRemoveBasePitButton : ManualBehaviour
 				basePitRuinId = 0;
 			}
 		}
-		((Component)btn).gameObject.SetActive(false);
+		btn.gameObject.SetActive(false);
 	}
 
 	public void SetLocalFactory(PlanetFactory localFactory)

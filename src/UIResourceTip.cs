@@ -105,19 +105,19 @@ public class UIResourceTip : ManualBehaviour
 	{
 		resourceIcon.sprite = null;
 		countText.text = "";
-		((Component)contentGroup).gameObject.SetActive(false);
+		contentGroup.gameObject.SetActive(false);
 	}
 
 	protected override void _OnUpdate()
 	{
-		((Component)contentGroup).gameObject.SetActive(time > delay);
+		contentGroup.gameObject.SetActive(time > delay);
 		Vector3 vector = GameCamera.main.WorldToScreenPoint(wpos);
 		// A point behind or almost at the camera has no valid screen spot, so the tip closes.
 		if (vector.z < 0.1f)
 		{
 			_Close();
 		}
-		if (UIRoot.ScreenPointIntoRect(vector, ((Transform)rectTrans).parent as RectTransform, out var localPoint))
+		if (UIRoot.ScreenPointIntoRect(vector, rectTrans.parent as RectTransform, out var localPoint))
 		{
 			// A zero position marks the first frame after opening, which snaps to the target
 			// instead of tweening from the corner.

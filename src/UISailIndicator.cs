@@ -75,7 +75,7 @@ public class UISailIndicator : ManualBehaviour
 		player = gameData.mainPlayer;
 		nav = player.navigation;
 		galaxy = gameData.galaxy;
-		camTrans = ((Component)GameCamera.main).transform;
+		camTrans = GameCamera.main.transform;
 		return true;
 	}
 

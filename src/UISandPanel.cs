@@ -125,7 +125,7 @@ public class UISandPanel : ManualBehaviour, IPointerEnterHandler, IEventSystemHa
 		sandCountText.text = (infiniteSand ? "∞" : sb1.ToString().TrimEnd(Array.Empty<char>()));
 		sandCountText.fontSize = (infiniteSand ? 36 : 25);
 		infiniteSandButton.highlighted = infiniteSand;
-		((Component)infiniteSandButton).gameObject.SetActive(GameMain.sandboxToolsEnabled);
+		infiniteSandButton.gameObject.SetActive(GameMain.sandboxToolsEnabled);
 		CommandState cmd = player.controller.cmd;
 		// Leaving mode 4 starts the fade out once; entering it sets restart so the next change
 		// shows the text again.
@@ -157,7 +157,7 @@ public class UISandPanel : ManualBehaviour, IPointerEnterHandler, IEventSystemHa
 		// resets.
 		if (time > 1f)
 		{
-			((Component)countChangedText).gameObject.SetActive(false);
+			countChangedText.gameObject.SetActive(false);
 			_Reset();
 		}
 	}
@@ -168,7 +168,7 @@ public class UISandPanel : ManualBehaviour, IPointerEnterHandler, IEventSystemHa
 		// from zero.
 		if (restart)
 		{
-			((Component)countChangedText).gameObject.SetActive(true);
+			countChangedText.gameObject.SetActive(true);
 			tweener.Play0To1();
 			restart = false;
 			_Reset();
@@ -183,7 +183,7 @@ public class UISandPanel : ManualBehaviour, IPointerEnterHandler, IEventSystemHa
 			// directly when the sign changes.
 			if (tweenerEnded)
 			{
-				((Graphic)countChangedText).color = negativeToColor;
+				countChangedText.color = negativeToColor;
 			}
 			changedTweenColor.from = negativeFromColor;
 			changedTweenColor.to = negativeToColor;
@@ -193,7 +193,7 @@ public class UISandPanel : ManualBehaviour, IPointerEnterHandler, IEventSystemHa
 			countChangedText.text = "+ " + sb2.ToString().Trim();
 			if (tweenerEnded)
 			{
-				((Graphic)countChangedText).color = positiveToColor;
+				countChangedText.color = positiveToColor;
 			}
 			changedTweenColor.from = positiveFromColor;
 			changedTweenColor.to = positiveToColor;

@@ -21,16 +21,16 @@ public static class VFListener
 		listenerTransform = listenerObject.transform;
 		// Both filters sit on the listener object, so they act on everything the listener hears;
 		// they start disabled.
-		lowPassFilter = ((Component)(object)audioListener).gameObject.AddComponent<AudioLowPassFilter>();
+		lowPassFilter = audioListener.gameObject.AddComponent<AudioLowPassFilter>();
 		lowPassFilter.cutoffFrequency = 900f;
-		((Behaviour)lowPassFilter).enabled = false;
-		highPassFilter = ((Component)(object)audioListener).gameObject.AddComponent<AudioHighPassFilter>();
+		lowPassFilter.enabled = false;
+		highPassFilter = audioListener.gameObject.AddComponent<AudioHighPassFilter>();
 		highPassFilter.cutoffFrequency = 0f;
 		highPassFilter.highpassResonanceQ = 3f;
-		((Behaviour)highPassFilter).enabled = false;
+		highPassFilter.enabled = false;
 		// Parenting is optional; without an "Audios" object the listener stays at the scene root.
 		GameObject audiosObject = GameObject.Find("Audios");
-		if ((Object)(object)audiosObject != (Object)null)
+		if (audiosObject != null)
 		{
 			listenerTransform.parent = audiosObject.transform;
 		}
@@ -47,34 +47,34 @@ public static class VFListener
 	{
 		if (freq == 0f)
 		{
-			((Behaviour)lowPassFilter).enabled = false;
-			((Behaviour)highPassFilter).enabled = false;
+			lowPassFilter.enabled = false;
+			highPassFilter.enabled = false;
 		}
 		else if (freq > 0f)
 		{
 			highPassFilter.cutoffFrequency = freq;
-			((Behaviour)lowPassFilter).enabled = false;
-			((Behaviour)highPassFilter).enabled = true;
+			lowPassFilter.enabled = false;
+			highPassFilter.enabled = true;
 		}
 		else
 		{
 			lowPassFilter.cutoffFrequency = 0f - freq;
-			((Behaviour)lowPassFilter).enabled = true;
-			((Behaviour)highPassFilter).enabled = false;
+			lowPassFilter.enabled = true;
+			highPassFilter.enabled = false;
 		}
 	}
 
 	public static void ListenerUpdate()
 	{
-		if ((Object)(object)audioListener == (Object)null)
+		if (audioListener == null)
 		{
 			return;
 		}
 		// With no main camera the listener falls back to the origin and identity rotation.
-		Transform cameraTransform = (((Object)(object)GameCamera.main == (Object)null) ? null : ((Component)GameCamera.main).transform);
+		Transform cameraTransform = ((GameCamera.main == null) ? null : GameCamera.main.transform);
 		Vector3 cameraPosition = Vector3.zero;
 		Quaternion cameraRotation = Quaternion.identity;
-		if ((Object)(object)cameraTransform != (Object)null)
+		if (cameraTransform != null)
 		{
 			cameraPosition = cameraTransform.position;
 			cameraRotation = cameraTransform.rotation;
