@@ -261,8 +261,7 @@ public class SailPoser : CameraPoser
         this.targetURot = Lerp.Tween(this.targetURot, this.targetURotWanted, this.damp);
         this.distCoefWanted += num3;
         this.distCoefWanted = Mathf.Clamp01(this.distCoefWanted);
-        bool flag = this.localPlanet != null;
-        if (flag)
+        if (this.localPlanet != null)
         {
             float num5 = (float)(this.targetUPos - this.localPlanet.uPosition).magnitude - this.localPlanet.realRadius;
             float num6 = 1f;
@@ -271,8 +270,7 @@ public class SailPoser : CameraPoser
             num6 = 0.33f + Mathf.Max(0f, (num5 - 50f) / 800f);
             this.distCoefWanted = Mathf.Min(this.distCoefWanted, num6);
         }
-        bool flag2 = GameMain.data != null && GameMain.data.guideRunning;
-        if (flag2)
+        if (GameMain.data != null && GameMain.data.guideRunning)
         {
             float num7 = GameMain.data.guideMission.elapseTime;
             // During the guide the limit eases from 1 down to 0.3 between 10 and 30 seconds of

@@ -326,8 +326,7 @@ public class ProductStat
 			{
 				for (int l = 0; l < num7; l++)
 				{
-					bool flag4 = l < num8;
-					if (flag4)
+					if (l < num8)
 					{
 						// Old Int32 totals are reinterpreted as unsigned, e.g. -1 becomes
 						// 4294967295.

@@ -54,8 +54,7 @@ public struct SpaceRuinData : IPoolElement
 			}
 			else
 			{
-				bool flag2 = this.lifeTime > 0;
-				if (flag2)
+				if (this.lifeTime > 0)
 				{
 					this.lifeTime--;
 				}

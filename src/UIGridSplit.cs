@@ -42,8 +42,7 @@ public class UIGridSplit : ManualBehaviour
     {
         // With nothing to split, the slider shows 0. Every path below clamps value to at least 1,
         // so this branch is the only way to show 0.
-        bool flag = this.maxCount <= 0;
-        if (flag)
+        if (this.maxCount <= 0)
         {
             this.value = 0;
             this.sliderImg.fillAmount = 0f;
@@ -59,15 +58,13 @@ public class UIGridSplit : ManualBehaviour
             this.tipGroup.SetActive(flag2 && flag3);
             // Slash toggles the hint. It is ignored while a text field has input focus so typing
             // '/' there does not flip it.
-            bool flag4 = Input.GetKeyDown(KeyCode.Slash) || Input.GetKeyDown(KeyCode.KeypadDivide);
-            if (flag4)
+            if (Input.GetKeyDown(KeyCode.Slash) || Input.GetKeyDown(KeyCode.KeypadDivide))
             {
                 bool inputing = VFInput.inputing;
                 if (!inputing)
                 {
                     flag2 = !flag2;
-                    bool flag5 = flag2;
-                    if (flag5)
+                    if (flag2)
                     {
                         GameMain.history.UnregFeatureKey(1000115);
                     }
@@ -89,29 +86,25 @@ public class UIGridSplit : ManualBehaviour
             // Upper bound on sensitivity, about 1/15 of the full range per unit of motion.
             double num3 = 0.06666666666666;
             double num4 = Math.Abs((double)vector.y);
-            bool flag6 = num4 < 60.0;
-            if (flag6)
+            if (num4 < 60.0)
             {
                 num = 0.05;
             }
             else
             {
-                bool flag7 = num4 < 120.0;
-                if (flag7)
+                if (num4 < 120.0)
                 {
                     num = 0.02;
                 }
                 else
                 {
-                    bool flag8 = num4 < 180.0;
-                    if (flag8)
+                    if (num4 < 180.0)
                     {
                         num = 0.01;
                     }
                     else
                     {
-                        bool flag9 = num4 < 240.0;
-                        if (flag9)
+                        if (num4 < 240.0)
                         {
                             num = 0.002;
                         }
@@ -126,34 +119,29 @@ public class UIGridSplit : ManualBehaviour
             // covers a meaningful part of a stack. For example, with stackCount = 100 and maxCount
             // = 1000, the floor becomes 0.015. Not applied once u is at the top or when one stack
             // already covers everything.
-            bool flag10 = VFInput.shift && this.stackCount < this.maxCount && this.u < 1.0;
-            if (flag10)
+            if (VFInput.shift && this.stackCount < this.maxCount && this.u < 1.0)
             {
                 num2 *= (double)((float)this.stackCount) * 0.3;
             }
             // The floor is applied before the cap, so the cap wins if the floor exceeds it. This
             // happens with small maxCount, for example maxCount = 5 gives a floor of 0.1, which is
             // capped to about 0.067.
-            bool flag11 = num < num2;
-            if (flag11)
+            if (num < num2)
             {
                 num = num2;
             }
-            bool flag12 = num > num3;
-            if (flag12)
+            if (num > num3)
             {
                 num = num3;
             }
             this.u += (double)VFInput.mouseMoveAxis.x * num;
-            bool flag13 = this.u > 1.0;
-            if (flag13)
+            if (this.u > 1.0)
             {
                 this.u = 1.0;
             }
             else
             {
-                bool flag14 = this.u < 0.0;
-                if (flag14)
+                if (this.u < 0.0)
                 {
                     this.u = 0.0;
                 }
@@ -162,48 +150,40 @@ public class UIGridSplit : ManualBehaviour
             // same frame.
             this.value = this.fastround(this.u * (double)this.maxCount);
             // Guarantees a positive divisor for the stack snapping that follows.
-            bool flag15 = this.stackCount < 1;
-            if (flag15)
+            if (this.stackCount < 1)
             {
                 this.stackCount = 1;
             }
-            bool flag16 = VFInput.shift && this.stackCount < this.maxCount && this.u < 1.0;
-            if (flag16)
+            if (VFInput.shift && this.stackCount < this.maxCount && this.u < 1.0)
             {
                 // Rounds to the nearest whole number of stacks but keeps at least one stack. For
                 // example, with stackCount = 100 and value = 240, the result is 200. The typed
                 // digits are dropped.
                 this.value = this.fastround((double)this.value / (double)this.stackCount) * this.stackCount;
-                bool flag17 = this.value < this.stackCount;
-                if (flag17)
+                if (this.value < this.stackCount)
                 {
                     this.value = this.stackCount;
                 }
-                bool flag18 = this.value > this.maxCount;
-                if (flag18)
+                if (this.value > this.maxCount)
                 {
                     this.value = this.maxCount;
                 }
                 this.keypadInput = -1;
             }
-            bool flag19 = Input.GetKeyDown(KeyCode.KeypadPlus) || Input.GetKeyDown(KeyCode.Plus) || Input.GetKeyDown(KeyCode.Equals);
-            if (flag19)
+            if (Input.GetKeyDown(KeyCode.KeypadPlus) || Input.GetKeyDown(KeyCode.Plus) || Input.GetKeyDown(KeyCode.Equals))
             {
                 // Adds one stack after snapping, for example 240 becomes 200 and then 300. When a
                 // single stack covers everything, it adds one item instead. u is resynced so the
                 // next mouse motion starts from the new value.
-                bool flag20 = this.stackCount < this.maxCount;
-                if (flag20)
+                if (this.stackCount < this.maxCount)
                 {
                     this.value = this.fastround((double)this.value / (double)this.stackCount) * this.stackCount;
                     this.value += this.stackCount;
-                    bool flag21 = this.value < this.stackCount;
-                    if (flag21)
+                    if (this.value < this.stackCount)
                     {
                         this.value = this.stackCount;
                     }
-                    bool flag22 = this.value > this.maxCount;
-                    if (flag22)
+                    if (this.value > this.maxCount)
                     {
                         this.value = this.maxCount;
                     }
@@ -215,22 +195,18 @@ public class UIGridSplit : ManualBehaviour
                 this.keypadInput = -1;
                 this.u = (double)this.value / (double)this.maxCount;
             }
-            bool flag23 = Input.GetKeyDown(KeyCode.KeypadMinus) || Input.GetKeyDown(KeyCode.Minus);
-            if (flag23)
+            if (Input.GetKeyDown(KeyCode.KeypadMinus) || Input.GetKeyDown(KeyCode.Minus))
             {
                 // Mirror of plus, but clamped to a minimum of one stack.
-                bool flag24 = this.stackCount < this.maxCount;
-                if (flag24)
+                if (this.stackCount < this.maxCount)
                 {
                     this.value = this.fastround((double)this.value / (double)this.stackCount) * this.stackCount;
                     this.value -= this.stackCount;
-                    bool flag25 = this.value < this.stackCount;
-                    if (flag25)
+                    if (this.value < this.stackCount)
                     {
                         this.value = this.stackCount;
                     }
-                    bool flag26 = this.value > this.maxCount;
-                    if (flag26)
+                    if (this.value > this.maxCount)
                     {
                         this.value = this.maxCount;
                     }
@@ -249,11 +225,9 @@ public class UIGridSplit : ManualBehaviour
             {
                 KeyCode keyCode = (KeyCode)(256 + i);
                 KeyCode keyCode2 = (KeyCode)(48 + i);
-                bool flag27 = Input.GetKeyDown(keyCode) || Input.GetKeyDown(keyCode2);
-                if (flag27)
+                if (Input.GetKeyDown(keyCode) || Input.GetKeyDown(keyCode2))
                 {
-                    bool flag28 = this.keypadInput == -1;
-                    if (flag28)
+                    if (this.keypadInput == -1)
                     {
                         this.keypadInput = i;
                     }
@@ -262,8 +236,7 @@ public class UIGridSplit : ManualBehaviour
                         // Once the typed number is already above maxCount, the next digit starts
                         // over at 0 instead of growing without limit. This keeps the arithmetic
                         // far from int overflow.
-                        bool flag29 = this.keypadInput <= this.maxCount;
-                        if (flag29)
+                        if (this.keypadInput <= this.maxCount)
                         {
                             this.keypadInput = this.keypadInput * 10 + i;
                         }
@@ -274,22 +247,18 @@ public class UIGridSplit : ManualBehaviour
                     }
                     // A number that has gone past maxCount is reset to 0 and is then shown as 1 by
                     // the clamp below.
-                    bool flag30 = this.keypadInput > this.maxCount;
-                    if (flag30)
+                    if (this.keypadInput > this.maxCount)
                     {
                         this.keypadInput = 0;
                     }
-                    bool flag31 = this.keypadInput >= 0;
-                    if (flag31)
+                    if (this.keypadInput >= 0)
                     {
                         this.value = this.keypadInput;
-                        bool flag32 = this.value < 1;
-                        if (flag32)
+                        if (this.value < 1)
                         {
                             this.value = 1;
                         }
-                        bool flag33 = this.value > this.maxCount;
-                        if (flag33)
+                        if (this.value > this.maxCount)
                         {
                             this.value = this.maxCount;
                         }
@@ -298,13 +267,11 @@ public class UIGridSplit : ManualBehaviour
                     }
                 }
             }
-            bool flag34 = Input.GetKeyDown(KeyCode.Backspace);
-            if (flag34)
+            if (Input.GetKeyDown(KeyCode.Backspace))
             {
                 // Drops the last typed digit, for example 123 becomes 12. With nothing typed it
                 // starts from 0, which the clamp raises to 1.
-                bool flag35 = this.keypadInput >= 0;
-                if (flag35)
+                if (this.keypadInput >= 0)
                 {
                     this.keypadInput /= 10;
                 }
@@ -313,13 +280,11 @@ public class UIGridSplit : ManualBehaviour
                     this.keypadInput = 0;
                 }
                 this.value = this.keypadInput;
-                bool flag36 = this.value < 1;
-                if (flag36)
+                if (this.value < 1)
                 {
                     this.value = 1;
                 }
-                bool flag37 = this.value > this.maxCount;
-                if (flag37)
+                if (this.value > this.maxCount)
                 {
                     this.value = this.maxCount;
                 }
@@ -329,31 +294,26 @@ public class UIGridSplit : ManualBehaviour
             // Typed digits expire 2.5 s after the last digit or backspace, and a fresh digit then
             // starts a new number.
             this.keypadCool -= Time.deltaTime;
-            bool flag46 = this.keypadCool < 0f;
-            if (flag46)
+            if (this.keypadCool < 0f)
             {
                 this.keypadInput = -1;
             }
             // Final clamp: value is always in [1, maxCount] whenever maxCount > 0.
-            bool flag47 = this.value < 1;
-            if (flag47)
+            if (this.value < 1)
             {
                 this.value = 1;
             }
-            bool flag48 = this.value > this.maxCount;
-            if (flag48)
+            if (this.value > this.maxCount)
             {
                 this.value = this.maxCount;
             }
-            bool flag49 = this.u > 1.0;
-            if (flag49)
+            if (this.u > 1.0)
             {
                 this.u = 1.0;
             }
             else
             {
-                bool flag50 = this.u < 0.0;
-                if (flag50)
+                if (this.u < 0.0)
                 {
                     this.u = 0.0;
                 }

@@ -61,8 +61,7 @@ public class UIHandTip : ManualBehaviour
                     // The icon is hidden while build placement is active over the world, or while
                     // the pointer is on the function panel, so it does not cover the build
                     // preview. Arrows are hidden too because num stays 0.
-                    bool flag5 = (controller.cmd.type == ECommand.Build && (controller.cmd.state > 0 || controller.cmd.mode == 3) && !VFInput.onGUI) || UIRoot.instance.uiGame.functionPanel.isPointEnter;
-                    if (flag5)
+                    if ((controller.cmd.type == ECommand.Build && (controller.cmd.state > 0 || controller.cmd.mode == 3) && !VFInput.onGUI) || UIRoot.instance.uiGame.functionPanel.isPointEnter)
                     {
                         this.icon.enabled = false;
                         this.iconbg.enabled = false;

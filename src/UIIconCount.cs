@@ -99,8 +99,7 @@ public class UIIconCount : MonoBehaviour
                 bool flag4 = KMG;
                 if (flag4)
                 {
-                    bool flag5 = this.sb == null;
-                    if (flag5)
+                    if (this.sb == null)
                     {
                         // The builder is created once and reused so frequent calls allocate only
                         // the final string.

@@ -88,8 +88,7 @@ public class UIIconCountInc : MonoBehaviour
                 }
             }
         }
-        bool flag6 = this.incArrow != null;
-        if (flag6)
+        if (this.incArrow != null)
         {
             this.incArrow.incLevel = incLevel;
         }

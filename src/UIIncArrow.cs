@@ -19,8 +19,7 @@ public class UIIncArrow : MonoBehaviour
             // must not be empty.
             int num = (this._incLevel > 0) ? ((this._incLevel >= this.arrowArray.Length) ? (this.arrowArray.Length - 1) : this._incLevel) : 0;
             this.arrowImage.sprite = this.arrowArray[num];
-            bool flag = this.sizeArray != null && this.sizeArray.Length != 0;
-            if (flag)
+            if (this.sizeArray != null && this.sizeArray.Length != 0)
             {
                 // Sizes wrap around modulo the array length instead of clamping like the sprites.
                 this.arrowImage.rectTransform.sizeDelta = this.sizeArray[(this._incLevel > 0) ? (this._incLevel % this.sizeArray.Length) : 0];

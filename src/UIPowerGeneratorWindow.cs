@@ -816,15 +816,13 @@ public class UIPowerGeneratorWindow : ManualBehaviour
                 }
                 else
                 {
-                    bool flag14 = player.inhandItemId == 0 && player.inhandItemCount == 0;
-                    if (flag14)
+                    if (player.inhandItemId == 0 && player.inhandItemCount == 0)
                     {
                         bool flag15 = ptr.fuelId == 0;
                         if (!flag15)
                         {
                             powerSystem.genPool[generatorId].ClearFuel();
-                            bool flag16 = VFInput.shift || VFInput.control;
-                            if (flag16)
+                            if (VFInput.shift || VFInput.control)
                             {
                                 int num7 = player.TryAddItemToPackage(ptr.fuelId, (int)ptr.fuelCount, (int)ptr.fuelInc, false, 0, false);
                                 UIItemup.Up(ptr.fuelId, num7);

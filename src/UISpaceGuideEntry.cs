@@ -162,8 +162,7 @@ public class UISpaceGuideEntry : ManualBehaviour
 			{
 				num7 = -num7;
 			}
-			bool flag9 = num8 < 0f;
-			if (flag9)
+			if (num8 < 0f)
 			{
 				num8 = -num8;
 			}
@@ -177,8 +176,7 @@ public class UISpaceGuideEntry : ManualBehaviour
 			{
 				num9 = num8;
 			}
-			bool flag11 = num9 > 1f;
-			if (flag11)
+			if (num9 > 1f)
 			{
 				vector /= num9;
 				flag6 = true;
@@ -186,8 +184,7 @@ public class UISpaceGuideEntry : ManualBehaviour
 		}
 		else
 		{
-			bool flag12 = vector.z < -0.001f;
-			if (flag12)
+			if (vector.z < -0.001f)
 			{
 				// Behind the camera the projection is mirrored, so negate it to recover the true
 				// direction. The divide below always lands exactly on the border, even when the
@@ -195,13 +192,11 @@ public class UISpaceGuideEntry : ManualBehaviour
 				vector = -vector;
 				float num10 = vector.x / num3;
 				float num11 = vector.y / num4;
-				bool flag13 = num10 < 0f;
-				if (flag13)
+				if (num10 < 0f)
 				{
 					num10 = -num10;
 				}
-				bool flag14 = num11 < 0f;
-				if (flag14)
+				if (num11 < 0f)
 				{
 					num11 = -num11;
 				}
@@ -215,8 +210,7 @@ public class UISpaceGuideEntry : ManualBehaviour
 				{
 					num12 = num11;
 				}
-				bool flag16 = num12 > 0f;
-				if (flag16)
+				if (num12 > 0f)
 				{
 					vector /= num12;
 					flag6 = true;
@@ -254,8 +248,7 @@ public class UISpaceGuideEntry : ManualBehaviour
 			bool flag23 = flag17;
 			// Only arrow icons are rotated to point outward. The sun and communicator icons stay
 			// upright.
-			bool flag24 = flag22 && !flag23 && !flag21;
-			if (flag24)
+			if (flag22 && !flag23 && !flag21)
 			{
 				this.markIcon.rectTransform.localEulerAngles = new Vector3(0f, 0f, Mathf.Atan2(vector.y, vector.x) * 57.29578f);
 			}
@@ -273,8 +266,7 @@ public class UISpaceGuideEntry : ManualBehaviour
 		else
 		{
 			bool flag25 = this.guideType == ESpaceGuideType.Star;
-			bool flag26 = flag25;
-			if (flag26)
+			if (flag25)
 			{
 				// The local star's own marker is hidden within 450 radii unless hovered.
 				bool flag27 = flag17 && (double)num2 <= 450.0 && !this.mouseIn;
@@ -290,8 +282,7 @@ public class UISpaceGuideEntry : ManualBehaviour
 			else
 			{
 				bool flag28 = this.guideType == ESpaceGuideType.Planet;
-				bool flag29 = flag28;
-				if (flag29)
+				if (flag28)
 				{
 					this.markIcon.sprite = this.circleSprite;
 					// The circle fades in between 350 and 400 radii and peaks at alpha 0.5. At 375
@@ -305,8 +296,7 @@ public class UISpaceGuideEntry : ManualBehaviour
 				else
 				{
 					bool flag30 = this.guideType == ESpaceGuideType.Ship;
-					bool flag31 = flag30;
-					if (flag31)
+					if (flag30)
 					{
 						this.markIcon.sprite = this.shipSprite;
 						this.markIcon.color = new Color(1f, 1f, 1f, 0.8f);
@@ -318,8 +308,7 @@ public class UISpaceGuideEntry : ManualBehaviour
 					else
 					{
 						bool flag32 = this.guideType == ESpaceGuideType.DFHive;
-						bool flag33 = flag32;
-						if (flag33)
+						if (flag32)
 						{
 							this.markIcon.sprite = this.hiveSprite;
 							this.markIcon.color = this.enemyColor;
@@ -331,8 +320,7 @@ public class UISpaceGuideEntry : ManualBehaviour
 						else
 						{
 							bool flag34 = this.guideType == ESpaceGuideType.DFCarrier;
-							bool flag35 = flag34;
-							if (flag35)
+							if (flag34)
 							{
 								this.markIcon.sprite = this.shipSprite;
 								this.markIcon.color = this.enemyColor;
@@ -344,8 +332,7 @@ public class UISpaceGuideEntry : ManualBehaviour
 							else
 							{
 								bool flag36 = this.guideType == ESpaceGuideType.Rocket;
-								bool flag37 = flag36;
-								if (flag37)
+								if (flag36)
 								{
 									this.markIcon.sprite = this.rocketSprite;
 									this.markIcon.color = new Color(1f, 1f, 1f, 0.8f);
@@ -357,8 +344,7 @@ public class UISpaceGuideEntry : ManualBehaviour
 								else
 								{
 									bool flag38 = this.guideType == ESpaceGuideType.CosmicMessage || this.guideType == ESpaceGuideType.DFCommunicator;
-									bool flag39 = flag38;
-									if (flag39)
+									if (flag38)
 									{
 										this.markIcon.sprite = ((this.guideType == ESpaceGuideType.CosmicMessage) ? this.msgSpite : this.dfcSprite);
 										this.markIcon.color = new Color(1f, 1f, 1f, 0.8f);
@@ -375,8 +361,7 @@ public class UISpaceGuideEntry : ManualBehaviour
 			}
 		}
 		bool flag40 = true;
-		bool flag41 = flag6 && this.mouseIn;
-		if (flag41)
+		if (flag6 && this.mouseIn)
 		{
 			// A hovered edge marker near the right border flips its labels to the left side so
 			// they stay readable.
@@ -386,21 +371,18 @@ public class UISpaceGuideEntry : ManualBehaviour
 		this.rectTrans.anchoredPosition = new Vector2(vector.x * this.parentWidth, vector.y * this.parentHeight);
 		// Distance text is rewritten every 30 frames, or every 5 frames when it is visible and
 		// under 10000 m.
-		bool flag42 = this.updateCounter % 30 == 0 || ((double)num < 10000.0 && this.updateCounter % 5 == 0 && this.distText.enabled);
-		if (flag42)
+		if (this.updateCounter % 30 == 0 || ((double)num < 10000.0 && this.updateCounter % 5 == 0 && this.distText.enabled))
 		{
 			// Below 1599.5 m the value is shown in metres, so 1599 shows "1599 m". Up to 2,400,000
 			// it is divided by 40000, so 80000 shows "2.00 AU". Beyond that it is divided by
 			// 2,400,000 with the translated unit.
-			bool flag43 = (double)num < 1599.5;
-			if (flag43)
+			if ((double)num < 1599.5)
 			{
 				this.distText.text = num.ToString("0") + " m";
 			}
 			else
 			{
-				bool flag44 = (double)num < 2400000.0;
-				if (flag44)
+				if ((double)num < 2400000.0)
 				{
 					this.distText.text = (num / 40000.0).ToString("0.00") + " AU";
 				}
@@ -412,14 +394,12 @@ public class UISpaceGuideEntry : ManualBehaviour
 		}
 		// Text colour is recomputed every 15 frames, or every frame while warping, while hovered,
 		// or after updateColor is set.
-		bool flag45 = this.updateCounter % 15 == 0 || (double)this.player.warpState > 0.001 || this.mouseIn || this.updateColor;
-		if (flag45)
+		if (this.updateCounter % 15 == 0 || (double)this.player.warpState > 0.001 || this.mouseIn || this.updateColor)
 		{
 			Color color = flag18 ? this.enemyTextColor : this.normalTextColor;
 			float num13 = 24f - this.player.warpState * 9f;
 			float num14 = 1f;
-			bool flag46 = !this.mouseIn && !flag19;
-			if (flag46)
+			if (!this.mouseIn && !flag19)
 			{
 				// The lerp bounds are reversed, so nearer targets get 1 and farther ones 0. The
 				// far bound shrinks with warp: 57.6e6 at warpState 0. The result is squared for a
