@@ -468,27 +468,28 @@ public class UIOptionWindow : ManualBehaviour
     }
 
     /// <summary>
+    /// Derives a UI height from a resolution's height the same way TempOptionToUI does, halving at
+    /// most twice and flooring at 900.
+    /// </summary>
+    private int UiHeightOfResolution(int height)
+    {
+        for (int i = 0; i < 2; i++)
+        {
+            if (height <= uiLayoutHeights[uiLayoutHeights.Length - 1]) break;
+            height /= 2;
+        }
+        if (height < uiLayoutHeights[0]) height = uiLayoutHeights[0];
+        return height;
+    }
+
+    /// <summary>
     /// Writes the working copy into the global options and applies them, then refreshes in-game
     /// systems that depend on them.
     /// </summary>
     private void ApplyOptions()
     {
-        // Derives a UI height from the old resolution the same way TempOptionToUI does, halving at
-        // most twice and flooring at 900.
-        int recTempOptUiHeight = DSPGame.globalOption.resolution.height;
-        for (int i = 0; i < 2; i++)
-        {
-            if (recTempOptUiHeight <= uiLayoutHeights[uiLayoutHeights.Length - 1]) break;
-            recTempOptUiHeight /= 2;
-        }
-        if (recTempOptUiHeight < uiLayoutHeights[0]) recTempOptUiHeight = uiLayoutHeights[0];
-        int recNewOptUiHeight = tempOption.resolution.height;
-        for (int i = 0; i < 2; i++)
-        {
-            if (recNewOptUiHeight <= uiLayoutHeights[uiLayoutHeights.Length - 1]) break;
-            recNewOptUiHeight /= 2;
-        }
-        if (recNewOptUiHeight < uiLayoutHeights[0]) recNewOptUiHeight = uiLayoutHeights[0];
+        int recTempOptUiHeight = UiHeightOfResolution(DSPGame.globalOption.resolution.height);
+        int recNewOptUiHeight = UiHeightOfResolution(tempOption.resolution.height);
         // Only when the player left the UI height untouched does the UI height follow a changed
         // resolution. In that case it is clamped to 900..1080. Example: 4320 -> 2160 -> 1080, and
         // 1440 -> 1080.
