@@ -182,7 +182,6 @@ public class BPGPUInstancingManager
 	{
 		// Removals are queued under a lock and applied in LateUpdate, so this may be called from
 		// other threads.
-		int[] array = this.bpRendererRefreshPool;
 		lock (this.bpRendererRefreshLock)
 		{
 			int num2 = this.bpRendererRefreshCursor++;
