@@ -871,8 +871,8 @@ public class DysonSwarm
 	public int AddBullet(SailBullet bullet, int orbitId)
 	{
 		// Bullets can be added and removed from other threads, so pool access is locked on the
-		// current array.
-		lock (bulletPool)
+		// swarm, which stays the same when the pool array is replaced.
+		lock (this)
 		{
 			int num = 0;
 			if (bulletRecycleCursor > 0)
@@ -912,7 +912,7 @@ public class DysonSwarm
 
 	public void RemoveBullet(int id)
 	{
-		lock (bulletPool)
+		lock (this)
 		{
 			if (bulletPool[id].id != 0)
 			{
