@@ -91,9 +91,7 @@ public class RuntimeMesh
         {
             m_MeshRenderer = go.AddComponent<MeshRenderer>();
         }
-        // The renderer's existing material is destroyed before the clones replace it.
-        if (m_MeshRenderer.sharedMaterial != null)
-            GameObject.Destroy(m_MeshRenderer.sharedMaterial);
+        // The renderer's existing material is not a clone of this class, so it is only replaced.
         m_MeshRenderer.sharedMaterials = m_Materials;
     }
 
