@@ -1401,8 +1401,8 @@ public struct FleetComponent : IPoolElement
                 fleetPortFormCenterPos.z /= fleetPortCount;
 
                 // Reset the origin of the fleets to the center of the fleet...
-                pos = fighters[unitPort].formDesc.formPos - fleetPortFormCenterPos;
-                RotateVector(ref pos, ref combatModule.moduleFleetPoses[fleetCraft.port].rotation, out pos);
+                Vector3 unitOffset = fighters[unitPort].formDesc.formPos - fleetPortFormCenterPos;
+                RotateVector(ref unitOffset, ref combatModule.moduleFleetPoses[fleetCraft.port].rotation, out pos);
                 pos += combatModule.moduleFleetPoses[fleetCraft.port].position;
             }
         }
