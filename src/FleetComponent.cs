@@ -1130,7 +1130,7 @@ public struct FleetComponent : IPoolElement
 
     /// <summary>
     /// Spawn pose for one unit: its form offset from the centroid of the active slots, rotated by
-    /// the fleet rotation. When dispatched, the fleet rotation is also turned by the slot's form
+    /// the fleet rotation. When dispatched, the unit's rotation is also turned by the slot's form
     /// rotation, and a vertical bob is added.
     /// </summary>
     public void GetUnitPort_Ground(long gameTick, Mecha mecha, ref CraftData fleetCraft, ref CraftData unitCraft, ref VectorLF3 pos, ref Quaternion rot, PlanetFactory factory, ref CombatUpgradeData combatUpgradeData)
@@ -1221,13 +1221,10 @@ public struct FleetComponent : IPoolElement
                     // Reset the origin of the fleets to the center of the fleet...
                     Vector3 unitOffset = fighters[port].formDesc.formPos - fleetPortFormCenterPos;
                     RotateVector(ref unitOffset, ref fleetCraft.rot, out pos);
-                    // This changes the fleet craft's own rotation through the ref argument, not
-                    // only the unit's output.
-                    fleetCraft.rot *= fighters[port].formDesc.formRot;
+                    rot = fleetCraft.rot * fighters[port].formDesc.formRot;
                 }
 
                 pos += fleetCraft.pos;
-                rot = fleetCraft.rot;
 
                 // Above port 5, odd and even ports swap so that paired slots bob in opposite
                 // phase.
@@ -1276,10 +1273,9 @@ public struct FleetComponent : IPoolElement
                 // Reset the origin of the fleets to the center of the fleet...
                 Vector3 unitOffset = fighters[port].formDesc.formPos - fleetPortFormCenterPos;
                 RotateVector(ref unitOffset, ref fleetCraft.rot, out pos);
-                fleetCraft.rot *= fighters[port].formDesc.formRot;
+                rot = fleetCraft.rot * fighters[port].formDesc.formRot;
 
                 pos += fleetCraft.pos;
-                rot = fleetCraft.rot;
 
                 if (port > 5)
                 {
