@@ -212,8 +212,7 @@ public class PlanetAlgorithm9 : PlanetAlgorithm
 			// below 1 so the index never reaches Length.
 			double num27 = random2.NextDouble();
 			num27 *= num27;
-			// The threshold lies in 2..3, so placement needs num41 or num38 to exceed at least 2.
-			double num28 = random2.NextDouble() + 2.0;
+			double num28 = random2.NextDouble();
 			float num29 = (float)random2.NextDouble() - 0.5f;
 			float num30 = (float)random2.NextDouble() - 0.5f;
 			float num31 = (float)Math.Sqrt(random2.NextDouble());
