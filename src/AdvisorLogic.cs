@@ -24,7 +24,7 @@ public class AdvisorLogic
 			if (!string.IsNullOrEmpty(dataArray[i].DeterminatorName))
 			{
 				AdvisorDeterminator advisorDeterminator = assembly.CreateInstance(dataArray[i].DeterminatorName) as AdvisorDeterminator;
-				if (advisorDeterminator != null && (this.gameData.gameDesc.isCombatMode || !(advisorDeterminator is AdvisorCombatDeterminator)))
+				if (advisorDeterminator != null && (this.gameData.gameDesc.isCombatMode || !(advisorDeterminator is AdvisorCombatDeterminator || advisorDeterminator is AdvisorCombatWaitDeterminator)))
 				{
 					// Finished tips still get a dictionary entry but are never initialised, so
 					// ticking and freeing still reach them.
